@@ -1,0 +1,14 @@
+using System;
+
+namespace Attributes
+{
+	/// <summary>
+	/// Marker attribute with no data; no AttributeUsage is given, so the defaults apply.
+	/// </summary>
+	public class PlainMarkerTwoAttribute : Attribute
+	{
+		public PlainMarkerTwoAttribute()
+		{
+		}
+	}
+}

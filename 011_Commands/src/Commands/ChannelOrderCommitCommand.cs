@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using Quaravel.Server.Library.Commands;
+using Quaravel.Server.Library;
+using Quaravel.Tools;
+using ServerCore;
+
+namespace Commands
+{
+    public class ChannelOrderCommitCommand : Command
+    {
+
+        public override string GetCommand()
+        {
+            return "channel_order_commit";
+        }
+
+        public override void DoCommand(ConnectionLog packet, ClientConnection2 client, ClientServer server)
+        {
+            try
+            {
+                List<ClientConnection2.PendingTransfer> channels = client.GetPendingTransfers();
+
+                Dictionary<Channel2, ClientConnection2.PendingTransfer> channelDict = new Dictionary<Channel2, ClientConnection2.PendingTransfer>();
+                foreach (ClientConnection2.PendingTransfer chan in channels)
+                {
+                    ChannelLink cc = server.GetChannelById(chan.Id);
+                    if (null != cc)
+                    {
+                        Channel2 channel = cc.GetChannelInfo();
+                        if (null != channel)
+                        {
+                            channelDict.Add(channel, chan);
+                        }
+                    }
+                }
+
+                // Give them their proper parents
+                foreach (KeyValuePair<Channel2, ClientConnection2.PendingTransfer> c in channelDict)
+                {
+                    c.Key.ParentID = c.Value.Offset;
+                    c.Key.SetDatabase(Server.GetDatabase());
+                    c.Key.Edit();
+                }
+
+                // Do orders last so they don't get confused
+                foreach (KeyValuePair<Channel2, ClientConnection2.PendingTransfer> c in channelDict)
+                {
+                    c.Key.SortOrder = c.Value.Size;
+                    c.Key.SetDatabase(Server.GetDatabase());
+                    c.Key.Edit();
+                }
+
+                // Update everybody
+                foreach (KeyValuePair<Channel2, ClientConnection2.PendingTransfer> ci in channelDict)
+                {
+                    server.Broadcast(CommandBuilder.ChannelOrderUpdate(ci.Key));
+                }
+
+                client.InitPendingTransfers();
+
+                server.GetContext().ReloadChannels();
+            }
+            catch (Exception err)
+            {
+                SvServer.LogException(err);
+                client.SendNow(CommandBuilder.ServerError());
+                Server.GetLog().LogComponentException(client, "Parser::channel_order_commit() : " + err.Message);
+                return;
+            }
+        }
+
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+using ServerCore;
+using Quaravel.API;
+using Quaravel.API.Types;
+using Quaravel.Server.Library;
+using Quaravel.Server.Library.Commands;
+namespace Commands
+{
+	public class PluginDataCommand : Command
+	{
+		public override string getName()
+		{
+			return "plugin_data";
+		}
+		public override void exec(ConnectionLog args, ClientConnection2 client, ClientServer clientServer)
+		{
+			string pluginName = args.GetText(0);
+			string data = args.GetText(1);
+			try
+			{
+				Plugin plugin = clientServer.FindPlugin(pluginName);
+				if (plugin == null)
+				{
+					client.SendNow(CommandBuilder.ahf());
+				}
+				else
+				{
+					if (plugin.getPluginType() != Quaravel.API.Types.PluginType.Server)
+					{
+						client.SendNow(CommandBuilder.ahi());
+					}
+					else
+					{
+						ServerPlugin serverPlugin = (ServerPlugin)plugin;
+						if (!serverPlugin.acceptsClients())
+						{
+							client.SendNow(CommandBuilder.ahj());
+						}
+						else
+						{
+							serverPlugin.incomingData(data, client.ToApiClient());
+						}
+					}
+				}
+			}
+			catch (Exception e)
+			{
+				SvServer.LogException(e);
+				client.SendNow(CommandBuilder.V());
+				this.Server.GetLog().LogComponentException(client, "Parser::plugin_data() : " + e.Message);
+			}
+		}
+	}
+}

@@ -1,0 +1,28 @@
+using System;
+using ServerCore;
+using Quaravel.Server.Library;
+using Quaravel.Server.Library.Commands;
+namespace Commands
+{
+	public class RequestTempPasswordCommand : Command
+	{
+		public override string getName()
+		{
+			return "request_temppw";
+		}
+		public override void exec(ConnectionLog args, ClientConnection2 client, ClientServer clientServer)
+		{
+			try
+			{
+				string text = clientServer.GetTemporaryPassword();
+				client.SendNow(CommandBuilder.age(text));
+			}
+			catch (Exception e)
+			{
+				SvServer.LogException(e);
+				client.SendNow(CommandBuilder.V());
+				this.Server.GetLog().LogComponentException(client, "Parser::request_temppw() : " + e.Message);
+			}
+		}
+	}
+}

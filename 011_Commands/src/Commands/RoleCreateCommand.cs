@@ -1,0 +1,55 @@
+using System;
+
+using ServerCore;
+using Quaravel.Server.Library;
+
+namespace Commands
+{
+    public class RoleCreateCommand : Quaravel.Server.Library.Commands.Command
+    {
+        /// <summary>
+        /// Command string for this object type
+        /// </summary>
+        public override string getCommandString()
+        {
+            return "role_create";
+        }
+
+        /// <summary>
+        /// Parse a command received by a client
+        /// </summary>
+        public override void parseCommand(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
+        {
+            int targetServerId = receivedData.GetNumber(0);
+            string targetName = receivedData.GetText(1);
+            try {
+        		//validate the target server exists
+        		if(!LoginInfo.serverValid(Server.GetDatabase(), targetServerId)) {
+        			client.SendNow(CommandBuilder.svrServerNotFound());
+			       return;
+        		}
+        		
+        		Role serverRole = new Role(Server.GetDatabase());
+        		serverRole.roleServerId = targetServerId;
+        		serverRole.roleName = targetName;
+        		
+        		/* only user with IRM access can create a role 
+			        for another server */		
+			        if (((serverRole.roleServerId != channel.GetData().svr_id) 
+			            && (!client.GetChannelAccess().clientAccess("IRM")))) {
+                     client.SendNow(CommandBuilder.prPermissionDenied());
+                     return;
+                  }
+                  
+        		int rVal = serverRole.createRecord();
+				client.SendNow(CommandBuilder.roleCreated(rVal));
+				
+			} catch (System.Exception e) { 
+				 SvServer.LogException(e);
+                 client.SendNow(CommandBuilder.prErrorIntDatabase());
+				Server.GetLog().LogEvent(client, "Parser::role_create() : " + e.Message);
+			}
+            return;
+        }
+    }
+}

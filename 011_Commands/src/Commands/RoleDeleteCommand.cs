@@ -1,0 +1,65 @@
+using System;
+
+using ServerCore;
+using Quaravel.Server.Library;
+
+namespace Commands
+{
+    public class RoleDeleteCommand : Quaravel.Server.Library.Commands.Command
+    {
+        /// <summary>
+        /// Command string for this object type
+        /// </summary>
+        public override string getCommandString()
+        {
+            return "role_delete";
+        }
+        /// <summary>
+        /// Parse a command received by a client
+        /// </summary>
+        public override void parseCommand(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
+        {
+            try {
+				      int targetRoleId = receivedData.GetNumber(0);
+				      
+							//validate the role exists
+				      if(!Role.roleValid(Server.GetDatabase(), targetRoleId)) {
+					       client.SendNow(CommandBuilder.prRoleNotFound()); //role not found error
+					       return;
+				      }
+				
+				      Role tmpRole = new Role(Server.GetDatabase(), targetRoleId);
+				
+					/* only user with IRM access can delete 
+					 a role of another server */		
+					if ((tmpRole.roleServerId != channel.GetData().svr_id) 
+					  && (!client.GetChannelAccess().clientAccess("IRM"))) {
+								client.SendNow(CommandBuilder.prPermissionDenied());
+								return;
+					}
+			
+					  System.Collections.Generic.List<int> assignedUsersList = RoleAssignmentStore.getUsersByRole(Server.GetDatabase(), targetRoleId, channel.GetData().svr_id);
+					  foreach(int assignedServerUserId in assignedUsersList) {
+						     try {
+							         ClientConnection2 assignedClient = channel.GetClientById(assignedServerUserId);
+							             if(assignedClient != null) {
+								                  RoleAssignmentStore.deleteUserRole(Server.GetDatabase(), assignedServerUserId, targetRoleId);
+								                  assignedClient.UpdateChannelAccess(true);
+							    }
+				       } catch {
+                        SvServer.LogException(null);
+				       }
+				  }
+				
+				tmpRole.DeleteRecord();
+				
+				client.SendNow(CommandBuilder.prSuccess());
+			} catch (System.Exception e) { 
+				 SvServer.LogException(e);
+                 client.SendNow(CommandBuilder.prErrorIntDatabase());
+				Server.GetLog().LogEvent(client, "Parser::role_delete() : " + e.Message);
+			}
+      return;
+    }
+  }
+}

@@ -1,0 +1,60 @@
+namespace Commands
+{
+    using ServerCore;
+    using Quaravel.Server.Library;
+    using Quaravel.Server.Library.Commands;
+    using System;
+
+    public class UserShortlistServerCommand : Command
+    {
+        public override string __n5feceb66ffc86f38d952786c()
+        {
+            return Handler.GetName(this);
+        }
+
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog packet, ClientConnection2 client, ClientServer server)
+        {
+            Handler.Handle(this, packet, client, server);
+        }
+
+        internal class Handler
+        {
+            internal static string GetName(object self)
+            {
+                return "user_shortlist_server";
+            }
+
+            internal static void Handle(object self, ConnectionLog packet, ClientConnection2 client, ClientServer server)
+            {
+                packet.GetNumber(0);
+                try
+                {
+                    DataCache cache = server.GetContext();
+                    try
+                    {
+                        client.BeginBatch();
+                        client.Send(CommandBuilder.agd());
+                        lock (cache.Users)
+                        {
+                            foreach (AccessControl user in cache.Users)
+                            {
+                                client.Send(CommandBuilder.afw(user));
+                            }
+                        }
+                        client.Send(CommandBuilder.age());
+                    }
+                    finally
+                    {
+                        client.EndBatch();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    SvServer.LogException(ex);
+                    client.SendNow(CommandBuilder.V());
+                    ((Command) self).Server.GetLog().wt(client, "Parser::user_shortlist_server() : " + ex.Message);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,46 @@
+namespace Commands
+{
+    using ServerCore;
+    using Quaravel.Server.Library;
+    using Quaravel.Server.Library.Commands;
+    using System;
+
+    public class UserUnmuteCommand : Command
+    {
+        public override string __n5feceb66ffc86f38d952786c()
+        {
+            return Handler.GetName(this);
+        }
+
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog packet, ClientConnection2 client, ClientServer server)
+        {
+            Handler.Handle(this, packet, client, server);
+        }
+
+        internal class Handler
+        {
+            internal static string GetName(object self)
+            {
+                return "user_unmute";
+            }
+
+            internal static void Handle(object self, ConnectionLog packet, ClientConnection2 client, ClientServer server)
+            {
+                int userId = packet.GetNumber(0);
+                try
+                {
+                    if (client.RemovePendingId(userId))
+                    {
+                        client.SendNow(CommandBuilder.i(userId));
+                    }
+                }
+                catch (Exception ex)
+                {
+                    SvServer.LogException(ex);
+                    client.SendNow(CommandBuilder.V());
+                    ((Command) self).Server.GetLog().wt(client, "Parser::user_unmute() : " + ex.Message);
+                }
+            }
+        }
+    }
+}

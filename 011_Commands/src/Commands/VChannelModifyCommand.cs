@@ -1,0 +1,50 @@
+using ServerCore;
+
+namespace Commands
+{
+	// vchannel_modify(int vcid, string name, string password)
+	public class VChannelModifyCommand : Quaravel.Server.Library.Commands.Command
+	{
+		public override string __n5feceb66ffc86f38d952786c()
+		{
+			return "vchannel_modify";
+		}
+	
+		public override void __n5feceb66ffc86f38d952786c(ConnectionLog xmlreader, ClientConnection2 userstate, ClientServer daemonstate)
+		{
+			int vcid = xmlreader.GetNumber(0); //numeric
+			string name = xmlreader.GetText(1); //string
+			string password = xmlreader.GetText(2); //string
+			
+			try
+			{
+				if (!VirtualChannel.Exists(base.Server.GetDatabase(), vcid))
+				{
+					userstate.SendNow(CommandBuilder.VChannelNotFound());
+				}
+				else
+				{
+					VirtualChannel vchannel = new VirtualChannel(base.Server.GetDatabase(), vcid);
+					if (vchannel.OwnerId != userstate.GetUserData().UserId)
+					{
+						userstate.SendNow(CommandBuilder.AccessDenied());
+					}
+					else
+					{
+						vchannel.Name = name;
+						vchannel.Password = password;
+						vchannel.Update();
+						userstate.RenameChannel(vcid, name);
+						userstate.SendNow(CommandBuilder.VChannelModified(vcid));
+					}
+				}
+			}
+			catch (System.Exception ex)
+			{
+				Quaravel.Server.Library.SvServer.LogException(ex);
+				userstate.SendNow(CommandBuilder.InternalError());
+				base.Server.GetLog().Write(userstate, "Parser::vchannel_modify() : " + ex.Message);
+			}
+		}
+	}
+}

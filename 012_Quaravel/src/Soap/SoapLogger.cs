@@ -1,0 +1,7 @@
+namespace Quaravel.Soap
+{
+    public interface SoapLogger
+    {
+        void logSoapEvent(string message);
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Quaravel.Soap
+{
+    public class SoapMethod : System.Attribute
+    {
+    }
+}
