@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 
-using Quaravel.API.Types;
+using static Quaravel.API.Types;
 
 namespace Quaravel.API
 {

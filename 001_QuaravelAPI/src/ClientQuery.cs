@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using System.Windows.Forms;
 
-using Quaravel.API.Types;
+using static Quaravel.API.Types;
 
 namespace Quaravel.API
 {

@@ -1,6 +1,6 @@
 using System;
 
-using Quaravel.API.Types;
+using static Quaravel.API.Types;
 
 namespace Quaravel.API
 {

@@ -1,4 +1,4 @@
-using Quaravel.API.Types;
+using static Quaravel.API.Types;
 
 namespace Quaravel.API
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using Quaravel.API.Types;
+using static Quaravel.API.Types;
 
 namespace Quaravel.API
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using System.Data;
 
-using Quaravel.API.Types;
+using static Quaravel.API.Types;
 
 namespace Quaravel.API
 {

@@ -5,7 +5,7 @@ using System.Text;
 using System.Xml;
 using System.Collections.Generic;
 using Quaravel.API;
-using Quaravel.API.Types;
+using static Quaravel.API.Types;
 
 namespace Quaravel.ServerPlugin.Authentication.Eve
 {

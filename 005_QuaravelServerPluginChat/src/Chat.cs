@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Quaravel.API;
-using Quaravel.API.Types;
+using static Quaravel.API.Types;
 
 namespace Quaravel.ServerPlugin.Chat
 {

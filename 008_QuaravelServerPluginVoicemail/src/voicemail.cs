@@ -4,7 +4,7 @@ using System.Data;
 using System.Linq;
 using System.Threading;
 using Quaravel.API;
-using Quaravel.API.Types;
+using static Quaravel.API.Types;
 
 namespace Quaravel.ServerPlugin.Voicemail
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Quaravel.API;
-using Quaravel.API.Types;
+using static Quaravel.API.Types;
 
 namespace Quaravel.ServerPlugin.Whiteboard
 {

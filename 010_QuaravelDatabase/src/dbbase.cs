@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using Quaravel.API.Types;
+using static Quaravel.API.Types;
 
 namespace Quaravel.Database
 {
@@ -211,7 +211,7 @@ namespace Quaravel.Database
                 // Only int and varchar types add a column type; any other type leaves just the
                 // name followed by a comma.
                 switch (f.type) {
-                    case DbDataType.dttInt:
+                    case DbDataType.DBDT_INT:
                         if (f.auto_increment)
                         {
                             switch (TYPE)
@@ -250,7 +250,7 @@ namespace Quaravel.Database
                         }
                         break;
 
-                    case DbDataType.dttVarchar:
+                    case DbDataType.DBDT_STRING:
                         query += "varchar(" + f.size + ") not null ";
                         break;
                 }

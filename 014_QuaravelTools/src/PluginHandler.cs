@@ -5,7 +5,7 @@ using System.Reflection;
 using System.CodeDom.Compiler;
 using Microsoft.CSharp;
 using Quaravel.API;
-using Quaravel.API.Types;
+using static Quaravel.API.Types;
 
 namespace Quaravel.Tools
 {
@@ -52,12 +52,12 @@ namespace Quaravel.Tools
                     {
                         // Only client and server plugins are shut down; other plugin types are
                         // just dropped from the list.
-                        if (pe.plugin.getPluginType() == PluginType.Client)
+                        if (pe.plugin.getPluginType() == PluginType.CLIENTSIDE_PLUGIN)
                         {
                             ClientPlugin cp = (ClientPlugin)pe.plugin;
                             cp.shutdown();
                         }
-                        else if (pe.plugin.getPluginType() == PluginType.Server)
+                        else if (pe.plugin.getPluginType() == PluginType.SERVERSIDE_PLUGIN)
                         {
                             ServerPlugin sp = (ServerPlugin)pe.plugin;
                             sp.shutdown();
@@ -179,31 +179,31 @@ namespace Quaravel.Tools
                         // are still added.
                         switch (p.getPluginType())
                         {
-                            case PluginType.Audio:
+                            case PluginType.AUDIO_PLUGIN:
                                 {
                                     AudioPlugin plugin = (AudioPlugin)p;
                                     name = plugin.getName();
                                     break;
                                 }
-                            case PluginType.Authentication:
+                            case PluginType.AUTHENTICATION_PLUGIN:
                                 {
                                     AuthenticationPlugin plugin = (AuthenticationPlugin)p;
                                     name = plugin.getName();
                                     break;
                                 }
-                            case PluginType.Client:
+                            case PluginType.CLIENTSIDE_PLUGIN:
                                 {
                                     ClientPlugin plugin = (ClientPlugin)p;
                                     name = plugin.getName();
                                     break;
                                 }
-                            case PluginType.Server:
+                            case PluginType.SERVERSIDE_PLUGIN:
                                 {
                                     ServerPlugin plugin = (ServerPlugin)p;
                                     name = plugin.getName();
                                     break;
                                 }
-                            case PluginType.Codec:
+                            case PluginType.CODEC_PLUGIN:
                                 {
                                     CodecPlugin plugin = (CodecPlugin)p;
                                     name = plugin.getName();

@@ -6,7 +6,7 @@ using System.Xml;
 using System.IO;
 using System.Collections.Generic;
 using Quaravel.API;
-using Quaravel.API.Types;
+using static Quaravel.API.Types;
 using Quaravel.ServerPlugin.Hlsw;
 
 namespace HlswEngine {

@@ -1,7 +1,7 @@
 using System;
 using ServerCore;
 using Quaravel.API;
-using Quaravel.API.Types;
+using static Quaravel.API.Types;
 using Quaravel.Server.Library;
 using Quaravel.Server.Library.Commands;
 namespace Commands

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using Quaravel.API;
-using Quaravel.API.Types;
+using static Quaravel.API.Types;
 using Quaravel.Server.Library;
 using Quaravel.Tools;
 

@@ -2,7 +2,7 @@ using System;
 using System.Net.Sockets;
 using System.Collections.Generic;
 using Quaravel.API;
-using Quaravel.API.Types;
+using static Quaravel.API.Types;
 using HlswEngine;
 
 namespace Quaravel.ServerPlugin.Hlsw {

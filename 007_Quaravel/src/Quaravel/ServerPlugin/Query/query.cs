@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Quaravel.API;
-using Quaravel.API.Types;
+using static Quaravel.API.Types;
 namespace Quaravel.ServerPlugin.Query {
     /// <summary>
     /// One instance per server number; all instances share a single static web server, so the HTTP
