@@ -100,9 +100,9 @@ namespace Quaravel.Database
         {
             try
             {
-                // The unboxing cast needs exactly Int32; a null result or a wider driver type
-                // throws and is wrapped.
-                return (Int32)command.ExecuteScalar();
+                // Convert accepts any numeric result, such as the 64-bit COUNT some drivers
+                // return; a null result becomes 0.
+                return Convert.ToInt32(command.ExecuteScalar());
             }
             catch (Exception ex)
             {

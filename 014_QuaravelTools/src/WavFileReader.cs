@@ -139,7 +139,7 @@ namespace Quaravel.Tools
 
             // Get bits per sample
             // 8 == 8, 16 == 16
-            retval.dwBitsPerSample = reader.ReadUInt32();
+            retval.dwBitsPerSample = reader.ReadUInt16();
 
             return retval;
         }

@@ -108,7 +108,7 @@ namespace Quaravel.Tools
             // Offsets 4 and 40 are the RIFF size and data size fields of the header written by
             // writeHeader. They must change together with that layout.
             m_Writer.Seek(4, SeekOrigin.Begin);
-            m_Writer.Write((uint)(m_intLen + 44));
+            m_Writer.Write((uint)(m_intLen + 36));
 
             m_Writer.Seek(40, SeekOrigin.Begin);
             m_Writer.Write((uint)m_intLen);
