@@ -88,10 +88,10 @@ namespace Quaravel.ServerPlugin.Authentication.Eve
                 // the part after as apiKey; the login name itself is sent as characterID.
                 string[] apiKeyCombination = password.Split(';');
 
-                if (apiKeyCombination.Length != 2) return AuthResult.AUTH_INVALID;
+                if (apiKeyCombination.Length != 2) return AuthResult.UNAUTHORIZED;
 
                 CharacterSheet = requestCharSheet(apiKeyCombination[0], apiKeyCombination[1], username);
-                if (CharacterSheet == null) return AuthResult.AUTH_ERROR;
+                if (CharacterSheet == null) return AuthResult.OFFLINE;
 
                 r = new XmlTextReader(CharacterSheet);
                 string tmp = "";
@@ -114,14 +114,14 @@ namespace Quaravel.ServerPlugin.Authentication.Eve
                                     {
                                         // Dictionary.Add throws if one group ID appears twice in
                                         // groupidlist; the catch below then logs it and the login
-                                        // falls through to AUTH_INVALID.
+                                        // falls through to UNAUTHORIZED.
                                         roles.Add(grpid.GroupID, grpid.RoleID);
                                     }
-                                    return AuthResult.AUTH_SUCCESS;
+                                    return AuthResult.AUTHORIZED;
                                 }
                                 else
                                 {
-                                    return AuthResult.AUTH_INVALID;
+                                    return AuthResult.UNAUTHORIZED;
                                 }
                             }
                             if (tmp.CompareTo("error") == 0)
@@ -150,7 +150,7 @@ namespace Quaravel.ServerPlugin.Authentication.Eve
             }
             // Reached when the sheet has no corporationid or an exception was caught, so network
             // and parse failures also count as invalid logins.
-            return AuthResult.AUTH_INVALID;
+            return AuthResult.UNAUTHORIZED;
         }
 
         public Stream requestCharSheet(string userid, string apikey, string characterid)
@@ -208,7 +208,7 @@ namespace Quaravel.ServerPlugin.Authentication.Eve
 
         public PluginType getPluginType()
         {
-            return PluginType.AUTHENTICATION;
+            return PluginType.AUTHENTICATION_PLUGIN;
         }
 
         private class Group

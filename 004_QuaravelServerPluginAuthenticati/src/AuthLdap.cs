@@ -83,7 +83,7 @@ namespace Quaravel.ServerPlugin.Authentication.Ldap
         public API.Types.AuthResult authenticate(string username, string password, int server_id, ref Dictionary<int, int> roles, ref bool exact_roles)
         {
             if (string.IsNullOrEmpty(password))
-                return AuthResult.FAILED;
+                return AuthResult.UNAUTHORIZED;
 
             try
             {                
@@ -107,7 +107,7 @@ namespace Quaravel.ServerPlugin.Authentication.Ldap
                         foreach(RoleMapping rolemap in groupid_list){
                             roles.Add(rolemap.roleid, rolemap.groupid);
                         }                                                            
-                        return AuthResult.SUCCESS;
+                        return AuthResult.AUTHORIZED;
 
                     }
                 }
@@ -122,7 +122,7 @@ namespace Quaravel.ServerPlugin.Authentication.Ldap
             {
             }
 
-            return AuthResult.FAILED;
+            return AuthResult.UNAUTHORIZED;
         }
 
         public string getID()

@@ -29,7 +29,7 @@ namespace Quaravel.ServerPlugin.Chat
         /// </summary>
         private Permission[] permissions = new Permission[]
         {
-            new Permission("CHAT", "User may use chat", PermissionType.Channel, PermissionDataType.Boolean, 0, 1)
+            new Permission("CHAT", "User may use chat", PermissionType.TYPE_CHANNEL, PermissionDataType.DATATYPE_BOOL, 0, 1)
         };
 
         private ServerQuery SQ;
@@ -368,7 +368,7 @@ namespace Quaravel.ServerPlugin.Chat
 
         public PluginType getPluginType()
         {
-            return PluginType.Business;
+            return PluginType.SERVERSIDE_PLUGIN;
         }
 
 

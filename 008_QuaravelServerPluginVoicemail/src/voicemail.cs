@@ -24,21 +24,21 @@ namespace Quaravel.ServerPlugin.Voicemail
 
         Permission[] permissions = new Permission[] {
             new Permission("VMAIL", "User may use voicemail", 
-                PermissionType.Individual, PermissionDataType.Boolean, 0, 1),
+                PermissionType.TYPE_SERVER, PermissionDataType.DATATYPE_BOOL, 0, 1),
             new Permission("VMQ", "Users voicemail quota in megabytes", 
-                PermissionType.Individual, PermissionDataType.Integer, 0, 100),
+                PermissionType.TYPE_SERVER, PermissionDataType.DATATYPE_INTEGER, 0, 100),
         };
 
         DbTable[] database_tables = new DbTable[] {
             new DbTable("mails", new DbField[] {
-                new DbField("mail_id", DbDataType.Integer, true, true),
-                new DbField("subject", DbDataType.String, 50),
-                new DbField("quality", DbDataType.Integer, false),
-                new DbField("user_id", DbDataType.Integer, false),
-                new DbField("sender_id", DbDataType.Integer, false),
-                new DbField("size", DbDataType.Integer, false),
-                new DbField("date", DbDataType.String, 14),
-                new DbField("unread", DbDataType.Integer, false)
+                new DbField("mail_id", DbDataType.DBDT_INT, true, true),
+                new DbField("subject", DbDataType.DBDT_STRING, 50),
+                new DbField("quality", DbDataType.DBDT_INT, false),
+                new DbField("user_id", DbDataType.DBDT_INT, false),
+                new DbField("sender_id", DbDataType.DBDT_INT, false),
+                new DbField("size", DbDataType.DBDT_INT, false),
+                new DbField("date", DbDataType.DBDT_STRING, 14),
+                new DbField("unread", DbDataType.DBDT_INT, false)
             })
         };
 
@@ -123,7 +123,7 @@ namespace Quaravel.ServerPlugin.Voicemail
 
         public PluginType getPluginType()
         {
-            return PluginType.Independent;
+            return PluginType.SERVERSIDE_PLUGIN;
         }
 
         public void serverDeleted(int server_id)

@@ -43,8 +43,8 @@ namespace Quaravel.ServerPlugin.Whiteboard
 
         private Permission[] PermissionList =
         {
-           new Permission("WBD", "User may use whiteboard", PermissionType.STANDARD, PermissionDataType.BOOLEAN, 0, 1),
-           new Permission("WPC", "Maximum pagecount for whiteboard", PermissionType.STANDARD, PermissionDataType.INTEGER, 0, 16)
+           new Permission("WBD", "User may use whiteboard", PermissionType.TYPE_SERVER, PermissionDataType.DATATYPE_BOOL, 0, 1),
+           new Permission("WPC", "Maximum pagecount for whiteboard", PermissionType.TYPE_SERVER, PermissionDataType.DATATYPE_INTEGER, 0, 16)
         };
 
         public List<Permission> getPermissionList()
@@ -65,7 +65,7 @@ namespace Quaravel.ServerPlugin.Whiteboard
         public string getDescription() { return DESCRIPTION; }
         public int getVersionMajor() { return VERSION_MAJOR; }
         public int getVersionMinor() { return VERSION_MINOR; }
-        public PluginType getPluginType() { return PluginType.SERVER; }
+        public PluginType getPluginType() { return PluginType.SERVERSIDE_PLUGIN; }
 
         public void serverDeleted(int server_id) {}
         public void userDeleted(int user_id) {}

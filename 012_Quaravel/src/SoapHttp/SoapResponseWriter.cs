@@ -91,9 +91,6 @@ namespace Quaravel.SoapHttp
             writer.WriteStartElement(m_Element + "SoapOut");
             writer.WriteAttributeString("xmlns", "http://tempuri.org/");
 
-            // write the result element
-            writer.WriteElementString(m_Element + "Result", "");
-
             // Go though all response writer params
             foreach (KeyValuePair<string, string> pair in m_Params)
             {

@@ -109,7 +109,7 @@ namespace Quaravel.ServerPlugin.Hlsw {
         }
 
         public PluginType getPluginType() {
-            return PluginType.Normal;
+            return PluginType.SERVERSIDE_PLUGIN;
         }
 
         public void serverDeleted(int server_id) { }

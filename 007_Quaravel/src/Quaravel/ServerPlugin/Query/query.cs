@@ -95,7 +95,7 @@ namespace Quaravel.ServerPlugin.Query {
             return SV_QUERY_MINOR;
         }
         public PluginType getPluginType() {
-            return PluginType.SYNCHRONOUS;
+            return PluginType.SERVERSIDE_PLUGIN;
         }
         public void serverDeleted(int server_id) { }
         public void userDeleted(int user_id) { }

@@ -185,7 +185,7 @@ namespace Quaravel.ServerPlugin.Authentication.Forum
 				if(db != null)
 					db.close();
 			}
-			return AuthResult.AUTH_FAILED;
+			return AuthResult.UNAUTHORIZED;
 		}
 		
 		/// <summary>
@@ -285,7 +285,7 @@ namespace Quaravel.ServerPlugin.Authentication.Forum
 				
 				DbResult dbr = db.query(query);
 				if(dbr.eof())
-					return AuthResult.AUTH_FAILED;
+					return AuthResult.UNAUTHORIZED;
 				
 				int primary_group = dbr.fieldInt("usergroupid");
 				string secondary_groups = dbr.fieldString("membergroupids");
@@ -293,7 +293,7 @@ namespace Quaravel.ServerPlugin.Authentication.Forum
 				string salt = dbr.fieldString("salt");
 				
 				if(correctpassword != md5(md5(password) + salt))
-					return AuthResult.AUTH_FAILED;
+					return AuthResult.UNAUTHORIZED;
 				
 				//Convert groups
 				List<int> groups = new List<int>();
@@ -301,13 +301,13 @@ namespace Quaravel.ServerPlugin.Authentication.Forum
 				convertGroups(secondary_groups, groups);
 				convertGroups(groups, roles);
 				
-				return AuthResult.AUTH_SUCCESSFUL;
+				return AuthResult.AUTHORIZED;
 			}
 			catch(Exception e)
 			{
 				cq.logEx("authVBulletin() : " + e.Message);
 			}
-			return AuthResult.AUTH_FAILED;
+			return AuthResult.UNAUTHORIZED;
 		}
 		
 		/// <summary>
@@ -329,7 +329,7 @@ namespace Quaravel.ServerPlugin.Authentication.Forum
 				
 				DbResult dbr = db.query(query);
 				if(dbr.eof())
-					return AuthResult.AUTH_FAILED;
+					return AuthResult.UNAUTHORIZED;
 				
 				int user_id = dbr.fieldInt("user_id");
 				int primary_group = dbr.fieldInt("group_id");
@@ -338,7 +338,7 @@ namespace Quaravel.ServerPlugin.Authentication.Forum
 				string crypthash = PasswordHasher.ComputeCryptHash(password, correctpassword);
 				string md5hash = md5(password);
 				if(correctpassword != crypthash && correctpassword != md5hash)
-					return AuthResult.AUTH_FAILED;
+					return AuthResult.UNAUTHORIZED;
 				
 				//Collect groups
 				List<int> groups = new List<int>();
@@ -355,13 +355,13 @@ namespace Quaravel.ServerPlugin.Authentication.Forum
 				}
 				convertGroups(groups, roles);
 				
-				return AuthResult.AUTH_SUCCESSFUL;
+				return AuthResult.AUTHORIZED;
 			}
 			catch(Exception e)
 			{
 				cq.logEx("authPhpBB3() : " + e.Message);
 			}
-			return AuthResult.AUTH_FAILED;
+			return AuthResult.UNAUTHORIZED;
 		}
 		
 		/// <summary>
@@ -401,7 +401,7 @@ namespace Quaravel.ServerPlugin.Authentication.Forum
 				
 				DbResult dbr = db.query(query);
 				if(dbr.eof())
-					return AuthResult.AUTH_FAILED;
+					return AuthResult.UNAUTHORIZED;
 				
 				string correctpassword = dbr.fieldString("passwd");
 				string correctusername = dbr.fieldString("memberName");
@@ -409,7 +409,7 @@ namespace Quaravel.ServerPlugin.Authentication.Forum
 				int primary_group = dbr.fieldInt("ID_GROUP");
 				
 				if(correctpassword != sha1(correctusername.ToLower() + password))
-					return AuthResult.AUTH_FAILED;
+					return AuthResult.UNAUTHORIZED;
 				
 				//Convert groups
 				List<int> groups = new List<int>();
@@ -417,13 +417,13 @@ namespace Quaravel.ServerPlugin.Authentication.Forum
 				convertGroups(secondary_groups, groups);
 				convertGroups(groups, roles);
 				
-				return AuthResult.AUTH_SUCCESSFUL;
+				return AuthResult.AUTHORIZED;
 			}
 			catch(Exception e)
 			{
 				cq.logEx("authSmf() : " + e.Message);
 			}
-			return AuthResult.AUTH_FAILED;
+			return AuthResult.UNAUTHORIZED;
 		}
 		
 		/// <summary>
@@ -445,7 +445,7 @@ namespace Quaravel.ServerPlugin.Authentication.Forum
 				
 				DbResult dbr = db.query(query);
 				if(dbr.eof())
-					return AuthResult.AUTH_FAILED;
+					return AuthResult.UNAUTHORIZED;
 				
 				string correctpassword = dbr.fieldString("password");
 				string salt = dbr.fieldString("salt");
@@ -464,7 +464,7 @@ namespace Quaravel.ServerPlugin.Authentication.Forum
 					md5(salt + md5(salt + password))
 				};
 				if(Array.IndexOf(candidates, correctpassword) < 0)
-					return AuthResult.AUTH_FAILED;
+					return AuthResult.UNAUTHORIZED;
 				
 				//Collect groups
 				List<int> groups = new List<int>();
@@ -480,13 +480,13 @@ namespace Quaravel.ServerPlugin.Authentication.Forum
 				}
 				convertGroups(groups, roles);
 				
-				return AuthResult.AUTH_SUCCESSFUL;
+				return AuthResult.AUTHORIZED;
 			}
 			catch(Exception e)
 			{
 				cq.logEx("authWbb3() : " + e.Message);
 			}
-			return AuthResult.AUTH_FAILED;
+			return AuthResult.UNAUTHORIZED;
 		}
 		#endregion
 		
@@ -534,7 +534,7 @@ namespace Quaravel.ServerPlugin.Authentication.Forum
 		
 		public PluginType getPluginType()
 		{
-			return PluginType.PLUGIN_AUTHENTICATION;
+			return PluginType.AUTHENTICATION_PLUGIN;
 		}
 		#endregion
 	}
