@@ -107,12 +107,12 @@ namespace Commands
 			}
 			client.gu();
 			client.LoadChannels();
-			client.SendNow(CommandBuilder.afv(server.GetLimits().GetTokenStatus(), info.ph, "0.9.5." + 2918.ToString(), ((Environment.OSVersion.Platform != PlatformID.Unix) ? "windows" : "unix") + " " + SvServer.GetPointerSizeLabel()));
+			client.SendNow(CommandBuilder.afv(server.GetLimits().vg(), info.ph, "0.9.5." + 2918.ToString(), ((Environment.OSVersion.Platform != PlatformID.Unix) ? "windows" : "unix") + " " + SvServer.GetPointerSizeLabel()));
 			client.SendNow(CommandBuilder.aih());
 			client.SendNow(CommandBuilder.afx(info.pi));
 			client.SendNow(CommandBuilder.afw(info.pg));
 			client.SendNow(CommandBuilder.afz(info.pp));
-			client.SendNow(CommandBuilder.afz(limits.GetInstances(), limits.GetSlots()));
+			client.SendNow(CommandBuilder.afz(limits.GetInstances(), limits.A()));
 			client.SendNow(CommandBuilder.afx(userId));
 			if (info.qd)
 			{

@@ -255,7 +255,7 @@ namespace Commands
                       && parentChannel.apu().mc)
                 {
                     int tmpIdx = 0;
-                    foreach (ClientConnection2 tmp in parentChannel.CopySinks())
+                    foreach (ClientConnection2 tmp in parentChannel.apn())
                     {
                         tmpIdx = tmp.GetUserData().qm;
                         if (tmpIdx != session.GetUserData().qm)

@@ -12,8 +12,8 @@ namespace ServerCore
 	public abstract class AudioRelay
 	{
 		List<ClientConnection2> sinks = new List<ClientConnection2>();
-		protected ClientServer owner;
-		protected SvServer server;
+		protected ClientServer aph;
+		protected SvServer api;
 		protected int lastActivityTick;
 
 		private List<ClientConnection2> sinkSnapshot;
@@ -21,12 +21,12 @@ namespace ServerCore
 
 		public AudioRelay( ClientServer v, SvServer w ) 
 		{
-			server = w;
-			owner = v;
+			api = w;
+			aph = v;
 			lastActivityTick = Environment.TickCount;
 		}
 
-		public int GetSinkCount() {
+		public int A() {
 			int v;
 
 			lock( sinks ) {	
@@ -53,7 +53,7 @@ namespace ServerCore
 			}
 		}
 
-		public ClientConnection2 GetSinkAt( int v ) {
+		public ClientConnection2 apo( int v ) {
 			ClientConnection2 w;
 
 			lock( sinks ) {
@@ -72,7 +72,7 @@ namespace ServerCore
 			}
 		}
 
-		public void RemoveSink( ClientConnection2 v ) {
+		public void app( ClientConnection2 v ) {
 			lock( sinks ) {
 				if( sinks.Contains(v) ) {
 					sinks.Remove(v);
@@ -82,7 +82,7 @@ namespace ServerCore
 			}
 		}
 
-		public void DisconnectAllSinks() {
+		public void z() {
 			while( sinks.Count > 0 ) {
 				this.DisconnectSink( sinks[0] );
 			}
@@ -90,7 +90,7 @@ namespace ServerCore
 
 		public abstract void DisconnectSink( ClientConnection2 v );
 
-		public List<ClientConnection2> CopySinks() {
+		public List<ClientConnection2> apn() {
 			List<ClientConnection2> v;
 
 			lock( sinks ) {
@@ -100,7 +100,7 @@ namespace ServerCore
 			return v;
 		}
 
-		public int GetIdleSeconds() {
+		public int e() {
 			if( sinks.Count > 0 ) {
 				return 0;
 			}
@@ -109,11 +109,15 @@ namespace ServerCore
 			}
 		}
 
+		public virtual void OnFrameReceived( ulong v, ClientConnection2 w ) {
+			SendAudioBlock( v, w );
+		}
+
 		public virtual void SendAudioBlock( ulong v, ClientConnection2 w ) {
-			Logger x = server.GetLog();
+			Logger x = api.GetLog();
 
 			if( sinksChanged == true || sinkSnapshot == null ) {
-				sinkSnapshot = CopySinks();
+				sinkSnapshot = apn();
 				sinksChanged = false;
 			}
 
@@ -131,14 +135,14 @@ namespace ServerCore
 						}
 						catch( Exception by ) {
 							SvServer.LogException(by);
-							x.LogDebug( this.owner.GetId(), "Sink.run() : ERROR: " + by.Message );
+							x.LogDebug( this.aph.GetId(), "Sink.run() : ERROR: " + by.Message );
 						}
 					}
 				}
 			}
 			catch( Exception @do ) {
 				SvServer.LogException(@do);
-				x.LogDebugException( this.owner.GetId(), "Sink.run() : FATAL ERROR while sending audio block : " + @do.Message );
+				x.LogDebugException( this.aph.GetId(), "Sink.run() : FATAL ERROR while sending audio block : " + @do.Message );
 			}
 		}
 	}

@@ -17,21 +17,21 @@ public class Authenticator2 {
         int userId;
         foreach (Plugin plugin in clientServer.GetPlugins()) {
             try {
-                if ((plugin.getPluginType() == Types.PluginType.Authentication)) {
+                if ((plugin.getPluginType() == Types.PluginType.AUTHENTICATION_PLUGIN)) {
                     authPlugin = ((AuthenticationPlugin)(plugin));
                     roles = new System.Collections.Generic.Dictionary<int, int>();
                     resetRoles = false;
                     switch (authPlugin.authenticate(userName, password, clientServer.GetId(), ref roles, ref resetRoles)) {
-                        case Types.AuthResult.Offline:
+                        case Types.AuthResult.OFFLINE:
                             server.GetLog().Log(clientServer.GetId(), ("AUTH: " 
                                             + (authPlugin.getID() + " responded \'offline\'.")));
                             break;
-                        case Types.AuthResult.Unauthorized:
+                        case Types.AuthResult.UNAUTHORIZED:
                             server.GetLog().Log(clientServer.GetId(), ("AUTH: " 
                                             + (authPlugin.getID() + " responded \'unauthorized\'.")));
                             DeactivateUser(server, clientServer, userName);
                             break;
-                        case Types.AuthResult.Authorized:
+                        case Types.AuthResult.AUTHORIZED:
                             server.GetLog().Log(clientServer.GetId(), ("AUTH: " 
                                             + (authPlugin.getID() + " responded \'authorized\'.")));
                             userId = FindOrCreateUser(server, clientServer, userName, password);

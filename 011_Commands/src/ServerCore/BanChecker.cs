@@ -20,7 +20,7 @@ namespace ServerCore
                 checkedList = Bans.get(parent.GetDatabase(), serverId);
                 foreach (Bans ban in checkedList)
                 {
-                    string subject = ban.subject;
+                    string subject = ban.kz;
                     IPAddress banAddress = null;
                     int cidrNotation = 0;
 
@@ -45,7 +45,7 @@ namespace ServerCore
             catch (Exception ex)
             {
                 SvServer.LogException(ex);
-                parent.GetLog().reportException(serverId, "BanCheck::checkForServerBan() : " + ex.Message);
+                parent.GetLog().ws(serverId, "BanCheck::checkForServerBan() : " + ex.Message);
             }
 
             // This is reached both when nothing matched and after an exception, so a failed lookup
@@ -63,7 +63,7 @@ namespace ServerCore
                 checkedList = ChannelBan.get(parent.GetDatabase(), voicegroupid);
                 foreach (ChannelBan ban in checkedList)
                 {
-                    if (ban.channelid == channelid)
+                    if (ban.channel_id == channelid)
                     {
                         return true;
                     }
@@ -72,7 +72,7 @@ namespace ServerCore
             catch (Exception ex)
             {
                 SvServer.LogException(ex);
-                parent.GetLog().reportException(user.GetId(), "BanCheck::checkForChannelBan() : " + ex.Message);
+                parent.GetLog().ws(user.GetId(), "BanCheck::checkForChannelBan() : " + ex.Message);
             }
 
             return false;
@@ -82,13 +82,13 @@ namespace ServerCore
         {
             try
             {
-                int voicegroupid = server.GetData().voicegroupid;
+                int voicegroupid = server.GetData().pg;
                 List<Bans> checkedServerList = Bans.getRestricted(parent.GetDatabase(), voicegroupid);
                 foreach (Bans checkedBan in checkedServerList)
                 {
                     // An end year below 1900 marks a ban with no end, so it is never removed. Ends
                     // are compared against local time.
-                    if (checkedBan.end.Year >= 1900 && checkedBan.end < DateTime.Now)
+                    if (checkedBan.ld.Year >= 1900 && checkedBan.ld < DateTime.Now)
                     {
                         checkedBan.deleteBan();
                     }
@@ -98,7 +98,7 @@ namespace ServerCore
                     foreach(ChannelBan checkedBan in checkedChannelList)
                     {
                         // Channel bans follow the same expiry rule as server bans above.
-                        if (checkedBan.end.Year >= 1900 && checkedBan.end < DateTime.Now)
+                        if (checkedBan.endtime.Year >= 1900 && checkedBan.endtime < DateTime.Now)
                         {
                             checkedBan.deleteBan();
                         }
@@ -108,7 +108,7 @@ namespace ServerCore
             catch (Exception ex)
             {
                 SvServer.LogException(ex);
-                parent.GetLog().reportException(server.GetId(), "BanCheck::checkEndTimes() : " + ex.Message);
+                parent.GetLog().ws(server.GetId(), "BanCheck::checkEndTimes() : " + ex.Message);
             }
         }
     }

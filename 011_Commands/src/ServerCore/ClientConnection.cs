@@ -27,6 +27,7 @@ public sealed partial class ClientConnection {
     /// incoming packets handler.
     private CommandParser parser;
     private System.AsyncCallback receiveCallback;
+    private D ua;
     
     public ClientConnection(System.Net.Sockets.Socket socket, SvServer server) {
         this.socket = socket;

@@ -57,7 +57,7 @@ namespace ServerCore
     /**
      * Relay subscribers.
      */
-    private List<RelaySubscriber>    m_client_rows;
+    private List<R>    m_client_rows;
     
     private PermissionCache m_access;
     
@@ -128,6 +128,10 @@ namespace ServerCore
     
     private int m_flags;
     private bool m_disconnectSent;
+
+    private D m_user_data;
+    private ChannelLink m_channel;
+    private List<ClientState> m_subscriptions;
     
     public class PendingTransfer
     {
@@ -250,7 +254,7 @@ namespace ServerCore
       return m_channel;
     }
     
-    public void ClearCurrentChannel()
+    public void gx()
     {
       m_channel = null;
     }
@@ -259,10 +263,10 @@ namespace ServerCore
     /// Leaves the old channel before joining the new one, so this client is never a sink in two
     /// channels at once. Passing null only leaves.
     /// </summary>
-    public bool SetCurrentChannel(ChannelLink channel)
+    public bool gu(ChannelLink channel)
     {
       if (m_channel != null)
-        m_channel.RemoveSink(this);
+        m_channel.app(this);
       m_channel = channel;
       if (channel != null)
         channel.AddSink(this);
@@ -277,13 +281,13 @@ namespace ServerCore
     {
       if (channel == null)
       {
-        SetCurrentChannel((ChannelLink)null);
+        gu((ChannelLink)null);
       }
       else
       {
         if (!channel.CheckPassword(password))
           return false;
-        SetCurrentChannel(channel);
+        gu(channel);
       }
       return true;
     }
@@ -297,7 +301,7 @@ namespace ServerCore
       this.m_last_stamp = DateTime.Now;
       
       this.m_subscriptions = new List<ClientState>();
-      this.m_client_rows = new List<RelaySubscriber>();
+      this.m_client_rows = new List<R>();
       this.m_mtx_access = new Mutex();
       this.m_Socket = m_Socket;
       this.m_receive_buffer = new Byte[4096];
@@ -357,7 +361,7 @@ namespace ServerCore
         // Remove from channel
         if (m_channel != null)
         {
-          m_channel.RemoveSink(this);
+          m_channel.app(this);
           m_channel = null;
         }
 
@@ -365,7 +369,7 @@ namespace ServerCore
         {
           foreach (ClientState m_row in m_subscriptions)
           {
-            m_row.RemoveSink(this);
+            m_row.app(this);
           }
           m_subscriptions.Clear();
         }
@@ -408,7 +412,7 @@ namespace ServerCore
     public int GetServerId()
     {
       if (m_ClientAccess != null)
-        return m_ClientAccess.GetData().ServerId;
+        return m_ClientAccess.GetData().pg;
       return 0;
     }
 
@@ -462,8 +466,8 @@ namespace ServerCore
     {
       try
       {
-        m_user_data.clientName = name;
-        m_user_data.SaveName();
+        m_user_data.qt = name;
+        m_user_data.j();
         m_ClientAccess.GetContext().InvalidateUser2(m_user_data);
       }
       catch (Exception e)
@@ -477,8 +481,8 @@ namespace ServerCore
     {
       try
       {
-        m_user_data.awayMessage = message;
-        m_user_data.Save();
+        m_user_data.StatusText = message;
+        m_user_data.j();
       }
       catch (Exception e)
       {
@@ -491,7 +495,6 @@ namespace ServerCore
     {
       try
       {
-        m_user_data.recording = recording;
       }
       catch (Exception e)
       {
@@ -513,7 +516,7 @@ namespace ServerCore
     public void UpdateChannelAccess(bool offline)
     {
       DbConn sqlconn = m_server.GetDatabase();
-      int serverId = m_ClientAccess.GetData().ServerId;
+      int serverId = m_ClientAccess.GetData().pg;
 
       m_access = new PermissionCache(this);
       DataCache m_cache = m_ClientAccess.GetContext();
@@ -524,7 +527,7 @@ namespace ServerCore
         {
           // An exception from Remove is swallowed on purpose, so a failure here does not stop the
           // reload.
-          m_cache.EntryCache.Remove(m_user_data.ClientID);
+          m_cache.EntryCache.Remove(m_user_data.qm);
         }
         catch
         {
@@ -536,9 +539,9 @@ namespace ServerCore
         
         lock (m_cache.EntryCache)
         {
-          if (m_cache.EntryCache.ContainsKey(m_user_data.ClientID))
+          if (m_cache.EntryCache.ContainsKey(m_user_data.qm))
           {
-            m_access.SetEntries(m_cache.EntryCache[m_user_data.ClientID]);
+            m_access.SetEntries(m_cache.EntryCache[m_user_data.qm]);
             m_setListeners = true;
           }
         }
@@ -547,7 +550,7 @@ namespace ServerCore
         // stays known without a reload.
         lock (m_cache.PendingIds)
         {
-          if (m_cache.PendingIds.Contains(m_user_data.ClientID))
+          if (m_cache.PendingIds.Contains(m_user_data.qm))
           {
             m_access.SetUnrestricted(true);
           }
@@ -564,25 +567,25 @@ namespace ServerCore
         }
       }
       
-      if (m_user_data.anonymous)
+      if (m_user_data.qs)
       {
-        int anonLobby = m_ClientAccess.GetData().GuestRoleId;
+        int anonLobby = m_ClientAccess.GetData().ps;
         
         if (anonLobby != 0)
         {
           try
           {
-            List<RolePermission> cl_set = RolePermission.Select(sqlconn, anonLobby);
+            List<RolePermission> cl_set = RolePermission.pc(sqlconn, anonLobby);
             
             foreach (RolePermission m_cl_set in cl_set)
             {
-              PermissionDefinition m_definition = PermissionRegistry.GetById(m_cl_set.PermissionId);
+              PermissionDefinition m_definition = PermissionRegistry.GetById(m_cl_set.oz);
               
               if (m_definition != null)
               {
                 // Lobby role permissions are recorded with channel id 0; per-channel role
                 // assignments use the channel id of the role instead.
-                m_access.Record(m_definition, 0, m_cl_set.Value, m_cl_set.Limit);
+                m_access.Record(m_definition, 0, m_cl_set.pa, m_cl_set.pb);
               }
             }
           }
@@ -594,21 +597,21 @@ namespace ServerCore
       }
       else
       {
-        int lobby = m_ClientAccess.GetData().MemberRoleId;
+        int lobby = m_ClientAccess.GetData().pt;
         
         if (lobby != 0)
         {
           try
           {
-            List<RolePermission> cl_set = RolePermission.Select(sqlconn, lobby);
+            List<RolePermission> cl_set = RolePermission.pc(sqlconn, lobby);
             
             foreach (RolePermission m_cl_set in cl_set)
             {
-              PermissionDefinition m_definition = PermissionRegistry.GetById(m_cl_set.PermissionId);
+              PermissionDefinition m_definition = PermissionRegistry.GetById(m_cl_set.oz);
               
               if (m_definition != null)
               {
-                m_access.Record(m_definition, 0, m_cl_set.Value, m_cl_set.Limit);
+                m_access.Record(m_definition, 0, m_cl_set.pa, m_cl_set.pb);
               }
             }
           }
@@ -618,25 +621,25 @@ namespace ServerCore
           }
         }
         
-        List<Role> m_values = RoleAssignmentStore.SelectForUser(sqlconn, m_user_data.ClientID, serverId);
+        List<Role> m_values = RoleAssignmentStore.rt(sqlconn, m_user_data.qm, serverId);
         
         foreach (Role m_value1 in m_values)
         {
-          List<RolePermission> m_cl_set = RolePermission.Select(sqlconn, m_value1.RoleId);
+          List<RolePermission> m_cl_set = RolePermission.pc(sqlconn, m_value1.oo);
           
           foreach (RolePermission m_cl_set1 in m_cl_set)
           {
-            PermissionDefinition m_definition = PermissionRegistry.GetById(m_cl_set1.PermissionId);
+            PermissionDefinition m_definition = PermissionRegistry.GetById(m_cl_set1.oz);
             
             if (m_definition != null)
             {
-              m_access.Record(m_definition, m_value1.ChannelId, m_cl_set1.Value, m_cl_set1.Limit);
+              m_access.Record(m_definition, m_value1.os, m_cl_set1.pa, m_cl_set1.pb);
             }
           }
         }
         
         // Operators are unrestricted no matter which roles they have.
-        if (m_user_data.Op)
+        if (m_user_data.qr)
         {
           m_access.SetUnrestricted(true);
         }
@@ -650,7 +653,7 @@ namespace ServerCore
         {
           // Add throws if another connection already cached this client, and the exception is
           // swallowed, so the first cached entry stays in place.
-          m_cache.EntryCache.Add(m_user_data.ClientID, m_access.GetEntries());
+          m_cache.EntryCache.Add(m_user_data.qm, m_access.GetEntries());
         }
         catch
         {
@@ -663,12 +666,12 @@ namespace ServerCore
       {
         if (m_access.IsUnrestricted())
         {
-          if (!m_cache.PendingIds.Contains(m_user_data.ClientID))
-            m_cache.PendingIds.Add(m_user_data.ClientID);
+          if (!m_cache.PendingIds.Contains(m_user_data.qm))
+            m_cache.PendingIds.Add(m_user_data.qm);
         }
-        else if (m_cache.PendingIds.Contains(m_user_data.ClientID))
+        else if (m_cache.PendingIds.Contains(m_user_data.qm))
         {
-          m_cache.PendingIds.Remove(m_user_data.ClientID);
+          m_cache.PendingIds.Remove(m_user_data.qm);
         }
       }
     }
@@ -682,10 +685,8 @@ namespace ServerCore
       try
       {
         DbConn sqlconn = m_server.GetDatabase();
-        m_user_data = new AccessControl(sqlconn, clientId);
-        m_user_data.flags = m_flags.ToString();
-        m_user_data.encrypted = m_useAes;
-        m_user_data.Save();
+        m_user_data = new D(sqlconn, clientId);
+        m_user_data.j();
         UpdateChannelAccess(false);
       }
       catch (Exception e)
@@ -702,7 +703,12 @@ namespace ServerCore
       return true;
     }
 
-    public AccessControl GetUserData()
+    public D GetUserData()
+    {
+      return m_user_data;
+    }
+
+    public D bcw()
     {
       return m_user_data;
     }
@@ -712,11 +718,16 @@ namespace ServerCore
       return m_access;
     }
 
+    public PermissionCache bcx()
+    {
+      return m_access;
+    }
+
     public string GetDisplayName()
     {
       if(m_user_data != null)
       {
-        return m_user_data.clientName + " (" + m_user_data.ClientAccount + ")";
+        return m_user_data.qt + " (" + m_user_data.qn + ")";
       }
 
       return "<unknown>";
@@ -731,12 +742,12 @@ namespace ServerCore
 
       Quaravel.API.Client m_client = new Quaravel.API.Client();
       
-      m_client.clientAccount = m_user_data.ClientAccount;
-      m_client.clientId = m_user_data.ClientID;
-      m_client.clientName = m_user_data.clientName;
+      m_client.clientAccount = m_user_data.qn;
+      m_client.clientId = m_user_data.qm;
+      m_client.clientName = m_user_data.qt;
       m_client.status = (Int32) m_Status;
-      m_client.anonymous = m_user_data.anonymous;
-      m_client.admin = m_user_data.Op;
+      m_client.anonymous = m_user_data.qs;
+      m_client.admin = m_user_data.qr;
 
       ChannelLink m_chs = this.GetCurrentChannel();
       
@@ -746,7 +757,7 @@ namespace ServerCore
       }
       else
       {
-        Channel2 m_ch = m_chs.GetChannel();
+        Channel2 m_ch = m_chs.apu();
         
         if (m_ch == null)
         {
@@ -754,7 +765,7 @@ namespace ServerCore
         }
         else
         {
-          m_client.channelId = m_ch.Id;
+          m_client.channelId = m_ch.ll;
         }
       }
       
@@ -822,7 +833,7 @@ namespace ServerCore
 
     public void SendPing()
     {
-      m_server.GetLog().LogNoOp(m_user_data.ClientID, "Ping!");
+      m_server.GetLog().LogNoOp(m_user_data.qm, "Ping!");
       this.SendNowWithMode(CommandBuilder.PING(), SendMode.Normal);
     }
     
@@ -844,7 +855,7 @@ namespace ServerCore
     {
       long m_totalSeconds = Environment.TickCount - m_time_click_last;
       long m_totalWarningSeconds = Environment.TickCount - m_time_access_last;
-      int m_count = m_server.GetConfig().ClientTimeout;
+      int m_count = m_server.GetConfig().PingInterval;
       
       if (m_totalSeconds > 1000 * m_count || m_totalWarningSeconds > 1000 * m_count)
       {
@@ -860,7 +871,7 @@ namespace ServerCore
     {
       m_totalSeconds = Environment.TickCount - m_time_click_last;
       m_totalSeconds = m_totalSeconds / 1000;
-      if (m_totalSeconds > m_server.GetConfig().AfkTimeout) //seconds AFK
+      if (m_totalSeconds > m_server.GetConfig().PingKickInterval) //seconds AFK
         return false;
       return true;
     }
@@ -909,9 +920,9 @@ namespace ServerCore
       ulong m_package = 0;
       try
       {
-        m_package = m_package_processor.allocPackage(m_p.data.Length);
-        NPackage.package_setData(m_package, m_p.data, (uint)m_p.data.Length);
-        NPackage.package_setType(m_package, (uint)Package.Type.request);
+        m_package = m_package_processor.allocPackage(m_p.afu.Length);
+        NPackage.package_setData(m_package, m_p.afu, (uint)m_p.afu.Length);
+        NPackage.package_setType(m_package, (uint)Package.Type.MESSAGE);
 
         NativeAES m_cipher = GetActiveCipher();
         if (m_cipher != null)
@@ -1023,7 +1034,7 @@ namespace ServerCore
     {
       if (m_user_data != null && !m_disconnectSent)
       {
-        int m_id = m_user_data.ClientID;
+        int m_id = m_user_data.qm;
         m_ClientAccess.BroadcastExcept(CommandBuilder.DISCONNECTED(m_id), m_id);
         m_disconnectSent = true;
       }
@@ -1071,7 +1082,7 @@ namespace ServerCore
       switch ((Package.Type)NPackage.package_getType(e))
       {
         // Plain message //
-        case Package.Type.request:
+        case Package.Type.MESSAGE:
         {
           string m_stringForm = NPackage.getMessage(e);
           
@@ -1111,13 +1122,13 @@ namespace ServerCore
             }
             else
             {
-              this.m_server.GetLog().LogComponent(this, "Message: " + m_stringForm.Replace(CommandBuilder.END, ""));
+              this.m_server.GetLog().LogComponent(this, "Message: " + m_stringForm.Replace(CommandBuilder.afs, ""));
             }
           }
           
           try
           {
-            m_parser_.parseMessage(m_stringForm);
+            m_parser_.Parse(m_stringForm);
           }
           catch (Exception e2)
           {
@@ -1127,7 +1138,7 @@ namespace ServerCore
           break;
         }
         // Voice //
-        case Package.Type.voice:
+        case Package.Type.BINARY:
         {
           Int32 m_runNumber = getReplicationRunNumber();
           Int32 m_destCount = (Int32)NPackage.package_getAudioDestCount(e);
@@ -1140,18 +1151,18 @@ namespace ServerCore
             {
               // Channel-wide audio is relayed only when the channel accepts audio from this
               // client.
-              case AudioPackage.DestType.clientPerma:
-                if (m_channel != null && m_channel.AcceptsFrom(this))
+              case AudioPackage.DestType.CHANNEL:
+                if (m_channel != null && m_channel.IsVisibleTo(this))
                 {
                   m_logon = m_channel;
                 }
                 break;
               
-              case AudioPackage.DestType.chanPerma:
+              case AudioPackage.DestType.VCHANNEL:
                 m_logon = GetChannelById((Int32) NPackage.package_getAudioDest(e, (uint)k));
                 break;
               
-              case AudioPackage.DestType.clientStatic:
+              case AudioPackage.DestType.VOICEGROUP:
                 m_logon = GetSubscriptionById((Int32) NPackage.package_getAudioDest(e, (uint)k));
                 break;
             }
@@ -1160,10 +1171,10 @@ namespace ServerCore
             {
               // Source and run number are set by the server, overwriting whatever the client sent
               // in those fields.
-              NPackage.package_setAudioSource(e, (UInt32)m_user_data.ClientID);
+              NPackage.package_setAudioSource(e, (UInt32)m_user_data.qm);
               NPackage.package_setAudioRunNumber(e, (UInt32)m_runNumber);
               
-              m_logon.SendAudioBlock(e, this);
+              m_logon.OnFrameReceived(e, this);
             }
           }
           break;
@@ -1268,9 +1279,9 @@ namespace ServerCore
      */
     public void LoadChannels()
     {
-      int user_id = GetUserData().ClientID;
-      int m_server_id = m_ClientAccess.GetData().ServerId;
-      List<VirtualChannel> replication_entries = VirtualChannel.Select(m_server.GetDatabase(), m_server_id, user_id);
+      int user_id = GetUserData().qm;
+      int m_server_id = m_ClientAccess.GetData().pg;
+      List<VirtualChannel> replication_entries = VirtualChannel.beh(m_server.GetDatabase(), m_server_id, user_id);
 
       lock (m_client_rows)
       {
@@ -1278,10 +1289,10 @@ namespace ServerCore
         {
           try
           {
-            RelaySubscriber m_cr = new RelaySubscriber(this, m_server, m_ClientAccess, reentry.Id, reentry.Label);
+            R m_cr = new R(this, m_server, m_ClientAccess, reentry.se, reentry.name);
             
-            List<RelaySubscriber.Subscription> m_filters = FileStore.Select(m_server.GetDatabase(), reentry.Id);
-            foreach (RelaySubscriber.Subscription m_filter in m_filters)
+            List<R.Subscription> m_filters = FileStore.GetMembersForVChannel(m_server.GetDatabase(), reentry.se);
+            foreach (R.Subscription m_filter in m_filters)
             {
               m_cr.AddSubscription(m_filter);
             }
@@ -1300,7 +1311,7 @@ namespace ServerCore
     {
       lock (m_client_rows)
       {
-        RelaySubscriber m_cr = new RelaySubscriber(this, m_server, m_ClientAccess, m_id, s);
+        R m_cr = new R(this, m_server, m_ClientAccess, m_id, s);
         m_client_rows.Add(m_cr);
       }
     }
@@ -1311,7 +1322,7 @@ namespace ServerCore
       {
         // Returns right after Remove, so the collection is never enumerated again after it
         // changes. Only the first matching id is removed.
-        foreach (RelaySubscriber m_row in m_client_rows)
+        foreach (R m_row in m_client_rows)
         {
           if (m_row.GetChannelId() == m_id)
           {
@@ -1326,7 +1337,7 @@ namespace ServerCore
     {
       lock (m_client_rows)
       {
-        foreach (RelaySubscriber row in m_client_rows)
+        foreach (R row in m_client_rows)
         {
           if (row.GetChannelId() == m_id)
           {
@@ -1337,11 +1348,11 @@ namespace ServerCore
       }
     }
 
-    public RelaySubscriber GetChannelById(int num)
+    public R GetChannelById(int num)
     {
       lock (m_client_rows)
       {
-        foreach (RelaySubscriber m_r in m_client_rows)
+        foreach (R m_r in m_client_rows)
         {
           if (m_r.GetChannelId() == num)
           {
@@ -1381,7 +1392,7 @@ namespace ServerCore
 
     public void RemoveSubscription(ClientState m_ext) 
     {
-      m_ext.RemoveSink(this);
+      m_ext.app(this);
       
       lock (m_subscriptions)
       {
@@ -1396,7 +1407,7 @@ namespace ServerCore
     /// Unlike RemoveSubscription this does not call RemoveSink, for callers that have already left
     /// the subscription's sink list.
     /// </summary>
-    public void DropSubscription(ClientState m_ext)
+    public void gv(ClientState m_ext)
     {
       lock (m_subscriptions)
       {
@@ -1416,7 +1427,7 @@ namespace ServerCore
       {
         foreach (ClientState m_ext in m_subscriptions)
         {
-          if (m_ext.GetInfo().Id == extensionId)
+          if (m_ext.aqs().sv == extensionId)
           {
             return m_ext;
           }

@@ -23,6 +23,23 @@ namespace ServerCore
         private byte[] receiveBuffer;
         private PackageProcessor packageProcessor;
         private bool replaced;
+        public List<ChannelLink> ann;
+        private List<ClientState> voiceGroups;
+
+        public void aoc(CommandBuilder e)
+        {
+            Broadcast(e);
+        }
+
+        public ChannelLink aod(int e)
+        {
+            return GetChannelById(e);
+        }
+
+        public List<ClientConnection2> anm()
+        {
+            return this.clients;
+        }
 
         public void Broadcast(CommandBuilder e)
         {
@@ -72,7 +89,7 @@ namespace ServerCore
                     {
                         try
                         {
-                            if (client.HasUserData() && (client.GetUserData().UserId != x))
+                            if (client.HasUserData() && (client.GetUserData().qm != x))
                             {
                                 client.SendNow(e);
                             }
@@ -108,7 +125,7 @@ namespace ServerCore
                     {
                         try
                         {
-                            if (client.GetChannelAccess().HasPermission(x) && client.HasUserData())
+                            if (client.GetChannelAccess().GetValue(x) && client.HasUserData())
                             {
                                 client.SendNow(e);
                             }
@@ -145,7 +162,7 @@ namespace ServerCore
                         try
                         {
                             ChannelLink r = client.GetCurrentChannel();
-                            if ((r != null) && (r.GetData().Id == e))
+                            if ((r != null) && (r.apu().ll == e))
                             {
                                 client.SendNow(x);
                             }
@@ -182,7 +199,7 @@ namespace ServerCore
                         try
                         {
                             ChannelLink r = client.GetCurrentChannel();
-                            if ((r != null) && ((r.GetData().Id == e) && client.GetChannelAccess().HasPermission(y)))
+                            if ((r != null) && ((r.apu().ll == e) && client.GetChannelAccess().GetValue(y)))
                             {
                                 client.SendNow(x);
                             }
@@ -210,13 +227,13 @@ namespace ServerCore
         {
             ChannelLink local;
             List<ChannelLink> channels;
-            Monitor.Enter(channels = this.channels);
+            Monitor.Enter(channels = this.ann);
             try
             {
-                for (int i = 0; i < this.channels.Count; i++)
+                for (int i = 0; i < this.ann.Count; i++)
                 {
-                    ChannelLink r = this.channels[i];
-                    if (e == r.GetData().Id)
+                    ChannelLink r = this.ann[i];
+                    if (e == r.apu().ll)
                     {
                         local = r;
                         return local;
@@ -230,17 +247,17 @@ namespace ServerCore
             return null;
         }
 
-        public List<ChannelLink> GetChannelsByParent(int e)
+        public List<ChannelLink> bew(int e)
         {
             List<ChannelLink> list = new List<ChannelLink>();
             List<ChannelLink> channels;
-            Monitor.Enter(channels = this.channels);
+            Monitor.Enter(channels = this.ann);
             try
             {
-                for (int i = 0; i < this.channels.Count; i++)
+                for (int i = 0; i < this.ann.Count; i++)
                 {
-                    ChannelLink item = this.channels[i];
-                    if (item.GetData().ParentId == e)
+                    ChannelLink item = this.ann[i];
+                    if (item.apu().lm == e)
                     {
                         list.Add(item);
                     }
@@ -257,13 +274,13 @@ namespace ServerCore
         {
             ChannelLink local;
             List<ChannelLink> channels;
-            Monitor.Enter(channels = this.channels);
+            Monitor.Enter(channels = this.ann);
             try
             {
-                for (int i = 0; i < this.channels.Count; i++)
+                for (int i = 0; i < this.ann.Count; i++)
                 {
-                    ChannelLink r = this.channels[i];
-                    if (r.GetData().Name == e)
+                    ChannelLink r = this.ann[i];
+                    if (r.apu().lp == e)
                     {
                         local = r;
                         return local;
@@ -282,10 +299,10 @@ namespace ServerCore
             try
             {
                 List<ChannelLink> channels;
-                Monitor.Enter(channels = this.channels);
+                Monitor.Enter(channels = this.ann);
                 try
                 {
-                    this.channels.Add(e);
+                    this.ann.Add(e);
                 }
                 finally
                 {
@@ -302,17 +319,17 @@ namespace ServerCore
         public void DeleteChannel(ChannelLink e)
         {
             List<ChannelLink> list = new List<ChannelLink>();
-            int ll = e.GetData().Id;
+            int ll = e.apu().ll;
             if (ll != 0)
             {
                 List<ChannelLink> channels;
-                Monitor.Enter(channels = this.channels);
+                Monitor.Enter(channels = this.ann);
                 try
                 {
-                    foreach (ChannelLink r in this.channels)
+                    foreach (ChannelLink r in this.ann)
                     {
-                        Channel2 data = r.GetData();
-                        if (data.ParentId == ll)
+                        Channel2 data = r.apu();
+                        if (data.lm == ll)
                         {
                             list.Add(r);
                         }
@@ -334,8 +351,8 @@ namespace ServerCore
                 {
                     foreach (ClientState s in this.voiceGroups)
                     {
-                        VoiceGroup2 g = s.GetData();
-                        if (g.ChannelId == ll)
+                        VoiceGroup2 g = s.aqs();
+                        if (g.sw == ll)
                         {
                             list2.Add(s);
                         }
@@ -350,7 +367,7 @@ namespace ServerCore
                     this.DeleteVoiceGroup(s3);
                 }
                 list2 = null;
-                e.Close();
+                e.PropagateUpdates();
                 Channel2.Delete(Server.GetDatabase(), ll);
                 this.Broadcast(CommandBuilder.ChannelDeleted(ll));
                 this.RemoveChannel(e);
@@ -362,10 +379,10 @@ namespace ServerCore
             try
             {
                 List<ChannelLink> channels;
-                Monitor.Enter(channels = this.channels);
+                Monitor.Enter(channels = this.ann);
                 try
                 {
-                    this.channels.Remove(e);
+                    this.ann.Remove(e);
                 }
                 finally
                 {
@@ -383,12 +400,12 @@ namespace ServerCore
         {
             List<ChannelLink> list = new List<ChannelLink>();
             List<ChannelLink> channels;
-            Monitor.Enter(channels = this.channels);
+            Monitor.Enter(channels = this.ann);
             try
             {
-                foreach (ChannelLink r in this.channels)
+                foreach (ChannelLink r in this.ann)
                 {
-                    if (!r.IsValid())
+                    if (!r.CanBeSeenByLevel())
                     {
                         list.Add(r);
                     }
@@ -401,7 +418,7 @@ namespace ServerCore
             foreach (ChannelLink r2 in list)
             {
                 this.DeleteChannel(r2);
-                r2.Close();
+                r2.PropagateUpdates();
             }
         }
 
@@ -444,7 +461,7 @@ namespace ServerCore
                 for (int i = 0; i < this.clients.Count; i++)
                 {
                     ClientConnection2 client = this.clients[i];
-                    if (client.HasUserData() && (e == client.GetUserData().UserId))
+                    if (client.HasUserData() && (e == client.GetUserData().qm))
                     {
                         local = client;
                         return local;
@@ -488,7 +505,7 @@ namespace ServerCore
                 for (int i = 0; i < this.clients.Count; i++)
                 {
                     ClientConnection2 client = this.clients[i];
-                    if (client.HasUserData() && (client.GetSlot() == e))
+                    if (client.HasUserData() && (client.getChallenge() == e))
                     {
                         local = client;
                         return local;
@@ -514,7 +531,7 @@ namespace ServerCore
                     try
                     {
                         ClientConnection2 client = this.clients[i];
-                        if (client.HasUserData() && (client.GetUserData().UserName.CompareTo(e) == 0))
+                        if (client.HasUserData() && (client.GetUserData().qn.CompareTo(e) == 0))
                         {
                             local = client;
                             return local;
@@ -548,8 +565,8 @@ namespace ServerCore
                     try
                     {
                         ClientConnection2 client = this.clients[i];
-                        AccessControl d = client.GetUserData();
-                        if ((d != null) && (d.NickName == e))
+                        D d = client.GetUserData();
+                        if ((d != null) && (d.qt == e))
                         {
                             local = true;
                             return local;
@@ -602,7 +619,7 @@ namespace ServerCore
                 List<ClientConnection2> list = new List<ClientConnection2>();
                 try
                 {
-                    int num = Server.GetConfig().LoginTimeout;
+                    int num = Server.GetConfig().IdleKickTime;
                     List<ClientConnection2> clients;
                     Monitor.Enter(clients = this.clients);
                     List<ClientConnection2> list2;
@@ -636,7 +653,7 @@ namespace ServerCore
                             long ayear;
                             if (!client.IsIdleWithin(out ayear))
                             {
-                                Server.GetLog().LogNoOp(client.GetUserData().UserId, "PING TIMEOUT!!!!!!!!!!!!!!!!!!!!!!");
+                                Server.GetLog().LogNoOp(client.GetUserData().qm, "PING TIMEOUT!!!!!!!!!!!!!!!!!!!!!!");
                                 Server.GetLog().LogComponent(client, "Server::kickIdleConnections() : PING TIMEOUT!");
                                 list.Add(client);
                             }
@@ -712,7 +729,7 @@ namespace ServerCore
         public ClientServer(Quaravel.Server.Library.SvServer server, LoginInfo settings, Socket listenSocket, Socket clientSocket, DataCache cache) : base(server, settings, false, cache)
         {
             this.clients = new List<ClientConnection2>();
-            this.channels = new List<ChannelLink>();
+            this.ann = new List<ChannelLink>();
             this.voiceGroups = new List<ClientState>();
             this.clientsByEndpoint = new Dictionary<long, ClientConnection2>();
             this.emptySince = DateTime.Now;
@@ -821,7 +838,7 @@ namespace ServerCore
             try
             {
                 IPAddress address;
-                if (!IPAddress.TryParse(this.Server.GetConfig().BindAddress, out address))
+                if (!IPAddress.TryParse(this.Server.GetConfig().iw, out address))
                 {
                     address = IPAddress.Any;
                 }
@@ -1161,7 +1178,7 @@ namespace ServerCore
                 for (int i = 0; i < this.voiceGroups.Count; i++)
                 {
                     ClientState s = this.voiceGroups[i];
-                    if (e == s.GetData().Id)
+                    if (e == s.aqs().sv)
                     {
                         local = s;
                         return local;
@@ -1177,8 +1194,8 @@ namespace ServerCore
 
         public void DeleteVoiceGroup(ClientState e)
         {
-            int sv = e.GetData().Id;
-            Subscription.DeleteByVoiceGroup(this.Server.GetDatabase(), sv);
+            int sv = e.aqs().sv;
+            Subscription.tp(this.Server.GetDatabase(), sv);
             VoiceGroup2.Delete(this.Server.GetDatabase(), sv);
             this.Broadcast(CommandBuilder.VoiceGroupDeleted(sv));
             this.RemoveVoiceGroup(e);
@@ -1256,7 +1273,7 @@ namespace ServerCore
                     try
                     {
                         ((ServerBase)instance).Server.GetLog().Log(((ServerBase)instance).GetId(), "   - Server::run() : Installing default channels...");
-                        RuleApplier.ApplyRules(((ServerBase)instance).Server, ((ServerBase)instance).Info.ServerId, 0, ((ServerBase)instance).Info.TemplateName, ((ServerBase)instance).Info.TemplateId);
+                        RuleApplier.ApplyRules(((ServerBase)instance).Server, ((ServerBase)instance).ajn.pg, 0, ((ServerBase)instance).ajn.pv, ((ServerBase)instance).ajn.pu);
                         ((ServerBase)instance).Context.ReloadChannels();
                     }
                     catch (Exception exception)
@@ -1274,7 +1291,7 @@ namespace ServerCore
                         ((ClientServer)instance).AddChannel(r);
                     }
                 }
-                List<Role> list = Role.LoadForServer(((ServerBase)instance).Server.GetDatabase(), ((ServerBase)instance).GetId());
+                List<Role> list = Role.bdv(((ServerBase)instance).Server.GetDatabase(), ((ServerBase)instance).GetId());
                 if (list.Count == 0)
                 {
                     try
@@ -1299,10 +1316,10 @@ namespace ServerCore
                     }
                 }
                 ((ServerBase)instance).Server.GetLog().Log(((ServerBase)instance).GetId(), "   - Server::run() : Starting up plugins...");
-                List<PluginEntry> list2 = PluginEntry.LoadForServer(((ServerBase)instance).Server.GetDatabase(), ((ServerBase)instance).GetId());
+                List<PluginEntry> list2 = PluginEntry.ol(((ServerBase)instance).Server.GetDatabase(), ((ServerBase)instance).GetId());
                 foreach (PluginEntry b in list2)
                 {
-                    ((ServerBase)instance).StartPlugin(b.Name);
+                    ((ServerBase)instance).StartPlugin(b.oh);
                 }
                 try
                 {
@@ -1354,7 +1371,7 @@ namespace ServerCore
                     Quaravel.Server.Library.SvServer.LogException(exception3);
                     ((ServerBase)instance).Server.GetLog().LogException(serverId, "Server::shutdown() : Could not deactivate plugins: " + exception3.Message);
                 }
-                List<ChannelLink> channelsCopy = new List<ChannelLink>(((ClientServer)instance).channels);
+                List<ChannelLink> channelsCopy = new List<ChannelLink>(((ClientServer)instance).ann);
                 for (int i = 0; i < channelsCopy.Count; i++)
                 {
                     ChannelLink r = channelsCopy[i];

@@ -15,7 +15,7 @@ namespace ServerCore
 
     /// <summary>
     /// Every class in this assembly whose direct base type is named "Command" is created once and
-    /// keyed by OnGetName(). A duplicate name throws, and so does a protocol command that has no
+    /// keyed by the name its __n5feceb66ffc86f38d952786c() returns. A duplicate name throws, and so does a protocol command that has no
     /// handler.
     /// </summary>
     public CommandTree(ProtocolDef m_tree, SvServer m_server)
@@ -32,7 +32,7 @@ namespace ServerCore
           {
             Command m_cmd = (Command)Activator.CreateInstance(m_type);
             m_cmd.Server = m_server;
-            m_cmds.Add(m_cmd.OnGetName(), m_cmd);
+            m_cmds.Add(m_cmd.__n5feceb66ffc86f38d952786c(), m_cmd);
           }
         }
         catch (Exception m_e)
@@ -148,7 +148,7 @@ namespace ServerCore
         switch (m_tempToken.Type)
         {
           // Argument "TEXT"
-          case ProtocolDef.ParamType.ARG_TEXT:
+          case ProtocolDef.ParamType.String:
             m_argument.Text = Quaravel.API.Tools.urldecode(m_buf);
             
             // A negative bound means no limit. With MinLength 3, the text "ab" is rejected.
@@ -166,7 +166,7 @@ namespace ServerCore
             break;
 
           // Argument "NUMBER"
-          case ProtocolDef.ParamType.ARG_NUMBER:
+          case ProtocolDef.ParamType.Int:
             
             m_argument.Number = 0;
 
@@ -193,7 +193,7 @@ namespace ServerCore
             break;
 
           // Argument "BOOL"
-          case ProtocolDef.ParamType.ARG_BOOL:
+          case ProtocolDef.ParamType.Bool:
             Int32 m_cmp = 0;
 
             if (!Int32.TryParse(m_buf, out m_cmp))
@@ -206,7 +206,7 @@ namespace ServerCore
             break;
 
           // Argument "TIMEREGEX"
-          case ProtocolDef.ParamType.ARG_TIMEREGEX:
+          case ProtocolDef.ParamType.DateTime:
             m_buf = Quaravel.API.Tools.urldecode(m_buf);
 
             // Timestamps must be exactly 14 characters after URL decoding before DbTools parses
@@ -229,7 +229,7 @@ namespace ServerCore
             }
             break;
           
-          case ProtocolDef.ParamType.ARG_PASS:
+          case ProtocolDef.ParamType.Password:
             
             m_argument.Text = Quaravel.API.Tools.urldecode(m_buf);
             
@@ -281,7 +281,7 @@ namespace ServerCore
         }
       }
 
-      m_cNode.Handler.OnExecute(m_arguments, m_sender, m_AccessData);
+      m_cNode.Handler.__n5feceb66ffc86f38d952786c(m_arguments, m_sender, m_AccessData);
       return true;
     }
 

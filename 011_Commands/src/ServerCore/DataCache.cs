@@ -17,6 +17,10 @@ public partial class DataCache {
     private SvServer server;
     private ServerBase serverBase;
     private int serverId;
+    private System.Collections.Generic.List<D> kf;
+    private System.Collections.Generic.List<Channel2> kg;
+    private System.Collections.Generic.List<VoiceGroup2> kh;
+    private System.Collections.Generic.List<ChannelToken> ki;
 
     public System.Collections.Generic.List<D> Users {
         get {

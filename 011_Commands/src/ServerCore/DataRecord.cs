@@ -7,61 +7,61 @@ using System.Xml.Serialization;
 
 namespace ServerCore
 {
-public abstract partial class DataRecord : System.Xml.Serialization.IXmlSerializable {
+public abstract partial class DbRecord : System.Xml.Serialization.IXmlSerializable {
     
     /// TableName
     protected string tableName;
     
     /// Database Connection
-    protected DbConn dbConn;
+    public DbConn jz;
 
-    protected string sqlText;
-    protected string xmlText;
+    protected internal string kb;
+    protected internal string ka;
     
-    protected bool needsRefresh = true;
+    protected internal bool kc = true;
     
     private System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
     
     /// Constructor
-    public DataRecord(string tableName, DbConn dbConn) { 
+    public DbRecord(string tableName, DbConn dbConn) { 
         this.tableName = tableName;
-        this.dbConn = dbConn;
+        this.jz = dbConn;
     }
     
     public void SetConnection(DbConn connection) {
-        this.dbConn = connection;
+        this.jz = connection;
     }
     
-    public string FormatDate(System.DateTime value) {
+    public string ke(System.DateTime value) {
         return value.ToString(this.culture);
     }
     
-    public System.DateTime ParseDate(string value) {
+    public System.DateTime ke(string value) {
         return System.DateTime.Parse(value, this.culture);
     }
     
-    public int ToInt(string value) {
+    public int bdi(string value) {
         return Tools.toInt(value);
     }
     
-    public bool ToBool(string value) {
+    public bool bdj(string value) {
         return Tools.toBool(value);
     }
     
-    public string EscapeString(string value) {
+    public string kf(string value) {
         return (CommandBuilder.afw(value) + " ");
     }
     
-    public string FormatInt(int value) {
+    public string ke(int value) {
         return (value.ToString() + " ");
     }
     
-    public string FormatBool(bool value) {
+    public string ke(bool value) {
         return ((value ? "1" : "0") 
                     + " ");
     }
     
-    public string EscapeDate(System.DateTime value) {
+    public string kf(System.DateTime value) {
         return (CommandBuilder.afw(value.ToString(this.culture)) + " ");
     }
     
@@ -75,24 +75,24 @@ public abstract partial class DataRecord : System.Xml.Serialization.IXmlSerializ
     public abstract void WriteXml(System.Xml.XmlWriter writer);
     
     public string GetXmlText() {
-        if (this.needsRefresh) {
+        if (this.kc) {
             this.BuildXml();
             this.BuildSql();
         }
-        return this.xmlText;
+        return this.ka;
     }
     
     public string GetSqlText() {
-        if (this.needsRefresh) {
+        if (this.kc) {
             this.BuildXml();
             this.BuildSql();
         }
-        return this.sqlText;
+        return this.kb;
     }
     
     /// Call this method in order to convert the object into strings
     public void MarkDirty() {
-        this.needsRefresh = true;
+        this.kc = true;
     }
     
     public System.Xml.Schema.XmlSchema GetSchema() {
@@ -105,6 +105,11 @@ public abstract partial class DataRecord : System.Xml.Serialization.IXmlSerializ
 
     internal partial class XmlHelper
     {    
+        internal static XmlSchema CreateSchema(object record)
+        {
+            return null;
+        }
+
         internal static void ReadFields(object record, XmlReader reader)
         {
             var name = string.Empty;
@@ -120,7 +125,7 @@ public abstract partial class DataRecord : System.Xml.Serialization.IXmlSerializ
                         break;
 
                     case XmlNodeType.Text:
-                        ((DataRecord)record).SetValue(name, reader.Value);
+                        ((DbRecord)record).SetValue(name, reader.Value);
                         break;
 
                     case System.Xml.XmlNodeType.Attribute:

@@ -49,7 +49,7 @@ namespace ServerCore
                 if (selected == null)
                 {
                     //all standard packs are being installed
-                    if (pack.IsDefault)
+                    if (pack.Automatic)
                         InstallRole(server, serverId, pack, config.DefaultGroups);
                     continue;
                 }
@@ -75,10 +75,10 @@ namespace ServerCore
             try
             {
                 Role role = new Role(server.GetDatabase());
-                role.Name = pack.Name;
-                role.ServerId = serverId;
+                role.op = pack.Name;
+                role.oq = serverId;
                 // The new role id is needed before permissions can be attached to it.
-                roleId = role.Insert();
+                roleId = role.ov();
             }
             catch (Exception ex)
             {
@@ -110,14 +110,14 @@ namespace ServerCore
         {
             // Parent permissions are inserted first, so for a permission set by both, the child's
             // row is inserted later.
-            if (pack.Parent != "")
+            if (pack.Base != "")
             {
                 //has parent
                 foreach (ServerConfig.GroupConfig parent in packs)
                 {
                     // The first pack with the matching name is used; a missing parent is skipped
                     // silently. A parent chain that loops back recurses without end.
-                    if (parent.Name == pack.Parent)
+                    if (parent.Name == pack.Base)
                     {
                         InstallPermissions(server, parent, packs, roleId);
                         break;
@@ -131,11 +131,11 @@ namespace ServerCore
                 if (definition == null)
                     continue;
                 RolePermission permission = new RolePermission(server.GetDatabase());
-                permission.RoleId = roleId;
-                permission.PermissionId = definition.Id;
-                permission.Value = entry.Value;
-                permission.Level = entry.Level;
-                permission.Insert();
+                permission.oy = roleId;
+                permission.oz = definition.no;
+                permission.pa = entry.Execute;
+                permission.pb = entry.Assign;
+                permission.I();
             }
         }
     }

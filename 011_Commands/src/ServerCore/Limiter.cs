@@ -93,7 +93,7 @@ namespace ServerCore
         /// <summary>
         /// 1 means a verified license is loaded; 0 means community mode.
         /// </summary>
-        public int GetTokenStatus()
+        public int vg()
         {
             if (this.token != null)
                 return 1;
@@ -106,7 +106,7 @@ namespace ServerCore
 			return this.instances;
 		}
 
-		public int GetSlots()
+		public int A()
 		{
 			return this.slots;
 		}

@@ -428,5 +428,17 @@ namespace ServerCore
                 WriteHtmlLog(0, "<font color='#ff8080'>HIF DEBUG: <b>" + WebUtility.HtmlEncode("<" + client.GetUserName() + ">") + "</b> " + "Exception: " + WebUtility.HtmlEncode(text) + "</font>");
 			}
 		}
+
+		public void wq( int serverNumber, string text ) { Log( serverNumber, text ); }
+		public void wr( ClientConnection2 sharedClient, string text ) { LogComponent( sharedClient, text ); }
+		public void wr( ClientConnection client, string text ) { LogHif( client, text ); }
+		public void ws( int serverNumber, string text ) { LogException( serverNumber, text ); }
+		public void ww( int serverNumber, string text ) { LogException( serverNumber, text ); }
+		public void wt( ClientConnection2 sharedClient, string text ) { LogComponentException( sharedClient, text ); }
+		public void wt( ClientConnection client, string text ) { LogHifException( client, text ); }
+		public void a( int serverNumber, string text ) { LogDebug( serverNumber, text ); }
+		public void wu( ClientConnection2 sharedClient, string text ) { LogComponentDebug( sharedClient, text ); }
+		public void A( int serverNumber, string text ) { LogDebugException( serverNumber, text ); }
+		public void wv( ClientConnection2 sharedClient, string text ) { LogComponentDebugException( sharedClient, text ); }
 	}
 }

@@ -89,7 +89,7 @@ namespace ServerCore
 			}
 		}
 
-		public void Record(PermissionDefinition definition, int serverId, int limit, int value)
+		public void Record(PermissionDefinition definition, int serverId, int value, int limit)
 		{
 			lock (entries)
 			{
@@ -134,6 +134,11 @@ namespace ServerCore
 		public bool HasValue(string names, int serverId)
 		{
 			return GetValue(names, serverId) != 0;
+		}
+
+		public bool akm(string names, int serverId)
+		{
+			return HasValue(names, serverId);
 		}
 
 		public bool GetValue(string names)

@@ -7,6 +7,10 @@ namespace ServerCore
 {
 	public sealed partial class PermissionRegistry
 	{
+		private static PermissionDefinition[] ake;
+		private static Dictionary<int, PermissionDefinition> akc;
+		private static Dictionary<string, PermissionDefinition> akd;
+
 		static PermissionRegistry()
 		{
 			ake = new PermissionDefinition[]

@@ -205,7 +205,7 @@ namespace ServerCore
 						// gives three entries.
 						if (current.HasUserData())
 						{
-							AccessControl user = current.GetUserData();
+							D user = current.GetUserData();
 							List<ClientState> list2 = current.GetSubscriptions();
 							foreach (ClientState current2 in list2)
 							{
@@ -287,7 +287,7 @@ namespace ServerCore
 				{
 					foreach (ClientConnection2 current in this.clientServer.clients)
 					{
-						AccessControl user = current.GetUserData();
+						D user = current.GetUserData();
 						Quaravel.API.Client client = new Quaravel.API.Client();
 						client.clientAccount = user.qn;
 						client.clientId = user.qm;
@@ -329,7 +329,7 @@ namespace ServerCore
 			List<Quaravel.API.Client> list = new List<Quaravel.API.Client>();
 			lock (cache.Users)
 			{
-				foreach (AccessControl current in cache.Users)
+				foreach (D current in cache.Users)
 				{
 					Quaravel.API.Client client = new Quaravel.API.Client();
 					client.clientAccount = current.qn;

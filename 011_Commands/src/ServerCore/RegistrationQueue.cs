@@ -144,23 +144,23 @@ namespace ServerCore
                 LoginInfo info = host.GetData();
                 //prepare request params
                 String query = "";
-                query += "name=" + Tools.urlencode(info.Name);
-                query += "&port=" + info.Port;
-                query += "&anon=" + (info.RequireRegistration ? "0" : "1");
+                query += "name=" + Tools.urlencode(info.pi);
+                query += "&port=" + info.pm;
+                query += "&anon=" + (info.pq ? "0" : "1");
                 // Only whether a password exists is sent, never the password itself.
-                query += "&password=" + (info.Password.Length > 0 ? "1" : "0");
-                query += "&slots=" + info.Slots;
+                query += "&password=" + (info.pk.Length > 0 ? "1" : "0");
+                query += "&slots=" + info.ph;
                 // The users field carries host.GetServerType(), not a user count.
                 query += "&users=" + host.GetServerType();
-                query += "&list=" + (info.ListPublic ? "1" : "0");
+                query += "&list=" + (info.pr ? "1" : "0");
                 query += "&version=0.9.5." + 2918;
-                query += "&serverid=" + info.ServerId;
+                query += "&serverid=" + info.pg;
                 query += "&platform=" + (Environment.OSVersion.Platform == PlatformID.Unix ? "unix" : "windows");
-                query += "&token=" + server.GetLimits().GetToken();
+                query += "&token=" + server.GetLimits().GetTokenData();
                 IPAddress address;
                 // The ip field is added only when BindToIp parses as an address; otherwise the
                 // directory sees the connection's source.
-                if (IPAddress.TryParse(config.BindToIp, out address))
+                if (IPAddress.TryParse(config.iw, out address))
                     query += "&ip=" + address.ToString();
                 //plugins anyone?
                 List<Plugin> plugins = host.GetPlugins();
@@ -170,7 +170,7 @@ namespace ServerCore
                     // registration.
                     try
                     {
-                        if (plugin.getPluginType() == Types.PluginType.SERVER)
+                        if (plugin.getPluginType() == Types.PluginType.SERVERSIDE_PLUGIN)
                         {
                             String networkInfo = (plugin as ServerPlugin).getSvNetworkInfo();
                             if (networkInfo != null)
@@ -223,9 +223,9 @@ namespace ServerCore
             {
                 LoginInfo info = host.GetData();
                 //prepare request params
-                String query = "port=" + info.Port;
+                String query = "port=" + info.pm;
                 IPAddress address;
-                if (IPAddress.TryParse(config.BindToIp, out address))
+                if (IPAddress.TryParse(config.iw, out address))
                     query += "&ip=" + address.ToString();
                 //send
                 String response = RegistrationQueue.HttpGet(RegistrationConstants.UnregisterPath, query).Trim().ToLower();

@@ -29,7 +29,7 @@ namespace ServerCore
                 channelid = createdChannel(server, cur_group, count, parentchannelid, voicegroupid, reg_userid, username, maxusers);
                 // The parent is saved before its children, so its new id is available for them.
                 // The tree is built depth first.
-                createStandardHierarchy(server, cur_group.channels, channelid, voicegroupid, reg_userid, username, maxusers);
+                createStandardHierarchy(server, cur_group.Children, channelid, voicegroupid, reg_userid, username, maxusers);
                 count++;
             }
         }
@@ -37,32 +37,23 @@ namespace ServerCore
         private static int createdChannel(SvServer server, ServerConfig.ChannelConfig group, int position, int parentchannelid, int voicegroupid, int reg_userid, string username, int maxusers)
         {
             Channel2 channel = new Channel2(server.GetDatabase());
-            channel.parentchannelid = parentchannelid;
-            channel.voicegroupid = voicegroupid;
-            channel.flags = 256;
-            channel.name = group.name;
-            channel.topic = "";
+            channel.lm = parentchannelid;
+            channel.ln = voicegroupid;
+            channel.lp = group.Name;
+            channel.lq = "";
             // A configured maxusers of -1 means the value passed in is used instead.
-            channel.maxusers = group.maxusers == -1 ? maxusers : group.maxusers;
-            // An empty configured owner falls back to the given username.
-            channel.owner = group.owner == "" ? username : group.owner;
+            channel.lo = group.maxusers == -1 ? maxusers : group.maxusers;
             // Permanent channels get type 2; all others get type 1.
-            channel.type = group.permanent ? 2 : 1;
-            channel.created = DateTime.Now;
-            channel.state = 0;
-            channel.reg_userid = reg_userid;
-            channel.codec = group.codec;
-            channel.bitrate = group.bitrate;
-            channel.position = position;
-            channel.quality = group.quality;
-            channel.framesize = group.framesize;
-            channel.is_singledocument = false;
-            channel.locked = false;
-            channel.hidden = false;
-            channel.isDefault = group.isDefault;
-            channel.isModerated = group.isModerated;
+            channel.me = group.permanent ? 2 : 1;
+            channel.lt = DateTime.Now;
+            channel.md = reg_userid;
+            channel.lu = group.Codec;
+            channel.A = position;
+            channel.lv = group.Quality;
+            channel.mc = false;
+            channel.mb = group.Moderated;
             // The id returned by save becomes the parent id for this channel's children.
-            return channel.save();
+            return channel.mi();
         }
     }
 }

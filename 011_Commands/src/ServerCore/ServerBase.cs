@@ -11,7 +11,9 @@ namespace ServerCore
 {
 	public abstract partial class ServerBase
 	{
-		protected SvServer Server;
+		protected internal SvServer Server;
+
+		internal LoginInfo ajn;
 
 		protected Socket ListenSocket;
 
@@ -21,7 +23,7 @@ namespace ServerCore
 
 		protected bool Passive;
 
-		protected DataCache Context;
+		protected internal DataCache Context;
 
 		protected List<Plugin> Plugins;
 
@@ -84,6 +86,11 @@ namespace ServerCore
 			{
 				ajn.qg(GetId());
 			}
+		}
+
+		public int b()
+		{
+			return GetId();
 		}
 
 		public int GetId()
@@ -206,7 +213,7 @@ namespace ServerCore
 			LastSecondTick = DateTime.Now.Ticks - 10000000L * (Server.GetConfig().im - offset);
 		}
 
-		protected void RunSecondTasks()
+		protected internal void RunSecondTasks()
 		{
 			try
 			{
@@ -227,7 +234,7 @@ namespace ServerCore
 			}
 		}
 
-		protected void RunMinuteTasks()
+		protected internal void RunMinuteTasks()
 		{
 			try
 			{
@@ -260,7 +267,7 @@ namespace ServerCore
 					try
 					{
 						Plugin plugin = Plugins[i];
-						if (plugin.getPluginType() != PluginType.Server)
+						if (plugin.getPluginType() != PluginType.SERVERSIDE_PLUGIN)
 						{
 							continue;
 						}
@@ -286,7 +293,7 @@ namespace ServerCore
 					try
 					{
 						Plugin plugin = Plugins[i];
-						if (plugin.getPluginType() != PluginType.Server)
+						if (plugin.getPluginType() != PluginType.SERVERSIDE_PLUGIN)
 						{
 							continue;
 						}
@@ -363,7 +370,7 @@ namespace ServerCore
 				{
 					switch (found.getPluginType())
 					{
-					case PluginType.Server:
+					case PluginType.SERVERSIDE_PLUGIN:
 						((ServerPlugin)found).shutdown();
 						break;
 					}
@@ -392,7 +399,7 @@ namespace ServerCore
 				{
 					switch (plugin.getPluginType())
 					{
-					case PluginType.Server:
+					case PluginType.SERVERSIDE_PLUGIN:
 						((ServerPlugin)plugin).userRemove(client);
 						break;
 					}
@@ -420,7 +427,7 @@ namespace ServerCore
 						{
 							switch (plugin.getPluginType())
 							{
-							case PluginType.Server:
+							case PluginType.SERVERSIDE_PLUGIN:
 								((ServerPlugin)plugin).shutdown();
 								break;
 							}

@@ -34,6 +34,8 @@ public sealed class ServerConfig {
         public string Description = "";
         public string Codec = "";
         public int Quality;
+        public int maxusers = -1;
+        public bool permanent = true;
         public System.Collections.Generic.List<ServerConfig.ChannelConfig> Children = new System.Collections.Generic.List<ServerConfig.ChannelConfig>();
     }
 
@@ -86,10 +88,10 @@ public sealed class ServerConfig {
     public int PingKickInterval = 25;
     
     /// Amount of seconds between a UDP register request sent to the masterserver
-    public int RegisterInterval = 900;
+    public int im = 900;
     
     /// How often to check the ban database for outdated bans
-    public int BanCheckInterval = 60;
+    public int io = 60;
     
     /// Is the hoster interface enabled?
     public bool HosterInterfaceActive;
@@ -113,15 +115,18 @@ public sealed class ServerConfig {
     public int MaxPendingConnections = 32;
     
     /// Bind the server sockets to this IP
-    public string BindToIp = "";
+    public string iw = "";
     
-    public int TcpQueue = 4;
+    public int A = 4;
     
     /// how many seconds a client can stay in 'reserved' state before connection is closed
     public int IdleKickTime = 10;
     
     /// debug mode, enables some features for debugging purposes
     public bool DebugMode;
+    
+    /// message of the day sent to each client on connect
+    public string Motd = "";
     
     public System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, string>> PluginConfigs;
     
@@ -252,11 +257,11 @@ public sealed class ServerConfig {
                                                                                     }
                                                                                     else {
                                                                                         if ((element.CompareTo("registerinterval") == 0)) {
-                                                                                            this.RegisterInterval = this.ParseInt(reader.Value);
+                                                                                            this.im = this.ParseInt(reader.Value);
                                                                                         }
                                                                                         else {
                                                                                             if ((element.CompareTo("bancheckinterval") == 0)) {
-                                                                                                this.BanCheckInterval = this.ParseInt(reader.Value);
+                                                                                                this.io = this.ParseInt(reader.Value);
                                                                                             }
                                                                                             else {
                                                                                                 if ((element.CompareTo("hosterinterfaceactive") == 0)) {
@@ -288,7 +293,7 @@ public sealed class ServerConfig {
                                                                                                                         }
                                                                                                                         else {
                                                                                                                             if ((element.CompareTo("tcpqueue") == 0)) {
-                                                                                                                                this.TcpQueue = this.ParseInt(reader.Value);
+                                                                                                                                this.A = this.ParseInt(reader.Value);
                                                                                                                             }
                                                                                                                             else {
                                                                                                                                 if ((element.CompareTo("idlekicktime") == 0)) {
@@ -296,11 +301,14 @@ public sealed class ServerConfig {
                                                                                                                                 }
                                                                                                                                 else {
                                                                                                                                     if ((element.CompareTo("bindtoip") == 0)) {
-                                                                                                                                        this.BindToIp = reader.Value;
+                                                                                                                                        this.iw = reader.Value;
                                                                                                                                     }
                                                                                                                                     else {
                                                                                                                                         if ((element.CompareTo("debugmode") == 0)) {
                                                                                                                                             this.DebugMode = (reader.Value.ToLower() == "true");
+                                                                                                                                        }
+                                                                                                                                        else if ((element.CompareTo("motd") == 0)) {
+                                                                                                                                            this.Motd = reader.Value;
                                                                                                                                         }
                                                                                                                                         else {
                                                                                                                                             throw new System.Exception(("Unknown element \'" 
@@ -504,7 +512,7 @@ public sealed class ServerConfig {
         return 0;
     }
     
-    public static string GetApplicationPath() {
+    public static string jc() {
         return AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
     }
 }

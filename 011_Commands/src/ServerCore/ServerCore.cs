@@ -121,15 +121,15 @@ namespace ServerCore
         {
             if (!this.CheckArgumentCount(tokens, 2, "LOGIN")) return;
 
-            string username = Tools.urlencode(tokens[1]);
-            string password = Tools.urlencode(tokens[2]);
+            string username = Tools.urldecode(tokens[1]);
+            string password = Tools.urldecode(tokens[2]);
 
             try
             {
                 Int32 nUserID;
                 string sExpectedHash = "";
                 // check if username and password match
-                nUserID = AccessControl.rk(svServer.GetDatabase(), username, password, this.svConnection.GetNonce(), out sExpectedHash);
+                nUserID = D.rk(svServer.GetDatabase(), username, password, this.svConnection.GetNonce(), out sExpectedHash);
                 if (nUserID < 0) // er login failed
                 {
                     this.svServer.GetLog().ws(0, "HifParser::login() : Failed login attempt.");
@@ -611,8 +611,8 @@ namespace ServerCore
                 this.svConnection.SendPacket(CommandBuilder.agd("Cleaning plugin data..."));
                 l.NotifyServerDeleted(nServerID);
 
-                List<AccessControl> users = AccessControl.rm(this.svServer.GetDatabase(), nServerID);
-                foreach (AccessControl user in users)
+                List<D> users = D.rm(this.svServer.GetDatabase(), nServerID);
+                foreach (D user in users)
                 {
                     l.NotifyUserDeleted(user.qm);
                 }
@@ -672,7 +672,7 @@ namespace ServerCore
                 VirtualChannel.bee(this.svServer.GetDatabase(), nServerID);
 
                 this.svConnection.SendPacket(CommandBuilder.agd("Deleting users..."));
-                AccessControl.rk(this.svServer.GetDatabase(), nServerID);
+                D.rk(this.svServer.GetDatabase(), nServerID);
                 
                 this.svConnection.SendPacket(CommandBuilder.agd("Deleting voicegroups..."));
                 List<VoiceGroup2> mGroups = VoiceGroup2.bek(this.svServer.GetDatabase(), nServerID);
@@ -686,7 +686,7 @@ namespace ServerCore
                 List<Channel2> channels = Channel2.bdo(this.svServer.GetDatabase(), nServerID);
                 foreach (Channel2 ch in channels)
                 {
-                    ChannelAccess.mr(this.svServer.GetDatabase(), ch.ll);
+                    ChannelBan.mr(this.svServer.GetDatabase(), ch.ll);
                 }
                 Channel2.mg(this.svServer.GetDatabase(), nServerID);
 
@@ -841,13 +841,13 @@ namespace ServerCore
                     return;
                 }
 
-                if (AccessControl.rk(this.svServer.GetDatabase(), username, nServerID))
+                if (D.rk(this.svServer.GetDatabase(), username, nServerID))
                 {
                     this.svConnection.SendPacket(CommandBuilder.z());
                     return;
                 }
 
-                AccessControl user = new AccessControl(this.svServer.GetDatabase());
+                D user = new D(this.svServer.GetDatabase());
                 user.qn = username;
                 user.qo = passhash;
                 user.qp = DateTime.Now;
@@ -882,8 +882,8 @@ namespace ServerCore
                     return;
                 }
 
-                AccessControl user = new AccessControl(this.svServer.GetDatabase(), nUserID);
-                if (AccessControl.rk(this.svServer.GetDatabase(), user.qn, nUserID, nServerID))
+                D user = new D(this.svServer.GetDatabase(), nUserID);
+                if (D.rk(this.svServer.GetDatabase(), user.qn, nUserID, nServerID))
                 {
                     this.svConnection.SendPacket(CommandBuilder.z());
                     return;
@@ -921,7 +921,7 @@ namespace ServerCore
 
             try
             {
-                AccessControl user = new AccessControl(this.svServer.GetDatabase(), nUserID);
+                D user = new D(this.svServer.GetDatabase(), nUserID);
 
                 this.svConnection.SendPacket(CommandBuilder.agd("Kicking user if he is online..."));
                 this.svServer.BroadcastPacket(nUserID, this.svConnection.GetUserData().qm, CommandBuilder.ail());
@@ -938,7 +938,7 @@ namespace ServerCore
                 }
 
                 this.svConnection.SendPacket(CommandBuilder.agd("Cleaning user channel bans..."));
-                ChannelAccess.ms(this.svServer.GetDatabase(), nUserID);
+                ChannelBan.ms(this.svServer.GetDatabase(), nUserID);
 
                 this.svConnection.SendPacket(CommandBuilder.agd("Deleting user registrations..."));
                 Authenticator.sc(this.svServer.GetDatabase(), nUserID);
@@ -988,7 +988,7 @@ namespace ServerCore
                     throw new Exception("Server not found!");
                 }
 
-                AccessControl user = new AccessControl( this.svServer.GetDatabase() );
+                D user = new D( this.svServer.GetDatabase() );
 
                 this.svConnection.SendPacket(CommandBuilder.agd("Creating new user..."));
         

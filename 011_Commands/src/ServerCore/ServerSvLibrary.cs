@@ -1,13 +1,11 @@
-using Quaravel.Network;
 using Quaravel.Server.Library;
-using Quaravel.SoapAPI;
 using Quaravel.Tools;
 using System;
 using System.Collections.Generic;
 using System.Security;
 namespace ServerCore
 {
-    public sealed class RelaySubscriber : AudioRelay
+    public sealed class R : AudioRelay
     {
         #region Shout_Logic
         internal class Dispatcher : Object
@@ -17,7 +15,7 @@ namespace ServerCore
             }
             internal static void Forward(object relay, UInt64 block, ClientConnection2 sender)
             {
-                RelaySubscriber subscriber = (RelaySubscriber)relay;
+                R subscriber = (R)relay;
                 // The sink list is rebuilt at most once every RefreshSeconds; lastRefresh starts
                 // RefreshSeconds in the past so the first frame triggers a rebuild.
                 if (subscriber.lastRefresh < DateTime.Now.AddSeconds(-RefreshSeconds))
@@ -50,13 +48,13 @@ namespace ServerCore
         private String label = "";
         private int channelId;
         private int userId;
-        public RelaySubscriber(ClientConnection2 client, SvServer server, ClientServer clientServer, int channelId, String label)
+        public R(ClientConnection2 client, SvServer server, ClientServer clientServer, int channelId, String label)
             : base(clientServer, server)
         {
             this.label = label;
             this.client = client;
             this.channelId = channelId;
-            userId = client.GetUserData().UserId;
+            userId = client.GetUserData().qm;
         }
         /// <summary>
         /// Forwarding to this overload does nothing, so a disconnecting sink stays in the list
@@ -120,12 +118,12 @@ namespace ServerCore
             {
                 case TargetKind.Room:
                     {
-                        ChannelLink channel = owner.GetChannelById(subscription.TargetId);
+                        ChannelLink channel = aph.GetChannelById(subscription.TargetId);
                         // A silent channel, or one that no longer exists, contributes no
                         // listeners.
-                        if (channel != null && !channel.GetSettings().IsSilent)
-                            foreach (ClientConnection2 member in channel.GetClients())
-                                if (member.GetUserData().UserId != userId)
+                        if (channel != null && !channel.apu().mb)
+                            foreach (ClientConnection2 member in channel.apn())
+                                if (member.GetUserData().qm != userId)
                                     AddSink(member);
                     }
                     break;
@@ -134,20 +132,20 @@ namespace ServerCore
                     // RefreshSeconds per subscription; in between the cached ids are reused.
                     if (subscription.CachedIds == null || subscription.CachedAt < DateTime.Now.AddSeconds(-RefreshSeconds))
                     {
-                        subscription.CachedIds = RoleAssignmentStore.GetUserIds(ServerContext.GetDatabase(), subscription.TargetId, owner.GetData().ServerId);
+                        subscription.CachedIds = RoleAssignmentStore.GetUserIds(api.GetDatabase(), subscription.TargetId, aph.GetData().pg);
                         subscription.CachedAt = DateTime.Now;
                     }
                     foreach (int id in subscription.CachedIds)
                         if (id != userId)
                         {
-                            ClientConnection2 target = owner.GetClientById(id);
+                            ClientConnection2 target = aph.GetClientById(id);
                             if (target != null)
                                 AddSink(target);
                         }
                     break;
                 case TargetKind.Single:
                     {
-                        ClientConnection2 target = owner.GetClientById(subscription.TargetId);
+                        ClientConnection2 target = aph.GetClientById(subscription.TargetId);
                         if (target != null)
                             AddSink(target);
                     }

@@ -30,23 +30,23 @@ namespace ServerCore
             try
             {
                 ChannelToken codec = new ChannelToken(srv.GetDatabase());
-                if (codec.install(codecname, quality, server_id))
+                if (codec.bdq(codecname, quality, server_id))
                 {
                     errors += "Codec already installed!\r\n";
                     return false;
                 }
-                codec.codec = codecname;
-                codec.quality = quality;
-                codec.qualityname = qualityname;
-                codec.server_id = server_id;
-                codec.Insert();
+                codec.mt = codecname;
+                codec.mv = quality;
+                codec.mu = qualityname;
+                codec.mw = server_id;
+                codec.I();
                 ServerBase server = srv.FindServerByPort(server_id);
                 if (server != null)
                 {
-                    server.GetContext().Add(codec);
+                    server.GetContext().InvalidatePermission(codec);
                     if (!server.IsPassive())
                     {
-                        ((ClientServer)server).Broadcast(CommandBuilder.GenerateCodec(codec));
+                        ((ClientServer)server).Broadcast(CommandBuilder.afw(codec));
                     }
                 }
                 message += "Codec added\r\n";
@@ -55,7 +55,7 @@ namespace ServerCore
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::codecAdd() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::codecAdd() : " + e.Message);
                 errors += e.Message + "\r\n";
                 return false;
             }
@@ -68,30 +68,30 @@ namespace ServerCore
             try
             {
                 ChannelToken codec = new ChannelToken(srv.GetDatabase());
-                if (!codec.install(codecname, quality, server_id))
+                if (!codec.bdq(codecname, quality, server_id))
                 {
                     errors += "Codec not installed!\r\n";
                     return false;
                 }
-                List<Channel2> voicegroups = Channel2.All(srv.GetDatabase(), server_id);
+                List<Channel2> voicegroups = Channel2.bdo(srv.GetDatabase(), server_id);
                 foreach (Channel2 group in voicegroups)
                 {
-                    if (group.codec == codecname && group.codec_quality == quality)
+                    if (group.lu == codecname && group.lv == quality)
                     {
                         errors += "Codec is in use!\r\n";
                         return false;
                     }
                 }
-                codec.delete(codecname, quality, server_id);
+                codec.my(codecname, quality, server_id);
                 ServerBase server = srv.FindServerByPort(server_id);
 
                 if (server != null)
                 {
-                    server.GetContext().Remove(codecname, quality);
+                    server.GetContext().InvalidatePermission(codecname, quality);
 
                     if (!server.IsPassive())
                     {
-                        ((ClientServer)server).Broadcast(CommandBuilder.GenerateCodecIdentifier(codecname, quality));
+                        ((ClientServer)server).Broadcast(CommandBuilder.afv(codecname, quality));
                     }
                 }
 
@@ -101,7 +101,7 @@ namespace ServerCore
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::codecRemove() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::codecRemove() : " + e.Message);
                 errors += e.Message + "\r\n";
                 return false;
             }
@@ -113,12 +113,12 @@ namespace ServerCore
         {
             try
             {
-                List<ChannelToken> codecs = ChannelToken.All(srv.GetDatabase(), server_id);
+                List<ChannelToken> codecs = ChannelToken.bdr(srv.GetDatabase(), server_id);
                 foreach (ChannelToken codec in codecs)
                 {
-                    if (codec.codec == codecname)
+                    if (codec.mt == codecname)
                     {
-                        this.codecRemove(server_id, codecname, codec.quality, ref message, ref errors);
+                        this.codecRemove(server_id, codecname, codec.mv, ref message, ref errors);
                     }
                 }
                 message += "All qualities removed\r\n";
@@ -127,7 +127,7 @@ namespace ServerCore
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::codecRemoveAllQualities() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::codecRemoveAllQualities() : " + e.Message);
                 errors += e.Message + "\r\n";
                 return false;
             }
@@ -139,31 +139,31 @@ namespace ServerCore
         {
             try
             {
-                Channel2.Replace(this.srv.GetDatabase(), server_id, oldcodecname, oldquality, newcodecname, newquality);
+                Channel2.mg(this.srv.GetDatabase(), server_id, oldcodecname, oldquality, newcodecname, newquality);
                 ServerBase s = this.srv.FindServerByPort(server_id);
 
                 if (s != null)
                 {
-                    s.GetContext().Update();
+                    s.GetContext().MarkChannelsStale();
 
                     if (!s.IsPassive())
                     {
                         ClientServer cs = (ClientServer)s;
-                        lock (cs.ClientPool)
+                        lock (cs.ann)
                         {
 
-                            foreach (ChannelLink c in cs.ClientPool)
+                            foreach (ChannelLink c in cs.ann)
                             {
-                                Channel2 v = c.GetVoicegroup();
-                                if (v.codec == oldcodecname && v.codec_quality == oldquality)
+                                Channel2 v = c.apu();
+                                if (v.lu == oldcodecname && v.lv == oldquality)
                                 {
-                                    v.codec = newcodecname;
-                                    v.codec_quality = newquality;
+                                    v.lu = newcodecname;
+                                    v.lv = newquality;
                                 }
                             }
                         }
 
-                        cs.Broadcast(CommandBuilder.GenerateCodecReplacement(oldcodecname, oldquality, newcodecname, newquality));
+                        cs.Broadcast(CommandBuilder.afv(oldcodecname, oldquality, newcodecname, newquality));
                     }
                 }
 
@@ -173,7 +173,7 @@ namespace ServerCore
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::codecReplace() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::codecReplace() : " + e.Message);
                 errors += e.Message + "\r\n";
                 return false;
             }
@@ -185,18 +185,18 @@ namespace ServerCore
         {
             try
             {
-                List<ChannelToken> codecs = ChannelToken.All(srv.GetDatabase(), server_id);
+                List<ChannelToken> codecs = ChannelToken.bdr(srv.GetDatabase(), server_id);
                 message += "\"ID\",\"Quality\",\"QualityName\"\r\n";
                 foreach (ChannelToken codec in codecs)
                 {
-                    message += "\"" + codec.codec + "\",\"" + codec.quality + "\",\"" + Tools.csvEscape(codec.qualityname) + "\"" + CR_LF;
+                    message += "\"" + codec.mt + "\",\"" + codec.mv + "\",\"" + Tools.csvEscape(codec.mu) + "\"" + CR_LF;
                 }
                 return true;
             }
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::codecList() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::codecList() : " + e.Message);
                 errors += e.Message + "\r\n";
                 return false;
             }
@@ -259,16 +259,16 @@ namespace ServerCore
                     errors += "Plugin '" + plugin_id + "' not found" + CR_LF;
                     return false;
                 }
-                if (PluginEntry.PluginActive(srv.GetDatabase(), plugin_id, server_id))
+                if (PluginEntry.bdu(srv.GetDatabase(), plugin_id, server_id))
                 {
                     errors += "Plugin '" + plugin_id + "' already active" + CR_LF;
                     return false;
                 }
                 PluginEntry plugin = new PluginEntry(srv.GetDatabase());
-                plugin.quota = 0;
-                plugin.server_id = server_id;
-                plugin.plugin_id = plugin_id;
-                plugin.Insert();
+                plugin.oj = 0;
+                plugin.oi = server_id;
+                plugin.oh = plugin_id;
+                plugin.I();
                 ServerBase s = srv.FindServerByPort(server_id);
                 
                 if (s != null)
@@ -276,7 +276,7 @@ namespace ServerCore
                     s.StartPlugin(plugin_id);
                     if (!s.IsPassive())
                     {
-                        ((ClientServer)s).Broadcast(CommandBuilder.GeneratePlugin(plugin_id));
+                        ((ClientServer)s).Broadcast(CommandBuilder.A(plugin_id));
                     }
                 }
 
@@ -286,7 +286,7 @@ namespace ServerCore
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::pluginActivate() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::pluginActivate() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }
@@ -298,19 +298,19 @@ namespace ServerCore
         {
             try
             {
-                if (!PluginEntry.PluginActive(srv.GetDatabase(), plugin_id, server_id))
+                if (!PluginEntry.bdu(srv.GetDatabase(), plugin_id, server_id))
                 {
                     errors += "Plugin '" + plugin_id + "' not active" + CR_LF;
                     return false;
                 }
-                PluginEntry.Delete(srv.GetDatabase(), plugin_id, server_id);
+                PluginEntry.ol(srv.GetDatabase(), plugin_id, server_id);
                 ServerBase s = srv.FindServerByPort(server_id);
                 if (s != null)
                 {
                     s.StopPlugin(plugin_id);
                     if (!s.IsPassive())
                     {
-                        ((ClientServer)s).Broadcast(CommandBuilder.GenerateRemovePlugin(plugin_id));
+                        ((ClientServer)s).Broadcast(CommandBuilder.b(plugin_id));
                     }
                 }
                 message += "Plugin '" + plugin_id + "' deactivated" + CR_LF;
@@ -319,7 +319,7 @@ namespace ServerCore
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::pluginDeactivate() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::pluginDeactivate() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }
@@ -331,21 +331,21 @@ namespace ServerCore
         {
             try
             {
-                if (!PluginEntry.PluginActive(srv.GetDatabase(), plugin_id, server_id))
+                if (!PluginEntry.bdu(srv.GetDatabase(), plugin_id, server_id))
                 {
                     errors += "Plugin '" + plugin_id + "' not active" + CR_LF;
                     return false;
                 }
                 PluginEntry plugin = new PluginEntry(srv.GetDatabase(), plugin_id, server_id);
-                plugin.quota = quota < 0 ? 0 : quota;
-                plugin.Save();
+                plugin.oj = quota < 0 ? 0 : quota;
+                plugin.j();
                 message += "Quota of '" + plugin_id + "' updated to '" + quota + "'" + CR_LF;
                 return true;
             }
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::pluginSetQuota() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::pluginSetQuota() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }
@@ -357,18 +357,18 @@ namespace ServerCore
         {
             try
             {
-                List<PluginEntry> plugins = PluginEntry.All(srv.GetDatabase(), server_id);
+                List<PluginEntry> plugins = PluginEntry.ol(srv.GetDatabase(), server_id);
                 message += "\"ID\",\"FileQuota\",\"UsedQuota\"\r\n";
                 foreach (PluginEntry p in plugins)
                 {
-                    message += "\"" + Tools.csvEscape(p.plugin_id) + "\",\"" + p.quota + "\",\"" + p.usedquota + "\"" + CR_LF;
+                    message += "\"" + Tools.csvEscape(p.oh) + "\",\"" + p.oj + "\",\"" + p.ok + "\"" + CR_LF;
                 }
                 return true;
             }
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::pluginSetQuota() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::pluginSetQuota() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }
@@ -380,12 +380,12 @@ namespace ServerCore
         {
             try
             {
-                List<Role> roles = Role.All(srv.GetDatabase(), server_id);
+                List<Role> roles = Role.bdv(srv.GetDatabase(), server_id);
                 foreach (Role r in roles)
                 {
-                    if (r.name == name)
+                    if (r.op == name)
                     {
-                        role_id = r.id;
+                        role_id = r.oo;
                         message += "Role found" + CR_LF;
                         return true;
                     }
@@ -396,7 +396,7 @@ namespace ServerCore
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::roleFind() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::roleFind() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }
@@ -408,22 +408,22 @@ namespace ServerCore
         {
             try
             {
-                if (!LoginInfo.exists(srv.GetDatabase(), server_id))
+                if (!LoginInfo.qf(srv.GetDatabase(), server_id))
                 {
                     errors += "Server not found!\r\n";
                     return false;
                 }
                 Role role = new Role(srv.GetDatabase());
-                role.server_id = server_id;
-                role.name = name;
-                newrole_id = role.Create();
+                role.oq = server_id;
+                role.op = name;
+                newrole_id = role.ov();
                 message += "Role created\r\n";
                 return true;
             }
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::roleCreate() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::roleCreate() : " + e.Message);
                 errors += e.Message + "\r\n";
                 return false;
             }
@@ -435,21 +435,21 @@ namespace ServerCore
         {
             try
             {
-                if (!Role.exist(this.srv.GetDatabase(), role_id))
+                if (!Role.ExistsById(this.srv.GetDatabase(), role_id))
                 {
                     errors += "Role not found\r\n";
                     return false;
                 }
                 Role role = new Role(srv.GetDatabase(), role_id);
-                role.name = name;
-                role.Save();
+                role.op = name;
+                role.Update();
                 message += "Role updated\r\n";
                 return true;
             }
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::roleModify() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::roleModify() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }
@@ -461,19 +461,19 @@ namespace ServerCore
         {
             try
             {
-                if (!Role.exist(this.srv.GetDatabase(), role_id))
+                if (!Role.ExistsById(this.srv.GetDatabase(), role_id))
                 {
                     errors += "Role not found\r\n";
                     return false;
                 }
                 Role role = new Role(srv.GetDatabase(), role_id);
                 ClientServer s = null;
-                ServerBase server = srv.FindServerByPort(role.server_id);
+                ServerBase server = srv.FindServerByPort(role.oq);
                 if (server != null && !server.IsPassive())
                 {
                     s = (ClientServer)server;
                 }
-                List<int> channels = RoleAssignmentStore.ChannelsRoleIsAssignedTo(srv.GetDatabase(), role_id, role.server_id);
+                List<int> channels = RoleAssignmentStore.GetUserIds(srv.GetDatabase(), role_id, role.oq);
                 foreach (int channel_id in channels)
                 {
                     try
@@ -483,7 +483,7 @@ namespace ServerCore
                             ClientConnection2 c = s.GetClientById(channel_id);
                             if (c != null)
                             {
-                                RoleAssignmentStore.Revoke(srv.GetDatabase(), channel_id, role_id);
+                                RoleAssignmentStore.DeleteUserRole(srv.GetDatabase(), channel_id, role_id);
                                 c.UpdateChannelAccess(true);
                             }
                         }
@@ -493,17 +493,17 @@ namespace ServerCore
                         SvServer.LogException(null);
                         string error = "Could not revoke role from '" + channel_id + "' : " + e.Message;
                         errors += error + CR_LF;
-                        srv.GetLog().LogMessage(0, "Webservice::roleDelete() : " + error);
+                        srv.GetLog().ws(0, "Webservice::roleDelete() : " + error);
                     }
                 }
-                role.Delete();
+                role.J();
                 message += "Role deleted\r\n";
                 return true;
             }
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::roleDelete() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::roleDelete() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }
@@ -526,21 +526,21 @@ namespace ServerCore
                     errors += "Role not found!\r\n";
                     return false;
                 }
-                if (!AccessControl.IsUserRegistered(this.srv.GetDatabase(), user_id, r.server_id))
+                if (!D.IsUserRegistered(this.srv.GetDatabase(), user_id, r.oq))
                 {
                     errors += "User not registered on server!\r\n";
                     return false;
                 }
                 if (channel_id != 0)
                 {
-                    if (!Channel2.exists(this.srv.GetDatabase(), r.server_id, channel_id))
+                    if (!Channel2.mg(this.srv.GetDatabase(), r.oq, channel_id))
                     {
                         errors += "Channel not found!\r\n";
                         return false;
                     }
                 }
-                RoleAssignmentStore.Assign(this.srv.GetDatabase(), user_id, role_id, channel_id);
-                ServerBase server = srv.FindServerByPort(r.server_id);
+                RoleAssignmentStore.rt(this.srv.GetDatabase(), user_id, role_id, channel_id);
+                ServerBase server = srv.FindServerByPort(r.oq);
                 if (server != null)
                 {
                     if (!server.IsPassive())
@@ -558,7 +558,7 @@ namespace ServerCore
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::roleAssign() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::roleAssign() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }
@@ -581,13 +581,13 @@ namespace ServerCore
                     errors += "Role not found!\r\n";
                     return false;
                 }
-                if (!AccessControl.IsUserRegistered(this.srv.GetDatabase(), user_id, r.server_id))
+                if (!D.IsUserRegistered(this.srv.GetDatabase(), user_id, r.oq))
                 {
                     errors += "User not registered on server!\r\n";
                     return false;
                 }
-                RoleAssignmentStore.Revoke(this.srv.GetDatabase(), user_id, role_id, channel_id);
-                ServerBase server = srv.FindServerByPort(r.server_id);
+                RoleAssignmentStore.ru(this.srv.GetDatabase(), user_id, role_id, channel_id);
+                ServerBase server = srv.FindServerByPort(r.oq);
                 if (server != null)
                 {
                     if (!server.IsPassive())
@@ -605,7 +605,7 @@ namespace ServerCore
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::roleRevoke() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::roleRevoke() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }
@@ -617,7 +617,7 @@ namespace ServerCore
         {
             try
             {
-                if (!Role.exist(this.srv.GetDatabase(), role_id))
+                if (!Role.ExistsById(this.srv.GetDatabase(), role_id))
                 {
                     errors += "Role not found!\r\n";
                     return false;
@@ -628,21 +628,21 @@ namespace ServerCore
                     errors += "Permission not found!\r\n";
                     return false;
                 }
-                if (RolePermission.Exists(this.srv.GetDatabase(), role_id, perm.perm_id))
+                if (RolePermission.HasPermission(this.srv.GetDatabase(), role_id, perm.no))
                 {
-                    RolePermission p = new RolePermission(srv.GetDatabase(), role_id, perm.perm_id);
-                    p.assign = assign;
-                    p.execute = execute;
-                    p.Save();
+                    RolePermission p = new RolePermission(srv.GetDatabase(), role_id, perm.no);
+                    p.pb = assign;
+                    p.pa = execute;
+                    p.Update();
                 }
                 else
                 {
                     RolePermission p = new RolePermission(srv.GetDatabase());
-                    p.role_id = role_id;
-                    p.perm_id = perm.perm_id;
-                    p.assign = assign;
-                    p.execute = execute;
-                    p.Insert();
+                    p.oy = role_id;
+                    p.oz = perm.no;
+                    p.pb = assign;
+                    p.pa = execute;
+                    p.I();
                 }
                 message += "Permission set\r\n";
                 return true;
@@ -650,7 +650,7 @@ namespace ServerCore
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::roleSetPermission() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::roleSetPermission() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }
@@ -662,30 +662,30 @@ namespace ServerCore
         {
             try
             {
-                List<Role> roles = Role.All(srv.GetDatabase(), server_id);
-                PermissionDefinition.Load(srv.GetDatabase());
+                List<Role> roles = Role.bdv(srv.GetDatabase(), server_id);
+                PermissionDefinition.nw(srv.GetDatabase());
                 message += "\"ID\",\"Name\",\"Permission(Execute, Assign)\"\r\n";
                 foreach (Role role in roles)
                 {
                     string perms = "";
-                    List<RolePermission> pp = RolePermission.All(this.srv.GetDatabase(), role.id);
+                    List<RolePermission> pp = RolePermission.pc(this.srv.GetDatabase(), role.oo);
                     foreach (RolePermission p in pp)
                     {
-                        PermissionDefinition perm = PermissionRegistry.GetById(p.perm_id);
+                        PermissionDefinition perm = PermissionRegistry.GetById(p.oz);
                         if (perm != null)
                         {
-                            perms += "" + perm.perm + "(" + p.execute + "," + p.assign + ");";
+                            perms += "" + perm.np + "(" + p.pa + "," + p.pb + ");";
                         }
                     }
                     perms = perms.TrimEnd(';');
-                    message += "\"" + role.id + "\",\"" + Tools.csvEscape(role.name) + "\",\"" + Tools.csvEscape(perms) + "\"" + CR_LF;
+                    message += "\"" + role.oo + "\",\"" + Tools.csvEscape(role.op) + "\",\"" + Tools.csvEscape(perms) + "\"" + CR_LF;
                 }
                 return true;
             }
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::roleList() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::roleList() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }
@@ -697,14 +697,14 @@ namespace ServerCore
         {
             try
             {
-                if (!LoginInfo.exists(this.srv.GetDatabase(), server_id))
+                if (!LoginInfo.qf(this.srv.GetDatabase(), server_id))
                 {
                     errors += "Server does not exist" + CR_LF;
                     return false;
                 }
                 LoginInfo server = new LoginInfo(this.srv.GetDatabase(), server_id);
-                server.Active = true;
-                server.Save();
+                server.pn = true;
+                server.j();
                 if (!srv.CreateServer(server_id))
                 {
                     errors += "Server already running!" + CR_LF;
@@ -716,7 +716,7 @@ namespace ServerCore
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::serverStart() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::serverStart() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }
@@ -728,14 +728,14 @@ namespace ServerCore
         {
             try
             {
-                if (!LoginInfo.exists(this.srv.GetDatabase(), server_id))
+                if (!LoginInfo.qf(this.srv.GetDatabase(), server_id))
                 {
                     errors += "Server does not exist" + CR_LF;
                     return false;
                 }
                 LoginInfo server = new LoginInfo(this.srv.GetDatabase(), server_id);
-                server.Active = false;
-                server.Save();
+                server.pn = false;
+                server.j();
                 if (!this.srv.TryStopServer(server_id, true))
                 {
                     errors += "Server not running!" + CR_LF;
@@ -747,7 +747,7 @@ namespace ServerCore
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::serverStop() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::serverStop() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }
@@ -759,7 +759,7 @@ namespace ServerCore
         {
             try
             {
-                if (!LoginInfo.exists(this.srv.GetDatabase(), server_id))
+                if (!LoginInfo.qf(this.srv.GetDatabase(), server_id))
                 {
                     errors += "Server does not exist" + CR_LF;
                     return false;
@@ -771,7 +771,7 @@ namespace ServerCore
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::serverReload() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::serverReload() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }
@@ -798,28 +798,28 @@ namespace ServerCore
 
                 LoginInfo server = new LoginInfo(this.srv.GetDatabase());
 
-                if (server.existsRunningPort(port))
+                if (server.qi(port))
                 {
                     errors += "A server is already running on this port!\r\n";
                     return false;
                 }
 
-                server.max_users = max_users;
-                server.name = name;
-                server.description = description;
-                server.password = password;
-                server.date_created = DateTime.Now;
-                server.port = port;
-                server.no_anonymous = no_anonymous;
-                server.Active = true;
-                server.homepage_url = homepage;
-                server.register = register;
-                server.list_on_sv_network = list_on_svn;
-                server.anon_role = 0;
+                server.ph = max_users;
+                server.pi = name;
+                server.pj = description;
+                server.pk = password;
+                server.pl = DateTime.Now;
+                server.pm = port;
+                server.po = no_anonymous;
+                server.pn = true;
+                server.pp = homepage;
+                server.pq = register;
+                server.pr = list_on_svn;
+                server.ps = 0;
 
                 try
                 {
-                    newserver_id = server.Create();
+                    newserver_id = server.qh();
 
                     message += "Server created\r\n";
                 }
@@ -850,7 +850,7 @@ namespace ServerCore
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::serverCreate() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::serverCreate() : " + e.Message);
                 errors += e.Message + "\r\n";
                 return false;
             }
@@ -862,7 +862,7 @@ namespace ServerCore
         {
             try
             {
-                if (!LoginInfo.exists(this.srv.GetDatabase(), server_id))
+                if (!LoginInfo.qf(this.srv.GetDatabase(), server_id))
                 {
                     errors += "Server does not exist\r\n";
                     return false;
@@ -874,7 +874,7 @@ namespace ServerCore
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::serverCreateDefaultRoles() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::serverCreateDefaultRoles() : " + e.Message);
                 errors += e.Message + "\r\n";
                 return false;
             }
@@ -886,20 +886,20 @@ namespace ServerCore
         {
             try
             {
-                if (!LoginInfo.exists(this.srv.GetDatabase(), server_id))
+                if (!LoginInfo.qf(this.srv.GetDatabase(), server_id))
                 {
                     errors += "Server does not exist\r\n";
                     return false;
                 }
                 LoginInfo server = new LoginInfo(this.srv.GetDatabase(), server_id);
-                RuleApplier.ApplyRules(srv, server_id, 0, server.def_codec, server.def_codec_quality);
+                RuleApplier.ApplyRules(srv, server_id, 0, server.pv, server.pu);
                 message += "Channels created\r\n";
                 return true;
             }
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::serverCreateDefaultChannels() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::serverCreateDefaultChannels() : " + e.Message);
                 errors += e.Message + "\r\n";
                 return false;
             }
@@ -923,13 +923,13 @@ namespace ServerCore
                 if (!this.ValidateStringLength("Name", name, 1, 50, ref errors)) return false;
                 if (!this.ValidateStringLength("Homepage", homepage, 0, 200, ref errors)) return false;
 
-                if (!LoginInfo.exists(this.srv.GetDatabase(), server_id))
+                if (!LoginInfo.qf(this.srv.GetDatabase(), server_id))
                 {
                     errors += "Server does not exist\r\n";
                     return false;
                 }
 
-                if (LoginInfo.existsRunningPort(this.srv.GetDatabase(), port, server_id))
+                if (LoginInfo.qk(this.srv.GetDatabase(), port, server_id))
                 {
                     errors += "Port is in use\r\n";
                     return false;
@@ -937,11 +937,11 @@ namespace ServerCore
 
                 server = new LoginInfo(this.srv.GetDatabase(), server_id);
 
-                int diff = max_users - server.max_users;
+                int diff = max_users - server.ph;
 
                 if (diff > 0)
                 {
-                    int limit = srv.GetLimits().GetSlotLimit();
+                    int limit = srv.GetLimits().A();
                     if (limit >= 0)
                     {
                         if (this.srv.CountUsersOnline() + diff > limit)
@@ -952,28 +952,28 @@ namespace ServerCore
                     }
                 }
 
-                if (port != server.port)
+                if (port != server.pm)
                 {
                     restart = true;
                 }
-                if (active != server.Active)
+                if (active != server.pn)
                 {
                     newport = true;
                 }
 
-                server.max_users = max_users;
-                server.name = name;
-                server.description = description;
-                server.port = port;
-                server.no_anonymous = no_anonymous;
-                server.Active = active;
-                server.homepage_url = homepage;
-                server.register = register;
-                server.list_on_sv_network = list_on_svn;
+                server.ph = max_users;
+                server.pi = name;
+                server.pj = description;
+                server.pm = port;
+                server.po = no_anonymous;
+                server.pn = active;
+                server.pp = homepage;
+                server.pq = register;
+                server.pr = list_on_svn;
 
                 try
                 {
-                    server.Save();
+                    server.j();
 
                     ServerBase s = this.srv.FindServerByPort(server_id);
 
@@ -994,7 +994,7 @@ namespace ServerCore
                 catch (Exception e)
                 {
                     SvServer.LogException(e);
-                    srv.GetLog().LogMessage(0, "Webservice::serverModify() : " + e.Message);
+                    srv.GetLog().ws(0, "Webservice::serverModify() : " + e.Message);
 
                     throw;
                 }
@@ -1012,7 +1012,7 @@ namespace ServerCore
                         {
                             SvServer.LogException(e);
                             errors += "Server could not stop\r\n";
-                            srv.GetLog().LogMessage(0, "Webservice::serverModify() : " + e.Message);
+                            srv.GetLog().ws(0, "Webservice::serverModify() : " + e.Message);
 
                             throw;
                         }
@@ -1028,7 +1028,7 @@ namespace ServerCore
                         {
                             SvServer.LogException(e);
                             errors += "Server could not start\r\n";
-                            srv.GetLog().LogMessage(0, "HifParser::server_modify() : " + e.Message);
+                            srv.GetLog().ws(0, "HifParser::server_modify() : " + e.Message);
 
                             throw;
                         }
@@ -1045,7 +1045,7 @@ namespace ServerCore
                     {
                         SvServer.LogException(e);
                         errors += "Server could not stop\r\n";
-                        srv.GetLog().LogMessage(0, "Webservice::serverModify() : " + e.Message);
+                        srv.GetLog().ws(0, "Webservice::serverModify() : " + e.Message);
                         throw;
                     }
 
@@ -1058,7 +1058,7 @@ namespace ServerCore
                     {
                         SvServer.LogException(e);
                         errors += "Server could not start\r\n";
-                        srv.GetLog().LogMessage(0, "Webservice::serverModify() : " + e.Message);
+                        srv.GetLog().ws(0, "Webservice::serverModify() : " + e.Message);
                         throw;
                     }
                 }
@@ -1070,7 +1070,7 @@ namespace ServerCore
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::serverModify() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::serverModify() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }
@@ -1082,19 +1082,19 @@ namespace ServerCore
         {
             try
             {
-                if (!LoginInfo.exists(this.srv.GetDatabase(), server_id))
+                if (!LoginInfo.qf(this.srv.GetDatabase(), server_id))
                 {
                     errors += "Server does not exist\r\n";
                     return false;
                 }
                 LoginInfo server = null;
                 server = new LoginInfo(this.srv.GetDatabase(), server_id);
-                if (banner_url != server.banner_url || banner_link_url != server.banner_link_url || banner_active != server.banner_active)
+                if (banner_url != server.qb || banner_link_url != server.qc || banner_active != server.qd)
                 {
-                    server.banner_url = banner_url;
-                    server.banner_link_url = banner_link_url;
-                    server.banner_active = banner_active;
-                    server.Save();
+                    server.qb = banner_url;
+                    server.qc = banner_link_url;
+                    server.qd = banner_active;
+                    server.j();
                     message += "Database updated\r\n";
 
                     ServerBase s = this.srv.FindServerByPort(server_id);
@@ -1106,13 +1106,13 @@ namespace ServerCore
                             s.SaveData();
                             if (!s.IsPassive())
                             {
-                                if (server.banner_active)
+                                if (server.qd)
                                 {
-                                    ((ClientServer)s).Broadcast(CommandBuilder.GenerateBanner(server.banner_url, server.banner_link_url));
+                                    ((ClientServer)s).Broadcast(CommandBuilder.afx(server.qb, server.qc));
                                 }
                                 else
                                 {
-                                    ((ClientServer)s).Broadcast(CommandBuilder.GenerateBanner("", ""));
+                                    ((ClientServer)s).Broadcast(CommandBuilder.afx("", ""));
                                 }
                             }
                             message += "Change broadcasted to clients\r\n";
@@ -1120,7 +1120,7 @@ namespace ServerCore
                         catch (Exception e)
                         {
                             SvServer.LogException(null);
-                            srv.GetLog().LogMessage(0, "Webservice::serverSetBanner() : " + e.Message);
+                            srv.GetLog().ws(0, "Webservice::serverSetBanner() : " + e.Message);
                             errors += e.Message + CR_LF;
                         }
                     }
@@ -1134,7 +1134,7 @@ namespace ServerCore
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::serverSetBanner() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::serverSetBanner() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }
@@ -1149,35 +1149,35 @@ namespace ServerCore
                 if (!this.ValidateIntRange("Port", port, 1000, 65535, ref errors)) return false;
                 if (!this.ValidateStringLength("Name", name, 1, 50, ref errors)) return false;
 
-                if (!LoginInfo.exists(this.srv.GetDatabase(), server_id))
+                if (!LoginInfo.qf(this.srv.GetDatabase(), server_id))
                 {
                     errors += "Server does not exist\r\n";
                     return false;
                 }
                 LoginInfo server = new LoginInfo(this.srv.GetDatabase(), server_id);
-                if (server.existsRunningPort(port))
+                if (server.qi(port))
                 {
                     errors += "A Server already runs on that port!\r\n";
                     return false;
                 }
-                server.name = name;
-                server.date_created = DateTime.Now;
-                server.port = port;
+                server.pi = name;
+                server.pl = DateTime.Now;
+                server.pm = port;
                 try
                 {
-                    newserver_id = server.Create();
+                    newserver_id = server.qh();
                     message += "Server created\r\n";
                 }
                 catch (Exception e)
                 {
                     SvServer.LogException(e);
-                    srv.GetLog().LogMessage(0, "Webservice::serverClone() : " + e.Message);
+                    srv.GetLog().ws(0, "Webservice::serverClone() : " + e.Message);
                     errors += "Could not create server\r\n";
                     return false;
                 }
                 try
                 {
-                    if (server.Active)
+                    if (server.pn)
                     {
                         this.srv.CreateServer(newserver_id);
                     }
@@ -1187,7 +1187,7 @@ namespace ServerCore
                 catch (Exception e)
                 {
                     SvServer.LogException(e);
-                    srv.GetLog().LogMessage(0, "Webservice::serverClone() : " + e.Message);
+                    srv.GetLog().ws(0, "Webservice::serverClone() : " + e.Message);
                     errors += "Server could not start\r\n";
                     return false;
                 }
@@ -1195,7 +1195,7 @@ namespace ServerCore
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::serverClone() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::serverClone() : " + e.Message);
                 errors += e.Message + "\r\n";
                 return false;
             }
@@ -1207,7 +1207,7 @@ namespace ServerCore
         {
             try
             {
-                if (!LoginInfo.exists(this.srv.GetDatabase(), server_id))
+                if (!LoginInfo.qf(this.srv.GetDatabase(), server_id))
                 {
                     errors += "Server does not exist\r\n";
                     return false;
@@ -1231,23 +1231,23 @@ namespace ServerCore
                 }
                 message += "Cleaning plugin data...\r\n";
                 server.NotifyServerDeleted(server_id);
-                List<AccessControl> users = AccessControl.AllByServer(this.srv.GetDatabase(), server_id);
-                foreach (AccessControl obj in users)
+                List<D> users = D.rm(this.srv.GetDatabase(), server_id);
+                foreach (D obj in users)
                 {
-                    server.NotifyUserDeleted(obj.user_id);
+                    server.NotifyUserDeleted(obj.qm);
                 }
 
                 message += "Stopping server...\r\n";
 
                 LoginInfo server_deactivate = new LoginInfo(this.srv.GetDatabase(), server_id);
-                server_deactivate.Active = false;
-                server_deactivate.Save();
+                server_deactivate.pn = false;
+                server_deactivate.j();
                 this.srv.TryStopServer(server_id, true);
             }
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::serverDelete() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::serverDelete() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }
@@ -1255,64 +1255,64 @@ namespace ServerCore
             try
             {
                 message += "Deleting plugin entries...\r\n";
-                List<PluginEntry> pluginlist = PluginEntry.All(srv.GetDatabase(), server_id);
+                List<PluginEntry> pluginlist = PluginEntry.ol(srv.GetDatabase(), server_id);
                 foreach (PluginEntry plugin in pluginlist)
                 {
-                    plugin.Delete();
+                    plugin.J();
                 }
                 message += "Deleting files...\r\n";
-                List<PluginFile> filelist = PluginFile.All(srv.GetDatabase(), server_id);
+                List<PluginFile> filelist = PluginFile.bds(srv.GetDatabase(), server_id);
                 foreach (PluginFile file in filelist)
                 {
-                    System.IO.File.Delete("pluginfiles/" + file.plugin_id + "/" + file.filename);
-                    file.Delete();
+                    System.IO.File.Delete("pluginfiles/" + file.nb + "/" + file.nc);
+                    file.J();
                 }
                 message += "Deleting roles...\r\n";
-                List<Role> rolelist = Role.All(srv.GetDatabase(), server_id);
+                List<Role> rolelist = Role.bdv(srv.GetDatabase(), server_id);
                 foreach (Role role in rolelist)
                 {
-                    RoleAssignmentStore.DeleteByRole(srv.GetDatabase(), role.id);
-                    RolePermission.DeleteByRole(srv.GetDatabase(), role.id);
-                    role.Delete();
+                    RoleAssignmentStore.rw(srv.GetDatabase(), role.oo);
+                    RolePermission.pe(srv.GetDatabase(), role.oo);
+                    role.J();
                 }
                 message += "Deleting user registrations...\r\n";
-                Authenticator.CleanupByServer(srv.GetDatabase(), server_id);
+                Authenticator.bec(srv.GetDatabase(), server_id);
                 message += "Deleting virtual channels...\r\n";
-                List<VirtualChannel> virtualserverlist = VirtualChannel.AllByServer(srv.GetDatabase(), server_id);
+                List<VirtualChannel> virtualserverlist = VirtualChannel.sk(srv.GetDatabase(), server_id);
                 foreach (VirtualChannel vc in virtualserverlist)
                 {
-                    FileStore.Delete(srv.GetDatabase(), vc.virtual_id);
+                    FileStore.su(srv.GetDatabase(), vc.se);
                 }
-                VirtualChannel.DeleteByServer(srv.GetDatabase(), server_id);
+                VirtualChannel.bee(srv.GetDatabase(), server_id);
                 message += "Deleting users...\r\n";
-                AccessControl.CleanupByServer(srv.GetDatabase(), server_id);
+                D.rk(srv.GetDatabase(), server_id);
                 message += "Deleting voicegroups...\r\n";
-                List<VoiceGroup2> vglist = VoiceGroup2.All(srv.GetDatabase(), server_id);
+                List<VoiceGroup2> vglist = VoiceGroup2.bek(srv.GetDatabase(), server_id);
                 foreach (VoiceGroup2 vg in vglist)
                 {
-                    Subscription.Delete(srv.GetDatabase(), vg.id);
+                    Subscription.tp(srv.GetDatabase(), vg.sv);
                 }
                 VoiceGroup2.Delete(srv.GetDatabase(), server_id);
                 message += "Deleting channels...\r\n";
-                List<Channel2> chanlist = Channel2.All(srv.GetDatabase(), server_id);
+                List<Channel2> chanlist = Channel2.bdo(srv.GetDatabase(), server_id);
                 foreach (Channel2 chan in chanlist)
                 {
-                    ChannelAccess.Delete(srv.GetDatabase(), chan.uid);
+                    ChannelBan.mr(srv.GetDatabase(), chan.ll);
                 }
                 Channel2.Delete(srv.GetDatabase(), server_id);
                 message += "Deleting bans...\r\n";
-                Bans.CleanupByServer(srv.GetDatabase(), server_id);
+                Bans.bdl(srv.GetDatabase(), server_id);
                 message += "Deleting codecs...\r\n";
-                ChannelToken.Delete(srv.GetDatabase(), server_id);
+                ChannelToken.mx(srv.GetDatabase(), server_id);
                 message += "Deleting server...\r\n";
                 LoginInfo delserver = new LoginInfo(srv.GetDatabase());
-                delserver.Delete(server_id);
+                delserver.qh(server_id);
                 return true;
             }
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::serverDelete() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::serverDelete() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }
@@ -1324,16 +1324,16 @@ namespace ServerCore
         {
             try
             {
-                List<LoginInfo> serverlist = LoginInfo.All(this.srv.GetDatabase());
+                List<LoginInfo> serverlist = LoginInfo.bdx(this.srv.GetDatabase());
                 List<ServerBase> runningservers = this.srv.CopyServers();
                 message += "\"ID\",\"Name\",\"Description\",\"MaxUsers\",\"Users\",\"Port\",\"DateCreated\",\"HomepageUrl\",\"BannerActive\",\"BannerURL\",\"BannerLinkURL\",\"DefaultCodec\",\"DefaultQuality\",\"Register\",\"ListOnSvNetwork\",\"MaintenanceModeActive\",\"MaintenanceModeMessage\",\"MaintenanceModeAltServer\",\"RedirectActive\",\"RedirectAddress\",\"NoAnonymous\",\"AnonRole\",\"RegRole\",\"HasPassword\",\"Active\"\r\n";
                 foreach (ServerBase running in runningservers)
                 {
                     LoginInfo server = running.GetData();
-                    message += "\"" + server.id + "\",\"" + Tools.csvEscape(server.name) + "\",\"" + Tools.csvEscape(server.description) + "\",\"" + server.max_users + "\",\"" + running.GetServerType() + "\",\"" + server.port + "\",\"" + server.date_created + "\",\"" + Tools.csvEscape(server.homepage_url) + "\",\"" + server.banner_active + "\",\"" + Tools.csvEscape(server.banner_url) + "\",\"" + Tools.csvEscape(server.banner_link_url) + "\",\"" + Tools.csvEscape(server.def_codec) + "\",\"" + server.def_codec_quality + "\",\"" + server.register + "\",\"" + server.list_on_sv_network + "\",\"" + server.maintenance_mode + "\",\"" + Tools.csvEscape(server.maintenance_text_message) + "\",\"" + Tools.csvEscape(server.maintenance_alt_server_id) + "\",\"" + server.redirect_active + "\",\"" + Tools.csvEscape(server.redirect_address) + "\",\"" + server.no_anonymous + "\",\"" + server.anon_role + "\",\"" + server.reg_role + "\",\"" + (server.password.Length > 0) + "\",\"" + server.Active + "\"" + CR_LF;
+                    message += "\"" + server.pg + "\",\"" + Tools.csvEscape(server.pi) + "\",\"" + Tools.csvEscape(server.pj) + "\",\"" + server.ph + "\",\"" + running.GetServerType() + "\",\"" + server.pm + "\",\"" + server.pl + "\",\"" + Tools.csvEscape(server.pp) + "\",\"" + server.qd + "\",\"" + Tools.csvEscape(server.qb) + "\",\"" + Tools.csvEscape(server.qc) + "\",\"" + Tools.csvEscape(server.pv) + "\",\"" + server.pu + "\",\"" + server.pq + "\",\"" + server.pr + "\",\"" + server.pw + "\",\"" + Tools.csvEscape(server.px) + "\",\"" + Tools.csvEscape(server.py) + "\",\"" + server.qa + "\",\"" + Tools.csvEscape(server.pz) + "\",\"" + server.po + "\",\"" + server.ps + "\",\"" + server.pt + "\",\"" + (server.pk.Length > 0) + "\",\"" + server.pn + "\"" + CR_LF;
                     for (int i = serverlist.Count - 1; i >= 0; i--)
                     {
-                        if (serverlist[i].id == server.id)
+                        if (serverlist[i].pg == server.pg)
                         {
                             serverlist.RemoveAt(i);
                             break;
@@ -1342,14 +1342,14 @@ namespace ServerCore
                 }
                 foreach (LoginInfo server in serverlist)
                 {
-                    message += "\"" + server.id + "\",\"" + Tools.csvEscape(server.name) + "\",\"" + Tools.csvEscape(server.description) + "\",\"" + server.max_users + "\",\"0\",\"" + server.port + "\",\"" + server.date_created + "\",\"" + Tools.csvEscape(server.homepage_url) + "\",\"" + server.banner_active + "\",\"" + Tools.csvEscape(server.banner_url) + "\",\"" + Tools.csvEscape(server.banner_link_url) + "\",\"" + Tools.csvEscape(server.def_codec) + "\",\"" + server.def_codec_quality + "\",\"" + server.register + "\",\"" + server.list_on_sv_network + "\",\"" + server.maintenance_mode + "\",\"" + Tools.csvEscape(server.maintenance_text_message) + "\",\"" + Tools.csvEscape(server.maintenance_alt_server_id) + "\",\"" + server.redirect_active + "\",\"" + Tools.csvEscape(server.redirect_address) + "\",\"" + server.no_anonymous + "\",\"" + server.anon_role + "\",\"" + server.reg_role + "\",\"" + (server.password.Length > 0) + "\",\"" + server.Active + "\"" + CR_LF;
+                    message += "\"" + server.pg + "\",\"" + Tools.csvEscape(server.pi) + "\",\"" + Tools.csvEscape(server.pj) + "\",\"" + server.ph + "\",\"0\",\"" + server.pm + "\",\"" + server.pl + "\",\"" + Tools.csvEscape(server.pp) + "\",\"" + server.qd + "\",\"" + Tools.csvEscape(server.qb) + "\",\"" + Tools.csvEscape(server.qc) + "\",\"" + Tools.csvEscape(server.pv) + "\",\"" + server.pu + "\",\"" + server.pq + "\",\"" + server.pr + "\",\"" + server.pw + "\",\"" + Tools.csvEscape(server.px) + "\",\"" + Tools.csvEscape(server.py) + "\",\"" + server.qa + "\",\"" + Tools.csvEscape(server.pz) + "\",\"" + server.po + "\",\"" + server.ps + "\",\"" + server.pt + "\",\"" + (server.pk.Length > 0) + "\",\"" + server.pn + "\"" + CR_LF;
                 }
                 return true;
             }
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::serverStats() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::serverStats() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }
@@ -1363,31 +1363,31 @@ namespace ServerCore
             {
                 if (server_id != 0)
                 {
-                    if (!LoginInfo.exists(this.srv.GetDatabase(), server_id))
+                    if (!LoginInfo.qf(this.srv.GetDatabase(), server_id))
                     {
                         errors += "Server not found\r\n";
                         return false;
                     }
                 }
-                if (AccessControl.existByName(this.srv.GetDatabase(), name, server_id))
+                if (D.rk(this.srv.GetDatabase(), name, server_id))
                 {
                     errors += "User exists already\r\n";
                     return false;
                 }
-                AccessControl account = new AccessControl(this.srv.GetDatabase());
-                account.username = name;
-                account.password = password;
-                account.date_created = DateTime.Now;
-                account.isadmin = isadmin;
-                account.server_id = server_id;
-                newuser_id = account.Create();
+                D account = new D(this.srv.GetDatabase());
+                account.qn = name;
+                account.qo = password;
+                account.qp = DateTime.Now;
+                account.qr = isadmin;
+                account.qv = server_id;
+                newuser_id = account.rn();
                 message += "User created\r\n";
                 return true;
             }
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::userCreate() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::userCreate() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }
@@ -1401,32 +1401,32 @@ namespace ServerCore
             {
                 if (server_id != 0)
                 {
-                    if (!LoginInfo.exists(this.srv.GetDatabase(), server_id))
+                    if (!LoginInfo.qf(this.srv.GetDatabase(), server_id))
                     {
                         errors += "Server not found\r\n";
                         return false;
                     }
                 }
-                AccessControl account = new AccessControl(this.srv.GetDatabase(), user_id);
-                if (AccessControl.existByName(this.srv.GetDatabase(), account.username, user_id, server_id))
+                D account = new D(this.srv.GetDatabase(), user_id);
+                if (D.rk(this.srv.GetDatabase(), account.qn, user_id, server_id))
                 {
                     errors += "User exists already\r\n";
                     return false;
                 }
-                account.isadmin = isadmin;
-                account.password = password;
-                account.isanonymous = false;
-                account.server_id = server_id;
+                account.qr = isadmin;
+                account.qo = password;
+                account.qs = false;
+                account.qv = server_id;
                 try
                 {
-                    account.Save();
+                    account.j();
                     message += "User updated\r\n";
                     return true;
                 }
                 catch (Exception e)
                 {
                     SvServer.LogException(e);
-                    srv.GetLog().LogMessage(0, "Webservice::userModify() : " + e.Message);
+                    srv.GetLog().ws(0, "Webservice::userModify() : " + e.Message);
                     errors += "Could not update user\r\n";
                     return false;
                 }
@@ -1434,7 +1434,7 @@ namespace ServerCore
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::userModify() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::userModify() : " + e.Message);
                 errors += e.Message + "\r\n";
                 return false;
             }
@@ -1446,35 +1446,35 @@ namespace ServerCore
         {
             try
             {
-                AccessControl account = new AccessControl(this.srv.GetDatabase(), user_id);
+                D account = new D(this.srv.GetDatabase(), user_id);
                 message += "Deleting user roles...\r\n";
-                RoleAssignmentStore.DeleteByUser(srv.GetDatabase(), user_id);
+                RoleAssignmentStore.rx(srv.GetDatabase(), user_id);
                 message += "Deleing user files...\r\n";
-                List<PluginFile> filelist = PluginFile.AllByUser(srv.GetDatabase(), user_id);
+                List<PluginFile> filelist = PluginFile.ni(srv.GetDatabase(), user_id);
                 foreach (PluginFile file in filelist)
                 {
-                    System.IO.File.Delete("pluginfiles/" + file.plugin_id + "/" + file.filename);
-                    file.Delete();
+                    System.IO.File.Delete("pluginfiles/" + file.nb + "/" + file.nc);
+                    file.J();
                 }
                 message += "Cleaning user channel bans...\r\n";
-                ChannelAccess.CleanupByUser(this.srv.GetDatabase(), user_id);
+                ChannelBan.ms(this.srv.GetDatabase(), user_id);
                 message += "Deleting user registrations...\r\n";
-                Authenticator.Cleanup(this.srv.GetDatabase(), user_id);
+                Authenticator.sc(this.srv.GetDatabase(), user_id);
                 message += "Deleting user virtual channels...\r\n";
-                List<VirtualChannel> virtuallist = VirtualChannel.AllByUser(srv.GetDatabase(), user_id);
+                List<VirtualChannel> virtuallist = VirtualChannel.bed(srv.GetDatabase(), user_id);
                 foreach (VirtualChannel vc in virtuallist)
                 {
-                    FileStore.Delete(this.srv.GetDatabase(), vc.virtual_id);
+                    FileStore.su(this.srv.GetDatabase(), vc.se);
                 }
-                VirtualChannel.DeleteByUser(srv.GetDatabase(), user_id);
+                VirtualChannel.so(srv.GetDatabase(), user_id);
                 message += "Deleting account...\r\n";
-                account.Delete(user_id);
+                account.rn(user_id);
                 return true;
             }
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::userDelete() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::userDelete() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }
@@ -1489,61 +1489,61 @@ namespace ServerCore
                 if (!this.ValidateStringLength("Newname", newname, 1, 50, ref errors)) return false;
                 if (!this.ValidateMd5Field("Newpassword", newpassword, ref errors)) return false;
 
-                if (!LoginInfo.exists(this.srv.GetDatabase(), server_id))
+                if (!LoginInfo.qf(this.srv.GetDatabase(), server_id))
                 {
                     errors += "Server not found!\r\n";
                     return false;
                 }
-                AccessControl account = new AccessControl(this.srv.GetDatabase());
+                D account = new D(this.srv.GetDatabase());
                 if (account == null)
                 {
                     errors += "User not found!\r\n";
                     return false;
                 }
                 message += "Creating new user...\r\n";
-                account.server_id = server_id;
-                account.date_created = DateTime.Now;
-                account.last_login = DateTime.Now;
-                account.address = "";
-                account.username = newname;
-                account.nickname = "";
-                account.password = newpassword;
-                newuser_id = account.Create();
+                account.qv = server_id;
+                account.qp = DateTime.Now;
+                account.qq = DateTime.Now;
+                account.qu = "";
+                account.qn = newname;
+                account.qt = "";
+                account.qo = newpassword;
+                newuser_id = account.rn();
                 message += "Creating roles...\r\n";
-                List<Role> roles = RoleAssignmentStore.AllByUser(this.srv.GetDatabase(), user_id);
+                List<Role> roles = RoleAssignmentStore.ru(this.srv.GetDatabase(), user_id);
                 foreach (Role role in roles)
                 {
                     int newroleid = 0;
-                    if (role.server_id == server_id || role.server_id == 0)
+                    if (role.oq == server_id || role.oq == 0)
                     {
-                        newroleid = role.id;
+                        newroleid = role.oo;
                     }
                     else
                     {
-                        if (role.istemp != 0) continue;
+                        if (role.os != 0) continue;
                         Role newrole = new Role(this.srv.GetDatabase());
-                        newrole.server_id = server_id;
-                        newrole.name = role.name;
-                        newroleid = newrole.Create();
-                        List<RolePermission> permissions = RolePermission.All(this.srv.GetDatabase(), role.id);
+                        newrole.oq = server_id;
+                        newrole.op = role.op;
+                        newroleid = newrole.ov();
+                        List<RolePermission> permissions = RolePermission.pc(this.srv.GetDatabase(), role.oo);
                         foreach (RolePermission p in permissions)
                         {
                             RolePermission newp = new RolePermission(this.srv.GetDatabase());
-                            newp.assign = p.assign;
-                            newp.execute = p.execute;
-                            newp.perm_id = p.perm_id;
-                            newp.role_id = newroleid;
-                            newp.Insert();
+                            newp.pb = p.pb;
+                            newp.pa = p.pa;
+                            newp.oz = p.oz;
+                            newp.oy = newroleid;
+                            newp.I();
                         }
                     }
-                    RoleAssignmentStore.Assign(this.srv.GetDatabase(), newuser_id, newroleid, 0);
+                    RoleAssignmentStore.rt(this.srv.GetDatabase(), newuser_id, newroleid, 0);
                 }
                 return true;
             }
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::userClone() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::userClone() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }
@@ -1555,18 +1555,18 @@ namespace ServerCore
         {
             try
             {
-                List<AccessControl> accounts = AccessControl.All(srv.GetDatabase(), server_id);
+                List<D> accounts = D.rm(srv.GetDatabase(), server_id);
                 message += "\"ID\",\"Name\",\"Nickname\",\"Active\",\"Expires\",\"DateExpires\",\"DateCreated\",\"LastOnline\",\"External\",\"IsAdmin\",\"IsAnonymous\",\"ServerID\",\"IPAddress\"\r\n";
-                foreach (AccessControl user in accounts)
+                foreach (D user in accounts)
                 {
-                    message += "\"" + user.user_id + "\",\"" + Tools.csvEscape(user.username) + "\",\"" + Tools.csvEscape(user.nickname) + "\",\"" + user.active + "\",\"" + user.expires + "\",\"" + user.expires_date + "\",\"" + user.date_created + "\",\"" + user.last_login + "\",\"" + user.external + "\",\"" + user.isadmin + "\",\"" + user.isanonymous + "\",\"" + user.server_id + "\",\"" + Tools.csvEscape(user.address) + "\"" + CR_LF;
+                    message += "\"" + user.qm + "\",\"" + Tools.csvEscape(user.qn) + "\",\"" + Tools.csvEscape(user.qt) + "\",\"" + user.qx + "\",\"" + user.qy + "\",\"" + user.qz + "\",\"" + user.qp + "\",\"" + user.qq + "\",\"" + user.qw + "\",\"" + user.qr + "\",\"" + user.qs + "\",\"" + user.qv + "\",\"" + Tools.csvEscape(user.qu) + "\"" + CR_LF;
                 }
                 return true;
             }
             catch (Exception e)
             {
                 SvServer.LogException(e);
-                srv.GetLog().LogMessage(0, "Webservice::userList() : " + e.Message);
+                srv.GetLog().ws(0, "Webservice::userList() : " + e.Message);
                 errors += e.Message + CR_LF;
                 return false;
             }

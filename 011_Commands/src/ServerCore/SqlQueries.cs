@@ -10,7 +10,7 @@ namespace ServerCore
 		// Methods
 
 		//select sv_ban
-		public static string BanSelectByServerAndIp()
+		public static string aqt()
 		{
 			string text = "";
 			// The fragments are joined with no separator, so each one ends in a space. Without it,
@@ -22,7 +22,7 @@ namespace ServerCore
 		}
 
 		//insert sv_ban
-		public static string BanInsert()
+		public static string aqu()
 		{
 			string text = "";
 			text += "INSERT INTO sv_ban (";
@@ -43,7 +43,7 @@ namespace ServerCore
 		}
 
 		//update sv_ban
-		public static string BanUpdate()
+		public static string aqv()
 		{
 			string text = "";
 			text += "UPDATE sv_ban SET ";
@@ -58,7 +58,7 @@ namespace ServerCore
 		}
 
 		//delete sv_ban
-		public static string BanDeleteByServerAndIp()
+		public static string aqw()
 		{
 			string text = "";
 			text += "DELETE FROM sv_ban ";
@@ -67,7 +67,7 @@ namespace ServerCore
 			return text;
 		}
 
-		public static string BanDeleteByServer()
+		public static string aqx()
 		{
 			string text = "";
 			text += "DELETE FROM sv_ban ";
@@ -76,7 +76,7 @@ namespace ServerCore
 		}
 
 		//exists sv_ban
-		public static string BanCountByServerAndIp()
+		public static string aqy()
 		{
 			string text = "";
 			text += "SELECT COUNT(*) FROM sv_ban ";
@@ -86,7 +86,7 @@ namespace ServerCore
 		}
 
 		//get banlist sv_ban
-		public static string BanSelectByServerOrderedByDate()
+		public static string aqz()
 		{
 			string text = "";
 			text += "SELECT * FROM sv_ban ";
@@ -95,7 +95,7 @@ namespace ServerCore
 			return text;
 		}
 
-		public static string BanSelectExpiredByServer()
+		public static string a()
 		{
 			string text = "";
 			text += "SELECT * FROM sv_ban ";
@@ -106,7 +106,7 @@ namespace ServerCore
 			return text;
 		}
 
-		public static string BanSelectAllOrdered()
+		public static string A()
 		{
 			string text = "";
 			text += "SELECT * FROM sv_ban ";
@@ -114,12 +114,12 @@ namespace ServerCore
 			return text;
 		}
 
-		public static string ChannelSelectById()
+		public static string b()
 		{
 			return "SELECT * FROM sv_channel WHERE id = @id";
 		}
 
-		public static string ChannelSelectIdByNameParentServer()
+		public static string B()
 		{
 			string text = "";
 			text += "SELECT id FROM sv_channel ";
@@ -131,7 +131,7 @@ namespace ServerCore
 			return text;
 		}
 
-		public static string ChannelSelectAllOrdered()
+		public static string c()
 		{
 			string text = "";
 			text += "SELECT * FROM sv_channel ";
@@ -139,7 +139,7 @@ namespace ServerCore
 			return text;
 		}
 
-		public static string ChannelSelectByServer()
+		public static string C()
 		{
 			string text = "";
 			text += "SELECT * FROM sv_channel ";
@@ -148,7 +148,7 @@ namespace ServerCore
 			return text;
 		}
 
-		public static string ChannelCountByNameParentServer()
+		public static string d()
 		{
 			string text = "";
 			text += "SELECT COUNT(id) FROM sv_channel ";
@@ -158,7 +158,7 @@ namespace ServerCore
 			return text;
 		}
 
-		public static string ChannelCountByIdAndServer()
+		public static string D()
 		{
 			string text = "";
 			text += "SELECT COUNT(id) FROM sv_channel ";
@@ -167,7 +167,7 @@ namespace ServerCore
 			return text;
 		}
 
-		public static string ChannelCountById()
+		public static string e()
 		{
 			string text = "";
 			text += "SELECT COUNT(id) FROM sv_channel ";
@@ -175,21 +175,21 @@ namespace ServerCore
 			return text;
 		}
 
-		public static string ChannelDeleteById()
+		public static string E()
 		{
 			string text = "";
 			text += "DELETE FROM sv_channel WHERE id = @id";
 			return text;
 		}
 
-		public static string ChannelDeleteByServer()
+		public static string f()
 		{
 			string text = "";
 			text += "DELETE FROM sv_channel WHERE server_id = @server_id";
 			return text;
 		}
 
-		public static string ChannelInsert()
+		public static string F()
 		{
 			string text = "";
 			text += "INSERT INTO sv_channel (";
@@ -241,7 +241,7 @@ namespace ServerCore
 			return text;
 		}
 
-		public static string ChannelUpdate()
+		public static string g()
 		{
 			string text = "";
 			text += "UPDATE sv_channel SET ";
@@ -271,7 +271,7 @@ namespace ServerCore
 			return text;
 		}
 
-		public static string ChannelResetEmptyCodec()
+		public static string G()
 		{
 			string text = "";
 			text += "UPDATE sv_channel SET ";
@@ -282,7 +282,7 @@ namespace ServerCore
 			return text;
 		}
 
-		public static string ChannelUpdateCodecQuality()
+		public static string h()
 		{
 			string text = "";
 			text += "UPDATE sv_channel SET ";
@@ -1845,7 +1845,7 @@ namespace ServerCore
 			return text;
 		}
 
-		public static string VoiceGroupKeySelectByUserAndVoiceGroup()
+		public static string avi()
 		{
 			string text = "";
 			text += "SELECT * FROM sv_voicegroupkey ";
@@ -1854,7 +1854,7 @@ namespace ServerCore
 			return text;
 		}
 
-		public static string VoiceGroupKeySelectByUserAndServer()
+		public static string avj()
 		{
 			string text = "";
 			text += "SELECT sv_voicegroupkey.* FROM sv_voicegroupkey ";
@@ -1867,7 +1867,7 @@ namespace ServerCore
 			return text;
 		}
 
-		public static string VoiceGroupKeyCountByUserAndVoiceGroup()
+		public static string avk()
 		{
 			string text = "";
 			text += "SELECT COUNT(*) FROM sv_voicegroupkey ";
@@ -1876,7 +1876,7 @@ namespace ServerCore
 			return text;
 		}
 
-		public static string VoiceGroupKeyInsert()
+		public static string avl()
 		{
 			string text = "";
 			text += "INSERT INTO sv_voicegroupkey (";
@@ -1890,7 +1890,7 @@ namespace ServerCore
 			return text;
 		}
 
-		public static string VoiceGroupKeyUpdate()
+		public static string avm()
 		{
 			string text = "";
 			text += "UPDATE sv_voicegroupkey ";
@@ -1901,7 +1901,7 @@ namespace ServerCore
 			return text;
 		}
 
-		public static string VoiceGroupKeyDeleteByUserAndVoiceGroup()
+		public static string avn()
 		{
 			string text = "";
 			text += "DELETE FROM sv_voicegroupkey ";
@@ -1910,7 +1910,7 @@ namespace ServerCore
 			return text;
 		}
 
-		public static string VoiceGroupKeyDeleteByVoiceGroup()
+		public static string avo()
 		{
 			string text = "";
 			text += "DELETE FROM sv_voicegroupkey ";
@@ -1924,11 +1924,22 @@ namespace ServerCore
 			return text;
 		}
 
-		public static string VoiceGroupKeyDeleteByUser()
+		public static string avq()
 		{
 			string text = "";
 			text += "DELETE FROM sv_voicegroupkey ";
 			text += "WHERE user_id = @user_id ";
+			return text;
+		}
+
+		public static string avp()
+		{
+			string text = "";
+			text += "DELETE FROM sv_voicegroupkey ";
+			text += "WHERE user_id = @user_id ";
+			text += "AND voicegroup_id IN (SELECT sv_voicegroup.id FROM sv_voicegroup ";
+			text += "INNER JOIN sv_channel ON sv_channel.id = sv_voicegroup.channel_id ";
+			text += "WHERE sv_channel.server_id = @server_id)";
 			return text;
 		}
 	}

@@ -1,4 +1,4 @@
-namespace Data.Access
+namespace ServerCore
 {
 	using System;
 	using System.Collections.Generic;
@@ -12,36 +12,43 @@ namespace Data.Access
 	/// <summary>
 	/// Database record of an IP address banned from a server (table sv_ban).
 	/// </summary>
-	public sealed partial class BanRecord : DbRecord
+	public sealed partial class Bans : DbRecord
 	{
+		public int ky;
+		public string kz;
+		public DateTime la;
+		public int lb;
+		public string lc;
+		public DateTime ld;
+
 		#region Public Constructors
 
 		/// <summary>
 		/// Creates an empty ban: strings start as "" and dates as DateTime.MinValue, so key
 		/// building and XML output never see a null.
 		/// </summary>
-		public BanRecord(DbConn cn)
+		public Bans(DbConn cn)
 :
 			base("sv_ban", /* template= */ cn)
 		{
+			kz = "";
+			la = DateTime.MinValue;
 			lc = "";
 			ld = DateTime.MinValue;
-			lf = "";
-			lg = DateTime.MinValue;
 		}
 
 		/// <summary>
 		/// Builds a ban from the current row of an open result, and does not advance the result;
 		/// the caller moves to the next row.
 		/// </summary>
-		public BanRecord(DbConn cn, DbResult res)
+		public Bans(DbConn cn, DbResult res)
 :
 			base("sv_ban", /* template= */ cn)
 		{
+			kz = "";
+			la = DateTime.MinValue;
 			lc = "";
 			ld = DateTime.MinValue;
-			lf = "";
-			lg = DateTime.MinValue;
 			this.ReadFields(/* res= */ res);
 		}
 
@@ -49,14 +56,14 @@ namespace Data.Access
 		/// Loads the ban whose server and IP address match; any failure in the lookup is thrown
 		/// from here.
 		/// </summary>
-		public BanRecord(DbConn cn, int server_id, string ipaddress)
+		public Bans(DbConn cn, int server_id, string ipaddress)
 :
 			base("sv_ban", /* template= */ cn)
 		{
+			kz = "";
+			la = DateTime.MinValue;
 			lc = "";
 			ld = DateTime.MinValue;
-			lf = "";
-			lg = DateTime.MinValue;
 			this.SelectByKey(/* server_id= */ server_id, /* ipaddress= */ ipaddress);
 		}
 
@@ -68,12 +75,12 @@ namespace Data.Access
 		/// The key joins every column in a fixed order, so two records with the same values give
 		/// the same string.
 		/// </summary>
-		public override void ComputeKeyValue()
+		public override void BuildSql()
 		{
 			FieldHelper.ComputeKey(this);
 		}
 
-		public override void MarkClean()
+		public override void BuildXml()
 		{
 			FieldHelper.ClearDirty(this);
 		}
@@ -86,14 +93,14 @@ namespace Data.Access
 		{
 			try
 			{
-				this.lb = res.fieldInt("server_id");
-				this.lc = res.fieldString("ip");
+				this.ky = res.fieldInt("server_id");
+				this.kz = res.fieldString("ip");
 				// Dates are stored as strings, so each one passes through DbTools on the way in
 				// and on the way out.
-				this.ld = DbTools.stringToDate(/* s= */ res.fieldString("date"));
-				this.le = res.fieldInt("banned_by");
-				this.lf = res.fieldString("reason");
-				this.lg = DbTools.stringToDate(/* s= */ res.fieldString("endtime"));
+				this.la = DbTools.stringToDate(/* s= */ res.fieldString("date"));
+				this.lb = res.fieldInt("banned_by");
+				this.lc = res.fieldString("reason");
+				this.ld = DbTools.stringToDate(/* s= */ res.fieldString("endtime"));
 				this.kc = true;
 			}
 			catch (Exception err__)
@@ -128,17 +135,17 @@ namespace Data.Access
 		/// Every column, including banned_by, is bound as a parameter and not pasted into the SQL
 		/// text.
 		/// </summary>
-		public void Insert()
+		public void I()
 		{
 			try
 			{
 				DbCommand cmd__ = jz.createCommand(/* sql= */ SqlQueries.aqu());
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "server_id", /* type= */ DbType.Int32, /* value= */ this.lb);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "ip", /* type= */ DbType.String, /* value= */ this.lc);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "date", /* type= */ DbType.String, /* value= */ DbTools.dateToString(/* d= */ this.ld));
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "banned_by", /* type= */ DbType.Int32, /* value= */ this.le);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "reason", /* type= */ DbType.String, /* value= */ this.lf);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "endtime", /* type= */ DbType.String, /* value= */ DbTools.dateToString(/* d= */ this.lg));
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "server_id", /* type= */ DbType.Int32, /* value= */ this.ky);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "ip", /* type= */ DbType.String, /* value= */ this.kz);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "date", /* type= */ DbType.String, /* value= */ DbTools.dateToString(/* d= */ this.la));
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "banned_by", /* type= */ DbType.Int32, /* value= */ this.lb);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "reason", /* type= */ DbType.String, /* value= */ this.lc);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "endtime", /* type= */ DbType.String, /* value= */ DbTools.dateToString(/* d= */ this.ld));
 				jz.execute(/* cmd= */ cmd__);
 				this.kc = true;
 			}
@@ -158,11 +165,11 @@ namespace Data.Access
 			try
 			{
 				DbCommand cmd__ = jz.createCommand(/* sql= */ SqlQueries.aqv());
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "server_id", /* type= */ DbType.Int32, /* value= */ this.lb);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "ip", /* type= */ DbType.String, /* value= */ this.lc);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "date", /* type= */ DbType.String, /* value= */ DbTools.dateToString(/* d= */ this.ld));
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "reason", /* type= */ DbType.String, /* value= */ this.lf);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "endtime", /* type= */ DbType.String, /* value= */ DbTools.dateToString(/* d= */ this.lg));
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "server_id", /* type= */ DbType.Int32, /* value= */ this.ky);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "ip", /* type= */ DbType.String, /* value= */ this.kz);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "date", /* type= */ DbType.String, /* value= */ DbTools.dateToString(/* d= */ this.la));
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "reason", /* type= */ DbType.String, /* value= */ this.lc);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "endtime", /* type= */ DbType.String, /* value= */ DbTools.dateToString(/* d= */ this.ld));
 				jz.execute(/* cmd= */ cmd__);
 				this.kc = true;
 			}
@@ -177,12 +184,12 @@ namespace Data.Access
 		/// Deletes by the server id and IP address held in this record, which together form the
 		/// key.
 		/// </summary>
-		public void Delete()
+		public void deleteBan()
 		{
-			this.DeleteByKey(this.lb, /* ipaddress= */ this.lc);
+			this.lg(this.ky, /* ipaddress= */ this.kz);
 		}
 
-		public void DeleteByKey(int server_id, string ipaddress)
+		public void lg(int server_id, string ipaddress)
 		{
 			try
 			{
@@ -201,7 +208,7 @@ namespace Data.Access
 		/// <summary>
 		/// True when the count query returns more than zero; a count of zero or less gives false.
 		/// </summary>
-		public bool Exists(int server_id, string ipaddress)
+		public bool le(int server_id, string ipaddress)
 		{
 			try
 			{
@@ -218,9 +225,9 @@ namespace Data.Access
 			}
 		}
 
-		public static List<BanRecord> GetAllForServer(DbConn cn, int server_id)
+		public static List<Bans> get(DbConn cn, int server_id)
 		{
-			List<BanRecord> list__ = new List<BanRecord>();
+			List<Bans> list__ = new List<Bans>();
 			try
 			{
 				DbCommand cmd__ = cn.createCommand(/* sql= */ SqlQueries.aqz());
@@ -228,7 +235,7 @@ namespace Data.Access
 				DbResult res__ = cn.query(/* cmd= */ cmd__);
 				while (!res__.eof())
 				{
-					BanRecord data__ = new BanRecord(/* cn= */ cn, /* res= */ res__);
+					Bans data__ = new Bans(/* cn= */ cn, /* res= */ res__);
 					list__.Add(/* item= */ data__);
 					res__.nextRow();
 				}
@@ -246,9 +253,9 @@ namespace Data.Access
 		/// ban's end time against it. The stored dates and this value must be in the same string
 		/// form for that comparison to work.
 		/// </summary>
-		public static List<BanRecord> GetActiveForServer(DbConn cn, int server_id)
+		public static List<Bans> getRestricted(DbConn cn, int server_id)
 		{
-			List<BanRecord> list__ = new List<BanRecord>();
+			List<Bans> list__ = new List<Bans>();
 			try
 			{
 				string sDateNow__ = DbTools.dateToString(/* d= */ DateTime.Now);
@@ -258,7 +265,7 @@ namespace Data.Access
 				DbResult res__ = cn.query(/* cmd= */ cmd__);
 				while (!res__.eof())
 				{
-					BanRecord data__ = new BanRecord(/* cn= */ cn, /* res= */ res__);
+					Bans data__ = new Bans(/* cn= */ cn, /* res= */ res__);
 					list__.Add(/* item= */ data__);
 					res__.nextRow();
 				}
@@ -273,16 +280,16 @@ namespace Data.Access
 			return list__;
 		}
 
-		public static List<BanRecord> GetAll(DbConn cn)
+		public static List<Bans> GetAll(DbConn cn)
 		{
-			List<BanRecord> list__ = new List<BanRecord>();
+			List<Bans> list__ = new List<Bans>();
 			try
 			{
 				DbCommand cmd__ = cn.createCommand(/* sql= */ SqlQueries.A());
 				DbResult res__ = cn.query(/* cmd= */ cmd__);
 				while (!res__.eof())
 				{
-					BanRecord data__ = new BanRecord(/* cn= */ cn, /* res= */ res__);
+					Bans data__ = new Bans(/* cn= */ cn, /* res= */ res__);
 					list__.Add(/* item= */ data__);
 					res__.nextRow();
 				}
@@ -296,10 +303,10 @@ namespace Data.Access
 		}
 
 		/// <summary>
-		/// Removes every ban for the server in one statement. The loaded BanRecord objects are not
+		/// Removes every ban for the server in one statement. The loaded Bans objects are not
 		/// touched.
 		/// </summary>
-		public static void DeleteForServer(DbConn cn, int server_id)
+		public static void bdl(DbConn cn, int server_id)
 		{
 			try
 			{
@@ -314,7 +321,7 @@ namespace Data.Access
 			}
 		}
 		
-		public override void SetField(string name, string param)
+		public override void SetValue(string name, string param)
 		{
 			FieldHelper.AssignField(this, /* name= */ name, /* param= */ param);
 		}
@@ -336,12 +343,12 @@ namespace Data.Access
 			{
 				StringBuilder data__ = new StringBuilder();
 				
-				data__.Append(((DbRecord)this_).ke(((BanRecord)this_).lb));
-				data__.Append(((DbRecord)this_).kf(((BanRecord)this_).lc));
-				data__.Append(((DbRecord)this_).kf(((BanRecord)this_).ld));
-				data__.Append(((DbRecord)this_).ke(((BanRecord)this_).le));
-				data__.Append(((DbRecord)this_).kf(((BanRecord)this_).lf));
-				data__.Append(((DbRecord)this_).kf(((BanRecord)this_).lg));
+				data__.Append(((DbRecord)this_).ke(((Bans)this_).ky));
+				data__.Append(((DbRecord)this_).kf(((Bans)this_).kz));
+				data__.Append(((DbRecord)this_).kf(((Bans)this_).la));
+				data__.Append(((DbRecord)this_).ke(((Bans)this_).lb));
+				data__.Append(((DbRecord)this_).kf(((Bans)this_).lc));
+				data__.Append(((DbRecord)this_).kf(((Bans)this_).ld));
 				
 				((DbRecord)this_).kb = data__.ToString();
 				((DbRecord)this_).kc = false;
@@ -361,27 +368,27 @@ namespace Data.Access
 				switch (name)
 				{
 					case "server_id":
-						((BanRecord)this_).lb = ((DbRecord)this_).bdi(param);
+						((Bans)this_).ky = ((DbRecord)this_).bdi(param);
 						break;
 
 					case "ipaddress":
-						((BanRecord)this_).lc = param.Trim();
+						((Bans)this_).kz = param.Trim();
 						break;
 
 					case "date":
-						((BanRecord)this_).ld = ((DbRecord)this_).ke(param);
+						((Bans)this_).la = ((DbRecord)this_).ke(param);
 						break;
 
 					case "banned_by":
-						((BanRecord)this_).le = ((DbRecord)this_).bdi(param);
+						((Bans)this_).lb = ((DbRecord)this_).bdi(param);
 						break;
 
 					case "reason":
-						((BanRecord)this_).lf = param;
+						((Bans)this_).lc = param;
 						break;
 
 					case "endtime":
-						((BanRecord)this_).lg = ((DbRecord)this_).ke(param);
+						((Bans)this_).ld = ((DbRecord)this_).ke(param);
 						break;
 
 				}
@@ -393,12 +400,12 @@ namespace Data.Access
 			/// </summary>
 			internal static void WriteXmlFields(object this_, XmlWriter writer)
 			{
-				writer.WriteElementString("server_id", ((BanRecord)this_).lb.ToString());
-				writer.WriteElementString("ipaddress", ((BanRecord)this_).lc);
-				writer.WriteElementString("date", ((DbRecord)this_).ke(((BanRecord)this_).ld));
-				writer.WriteElementString("banned_by", ((BanRecord)this_).le.ToString());
-				writer.WriteElementString("reason", ((BanRecord)this_).lf);
-				writer.WriteElementString("endtime", ((DbRecord)this_).ke(((BanRecord)this_).lg));
+				writer.WriteElementString("server_id", ((Bans)this_).ky.ToString());
+				writer.WriteElementString("ipaddress", ((Bans)this_).kz);
+				writer.WriteElementString("date", ((DbRecord)this_).ke(((Bans)this_).la));
+				writer.WriteElementString("banned_by", ((Bans)this_).lb.ToString());
+				writer.WriteElementString("reason", ((Bans)this_).lc);
+				writer.WriteElementString("endtime", ((DbRecord)this_).ke(((Bans)this_).ld));
 			}
 
 			#endregion

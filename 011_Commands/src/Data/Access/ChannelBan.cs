@@ -1,4 +1,4 @@
-namespace Data.Access
+namespace ServerCore
 {
     using System;
     using System.Collections.Generic;
@@ -13,6 +13,13 @@ namespace Data.Access
     /// <remarks>A Channel Ban</remarks>
     public sealed partial class ChannelBan : DbRecord
     {
+        public int channel_id;
+        public int user_id;
+        public DateTime date;
+        public int banned_by;
+        public string reason;
+        public DateTime endtime;
+
         /// <summary>Class Constructor</summary>
         /// <param name="conn">Database Connection</param>
         public ChannelBan(DbConn conn) : base("sv_channel_ban", conn)
@@ -52,26 +59,26 @@ namespace Data.Access
         }
 
         /// <summary>Store the field values as a packed string</summary>
-        public override void SerializeFields()
+        public override void BuildSql()
         {
             StringBuilder sb = new StringBuilder();
             // The fields are appended in a fixed order with no separator added here, so whatever
             // reads the packed string must take them back in this same order.
-            sb.Append(ConvertValue(channel_id));
-            sb.Append(ConvertValue(user_id));
-            sb.Append(PackValue(date));
-            sb.Append(ConvertValue(banned_by));
-            sb.Append(PackValue(reason));
-            sb.Append(PackValue(endtime));
-            _xml = sb.ToString();
+            sb.Append(ke(channel_id));
+            sb.Append(ke(user_id));
+            sb.Append(kf(date));
+            sb.Append(ke(banned_by));
+            sb.Append(kf(reason));
+            sb.Append(kf(endtime));
+            kb = sb.ToString();
             // Packing clears the loaded flag, the same as ResetDirty does.
-            _initialized = false;
+            kc = false;
         }
 
         /// <summary>Reset the state flag</summary>
-        public override void ResetDirty()
+        public override void BuildXml()
         {
-            _initialized = false;
+            kc = false;
         }
 
         /// <summary>Read the data fields into class properties</summary>
@@ -88,11 +95,11 @@ namespace Data.Access
                 banned_by = rs.fieldInt("banned_by");
                 reason		    = rs.fieldString("reason");
                 endtime = DbTools.stringToDate(rs.fieldString("endtime"));
-                _initialized = true;
+                kc = true;
             }
             catch (Exception e)
             {
-                SvServer.excpLog(e);
+                SvServer.aox(e);
                 // The error is logged and then rethrown as a plain Exception carrying only the
                 // message, so the original exception type and stack are lost to callers.
                 throw new Exception("Data_Channel_Ban::readFields() : " + e.Message);
@@ -106,17 +113,17 @@ namespace Data.Access
         {
             try
             {
-                DbCommand command = _conn.createCommand(SqlQueries.ChannelBanSelect());
-                _conn.addParameter(command, "channel_id", DbType.Int32, channel_id);
-                _conn.addParameter(command, "user_id", DbType.Int32, user_id);
-                DbResult rs = _conn.query(command);
+                DbCommand command = jz.createCommand(SqlQueries.ChannelBanSelectByChannelAndUser());
+                jz.addParameter(command, "channel_id", DbType.Int32, channel_id);
+                jz.addParameter(command, "user_id", DbType.Int32, user_id);
+                DbResult rs = jz.query(command);
                 // LoadFields runs without an end-of-result check, unlike SelectById in FileRecord,
                 // so a missing key shows up as whatever the field read does on an empty result.
                 LoadFields(rs);
             }
             catch (Exception e)
             {
-                SvServer.excpLog(e);
+                SvServer.aox(e);
                 throw new Exception("Data_Channel_Ban::select() : " + e.Message);
             }
         }
@@ -126,21 +133,21 @@ namespace Data.Access
         {
             try
             {
-                DbCommand command = _conn.createCommand(SqlQueries.ChannelBanInsert());
-                _conn.addParameter(command, "channel_id", DbType.Int32, channel_id);
-                _conn.addParameter(command, "user_id", DbType.Int32, user_id);
-                _conn.addParameter(command, "date", DbType.String, DbTools.dateToString(date));
-                _conn.addParameter(command, "banned_by", DbType.Int32, banned_by);
-                _conn.addParameter(command, "reason", DbType.String, reason);
-                _conn.addParameter(command, "endtime", DbType.String, DbTools.dateToString(endtime));
-                _conn.execute(command);
+                DbCommand command = jz.createCommand(SqlQueries.ChannelBanInsert());
+                jz.addParameter(command, "channel_id", DbType.Int32, channel_id);
+                jz.addParameter(command, "user_id", DbType.Int32, user_id);
+                jz.addParameter(command, "date", DbType.String, DbTools.dateToString(date));
+                jz.addParameter(command, "banned_by", DbType.Int32, banned_by);
+                jz.addParameter(command, "reason", DbType.String, reason);
+                jz.addParameter(command, "endtime", DbType.String, DbTools.dateToString(endtime));
+                jz.execute(command);
                 // The flag is set only after execute returns, so a failed insert leaves it
                 // unchanged.
-                _initialized = true;
+                kc = true;
             }
             catch (Exception e)
             {
-                SvServer.excpLog(e);
+                SvServer.aox(e);
                 throw new Exception("Data_Channel_Ban::insert() : " + e.Message);
             }
         }
@@ -150,26 +157,26 @@ namespace Data.Access
         {
             try
             {
-                DbCommand command = _conn.createCommand(SqlQueries.ChannelBanUpdate());
+                DbCommand command = jz.createCommand(SqlQueries.ChannelBanUpdate());
                 // channel_id and user_id act as the row key, and banned_by is not passed, so an
                 // update keeps the stored value of banned_by.
-                _conn.addParameter(command, "channel_id", DbType.Int32, this.channel_id);
-                _conn.addParameter(command, "user_id", DbType.Int32, this.user_id);
-                _conn.addParameter(command, "date", DbType.String, DbTools.dateToString(date));
-                _conn.addParameter(command, "reason", DbType.String, reason);
-                _conn.addParameter(command, "endtime", DbType.String, DbTools.dateToString(endtime));
-                _conn.execute(command);
-                _initialized = true;
+                jz.addParameter(command, "channel_id", DbType.Int32, this.channel_id);
+                jz.addParameter(command, "user_id", DbType.Int32, this.user_id);
+                jz.addParameter(command, "date", DbType.String, DbTools.dateToString(date));
+                jz.addParameter(command, "reason", DbType.String, reason);
+                jz.addParameter(command, "endtime", DbType.String, DbTools.dateToString(endtime));
+                jz.execute(command);
+                kc = true;
             }
             catch (Exception e)
             {
-                SvServer.excpLog(e);
+                SvServer.aox(e);
                 throw new Exception("Data_Channel_Ban::update() : " + e.Message);
             }
         }
 
         /// <summary>Delete the current row from the database table</summary>
-        public void Delete()
+        public void deleteBan()
         {
             // The key comes from the fields currently held, so changing channel_id or user_id
             // first deletes a different row.
@@ -183,14 +190,14 @@ namespace Data.Access
         {
             try
             {
-                DbCommand command = _conn.createCommand(SqlQueries.ChannelBanDelete());
-                _conn.addParameter(command, "channel_id", DbType.Int32, channel_id);
-                _conn.addParameter(command, "user_id", DbType.Int32, user_id);
-                _conn.execute(command);
+                DbCommand command = jz.createCommand(SqlQueries.ChannelBanDeleteByChannelAndUser());
+                jz.addParameter(command, "channel_id", DbType.Int32, channel_id);
+                jz.addParameter(command, "user_id", DbType.Int32, user_id);
+                jz.execute(command);
             }
             catch (Exception e)
             {
-                SvServer.excpLog(e);
+                SvServer.aox(e);
                 throw new Exception("Data_Channel_Ban::delete() : " + e.Message);
             }
         }
@@ -203,16 +210,16 @@ namespace Data.Access
         {
             try
             {
-                DbCommand command = _conn.createCommand(SqlQueries.ChannelBanExists());
-                _conn.addParameter(command, "channel_id", DbType.Int32, channel_id);
-                _conn.addParameter(command, "user_id", DbType.Int32, user_id);
-                int count = _conn.queryValueInt(command);
+                DbCommand command = jz.createCommand(SqlQueries.ChannelBanCountByChannelAndUser());
+                jz.addParameter(command, "channel_id", DbType.Int32, channel_id);
+                jz.addParameter(command, "user_id", DbType.Int32, user_id);
+                int count = jz.queryValueInt(command);
                 // Any count above zero counts as a ban, so duplicate rows still give true.
                 return (count > 0);
             }
             catch (Exception e)
             {
-                SvServer.excpLog(e);
+                SvServer.aox(e);
                 throw new Exception("Data_Channel_Ban::exists() : " + e.Message);
             }
         }
@@ -220,17 +227,17 @@ namespace Data.Access
         /// <summary>Delete all bans for a particular channel</summary>
         /// <param name="conn">Database Connection</param>
         /// <param name="channel_id">Unique ID of channel that has ban</param>
-        public static void DeleteForChannel(DbConn conn, int channel_id)
+        public static void mr(DbConn conn, int channel_id)
         {
             try
             {
-                DbCommand command = conn.createCommand(SqlQueries.ChannelBanDeleteForChannel());
+                DbCommand command = conn.createCommand(SqlQueries.ChannelBanDeleteByChannel());
                 conn.addParameter(command, "channel_id", DbType.Int32, channel_id);
                 conn.execute(command);
             }
             catch (Exception e)
             {
-                SvServer.excpLog(e);
+                SvServer.aox(e);
                 throw new Exception("Data_Channel_Ban::deleteForChannel() : " + e.Message);
             }
         }
@@ -238,17 +245,17 @@ namespace Data.Access
         /// <summary>Delete all bans for a particular user</summary>
         /// <param name="conn">Database Connection</param>
         /// <param name="user_id">Unique ID of user that is banned</param>
-        public static void DeleteForUser(DbConn conn, int user_id)
+        public static void ms(DbConn conn, int user_id)
         {
             try
             {
-                DbCommand command = conn.createCommand(SqlQueries.ChannelBanDeleteForUser());
+                DbCommand command = conn.createCommand(SqlQueries.ChannelBanDeleteByUser());
                 conn.addParameter(command, "user_id", DbType.Int32, user_id);
                 conn.execute(command);
             }
             catch (Exception e)
             {
-                SvServer.excpLog(e);
+                SvServer.aox(e);
                 throw new Exception("Data_Channel_Ban::deleteForUser() : " + e.Message);
             }
         }
@@ -257,20 +264,20 @@ namespace Data.Access
         /// <param name="conn">Database Connection</param>
         /// <param name="user_id">Unique ID of user that is banned</param>
         /// <param name="server_id">Unique ID of server that the ban is for</param>
-        public static void DeleteForUserServer(DbConn conn, int user_id, int server_id)
+        public static void mp(DbConn conn, int user_id, int server_id)
         {
             try
             {
                 // The statement gets the user and the server, and the channel side of the match is
                 // left to the SQL.
-                DbCommand command = conn.createCommand(SqlQueries.ChannelBanDeleteForUserServer());
+                DbCommand command = conn.createCommand(SqlQueries.ChannelBanDeleteByUserAndServer());
                 conn.addParameter(command, "user_id", DbType.Int32, user_id);
                 conn.addParameter(command, "server_id", DbType.Int32, server_id);
                 conn.execute(command);
             }
             catch (Exception e)
             {
-                SvServer.excpLog(e);
+                SvServer.aox(e);
                 throw new Exception("Data_Channel_Ban::deleteForUserServer() : " + e.Message);
             }
         }
@@ -278,12 +285,12 @@ namespace Data.Access
         /// <summary>Select all bans for a particular channel</summary>
         /// <param name="conn">Database Connection</param>
         /// <param name="channel_id">Unique ID of channel that has ban</param>
-        public static List<ChannelBan> GetAllForChannel(DbConn conn, int channel_id)
+        public static List<ChannelBan> get(DbConn conn, int channel_id)
         {
             List<ChannelBan> grp = new List<ChannelBan>();
             try
             {
-                DbCommand command = conn.createCommand(SqlQueries.ChannelBanGetAllForChannel());
+                DbCommand command = conn.createCommand(SqlQueries.ChannelBanSelectByChannelOrdered());
                 conn.addParameter(command, "channel_id", DbType.Int32, channel_id);
                 DbResult rs = conn.query(command);
                 // Each row becomes its own record that shares conn, and an empty result gives an
@@ -297,7 +304,7 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.excpLog(e);
+                SvServer.aox(e);
                 throw new Exception("Data_Channel_Ban::getAllForChannel() : " + e.Message);
             }
             return grp;
@@ -306,7 +313,7 @@ namespace Data.Access
         /// <summary>Select all current bans on a server</summary>
         /// <param name="conn">Database Connection</param>
         /// <param name="server_id">Unique ID of server</param>
-        public static List<ChannelBan> GetActiveForServer(DbConn conn, int server_id)
+        public static List<ChannelBan> getRestricted(DbConn conn, int server_id)
         {
             List<ChannelBan> grp = new List<ChannelBan>();
             try
@@ -314,7 +321,7 @@ namespace Data.Access
                 // The current local time is formatted the same way as stored end times, so the
                 // query can compare it with them as a string.
                 String dt = DbTools.dateToString(DateTime.Now);
-                DbCommand command = conn.createCommand(SqlQueries.ChannelBanGetActiveForServer());
+                DbCommand command = conn.createCommand(SqlQueries.ChannelBanSelectExpiredByServer());
                 conn.addParameter(command, "server_id", DbType.Int32, server_id);
                 conn.addParameter(command, "endtime", DbType.String, dt);
                 DbResult rs = conn.query(command);
@@ -327,7 +334,7 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.excpLog(e);
+                SvServer.aox(e);
                 // This message names getAllForChannel, so logs from this method look like they
                 // came from that one.
                 throw new Exception("Data_Channel_Ban::getAllForChannel() : " + e.Message);
@@ -342,7 +349,7 @@ namespace Data.Access
             List<ChannelBan> grp = new List<ChannelBan> ();
             try
             {
-                DbCommand command = conn.createCommand (SqlQueries.ChannelBanGetAll ());
+                DbCommand command = conn.createCommand (SqlQueries.ChannelBanSelectAllOrdered ());
                 DbResult rs = conn.query (command);
                 while (!rs.eof ())
                 {
@@ -353,7 +360,7 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.excpLog (e);
+                SvServer.aox (e);
                 throw new Exception ("Data_Channel_Ban::getAll() : " + e.Message);
             }
             return grp;
@@ -361,24 +368,24 @@ namespace Data.Access
         /// <summary>Read data member variable values from a string</summary>
         /// <param name="name">Name of variable</param>
         /// <param name="value">Value of variable</param>
-        public override void SetField(string name, string value)
+        public override void SetValue(string name, string value)
         {
             // Names not listed here are ignored without error, and the names match the element
             // names that WriteXml writes.
             switch (name)
             {
                 case "channel_id":
-                    channel_id = ParseInt(value); break;
+                    channel_id = bdi(value); break;
                 case "user_id":
-                    user_id = ParseInt(value); break;
+                    user_id = bdi(value); break;
                 case "date":
-                    date = ConvertValue(value); break;
+                    date = ke(value); break;
                 case "banned_by":
-                    banned_by = ParseInt(value); break;
+                    banned_by = bdi(value); break;
                 case "reason":
                     reason = value; break;
                 case "endtime":
-                    endtime = ConvertValue(value); break;
+                    endtime = ke(value); break;
             }
         }
 
@@ -390,10 +397,10 @@ namespace Data.Access
             // same fields.
             writer.WriteElementString("channel_id", channel_id.ToString());
             writer.WriteElementString("user_id", user_id.ToString());
-            writer.WriteElementString("date", ConvertValue(date));
+            writer.WriteElementString("date", ke(date));
             writer.WriteElementString("banned_by", banned_by.ToString());
             writer.WriteElementString("reason", reason);
-            writer.WriteElementString("endtime", ConvertValue(endtime));
+            writer.WriteElementString("endtime", ke(endtime));
         }
     }
 }

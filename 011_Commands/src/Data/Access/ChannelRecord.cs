@@ -1,4 +1,4 @@
-namespace Data.Access
+namespace ServerCore
 {
 	using System;
 	using System.Collections.Generic;
@@ -12,54 +12,78 @@ namespace Data.Access
 	/// <summary>
 	/// Database record of a chat channel and its settings (table sv_channel).
 	/// </summary>
-	public sealed partial class ChannelRecord : DbRecord
+	public sealed partial class Channel2 : DbRecord
 	{
+		public int ll;
+		public int lm;
+		public int ln;
+		public int lo;
+		public string lp;
+		public string lq;
+		public string lr;
+		public string ls;
+		public DateTime lt;
+		public string lu;
+		public int lv;
+		public bool lw;
+		public bool lx;
+		public bool ly;
+		public bool lz;
+		public bool ma;
+		public bool mb;
+		public bool mc;
+		public int md;
+		public int me;
+		public int a;
+		public int A;
+		public int b;
+
 		#region Public Constructors
 
 		/// <summary>
 		/// Creates an empty channel: strings start as "" and the creation date as
 		/// DateTime.MinValue. The password field in particular must never be null, because the keys
-		/// read lv.Length.
+		/// read ls.Length.
 		/// </summary>
-		public ChannelRecord(DbConn cn)
+		public Channel2(DbConn cn)
 :
 			base("sv_channel", /* template= */ cn)
 		{
+			lp = "";
+			lq = "";
+			lr = "";
 			ls = "";
-			lt = "";
+			lt = DateTime.MinValue;
 			lu = "";
-			lv = "";
-			lw = DateTime.MinValue;
-			lx = "";
 		}
 
 		/// <summary>
 		/// Loads the channel with this id. LoadById's result is discarded here, so a missing id
 		/// leaves the default values in place.
 		/// </summary>
-		public ChannelRecord(DbConn cn, int id)
+		public Channel2(DbConn cn, int id)
 :
 			base("sv_channel", /* template= */ cn)
 		{
+			lp = "";
+			lq = "";
+			lr = "";
 			ls = "";
-			lt = "";
+			lt = DateTime.MinValue;
 			lu = "";
-			lv = "";
-			lw = DateTime.MinValue;
-			lx = "";
 			this.LoadById(/* id= */ id);
 		}
 
-		public ChannelRecord(DbConn cn, DbResult res)
+		public Channel2(DbConn cn, DbResult res)
 :
 			base("sv_channel", /* template= */ cn)
 		{
+			lp = "";
+			lq = "";
+			lr = "";
 			ls = "";
-			lt = "";
+			lt = DateTime.MinValue;
 			lu = "";
-			lv = "";
-			lw = DateTime.MinValue;
-			lx = "";
 			this.ReadFields(/* res= */ res);
 		}
 
@@ -67,35 +91,38 @@ namespace Data.Access
 
 		#region Public Methods
 
-		public override void BuildSummaryKey()
+		public override void BuildXml()
 		{
 			FieldHelper.BuildSummaryKey(this);
 		}
 
-		public override void BuildFullKey()
+		public override void BuildSql()
 		{
 			FieldHelper.ComputeKey(this);
 		}
 
 		/// <summary>
 		/// Builds the same field list as ComputeKey, but in place of the codec slot it puts the
-		/// given string v, and it moves the codec after that. The server id and lq are left out, as
+		/// given string v, and it moves the codec after that. The server id and ln are left out, as
 		/// they are in the stored keys.
 		/// </summary>
 		public string BuildKeyString(string v)
 		{
 			StringBuilder data__ = new StringBuilder();
 			
+			data__.Append(ke(/* v= */ ll));
+			data__.Append(ke(/* v= */ lm));
 			data__.Append(ke(/* v= */ lo));
-			data__.Append(ke(/* v= */ lp));
-			data__.Append(ke(/* v= */ lr));
-			data__.Append(kf(/* v= */ ls));
-			data__.Append(kf(/* v= */ lt));
-			data__.Append(kf(/* v= */ lu));
+			data__.Append(kf(/* v= */ lp));
+			data__.Append(kf(/* v= */ lq));
+			data__.Append(kf(/* v= */ lr));
 			// Only whether a password is set goes into the key, not the password itself. An empty
 			// string counts as no password.
-			data__.Append(ke(/* v= */ (lv.Length > 0)));
-			data__.Append(kf(/* v= */ lw));
+			data__.Append(ke(/* v= */ (ls.Length > 0)));
+			data__.Append(kf(/* v= */ lt));
+			data__.Append(ke(/* v= */ lv));
+			data__.Append(ke(/* v= */ lw));
+			data__.Append(ke(/* v= */ lx));
 			data__.Append(ke(/* v= */ ly));
 			data__.Append(ke(/* v= */ lz));
 			data__.Append(ke(/* v= */ ma));
@@ -103,13 +130,10 @@ namespace Data.Access
 			data__.Append(ke(/* v= */ mc));
 			data__.Append(ke(/* v= */ md));
 			data__.Append(ke(/* v= */ me));
-			data__.Append(ke(/* v= */ mf));
-			data__.Append(ke(/* v= */ mg));
-			data__.Append(ke(/* v= */ mh));
 			data__.Append(ke(/* v= */ a));
 			data__.Append(ke(/* v= */ A));
 			data__.Append(kf(/* v= */ v));
-			data__.Append(kf(/* v= */ lx));
+			data__.Append(kf(/* v= */ lu));
 			data__.Append(ke(/* v= */ b));
 			
 			return data__.ToString();
@@ -122,26 +146,26 @@ namespace Data.Access
 		{
 			try
 			{
-				lo = res.fieldInt("id");
-				lp = res.fieldInt("parent_id");
-				lq = res.fieldInt("server_id");
-				lr = res.fieldInt("max_users");
-				ls = res.fieldString("name");
-				lt = res.fieldString("topic");
-				lu = res.fieldString("description");
-				lv = res.fieldString("password");
-				lw = DbTools.stringToDate(/* s= */ res.fieldString("date_created"));
-				lx = res.fieldString("codec");
-				ly = res.fieldInt("quality");
-				lz = res.fieldInt("admin_only") != 0;
-				ma = res.fieldInt("no_anonymous") != 0;
-				mb = res.fieldInt("no_temp_subchannels") != 0;
-				mc = res.fieldInt("no_reg_subchannels") != 0;
-				md = res.fieldInt("no_admin_subchannels") != 0;
-				me = res.fieldInt("moderated") != 0;
-				mf = res.fieldInt("hidden") != 0;
-				mg = res.fieldInt("created_by");
-				mh = res.fieldInt("type");
+				ll = res.fieldInt("id");
+				lm = res.fieldInt("parent_id");
+				ln = res.fieldInt("server_id");
+				lo = res.fieldInt("max_users");
+				lp = res.fieldString("name");
+				lq = res.fieldString("topic");
+				lr = res.fieldString("description");
+				ls = res.fieldString("password");
+				lt = DbTools.stringToDate(/* s= */ res.fieldString("date_created"));
+				lu = res.fieldString("codec");
+				lv = res.fieldInt("quality");
+				lw = res.fieldInt("admin_only") != 0;
+				lx = res.fieldInt("no_anonymous") != 0;
+				ly = res.fieldInt("no_temp_subchannels") != 0;
+				lz = res.fieldInt("no_reg_subchannels") != 0;
+				ma = res.fieldInt("no_admin_subchannels") != 0;
+				mb = res.fieldInt("moderated") != 0;
+				mc = res.fieldInt("hidden") != 0;
+				md = res.fieldInt("created_by");
+				me = res.fieldInt("type");
 				this.a = res.fieldInt("time_to_live");
 				this.A = res.fieldInt("position");
 				this.b = res.fieldInt("role_id");
@@ -182,30 +206,30 @@ namespace Data.Access
 		/// <summary>
 		/// Inserts a new row in the database table.
 		/// </summary>
-		public int Insert()
+		public int mi()
 		{
 			try
 			{
 				DbCommand cmd__ = jz.createCommand(/* sql= */ SqlQueries.F());
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "parent_id", /* type= */ DbType.Int32, /* value= */ lp);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "server_id", /* type= */ DbType.Int32, /* value= */ lq);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "max_users", /* type= */ DbType.Int32, /* value= */ lr);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "name", /* type= */ DbType.String, /* value= */ ls);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "topic", /* type= */ DbType.String, /* value= */ lt);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "description", /* type= */ DbType.String, /* value= */ lu);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "password", /* type= */ DbType.String, /* value= */ lv);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "date_created", /* type= */ DbType.String, /* value= */ DbTools.dateToString(/* d= */ lw));
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "codec", /* type= */ DbType.String, /* value= */ lx);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "quality", /* type= */ DbType.Int32, /* value= */ ly);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "admin_only", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ lz));
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "no_anonymous", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ ma));
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "no_temp_subchannels", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ mb));
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "no_reg_subchannels", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ mc));
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "no_admin_subchannels", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ md));
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "moderated", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ me));
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "hidden", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ mf));
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "created_by", /* type= */ DbType.Int32, /* value= */ mg);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "type", /* type= */ DbType.Int32, /* value= */ mh);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "parent_id", /* type= */ DbType.Int32, /* value= */ lm);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "server_id", /* type= */ DbType.Int32, /* value= */ ln);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "max_users", /* type= */ DbType.Int32, /* value= */ lo);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "name", /* type= */ DbType.String, /* value= */ lp);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "topic", /* type= */ DbType.String, /* value= */ lq);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "description", /* type= */ DbType.String, /* value= */ lr);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "password", /* type= */ DbType.String, /* value= */ ls);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "date_created", /* type= */ DbType.String, /* value= */ DbTools.dateToString(/* d= */ lt));
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "codec", /* type= */ DbType.String, /* value= */ lu);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "quality", /* type= */ DbType.Int32, /* value= */ lv);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "admin_only", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ lw));
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "no_anonymous", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ lx));
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "no_temp_subchannels", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ ly));
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "no_reg_subchannels", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ lz));
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "no_admin_subchannels", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ ma));
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "moderated", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ mb));
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "hidden", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ mc));
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "created_by", /* type= */ DbType.Int32, /* value= */ md);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "type", /* type= */ DbType.Int32, /* value= */ me);
 				jz.addParameter(/* cmd= */ cmd__, /* name= */ "time_to_live", /* type= */ DbType.Int32, /* value= */ this.a);
 				jz.addParameter(/* cmd= */ cmd__, /* name= */ "position", /* type= */ DbType.Int32, /* value= */ this.A);
 				jz.addParameter(/* cmd= */ cmd__, /* name= */ "role_id", /* type= */ DbType.Int32, /* value= */ this.b);
@@ -215,9 +239,9 @@ namespace Data.Access
 				// The insert does not return the new id, so a second query looks it up by server,
 				// parent and name. ExistsByNameUnderParent checks the same three columns.
 				cmd__ = jz.createCommand(/* sql= */ SqlQueries.B());
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "server_id", /* type= */ DbType.Int32, /* value= */ lq);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "parent_id", /* type= */ DbType.Int32, /* value= */ lp);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "name", /* type= */ DbType.String, /* value= */ ls);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "server_id", /* type= */ DbType.Int32, /* value= */ ln);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "parent_id", /* type= */ DbType.Int32, /* value= */ lm);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "name", /* type= */ DbType.String, /* value= */ lp);
 				int ret__1 = jz.queryValueInt(/* cmd= */ cmd__)
 ;
 				return ret__1;
@@ -232,31 +256,31 @@ namespace Data.Access
 		/// <summary>
 		/// Update the database table with the current class values.
 		/// </summary>
-		public void Update()
+		public void j()
 		{
 			try
 			{
 				DbCommand cmd__ = jz.createCommand(/* sql= */ SqlQueries.g());
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "id", /* type= */ DbType.Int32, /* value= */ lo);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "parent_id", /* type= */ DbType.Int32, /* value= */ lp);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "server_id", /* type= */ DbType.Int32, /* value= */ lq);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "max_users", /* type= */ DbType.Int32, /* value= */ lr);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "name", /* type= */ DbType.String, /* value= */ ls);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "topic", /* type= */ DbType.String, /* value= */ lt);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "description", /* type= */ DbType.String, /* value= */ lu);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "password", /* type= */ DbType.String, /* value= */ lv);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "date_created", /* type= */ DbType.String, /* value= */ DbTools.dateToString(/* d= */ lw));
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "codec", /* type= */ DbType.String, /* value= */ lx);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "quality", /* type= */ DbType.Int32, /* value= */ ly);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "admin_only", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ lz));
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "no_anonymous", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ ma));
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "no_temp_subchannels", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ mb));
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "no_reg_subchannels", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ mc));
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "no_admin_subchannels", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ md));
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "moderated", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ me));
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "hidden", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ mf));
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "created_by", /* type= */ DbType.Int32, /* value= */ mg);
-				jz.addParameter(/* cmd= */ cmd__, /* name= */ "type", /* type= */ DbType.Int32, /* value= */ mh);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "id", /* type= */ DbType.Int32, /* value= */ ll);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "parent_id", /* type= */ DbType.Int32, /* value= */ lm);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "server_id", /* type= */ DbType.Int32, /* value= */ ln);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "max_users", /* type= */ DbType.Int32, /* value= */ lo);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "name", /* type= */ DbType.String, /* value= */ lp);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "topic", /* type= */ DbType.String, /* value= */ lq);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "description", /* type= */ DbType.String, /* value= */ lr);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "password", /* type= */ DbType.String, /* value= */ ls);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "date_created", /* type= */ DbType.String, /* value= */ DbTools.dateToString(/* d= */ lt));
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "codec", /* type= */ DbType.String, /* value= */ lu);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "quality", /* type= */ DbType.Int32, /* value= */ lv);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "admin_only", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ lw));
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "no_anonymous", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ lx));
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "no_temp_subchannels", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ ly));
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "no_reg_subchannels", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ lz));
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "no_admin_subchannels", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ ma));
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "moderated", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ mb));
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "hidden", /* type= */ DbType.Int32, /* value= */ DbTools.bool2s(/* b= */ mc));
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "created_by", /* type= */ DbType.Int32, /* value= */ md);
+				jz.addParameter(/* cmd= */ cmd__, /* name= */ "type", /* type= */ DbType.Int32, /* value= */ me);
 				jz.addParameter(/* cmd= */ cmd__, /* name= */ "time_to_live", /* type= */ DbType.Int32, /* value= */ this.a);
 				jz.addParameter(/* cmd= */ cmd__, /* name= */ "position", /* type= */ DbType.Int32, /* value= */ this.A);
 				jz.addParameter(/* cmd= */ cmd__, /* name= */ "role_id", /* type= */ DbType.Int32, /* value= */ this.b);
@@ -274,7 +298,7 @@ namespace Data.Access
 		/// Replaces one codec and quality pair with another for a whole server in a single
 		/// statement.
 		/// </summary>
-		public static void ReplaceCodec(DbConn cn, int server_id, string codec, int quality, string codec_new, int quality_new)
+		public static void mg(DbConn cn, int server_id, string codec, int quality, string codec_new, int quality_new)
 		{
 			try
 			{
@@ -297,7 +321,7 @@ namespace Data.Access
 		/// Runs one statement over every channel with no parameters, so it is not limited to any
 		/// one server.
 		/// </summary>
-		public static void FixCodecs(DbConn cn)
+		public static void CheckIntegrity(DbConn cn)
 		{
 			try
 			{
@@ -316,10 +340,10 @@ namespace Data.Access
 		/// </summary>
 		public void Delete()
 		{
-			DeleteById(/* cn= */ this.jz, /* id= */ this.lo);
+			Delete(/* cn= */ this.jz, /* id= */ this.ll);
 		}
 
-		public static void DeleteById(DbConn cn, int id)
+		public static void Delete(DbConn cn, int id)
 		{
 			try
 			{
@@ -337,7 +361,7 @@ namespace Data.Access
 		/// <summary>
 		/// Removes every channel of the server in one statement.
 		/// </summary>
-		public static void DeleteForServer(DbConn cn, int server_id)
+		public static void mg(DbConn cn, int server_id)
 		{
 			try
 			{
@@ -382,7 +406,7 @@ namespace Data.Access
 		/// <summary>
 		/// True only when the channel id exists and belongs to the given server.
 		/// </summary>
-		public static bool ExistsInServer(DbConn c, int server_id, int id)
+		public static bool mg(DbConn c, int server_id, int id)
 		{
 			try
 			{
@@ -399,7 +423,7 @@ namespace Data.Access
 			}
 		}
 
-		public static bool ExistsById(DbConn c, int id)
+		public static bool bdn(DbConn c, int id)
 		{
 			try
 			{
@@ -415,16 +439,16 @@ namespace Data.Access
 			}
 		}
 
-		public static List<ChannelRecord> GetAll(DbConn cn)
+		public static List<Channel2> GetAll(DbConn cn)
 		{
-			List<ChannelRecord> list__ = new List<ChannelRecord>();
+			List<Channel2> list__ = new List<Channel2>();
 			try
 			{
 				DbCommand cmd__ = cn.createCommand(/* sql= */ SqlQueries.c());
 				DbResult res__ = cn.query(/* cmd= */ cmd__);
 				while (!res__.eof())
 				{
-					ChannelRecord data__ = new ChannelRecord(/* cn= */ cn, /* res= */ res__);
+					Channel2 data__ = new Channel2(/* cn= */ cn, /* res= */ res__);
 					list__.Add(/* item= */ data__);
 					res__.nextRow();
 				}
@@ -437,9 +461,9 @@ namespace Data.Access
 			return list__;
 		}
 
-		public static List<ChannelRecord> GetAllForServer(DbConn cn, int server_id)
+		public static List<Channel2> bdo(DbConn cn, int server_id)
 		{
-			List<ChannelRecord> list__ = new List<ChannelRecord>();
+			List<Channel2> list__ = new List<Channel2>();
 			try
 			{
 				DbCommand cmd__ = cn.createCommand(/* sql= */ SqlQueries.C());
@@ -447,7 +471,7 @@ namespace Data.Access
 				DbResult res__ = cn.query(/* cmd= */ cmd__);
 				while (!res__.eof())
 				{
-					ChannelRecord data__ = new ChannelRecord(/* cn= */ cn, /* res= */ res__);
+					Channel2 data__ = new Channel2(/* cn= */ cn, /* res= */ res__);
 					list__.Add(/* item= */ data__);
 					res__.nextRow();
 				}
@@ -460,7 +484,7 @@ namespace Data.Access
 			return list__;
 		}
 
-		public override void SetField(string name, string param)
+		public override void SetValue(string name, string param)
 		{
 			FieldHelper.AssignField(this, /* name= */ name, /* param= */ param);
 		}
@@ -487,19 +511,19 @@ namespace Data.Access
 			{
 				StringBuilder data__ = new StringBuilder();
 				
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).lo));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).lp));
-				data__.Append(((DbRecord)this_).kf(((ChannelRecord)this_).ls));
-				data__.Append(((DbRecord)this_).kf(((ChannelRecord)this_).lt));
-				data__.Append(((DbRecord)this_).ke((((ChannelRecord)this_).lv.Length > 0)));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).ly));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).lz));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).ma));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).mf));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).me));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).mh));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).A));
-				data__.Append(((DbRecord)this_).kf(((ChannelRecord)this_).lx));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).ll));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).lm));
+				data__.Append(((DbRecord)this_).kf(((Channel2)this_).lp));
+				data__.Append(((DbRecord)this_).kf(((Channel2)this_).lq));
+				data__.Append(((DbRecord)this_).ke((((Channel2)this_).ls.Length > 0)));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).lv));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).lw));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).lx));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).mc));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).mb));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).me));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).A));
+				data__.Append(((DbRecord)this_).kf(((Channel2)this_).lu));
 				
 				((DbRecord)this_).ka = data__.ToString();
 				((DbRecord)this_).kc = false;
@@ -513,28 +537,28 @@ namespace Data.Access
 			{
 				StringBuilder data__ = new StringBuilder();
 				
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).lo));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).lp));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).lr));
-				data__.Append(((DbRecord)this_).kf(((ChannelRecord)this_).ls));
-				data__.Append(((DbRecord)this_).kf(((ChannelRecord)this_).lt));
-				data__.Append(((DbRecord)this_).kf(((ChannelRecord)this_).lu));
-				data__.Append(((DbRecord)this_).ke((((ChannelRecord)this_).lv.Length > 0)));
-				data__.Append(((DbRecord)this_).kf(((ChannelRecord)this_).lw));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).ly));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).lz));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).ma));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).mb));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).mc));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).md));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).me));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).mf));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).mg));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).mh));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).a));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).A));
-				data__.Append(((DbRecord)this_).kf(((ChannelRecord)this_).lx));
-				data__.Append(((DbRecord)this_).ke(((ChannelRecord)this_).b));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).ll));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).lm));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).lo));
+				data__.Append(((DbRecord)this_).kf(((Channel2)this_).lp));
+				data__.Append(((DbRecord)this_).kf(((Channel2)this_).lq));
+				data__.Append(((DbRecord)this_).kf(((Channel2)this_).lr));
+				data__.Append(((DbRecord)this_).ke((((Channel2)this_).ls.Length > 0)));
+				data__.Append(((DbRecord)this_).kf(((Channel2)this_).lt));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).lv));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).lw));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).lx));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).ly));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).lz));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).ma));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).mb));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).mc));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).md));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).me));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).a));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).A));
+				data__.Append(((DbRecord)this_).kf(((Channel2)this_).lu));
+				data__.Append(((DbRecord)this_).ke(((Channel2)this_).b));
 				
 				((DbRecord)this_).kb = data__.ToString();
 				((DbRecord)this_).kc = false;
@@ -549,97 +573,97 @@ namespace Data.Access
 				switch (name)
 				{
 					case "id":
-						((ChannelRecord)this_).lo = ((DbRecord)this_).bdi(param);
+						((Channel2)this_).ll = ((DbRecord)this_).bdi(param);
 						break;
 
 					case "parent_id":
-						((ChannelRecord)this_).lp = ((DbRecord)this_).bdi(param);
+						((Channel2)this_).lm = ((DbRecord)this_).bdi(param);
 						break;
 
 					case "server_id":
-						((ChannelRecord)this_).lq = ((DbRecord)this_).bdi(param);
+						((Channel2)this_).ln = ((DbRecord)this_).bdi(param);
 						break;
 
 					case "max_users":
-						((ChannelRecord)this_).lr = ((DbRecord)this_).bdi(param);
+						((Channel2)this_).lo = ((DbRecord)this_).bdi(param);
 						break;
 
 					case "name":
-						((ChannelRecord)this_).ls = param.Trim();
+						((Channel2)this_).lp = param.Trim();
 						break;
 
 					case "topic":
-						((ChannelRecord)this_).lt = param;
+						((Channel2)this_).lq = param;
 						break;
 
 					case "description":
-						((ChannelRecord)this_).lu = param;
+						((Channel2)this_).lr = param;
 						break;
 
 					case "password":
-						((ChannelRecord)this_).lv = param.Trim();
+						((Channel2)this_).ls = param.Trim();
 						break;
 
 					case "date_created":
-						((ChannelRecord)this_).lw = ((DbRecord)this_).ke(param);
+						((Channel2)this_).lt = ((DbRecord)this_).ke(param);
 						break;
 
 					case "codec":
-						((ChannelRecord)this_).lx = param.Trim();
+						((Channel2)this_).lu = param.Trim();
 						break;
 
 					case "quality":
-						((ChannelRecord)this_).ly = ((DbRecord)this_).bdi(param);
+						((Channel2)this_).lv = ((DbRecord)this_).bdi(param);
 						break;
 
 					// Flags are parsed with bdj and integers with bdi; which one applies must
 					// agree with how each column is typed.
 					case "admin_only":
-						((ChannelRecord)this_).lz = ((DbRecord)this_).bdj(param);
+						((Channel2)this_).lw = ((DbRecord)this_).bdj(param);
 						break;
 
 					case "no_anonymous":
-						((ChannelRecord)this_).ma = ((DbRecord)this_).bdj(param);
+						((Channel2)this_).lx = ((DbRecord)this_).bdj(param);
 						break;
 
 					case "no_temp_subchannels":
-						((ChannelRecord)this_).mb = ((DbRecord)this_).bdj(param);
+						((Channel2)this_).ly = ((DbRecord)this_).bdj(param);
 						break;
 
 					case "no_reg_subchannels":
-						((ChannelRecord)this_).mc = ((DbRecord)this_).bdj(param);
+						((Channel2)this_).lz = ((DbRecord)this_).bdj(param);
 						break;
 
 					case "no_admin_subchannels":
-						((ChannelRecord)this_).md = ((DbRecord)this_).bdj(param);
+						((Channel2)this_).ma = ((DbRecord)this_).bdj(param);
 						break;
 
 					case "moderated":
-						((ChannelRecord)this_).me = ((DbRecord)this_).bdj(param);
+						((Channel2)this_).mb = ((DbRecord)this_).bdj(param);
 						break;
 
 					case "hidden":
-						((ChannelRecord)this_).mf = ((DbRecord)this_).bdj(param);
+						((Channel2)this_).mc = ((DbRecord)this_).bdj(param);
 						break;
 
 					case "created_by":
-						((ChannelRecord)this_).mg = ((DbRecord)this_).bdi(param);
+						((Channel2)this_).md = ((DbRecord)this_).bdi(param);
 						break;
 
 					case "type":
-						((ChannelRecord)this_).mh = ((DbRecord)this_).bdi(param);
+						((Channel2)this_).me = ((DbRecord)this_).bdi(param);
 						break;
 
 					case "time_to_live":
-						((ChannelRecord)this_).a = ((DbRecord)this_).bdi(param);
+						((Channel2)this_).a = ((DbRecord)this_).bdi(param);
 						break;
 
 					case "position":
-						((ChannelRecord)this_).A = ((DbRecord)this_).bdi(param);
+						((Channel2)this_).A = ((DbRecord)this_).bdi(param);
 						break;
 
 					case "role_id":
-						((ChannelRecord)this_).b = ((DbRecord)this_).bdi(param);
+						((Channel2)this_).b = ((DbRecord)this_).bdi(param);
 						break;
 
 				}
@@ -652,29 +676,29 @@ namespace Data.Access
 			/// </summary>
 			internal static void WriteXmlFields(object this_, XmlWriter writer)
 			{
-				writer.WriteElementString("id", ((ChannelRecord)this_).lo.ToString());
-				writer.WriteElementString("parent_id", ((ChannelRecord)this_).lp.ToString());
-				writer.WriteElementString("server_id", ((ChannelRecord)this_).lq.ToString());
-				writer.WriteElementString("max_users", ((ChannelRecord)this_).lr.ToString());
-				writer.WriteElementString("name", ((ChannelRecord)this_).ls);
-				writer.WriteElementString("topic", ((ChannelRecord)this_).lt);
-				writer.WriteElementString("description", ((ChannelRecord)this_).lu);
-				writer.WriteElementString("password", ((ChannelRecord)this_).lv);
-				writer.WriteElementString("date_created", ((DbRecord)this_).ke(((ChannelRecord)this_).lw));
-				writer.WriteElementString("codec", ((ChannelRecord)this_).lx);
-				writer.WriteElementString("quality", ((ChannelRecord)this_).ly.ToString());
-				writer.WriteElementString("admin_only", ((ChannelRecord)this_).lz.ToString());
-				writer.WriteElementString("no_anonymous", ((ChannelRecord)this_).ma.ToString());
-				writer.WriteElementString("no_temp_subchannels", ((ChannelRecord)this_).mb.ToString());
-				writer.WriteElementString("no_reg_subchannels", ((ChannelRecord)this_).mc.ToString());
-				writer.WriteElementString("no_admin_subchannels", ((ChannelRecord)this_).md.ToString());
-				writer.WriteElementString("moderated", ((ChannelRecord)this_).me.ToString());
-				writer.WriteElementString("hidden", ((ChannelRecord)this_).mf.ToString());
-				writer.WriteElementString("created_by", ((ChannelRecord)this_).mg.ToString());
-				writer.WriteElementString("type", ((ChannelRecord)this_).mh.ToString());
-				writer.WriteElementString("time_to_live", ((ChannelRecord)this_).a.ToString());
-				writer.WriteElementString("position", ((ChannelRecord)this_).A.ToString());
-				writer.WriteElementString("role_id", ((ChannelRecord)this_).b.ToString());
+				writer.WriteElementString("id", ((Channel2)this_).ll.ToString());
+				writer.WriteElementString("parent_id", ((Channel2)this_).lm.ToString());
+				writer.WriteElementString("server_id", ((Channel2)this_).ln.ToString());
+				writer.WriteElementString("max_users", ((Channel2)this_).lo.ToString());
+				writer.WriteElementString("name", ((Channel2)this_).lp);
+				writer.WriteElementString("topic", ((Channel2)this_).lq);
+				writer.WriteElementString("description", ((Channel2)this_).lr);
+				writer.WriteElementString("password", ((Channel2)this_).ls);
+				writer.WriteElementString("date_created", ((DbRecord)this_).ke(((Channel2)this_).lt));
+				writer.WriteElementString("codec", ((Channel2)this_).lu);
+				writer.WriteElementString("quality", ((Channel2)this_).lv.ToString());
+				writer.WriteElementString("admin_only", ((Channel2)this_).lw.ToString());
+				writer.WriteElementString("no_anonymous", ((Channel2)this_).lx.ToString());
+				writer.WriteElementString("no_temp_subchannels", ((Channel2)this_).ly.ToString());
+				writer.WriteElementString("no_reg_subchannels", ((Channel2)this_).lz.ToString());
+				writer.WriteElementString("no_admin_subchannels", ((Channel2)this_).ma.ToString());
+				writer.WriteElementString("moderated", ((Channel2)this_).mb.ToString());
+				writer.WriteElementString("hidden", ((Channel2)this_).mc.ToString());
+				writer.WriteElementString("created_by", ((Channel2)this_).md.ToString());
+				writer.WriteElementString("type", ((Channel2)this_).me.ToString());
+				writer.WriteElementString("time_to_live", ((Channel2)this_).a.ToString());
+				writer.WriteElementString("position", ((Channel2)this_).A.ToString());
+				writer.WriteElementString("role_id", ((Channel2)this_).b.ToString());
 			}
 
 			#endregion

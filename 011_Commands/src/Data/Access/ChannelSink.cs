@@ -6,11 +6,14 @@ using Quaravel.Database;
 using Quaravel.Tools;
 using Quaravel.Server.Library;
 
-namespace Data.Access
+namespace ServerCore
 {
-    public sealed partial class ChannelSink : Sink
+    public sealed partial class ChannelLink : AudioRelay
     {
-        public ChannelSink(ChannelRecord channel, Client client, SvServer server)
+        private List<int> allowedUserIds;
+        private Channel2 channelData;
+
+        public ChannelLink(Channel2 channel, ClientServer client, SvServer server)
             : base(client, server)
         {
             allowedUserIds = new List<int>();
@@ -19,23 +22,23 @@ namespace Data.Access
 
         #region Service Methods
         // Service-specific methods go down here.
-        public override void HandleUserEvent(UserSession session)
+        public override void DisconnectSink(ClientConnection2 session)
         {
 
             this.app(session);
             session.gx();
-            this.aph.aoc(Notifications.age(session.bcw().qr, 0));
+            this.aph.aoc(CommandBuilder.age(session.bcw().qm, 0));
         
         
         }
 
-        public  bool IsVisibleTo(UserSession session)
+        public  bool IsVisibleTo(ClientConnection2 session)
         {
-            if (this.channelData.me == false)
+            if (this.channelData.mb == false)
                 return true;
 
 
-            return  (allowedUserIds.Contains(session.bcw().qr)) || (session.bcx().akm("UV", this.channelData.lo));
+            return  (allowedUserIds.Contains(session.bcw().qm)) || (session.bcx().akm("UV", this.channelData.ll));
         }
 
 
@@ -46,7 +49,7 @@ namespace Data.Access
             {
 
                 DbConn conn = api.aox();
-                this.channelData = new ChannelRecord(conn, channelId);
+                this.channelData = new Channel2(conn, channelId);
             }
             
             catch (Exception ex)
@@ -58,18 +61,18 @@ namespace Data.Access
         }
 
 
-        public ChannelRecord GetChannelData()
+        public Channel2 apu()
         {
             return this.channelData;
         }
 
         public bool ContainsDescendant(int channelId)
         {
-            List<ChannelSink> children = aph.bew(this.channelData.lo);
+            List<ChannelLink> children = aph.bew(this.channelData.ll);
 
-            foreach (ChannelSink child in children)
+            foreach (ChannelLink child in children)
             {
-                if (child.GetChannelData().lo == channelId)
+                if (child.apu().ll == channelId)
                     return true;
 
                 if (child.ContainsDescendant(channelId))
@@ -81,32 +84,32 @@ namespace Data.Access
             return false;
         }
 
-        public bool IsPermanentInherited()
+        public new bool A()
         {
-            if (this.channelData.lz == true)
+            if (this.channelData.lw == true)
                 return true;
 
-            if (this.channelData.lp > 0)
+            if (this.channelData.lm > 0)
             {
-                ChannelSink parent = aph.aod(this.channelData.lp);
+                ChannelLink parent = aph.aod(this.channelData.lm);
                 if(parent!=null)
-                    return parent.IsPermanentInherited();
+                    return parent.A();
             }
 
             return false;
             
         }
 
-        public bool IsInheritedMarked()
+        public bool b()
         {
-            if (this.channelData.ma == true)
+            if (this.channelData.lx == true)
                 return true;
 
-            if (this.channelData.lp > 0)
+            if (this.channelData.lm > 0)
             {
-                ChannelSink parent = aph.aod(this.channelData.lp);
+                ChannelLink parent = aph.aod(this.channelData.lm);
                 if(parent!=null)
-                    return parent.IsInheritedMarked();
+                    return parent.b();
             }
 
             return false;
@@ -115,16 +118,16 @@ namespace Data.Access
 
         public bool CheckPassword(string password)
         {
-            if (this.channelData.lv.Length > 0)
+            if (this.channelData.ls.Length > 0)
             {
                 string hash = Crypt.md5(password);
 
-                if (this.channelData.lv.CompareTo(hash) != 0)
+                if (this.channelData.ls.CompareTo(hash) != 0)
                     return false;
             }
-            else if(this.channelData.lp > 0)
+            else if(this.channelData.lm > 0)
             {
-                ChannelSink parent = aph.aod(this.channelData.lp);
+                ChannelLink parent = aph.aod(this.channelData.lm);
                 if(parent !=null)
                     return parent.CheckPassword(password);
             }
@@ -136,7 +139,7 @@ namespace Data.Access
 
         public void PropagateUpdates()
         {
-            int parentId = this.channelData.lp;
+            int parentId = this.channelData.lm;
 
             if (parentId == 0)
             {
@@ -144,7 +147,7 @@ namespace Data.Access
 
             }
 
-            ChannelSink parent = aph.aod(parentId);
+            ChannelLink parent = aph.aod(parentId);
             if (parent == null)
             {
                 z();
@@ -168,7 +171,7 @@ namespace Data.Access
             }
         }
 
-        public void RemoveAllowedUser(int userId)
+        public void e(int userId)
         {
             lock (allowedUserIds)
             {
@@ -177,7 +180,7 @@ namespace Data.Access
             }
         }
 
-        public List<int> GetAllowedUsers()
+        public List<int> bfl()
         {
             List<int> userIds;
 
@@ -193,7 +196,7 @@ namespace Data.Access
         private void RemoveDisconnectedUsers()
         {
             List<int> staleIds = new List<int>();
-            List<int> userIds = this.GetAllowedUsers();
+            List<int> userIds = this.bfl();
             bool found;
 
             foreach (int userId in userIds)
@@ -202,9 +205,9 @@ namespace Data.Access
 
                 lock (aph.anm())
                 {
-                    foreach (UserSession session in aph.anm())
+                    foreach (ClientConnection2 session in aph.anm())
                     {
-                        if (session.bcw().qr == userId)
+                        if (session.bcw().qm == userId)
                         {
                             found = true;
                             break;
@@ -215,7 +218,7 @@ namespace Data.Access
                 if (!found)
                 {
                     staleIds.Add(userId);
-                    aph.aoc(Notifications.a(channelData.lo, userId));
+                    aph.aoc(CommandBuilder.a(channelData.ll, userId));
 
                 }
 
@@ -232,19 +235,19 @@ namespace Data.Access
         }
 
 
-        public Channel ToChannelInfo()
+        public Channel bfm()
         {
             if (this.channelData == null)
                 return null;
 
             Channel info = new Channel();
             
-            info.channelId = this.channelData.lo;
-            info.channelName = this.channelData.ls;
-            info.parentId = this.channelData.lp;
-            info.type = this.channelData.mh;
-            info.password = (this.channelData.lv.Length > 0);
-            info.hidden = this.channelData.mf;
+            info.channelId = this.channelData.ll;
+            info.channelName = this.channelData.lp;
+            info.parentId = this.channelData.lm;
+            info.type = this.channelData.me;
+            info.password = (this.channelData.ls.Length > 0);
+            info.hidden = this.channelData.mc;
             info.position = this.channelData.A;
             
 
@@ -253,7 +256,7 @@ namespace Data.Access
 
         public bool CanBeSeenByLevel()
         {
-            if (this.channelData.mh == 0 && this.e() > this.channelData.a)
+            if (this.channelData.me == 0 && this.e() > this.channelData.a)
                 return false;
             
             return true;

@@ -1,4 +1,4 @@
-namespace Data.Access
+namespace ServerCore
 {
     using System;
     using System.Collections.Generic;
@@ -12,25 +12,30 @@ namespace Data.Access
 
     /// <summary>Quaravel Auxilliary Data Classes</summary>
     /// <remarks>A Codec</remarks>
-    public sealed partial class Codec : DbRecord
+    public sealed partial class ChannelToken : DbRecord
     {
+        public string mt;
+        public string mu;
+        public int mv;
+        public int mw;
+
         /// <summary>Class Constructor</summary>
         /// <param name="conn">Database Connection</param>
-        public Codec (DbConn conn) : base ("sv_codec", conn)
+        public ChannelToken (DbConn conn) : base ("sv_codec", conn)
         {
             // id and qualityname start empty so that PackValue and WriteXml never meet a null
             // string.
-            id = "";
-            qualityname = "";
+            mt = "";
+            mu = "";
         }
 
         /// <summary>Class Constructor</summary>
         /// <param name="conn">Database Connection</param>
         /// <param name="rs">Result</param>
-        public Codec (DbConn conn, DbResult rs) : base ("sv_codec", conn)
+        public ChannelToken (DbConn conn, DbResult rs) : base ("sv_codec", conn)
         {
-            id = "";
-            qualityname = "";
+            mt = "";
+            mu = "";
             LoadFields (rs);
         }
         /// <summary>Class Constructor</summary>
@@ -38,30 +43,30 @@ namespace Data.Access
         /// <param name="id">Codec Identifier</param>
         /// <param name="quality">Codec Quality ID</param>
         /// <param name="server_id">Unique ID of the server the codec is for</param>
-        public Codec (DbConn conn, string id, int quality, int server_id) : base ("sv_codec", conn)
+        public ChannelToken (DbConn conn, string id, int quality, int server_id) : base ("sv_codec", conn)
         {
-            this.id = "";
-            qualityname = "";
+            this.mt = "";
+            mu = "";
             // id, quality and server_id together form the key, and this constructor loads that row
             // at once.
             SelectByKey (id, quality, server_id);
         }
         /// <summary>Store the field values as a packed string</summary>
-        public override void SerializeFields ()
+        public override void BuildSql ()
         {
             StringBuilder sb = new StringBuilder ();
             // The packed string holds only id, quality and qualityname, so server_id is not
             // carried in it.
-            sb.Append (PackValue (id));
-            sb.Append (ConvertValue (quality));
-            sb.Append (PackValue (qualityname));
-            _xml = sb.ToString ();
-            _initialized = false;
+            sb.Append (kf (mt));
+            sb.Append (ke (mv));
+            sb.Append (kf (mu));
+            kb = sb.ToString ();
+            kc = false;
         }
         /// <summary>Reset the state flag</summary>
-        public override void ResetDirty ()
+        public override void BuildXml ()
         {
-            _initialized = false;
+            kc = false;
         }
         /// <summary>Read the data fields into class properties</summary>
         /// <param name="rs">Result</param>
@@ -69,16 +74,16 @@ namespace Data.Access
         {
             try
             {
-                id = rs.fieldString ("id");
-                quality = rs.fieldInt ("quality");
-                qualityname = rs.fieldString ("qualityname");
+                mt = rs.fieldString ("id");
+                mv = rs.fieldInt ("quality");
+                mu = rs.fieldString ("qualityname");
                 // server_id is read from the row although SerializeFields leaves it out.
-                server_id = rs.fieldInt ("server_id");
-                _initialized = true;
+                mw = rs.fieldInt ("server_id");
+                kc = true;
             }
             catch (Exception e)
             {
-                SvServer.excpLog (e);
+                SvServer.aox (e);
                 throw new Exception ("Data_Codec::readFields() : " + e.Message);
             }
         }
@@ -90,37 +95,37 @@ namespace Data.Access
         {
             try
             {
-                System.Data.Common.DbCommand command = _conn.createCommand (SqlQueries.CodecSelect ());
-                _conn.addParameter (command, "id", System.Data.DbType.String, id);
-                _conn.addParameter (command, "quality", System.Data.DbType.Int32, quality);
-                _conn.addParameter (command, "server_id", System.Data.DbType.Int32, server_id);
-                DbResult rs = _conn.query (command);
+                System.Data.Common.DbCommand command = jz.createCommand (SqlQueries.CodecSelectByIdQualityServer ());
+                jz.addParameter (command, "id", System.Data.DbType.String, id);
+                jz.addParameter (command, "quality", System.Data.DbType.Int32, quality);
+                jz.addParameter (command, "server_id", System.Data.DbType.Int32, server_id);
+                DbResult rs = jz.query (command);
                 // No end-of-result check is made before reading, so a missing key fails in the
                 // field read.
                 LoadFields (rs);
             }
             catch (Exception e)
             {
-                SvServer.excpLog (e);
+                SvServer.aox (e);
                 throw new Exception ("Data_Codec::select() : " + e.Message);
             }
         }
         /// <summary>Insert a new row into the database table</summary>
-        public void Insert ()
+        public void I ()
         {
             try
             {
-                System.Data.Common.DbCommand command = _conn.createCommand (SqlQueries.CodecInsert ());
-                _conn.addParameter (command, "id", System.Data.DbType.String,id);
-                _conn.addParameter (command, "quality", System.Data.DbType.Int32, quality);
-                _conn.addParameter (command, "qualityname", System.Data.DbType.String, qualityname);
-                _conn.addParameter (command, "server_id", System.Data.DbType.Int32, server_id);
-                _conn.execute (command);
-                _initialized = true;
+                System.Data.Common.DbCommand command = jz.createCommand (SqlQueries.CodecInsert ());
+                jz.addParameter (command, "id", System.Data.DbType.String,mt);
+                jz.addParameter (command, "quality", System.Data.DbType.Int32, mv);
+                jz.addParameter (command, "qualityname", System.Data.DbType.String, mu);
+                jz.addParameter (command, "server_id", System.Data.DbType.Int32, mw);
+                jz.execute (command);
+                kc = true;
             }
             catch (Exception e)
             {
-                SvServer.excpLog (e);
+                SvServer.aox (e);
                 throw new Exception ("Data_Codec::insert() : " + e.Message);
             }
         }
@@ -131,17 +136,17 @@ namespace Data.Access
             {
                 // Every key column is passed as well as qualityname, so the SQL decides which
                 // values pick the row and which are written.
-                System.Data.Common.DbCommand command = _conn.createCommand (SqlQueries.CodecUpdate ());
-                _conn.addParameter (command, "id", System.Data.DbType.String, id);
-                _conn.addParameter (command, "quality", System.Data.DbType.Int32, quality);
-                _conn.addParameter (command, "qualityname", System.Data.DbType.String, qualityname);
-                _conn.addParameter (command, "server_id", System.Data.DbType.Int32, server_id);
-                _conn.execute (command);
-                _initialized = true;
+                System.Data.Common.DbCommand command = jz.createCommand (SqlQueries.CodecUpdateName ());
+                jz.addParameter (command, "id", System.Data.DbType.String, mt);
+                jz.addParameter (command, "quality", System.Data.DbType.Int32, mv);
+                jz.addParameter (command, "qualityname", System.Data.DbType.String, mu);
+                jz.addParameter (command, "server_id", System.Data.DbType.Int32, mw);
+                jz.execute (command);
+                kc = true;
             }
             catch (Exception e)
             {
-                SvServer.excpLog (e);
+                SvServer.aox (e);
                 throw new Exception ("Data_Codec::update() : " + e.Message);
             }
         }
@@ -149,42 +154,42 @@ namespace Data.Access
         public void Delete ()
         {
             // The current field values are the key, so they must still match the stored row.
-            DeleteByKey (id, quality, server_id);
+            my (mt, mv, mw);
         }
         /// <summary>Delete a row from the database table</summary>
         /// <param name="id">Codec Identifier</param>
         /// <param name="quality">Codec Quality ID</param>
         /// <param name="server_id">Unique ID of the server the codec is for</param>
-        public void DeleteByKey (string id, int quality, int server_id)
+        public void my (string id, int quality, int server_id)
         {
             try
             {
-                System.Data.Common.DbCommand command = _conn.createCommand (SqlQueries.CodecDelete ());
-                _conn.addParameter (command, "id", System.Data.DbType.String, id);
-                _conn.addParameter (command, "quality", System.Data.DbType.Int32, quality);
-                _conn.addParameter (command, "server_id", System.Data.DbType.Int32, server_id);
-                _conn.execute (command);
+                System.Data.Common.DbCommand command = jz.createCommand (SqlQueries.CodecDeleteByIdQualityServer ());
+                jz.addParameter (command, "id", System.Data.DbType.String, id);
+                jz.addParameter (command, "quality", System.Data.DbType.Int32, quality);
+                jz.addParameter (command, "server_id", System.Data.DbType.Int32, server_id);
+                jz.execute (command);
             }
             catch (Exception e)
             {
-                SvServer.excpLog (e);
+                SvServer.aox (e);
                 throw new Exception ("Data_Codec::delete() : " + e.Message);
             }
         }
         /// <summary>Delete all codecs attached to a particular server</summary>
         /// <param name="conn">Database Connection</param>
         /// <param name="server_id">Unique ID of the server the codec is for</param>
-        public static void DeleteForServer (DbConn conn, int server_id)
+        public static void mx (DbConn conn, int server_id)
         {
             try
             {
-                System.Data.Common.DbCommand command = conn.createCommand (SqlQueries.CodecDeleteForServer ());
+                System.Data.Common.DbCommand command = conn.createCommand (SqlQueries.CodecDeleteByServer ());
                 conn.addParameter (command, "server_id", DbType.Int32, server_id);
                 conn.execute (command);
             }
             catch (Exception e)
             {
-                SvServer.excpLog (e);
+                SvServer.aox (e);
                 throw new Exception ("Data_Codec::deleteForServer() : " + e.Message);
             }
         }
@@ -193,32 +198,32 @@ namespace Data.Access
         /// <param name="quality">Codec Quality ID</param>
         /// <param name="server_id">Unique ID of the server the codec is for</param>
         /// <returns>True if the codec exists</returns>
-        public bool Exists (string id, int quality, int server_id)
+        public bool bdq (string id, int quality, int server_id)
         {
             try
             {
-                System.Data.Common.DbCommand command = _conn.createCommand (SqlQueries.CodecExists ());
-                _conn.addParameter (command, "id", System.Data.DbType.String, id);
-                _conn.addParameter (command, "quality", System.Data.DbType.Int32, quality);
-                _conn.addParameter (command, "server_id", System.Data.DbType.Int32, server_id);
-                int count = _conn.queryValueInt (command);
+                System.Data.Common.DbCommand command = jz.createCommand (SqlQueries.CodecCountByIdQualityServer ());
+                jz.addParameter (command, "id", System.Data.DbType.String, id);
+                jz.addParameter (command, "quality", System.Data.DbType.Int32, quality);
+                jz.addParameter (command, "server_id", System.Data.DbType.Int32, server_id);
+                int count = jz.queryValueInt (command);
                 // Duplicate rows still give true, since any count above zero counts.
                 return (count > 0);
             }
             catch (Exception e)
             {
-                SvServer.excpLog (e);
+                SvServer.aox (e);
                 throw new Exception ("Data_Codec::exists() : " + e.Message);
             }
         }
         /// <summary>Install default codecs for a server, if it has no codecs installed</summary>
         /// <param name="conn">Database Connection</param>
         /// <param name="server_id">Unique ID of the server the codec is for</param>
-        public static void InstallDefaultCodecs(DbConn conn, int server_id)
+        public static void mz(DbConn conn, int server_id)
         {
             try
             {
-                System.Data.Common.DbCommand command = conn.createCommand(SqlQueries.CodecCountForServer());
+                System.Data.Common.DbCommand command = conn.createCommand(SqlQueries.CodecCountByServer());
                 conn.addParameter(command, "server_id", DbType.Int32, server_id);
                 int count = conn.queryValueInt(command);
                 // Defaults are installed only when the server has no codecs, so calling this again
@@ -227,37 +232,37 @@ namespace Data.Access
                 {
                     // The command object is replaced, so the count parameters do not carry over
                     // into the install statement.
-                    command = conn.createCommand(SqlQueries.CodecInstallDefaults());
+                    command = conn.createCommand(SqlQueries.CodecInsertDefaults());
                     conn.addParameter(command, "server_id", DbType.Int32, server_id);
                     conn.execute(command);
                 }
             }
             catch (Exception e)
             {
-                SvServer.excpLog(e);
+                SvServer.aox(e);
                 throw new Exception("Data_Codec::installDefaultCodecs() : " + e.Message);
             }
         }
         /// <summary>Select all codecs</summary>
         /// <param name="conn">Database Connection</param>
-        public static List<Codec> GetAll (DbConn conn)
+        public static List<ChannelToken> GetAll (DbConn conn)
         {
-            List<Codec> grp = new List<Codec> ();
+            List<ChannelToken> grp = new List<ChannelToken> ();
             try
             {
-                System.Data.Common.DbCommand command = conn.createCommand (SqlQueries.CodecGetAll ());
+                System.Data.Common.DbCommand command = conn.createCommand (SqlQueries.CodecSelectAllOrdered ());
                 DbResult rs = conn.query (command);
                 while (!rs.eof ())
                 {
                     // An empty table gives an empty list.
-                    Codec player = new Codec (conn, rs);
+                    ChannelToken player = new ChannelToken (conn, rs);
                     grp.Add (player);
                     rs.nextRow ();
                 }
             }
             catch (Exception e)
             {
-                SvServer.excpLog (e);
+                SvServer.aox (e);
                 throw new Exception ("Data_Codec::getAll() : " + e.Message);
             }
             return grp;
@@ -265,24 +270,24 @@ namespace Data.Access
         /// <summary>Select all codecs for a server</summary>
         /// <param name="conn">Database Connection</param>
         /// <param name="server_id">Unique ID of the server the codec is for</param>
-        public static List<Codec> GetAllForServer (DbConn conn, int server_id)
+        public static List<ChannelToken> bdr (DbConn conn, int server_id)
         {
-            List<Codec> grp = new List<Codec> ();
+            List<ChannelToken> grp = new List<ChannelToken> ();
             try
             {
-                System.Data.Common.DbCommand command = conn.createCommand (SqlQueries.CodecGetAllForServer ());
+                System.Data.Common.DbCommand command = conn.createCommand (SqlQueries.CodecSelectByServerOrdered ());
                 conn.addParameter (command, "server_id", DbType.Int32, server_id);
                 DbResult rs = conn.query (command);
                 while (!rs.eof ())
                 {
-                    Codec codec = new Codec (conn, rs);
+                    ChannelToken codec = new ChannelToken (conn, rs);
                     grp.Add (codec);
                     rs.nextRow ();
                 }
             }
             catch (Exception e)
             {
-                SvServer.excpLog (e);
+                SvServer.aox (e);
                 // This message names getAll although the method is GetAllForServer.
                 throw new Exception ("Data_Codec::getAll() : " + e.Message);
             }
@@ -291,22 +296,22 @@ namespace Data.Access
         /// <summary>Read data member variable values from a string</summary>
         /// <param name="name">Name of variable</param>
         /// <param name="value">Value of variable</param>
-        public override void SetField(string name, string value)
+        public override void SetValue(string name, string value)
         {
             switch (name)
             {
                 case "id":
                     // The id is trimmed on the way in, so padded values read from XML still match
                     // stored ids.
-                    id = value.Trim(); break;
+                    mt = value.Trim(); break;
                 // In XML the element is quality_name while the column and field are qualityname,
                 // and this case must match what WriteXml writes.
                 case "quality_name":
-                    qualityname = value; break;
+                    mu = value; break;
                 case "quality":
-                    quality = ParseInt(value); break;
+                    mv = bdi(value); break;
                 case "server_id":
-                    server_id = ParseInt(value); break;
+                    mw = bdi(value); break;
             }
         }
         /// <summary>Write data member variable values to an XML stream</summary>
@@ -315,10 +320,10 @@ namespace Data.Access
         {
             // id.ToString() throws on a null id, which the constructors avoid by starting with an
             // empty string.
-            writer.WriteElementString("id", id.ToString());
-            writer.WriteElementString("quality_name", qualityname);
-            writer.WriteElementString("quality", quality.ToString());
-            writer.WriteElementString("server_id", server_id.ToString());
+            writer.WriteElementString("id", mt.ToString());
+            writer.WriteElementString("quality_name", mu);
+            writer.WriteElementString("quality", mv.ToString());
+            writer.WriteElementString("server_id", mw.ToString());
         }
     }
 }

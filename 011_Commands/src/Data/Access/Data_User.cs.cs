@@ -8,34 +8,34 @@ using Quaravel.Database;
 using Quaravel.Server.Library;
 using Quaravel.Tools;
 
-namespace Data.Access {
+namespace ServerCore {
     // TABLE CLASS
-    public sealed class UserAccount : DbRecord {
+    public sealed class D : DbRecord {
         // CONSTRUCTORS
-        public UserAccount(DbConn conn) : base("sv_user", conn) { }
+        public D(DbConn conn) : base("sv_user", conn) { }
 
-        public UserAccount(DbConn conn, int id) : base("sv_user", conn) { 
+        public D(DbConn conn, int id) : base("sv_user", conn) { 
             this.SelectById(id);
         }
 
-        public UserAccount(DbConn conn, DbResult result) : base("sv_user", conn) {
+        public D(DbConn conn, DbResult result) : base("sv_user", conn) {
             this.ReadFields(result);
         }
         // FIELDS
-        public int Id;
-        public string Name = "";
-        public string Password = "";
-        public DateTime DateCreated;
-        public DateTime DateLastOnline;
-        public bool IsAdmin;
-        public bool IsAnonymous;
-        public string Nickname = "";
-        public string IpAddress = "";
-        public int ServerId;
-        public bool ExtAuth;
-        public bool Active = true;
-        public bool Expires;
-        public DateTime DateExpires;
+        public int qm;
+        public string qn = "";
+        public string qo = "";
+        public DateTime qp;
+        public DateTime qq;
+        public bool qr;
+        public bool qs;
+        public string qt = "";
+        public string qu = "";
+        public int qv;
+        public bool qw;
+        public bool qx = true;
+        public bool qy;
+        public DateTime qz;
         public string ExtSource = "";
         public string Email = "";
         public string Info = "";
@@ -46,56 +46,56 @@ namespace Data.Access {
         public bool IsMuted;
         public int ChannelId;
 
-        public override void RebuildKeyState() {
+        public override void BuildXml() {
             UserAccountSerializer.WriteKeyState(this);
         }
 
-        override public void RebuildFullState() {
+        override public void BuildSql() {
             UserAccountSerializer.WriteFullState(this);
         }
 
         public string GetKey() {
-            if (IsDirty) {
-                this.RebuildKeyState();
-                this.RebuildFullState();
+            if (kc) {
+                this.BuildXml();
+                this.BuildSql();
             }
-            return KeyState + this.Encode(ChannelId);
+            return ka + this.ke(ChannelId);
         }
         // METHODS
 
         public void ReadFields(DbResult result) {
             try {
-                this.Id = result.fieldInt("id");
-                this.Name = result.fieldString("name");
-                this.Password = result.fieldString("password");
-                this.DateCreated = DbTools.stringToDate(result.fieldString("date_created"));
-                this.DateLastOnline = DbTools.stringToDate(result.fieldString("date_last_online"));
-                this.IsAdmin = result.fieldInt("is_admin") == 0 ? false : true;
-                this.IsAnonymous = result.fieldInt("is_anonymous") == 0 ? false : true;
-                this.Nickname = result.fieldString("nickname");
-                this.IpAddress = result.fieldString("ip_address");
-                this.ServerId = result.fieldInt("server_id");
-                this.Active = result.fieldBool("active");
-                this.Expires = result.fieldBool("expires");
-                this.DateExpires = DbTools.stringToDate(result.fieldString("date_expires"));
-                this.ExtAuth = result.fieldBool("extauth");
+                this.qm = result.fieldInt("id");
+                this.qn = result.fieldString("name");
+                this.qo = result.fieldString("password");
+                this.qp = DbTools.stringToDate(result.fieldString("date_created"));
+                this.qq = DbTools.stringToDate(result.fieldString("date_last_online"));
+                this.qr = result.fieldInt("is_admin") == 0 ? false : true;
+                this.qs = result.fieldInt("is_anonymous") == 0 ? false : true;
+                this.qt = result.fieldString("nickname");
+                this.qu = result.fieldString("ip_address");
+                this.qv = result.fieldInt("server_id");
+                this.qx = result.fieldBool("active");
+                this.qy = result.fieldBool("expires");
+                this.qz = DbTools.stringToDate(result.fieldString("date_expires"));
+                this.qw = result.fieldBool("extauth");
                 this.ExtSource = result.fieldString("extsource");
                 this.Email = result.fieldString("email");
                 this.Info = result.fieldString("info");
-                IsDirty = true;
+                kc = true;
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User::readFields() : " + ex.Message);
             }
         }
 
         public bool SelectById(int id) {
             try {
-                DbCommand cmd = this.Connection.createCommand(SqlQueries.UserSelect());
-                this.Connection.addParameter(cmd, "id", DbType.Int32, id);
+                DbCommand cmd = this.jz.createCommand(SqlQueries.UserSelectById());
+                this.jz.addParameter(cmd, "id", DbType.Int32, id);
 
-                DbResult rs = this.Connection.query(cmd);
+                DbResult rs = this.jz.query(cmd);
                 if (rs.eof()) {
                     return false;
                 }
@@ -103,18 +103,18 @@ namespace Data.Access {
                 return true;
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User::select() : " + ex.Message);
             }
         }
 
-        public bool SelectByNameAndServer(string name, int serverId) {
+        public bool rm(string name, int serverId) {
             try {
-                DbCommand cmd = this.Connection.createCommand(SqlQueries.UserSelectByNameAndServer());
-                this.Connection.addParameter(cmd, "name", DbType.String, name);
-                this.Connection.addParameter(cmd, "server_id", DbType.Int32, serverId);
+                DbCommand cmd = this.jz.createCommand(SqlQueries.UserSelectByNameAndServer());
+                this.jz.addParameter(cmd, "name", DbType.String, name);
+                this.jz.addParameter(cmd, "server_id", DbType.Int32, serverId);
 
-                DbResult rs = this.Connection.query(cmd);
+                DbResult rs = this.jz.query(cmd);
                 if (rs.eof()) {
                     return false;
                 }
@@ -122,113 +122,113 @@ namespace Data.Access {
                 return true;
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User::selectByNameAndServer() : " + ex.Message);
             }
         }
 
-        public int Insert() {
+        public int rn() {
             try {
-                DbCommand cmd = this.Connection.createCommand(SqlQueries.UserInsert());
-                this.Connection.addParameter(cmd, "name", DbType.String, this.Name);
-                this.Connection.addParameter(cmd, "password", DbType.String, this.Password);
-                this.Connection.addParameter(cmd, "date_created", DbType.String, DbTools.dateToString(this.DateCreated));
-                this.Connection.addParameter(cmd, "date_last_online", DbType.String, DbTools.dateToString(this.DateLastOnline));
-                this.Connection.addParameter(cmd, "is_admin", DbType.String, DbTools.bool2s(this.IsAdmin));
-                this.Connection.addParameter(cmd, "is_anonymous", DbType.String, DbTools.bool2s(this.IsAnonymous));
-                this.Connection.addParameter(cmd, "nickname", DbType.String, this.Nickname);
-                this.Connection.addParameter(cmd, "ip_address", DbType.String, this.IpAddress);
-                this.Connection.addParameter(cmd, "server_id", DbType.Int32, this.ServerId);
-                this.Connection.addParameter(cmd, "active", DbType.String, DbTools.bool2s(this.Active));
-                this.Connection.addParameter(cmd, "expires", DbType.String, DbTools.bool2s(this.Expires));
-                this.Connection.addParameter(cmd, "date_expires", DbType.String, DbTools.dateToString(this.DateExpires));
-                this.Connection.addParameter(cmd, "extauth", DbType.String, DbTools.bool2s(this.ExtAuth));
-                this.Connection.addParameter(cmd, "extsource", DbType.String, this.ExtSource);
-                this.Connection.addParameter(cmd, "email", DbType.String, this.Email);
-                this.Connection.addParameter(cmd, "info", DbType.String, this.Info);
-                this.Connection.execute(cmd);
-                IsDirty = true;
-                cmd = this.Connection.createCommand(SqlQueries.UserGetIdByName());
-                this.Connection.addParameter(cmd, "name", DbType.String, this.Name);
-                return this.Connection.queryValueInt(cmd);
+                DbCommand cmd = this.jz.createCommand(SqlQueries.UserInsert());
+                this.jz.addParameter(cmd, "name", DbType.String, this.qn);
+                this.jz.addParameter(cmd, "password", DbType.String, this.qo);
+                this.jz.addParameter(cmd, "date_created", DbType.String, DbTools.dateToString(this.qp));
+                this.jz.addParameter(cmd, "date_last_online", DbType.String, DbTools.dateToString(this.qq));
+                this.jz.addParameter(cmd, "is_admin", DbType.String, DbTools.bool2s(this.qr));
+                this.jz.addParameter(cmd, "is_anonymous", DbType.String, DbTools.bool2s(this.qs));
+                this.jz.addParameter(cmd, "nickname", DbType.String, this.qt);
+                this.jz.addParameter(cmd, "ip_address", DbType.String, this.qu);
+                this.jz.addParameter(cmd, "server_id", DbType.Int32, this.qv);
+                this.jz.addParameter(cmd, "active", DbType.String, DbTools.bool2s(this.qx));
+                this.jz.addParameter(cmd, "expires", DbType.String, DbTools.bool2s(this.qy));
+                this.jz.addParameter(cmd, "date_expires", DbType.String, DbTools.dateToString(this.qz));
+                this.jz.addParameter(cmd, "extauth", DbType.String, DbTools.bool2s(this.qw));
+                this.jz.addParameter(cmd, "extsource", DbType.String, this.ExtSource);
+                this.jz.addParameter(cmd, "email", DbType.String, this.Email);
+                this.jz.addParameter(cmd, "info", DbType.String, this.Info);
+                this.jz.execute(cmd);
+                kc = true;
+                cmd = this.jz.createCommand(SqlQueries.UserSelectMaxIdByName());
+                this.jz.addParameter(cmd, "name", DbType.String, this.qn);
+                return this.jz.queryValueInt(cmd);
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User::insert() : " + ex.Message);
             }
         }
 
-        public void Update() {
+        public void j() {
             try {
-                DbCommand cmd = this.Connection.createCommand(SqlQueries.UserUpdate());
-                this.Connection.addParameter(cmd, "name", DbType.String, this.Name);
-                this.Connection.addParameter(cmd, "password", DbType.String, this.Password);
-                this.Connection.addParameter(cmd, "date_created", DbType.String, DbTools.dateToString(this.DateCreated));
-                this.Connection.addParameter(cmd, "date_last_online", DbType.String, DbTools.dateToString(this.DateLastOnline));
-                this.Connection.addParameter(cmd, "is_admin", DbType.String, DbTools.bool2s(this.IsAdmin));
-                this.Connection.addParameter(cmd, "is_anonymous", DbType.String, DbTools.bool2s(this.IsAnonymous));
-                this.Connection.addParameter(cmd, "nickname", DbType.String, this.Nickname);
-                this.Connection.addParameter(cmd, "ip_address", DbType.String, this.IpAddress);
-                this.Connection.addParameter(cmd, "server_id", DbType.Int32, this.ServerId);
-                this.Connection.addParameter(cmd, "active", DbType.String, DbTools.bool2s(this.Active));
-                this.Connection.addParameter(cmd, "expires", DbType.String, DbTools.bool2s(this.Expires));
-                this.Connection.addParameter(cmd, "date_expires", DbType.String, DbTools.dateToString(this.DateExpires));
-                this.Connection.addParameter(cmd, "extauth", DbType.String, DbTools.bool2s(this.ExtAuth));
-                this.Connection.addParameter(cmd, "extsource", DbType.String, this.ExtSource);
-                this.Connection.addParameter(cmd, "email", DbType.String, this.Email);
-                this.Connection.addParameter(cmd, "info", DbType.String, this.Info);
-                this.Connection.addParameter(cmd, "id", DbType.Int32, this.Id);
-                this.Connection.execute(cmd);
-                IsDirty = true;
+                DbCommand cmd = this.jz.createCommand(SqlQueries.UserUpdate());
+                this.jz.addParameter(cmd, "name", DbType.String, this.qn);
+                this.jz.addParameter(cmd, "password", DbType.String, this.qo);
+                this.jz.addParameter(cmd, "date_created", DbType.String, DbTools.dateToString(this.qp));
+                this.jz.addParameter(cmd, "date_last_online", DbType.String, DbTools.dateToString(this.qq));
+                this.jz.addParameter(cmd, "is_admin", DbType.String, DbTools.bool2s(this.qr));
+                this.jz.addParameter(cmd, "is_anonymous", DbType.String, DbTools.bool2s(this.qs));
+                this.jz.addParameter(cmd, "nickname", DbType.String, this.qt);
+                this.jz.addParameter(cmd, "ip_address", DbType.String, this.qu);
+                this.jz.addParameter(cmd, "server_id", DbType.Int32, this.qv);
+                this.jz.addParameter(cmd, "active", DbType.String, DbTools.bool2s(this.qx));
+                this.jz.addParameter(cmd, "expires", DbType.String, DbTools.bool2s(this.qy));
+                this.jz.addParameter(cmd, "date_expires", DbType.String, DbTools.dateToString(this.qz));
+                this.jz.addParameter(cmd, "extauth", DbType.String, DbTools.bool2s(this.qw));
+                this.jz.addParameter(cmd, "extsource", DbType.String, this.ExtSource);
+                this.jz.addParameter(cmd, "email", DbType.String, this.Email);
+                this.jz.addParameter(cmd, "info", DbType.String, this.Info);
+                this.jz.addParameter(cmd, "id", DbType.Int32, this.qm);
+                this.jz.execute(cmd);
+                kc = true;
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User::update() : " + ex.Message);
             }
         }
 
-        public void DeleteById(int id) {
+        public void rn(int id) {
             try {
-                DbCommand cmd = this.Connection.createCommand(SqlQueries.UserDelete());
-                this.Connection.addParameter(cmd, "id", DbType.Int32, id);
-                this.Connection.execute(cmd);
+                DbCommand cmd = this.jz.createCommand(SqlQueries.UserDeleteById());
+                this.jz.addParameter(cmd, "id", DbType.Int32, id);
+                this.jz.execute(cmd);
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User::delete() : " + ex.Message);
             }
         }
 
-        public static void DeleteOldAnonymous(DbConn conn, int days) {
+        public static void RemoveExpiredAnonymous(DbConn conn, int days) {
             try {
                 DateTime d = DateTime.Now.AddDays(-days);
                 String s2 = DbTools.dateToString(d);
-                List<UserAccount> ul = GetAllByDateCreated(conn, s2);
-                foreach (UserAccount u in ul) {
+                List<D> ul = GetAllByDateCreated(conn, s2);
+                foreach (D u in ul) {
                     try {
-                        List<VChannel> fl = VChannel.GetAllForUser(conn, u.Id);
-                        foreach (VChannel vc in fl) {
-                            VChannelMember.DeleteAllForVChannel(conn, vc.Id);
+                        List<VirtualChannel> fl = VirtualChannel.bed(conn, u.qm);
+                        foreach (VirtualChannel vc in fl) {
+                            FileStore.su(conn, vc.se);
                         }
-                        VChannel.DeleteForUser(conn, u.Id);
-                        VoiceGroupKeys.DeleteAllForUser(conn, u.Id);
+                        VirtualChannel.so(conn, u.qm);
+                        Subscription.a(conn, u.qm);
                     } catch {
-                        SvServer.LogError(null);
+                        SvServer.aox(null);
                     }
                 }
-                DbCommand cmd = conn.createCommand(SqlQueries.UserDeleteOldAnonymous());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserDeleteAnonymousCreatedBefore());
                 conn.addParameter(cmd, "date_created", DbType.String, s2);
                 conn.execute(cmd);
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User::deleteOldAnonymous() : " + ex.Message);
             }
         }
 
-        public static bool ExistsByName(DbConn conn, string name, int serverId) {
+        public static bool rk(DbConn conn, string name, int serverId) {
             try {
-                DbCommand cmd = conn.createCommand(SqlQueries.UserExistsByName());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserCountByNameAndServer());
                 conn.addParameter(cmd, "name", DbType.String, name);
                 conn.addParameter(cmd, "server_id", DbType.Int32, serverId);
 
@@ -236,14 +236,14 @@ namespace Data.Access {
                 return (i > 0);
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User::exists() : " + ex.Message);
             }
         }
 
         public static bool ExistsOnServerById(DbConn conn, int id, int serverId) {
             try {
-                DbCommand cmd = conn.createCommand(SqlQueries.UserExistsById());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserCountByIdAndServer());
                 conn.addParameter(cmd, "id", DbType.Int32, id);
                 conn.addParameter(cmd, "server_id", DbType.Int32, serverId);
 
@@ -251,28 +251,28 @@ namespace Data.Access {
                 return (i > 0);
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User::exists() : " + ex.Message);
             }
         }
 
         public static bool ExistsRegistered(DbConn conn, int id) {
             try {
-                DbCommand cmd = conn.createCommand(SqlQueries.UserExistsRegistered());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserCountRegisteredById());
                 conn.addParameter(cmd, "id", DbType.Int32, id);
 
                 int i = conn.queryValueInt(cmd);
                 return (i > 0);
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User::existsRegged() : " + ex.Message);
             }
         }
 
-        public static bool ExistsOnServer(DbConn conn, int id, int serverId) {
+        public static bool rp(DbConn conn, int id, int serverId) {
             try {
-                DbCommand cmd = conn.createCommand(SqlQueries.UserExistsOnServer());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserCountByIdAndServerJoin());
                 conn.addParameter(cmd, "id", DbType.Int32, id);
                 conn.addParameter(cmd, "server_id", DbType.Int32, serverId);
 
@@ -280,14 +280,14 @@ namespace Data.Access {
                 return (i > 0);
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User::existsOnServer() : " + ex.Message);
             }
         }
 
-        public static bool ExistsRegisteredOnServer(DbConn conn, int id, int serverId) {
+        public static bool IsUserRegistered(DbConn conn, int id, int serverId) {
             try {
-                DbCommand cmd = conn.createCommand(SqlQueries.UserExistsRegisteredOnServer());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserCountRegisteredByIdAndServer());
                 conn.addParameter(cmd, "id", DbType.Int32, id);
                 conn.addParameter(cmd, "server_id", DbType.Int32, serverId);
 
@@ -295,42 +295,42 @@ namespace Data.Access {
                 return (i > 0);
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User::existsReggedOnServer() : " + ex.Message);
             }
         }
 
-        public static bool IsSingleServerAccount(DbConn conn, int id, int expected) {
+        public static bool rq(DbConn conn, int id, int expected) {
             try {
-                DbCommand cmd = conn.createCommand(SqlQueries.UserServerCount());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserSelectServerId());
                 conn.addParameter(cmd, "id", DbType.Int32, id);
 
                 int i = conn.queryValueInt(cmd);
                 return (i == expected);
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User::isSingleServerAcount() : " + ex.Message);
             }
         }
 
-        public static bool IsSuperAdmin(DbConn conn, int id) {
+        public static bool rp(DbConn conn, int id) {
             try {
-                DbCommand cmd = conn.createCommand(SqlQueries.UserIsSuperAdmin());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserSelectIsAdmin());
                 conn.addParameter(cmd, "id", DbType.Int32, id);
 
                 int i = conn.queryValueInt(cmd);
                 return (i > 0);
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User::isSuperAdmin() : " + ex.Message);
             }
         }
 
-        public static bool CheckNameConflict(DbConn conn, string name, int id, int serverId) {
+        public static bool rk(DbConn conn, string name, int id, int serverId) {
             try {
-                DbCommand cmd = conn.createCommand(SqlQueries.UserCheckNameConflict());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserCountByNameExcludingId());
                 conn.addParameter(cmd, "id", DbType.Int32, id);
                 conn.addParameter(cmd, "name", DbType.String, name);
                 conn.addParameter(cmd, "server_id", DbType.Int32, serverId);
@@ -339,14 +339,14 @@ namespace Data.Access {
                 return (i > 0);
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User::checkNameConflict() : " + ex.Message);
             }
         }
 
-        public static int Login(DbConn conn, string name, string password, string n, string ip, int s) {
+        public static int rk(DbConn conn, string name, string password, string n, string ip, int s) {
             try {
-                DbCommand cmd = conn.createCommand(SqlQueries.UserLogin());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserSelectLoginCredentials());
                 conn.addParameter(cmd, "name", DbType.String, name);
                 conn.addParameter(cmd, "server_id", DbType.Int32, s);
                 conn.addParameter(cmd, "now", DbType.String, DbTools.dateToString(DateTime.Now));
@@ -363,7 +363,7 @@ namespace Data.Access {
                 }
                 i = rs.fieldInt("id");
 
-                cmd = conn.createCommand(SqlQueries.UserUpdateLogin());
+                cmd = conn.createCommand(SqlQueries.UserUpdateLastOnline());
                 conn.addParameter(cmd, "date_last_online", DbType.String, DbTools.dateToString(DateTime.Now));
                 conn.addParameter(cmd, "ip_address", DbType.String, ip);
                 conn.addParameter(cmd, "nickname", DbType.String, n);
@@ -373,15 +373,15 @@ namespace Data.Access {
                 return i;
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User::login() : " + ex.Message);
             }
         }
 
-        public static int LoginWithHash(DbConn conn, string name, string hash, string salt, out string expected) {
+        public static int rk(DbConn conn, string name, string hash, string salt, out string expected) {
             try {
                 expected = "";
-                DbCommand cmd = conn.createCommand(SqlQueries.UserLoginHash());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserSelectPasswordByName());
                 conn.addParameter(cmd, "name", DbType.String, name);
 
                 DbResult rs = conn.query(cmd);
@@ -400,117 +400,117 @@ namespace Data.Access {
                 return i;
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User::loginHif() : " + ex.Message);
             }
         }
 
         public static int CreateAnonymous(DbConn conn, string ip, string n, int ss) {
-            UserAccount u = new UserAccount(conn);
-            u.IpAddress = ip;
-            u.DateCreated = System.DateTime.Now;
-            u.DateLastOnline = System.DateTime.Now;
-            u.Name = "anonymous";
-            u.IsAnonymous = true;
-            u.Nickname = n;
-            u.ServerId = ss;
-            u.Id = u.Insert();
-            return u.Id;
+            D u = new D(conn);
+            u.qu = ip;
+            u.qp = System.DateTime.Now;
+            u.qq = System.DateTime.Now;
+            u.qn = "anonymous";
+            u.qs = true;
+            u.qt = n;
+            u.qv = ss;
+            u.qm = u.rn();
+            return u.qm;
         }
 
         public static void ClearAll(DbConn conn) {
-            DbCommand cmd = conn.createCommand(SqlQueries.UserClearAll());
+            DbCommand cmd = conn.createCommand(SqlQueries.UserDeleteAnonymous());
             conn.execute(cmd);
         }
 
-        public static List<UserAccount> GetAll(DbConn conn) {
-            List<UserAccount> l = new List<UserAccount>();
+        public static List<D> GetAll(DbConn conn) {
+            List<D> l = new List<D>();
             try {
-                DbCommand cmd = conn.createCommand(SqlQueries.UserGetAll());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserSelectAllOrdered());
                 DbResult rs = conn.query(cmd);
                 while (!rs.eof()) {
-                    UserAccount u = new UserAccount(conn, rs);
+                    D u = new D(conn, rs);
                     l.Add(u);
                     rs.nextRow();
                 }
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User::getAll() : " + ex.Message);
             }
             return l;
         }
 
-        public static List<UserAccount> GetAllByDateCreated(DbConn conn, string ds) {
-            List<UserAccount> l = new List<UserAccount>();
+        public static List<D> GetAllByDateCreated(DbConn conn, string ds) {
+            List<D> l = new List<D>();
             try {
-                DbCommand cmd = conn.createCommand(SqlQueries.UserGetAllByDateCreated());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserSelectAnonymousCreatedBefore());
                 conn.addParameter(cmd, "date_created", DbType.String, ds);
                 DbResult rs = conn.query(cmd);
                 while (!rs.eof()) {
-                    UserAccount u = new UserAccount(conn, rs);
+                    D u = new D(conn, rs);
                     l.Add(u);
                     rs.nextRow();
                 }
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User::getAll() : " + ex.Message);
             }
             return l;
         }
 
-        public static void DeleteForServer(DbConn conn, int serv) {
+        public static void rk(DbConn conn, int serv) {
             try {
-                DbCommand cmd = conn.createCommand(SqlQueries.UserDeleteForServer());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserDeleteByServer());
                 conn.addParameter(cmd, "server_id", DbType.Int32, serv);
                 conn.execute(cmd);
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User::deleteForServer() : " + ex.Message);
             }
         }
 
-        public static List<UserAccount> GetAllForServer(DbConn conn, int serv) {
-            List<UserAccount> l = new List<UserAccount>();
+        public static List<D> rm(DbConn conn, int serv) {
+            List<D> l = new List<D>();
             try {
-                DbCommand cmd = conn.createCommand(SqlQueries.UserGetAllForServer());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserSelectByServer());
                 conn.addParameter(cmd, "server_id", DbType.Int32, serv);
                 DbResult rs = conn.query(cmd);
                 while (!rs.eof()) {
-                    UserAccount u = new UserAccount(conn, rs);
+                    D u = new D(conn, rs);
                     l.Add(u);
                     rs.nextRow();
                 }
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User::getAllForServer() : " + ex.Message);
             }
             return l;
         }
 
-        public static List<UserAccount> GetAllOnServer(DbConn conn, int serv) {
-            List<UserAccount> l = new List<UserAccount>();
+        public static List<D> bdy(DbConn conn, int serv) {
+            List<D> l = new List<D>();
             try {
-                DbCommand cmd = conn.createCommand(SqlQueries.UserGetAllOnServer());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserSelectByServerOrJoined());
                 conn.addParameter(cmd, "server_id", DbType.Int32, serv);
                 DbResult rs = conn.query(cmd);
                 while (!rs.eof()) {
-                    UserAccount u = new UserAccount(conn, rs);
+                    D u = new D(conn, rs);
                     l.Add(u);
                     rs.nextRow();
                 }
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User::getAllForServer() : " + ex.Message);
             }
             return l;
         }
 
-        public override void SetPair(string name, string value) {
+        public override void SetValue(string name, string value) {
             UserAccountSerializer.ApplyNameValue(this, name, value);
         }
 
@@ -521,62 +521,62 @@ namespace Data.Access {
         internal class UserAccountSerializer {
             internal static void WriteKeyState(object record) {
                 StringBuilder sb = new StringBuilder();
-                sb.Append(((DbRecord)record).Encode(((UserAccount)record).Id));
-                sb.Append(((DbRecord)record).EncodeText(((UserAccount)record).Name));
-                sb.Append(((DbRecord)record).Encode(((UserAccount)record).IsAdmin));
-                sb.Append(((DbRecord)record).Encode(((UserAccount)record).IsAnonymous));
-                sb.Append(((DbRecord)record).EncodeText(((UserAccount)record).Nickname));
-                sb.Append(((DbRecord)record).Encode(((UserAccount)record).SessionId));
-                sb.Append(((DbRecord)record).Encode(((UserAccount)record).Status));
-                sb.Append(((DbRecord)record).EncodeText(((UserAccount)record).StatusText));
-                sb.Append(((DbRecord)record).EncodeText(((UserAccount)record).ClientVersion));
-                sb.Append(((DbRecord)record).Encode(((UserAccount)record).IsMuted));
-                ((DbRecord)record).KeyState = sb.ToString();
-                ((DbRecord)record).IsDirty = false;
+                sb.Append(((DbRecord)record).ke(((D)record).qm));
+                sb.Append(((DbRecord)record).kf(((D)record).qn));
+                sb.Append(((DbRecord)record).ke(((D)record).qr));
+                sb.Append(((DbRecord)record).ke(((D)record).qs));
+                sb.Append(((DbRecord)record).kf(((D)record).qt));
+                sb.Append(((DbRecord)record).ke(((D)record).SessionId));
+                sb.Append(((DbRecord)record).ke(((D)record).Status));
+                sb.Append(((DbRecord)record).kf(((D)record).StatusText));
+                sb.Append(((DbRecord)record).kf(((D)record).ClientVersion));
+                sb.Append(((DbRecord)record).ke(((D)record).IsMuted));
+                ((DbRecord)record).ka = sb.ToString();
+                ((DbRecord)record).kc = false;
             }
             internal static void WriteFullState(object record) {
                 StringBuilder sb = new StringBuilder();
-                sb.Append(((DbRecord)record).Encode(((UserAccount)record).Id));
-                sb.Append(((DbRecord)record).EncodeText(((UserAccount)record).Name));
-                sb.Append(((DbRecord)record).Encode(((UserAccount)record).IsAdmin));
-                sb.Append(((DbRecord)record).EncodeText(((UserAccount)record).DateCreated));
-                sb.Append(((DbRecord)record).EncodeText(((UserAccount)record).DateLastOnline));
-                sb.Append(((DbRecord)record).Encode(((UserAccount)record).IsAnonymous));
-                sb.Append(((DbRecord)record).EncodeText(((UserAccount)record).Nickname));
-                sb.Append(((DbRecord)record).EncodeText(((UserAccount)record).IpAddress));
-                sb.Append(((DbRecord)record).Encode(((UserAccount)record).ServerId));
-                sb.Append(((DbRecord)record).Encode(((UserAccount)record).SessionId));
-                sb.Append(((DbRecord)record).Encode(((UserAccount)record).Status));
-                sb.Append(((DbRecord)record).EncodeText(((UserAccount)record).StatusText));
-                sb.Append(((DbRecord)record).EncodeText(((UserAccount)record).ClientVersion));
-                sb.Append(((DbRecord)record).Encode(((UserAccount)record).IsMuted));
-                sb.Append(((DbRecord)record).Encode(((UserAccount)record).Active));
-                sb.Append(((DbRecord)record).Encode(((UserAccount)record).Expires));
-                sb.Append(((DbRecord)record).EncodeText(((UserAccount)record).DateExpires));
-                sb.Append(((DbRecord)record).Encode(((UserAccount)record).ExtAuth));
-                ((DbRecord)record).FullState = sb.ToString();
-                ((DbRecord)record).IsDirty = false;
+                sb.Append(((DbRecord)record).ke(((D)record).qm));
+                sb.Append(((DbRecord)record).kf(((D)record).qn));
+                sb.Append(((DbRecord)record).ke(((D)record).qr));
+                sb.Append(((DbRecord)record).kf(((D)record).qp));
+                sb.Append(((DbRecord)record).kf(((D)record).qq));
+                sb.Append(((DbRecord)record).ke(((D)record).qs));
+                sb.Append(((DbRecord)record).kf(((D)record).qt));
+                sb.Append(((DbRecord)record).kf(((D)record).qu));
+                sb.Append(((DbRecord)record).ke(((D)record).qv));
+                sb.Append(((DbRecord)record).ke(((D)record).SessionId));
+                sb.Append(((DbRecord)record).ke(((D)record).Status));
+                sb.Append(((DbRecord)record).kf(((D)record).StatusText));
+                sb.Append(((DbRecord)record).kf(((D)record).ClientVersion));
+                sb.Append(((DbRecord)record).ke(((D)record).IsMuted));
+                sb.Append(((DbRecord)record).ke(((D)record).qx));
+                sb.Append(((DbRecord)record).ke(((D)record).qy));
+                sb.Append(((DbRecord)record).kf(((D)record).qz));
+                sb.Append(((DbRecord)record).ke(((D)record).qw));
+                ((DbRecord)record).kb = sb.ToString();
+                ((DbRecord)record).kc = false;
             }
             internal static void ApplyNameValue(object record, string name, string value) {
             }
             internal static void WriteXmlElements(object record, XmlWriter writer) {
-                writer.WriteElementString("id", ((UserAccount)record).Id.ToString());
-                writer.WriteElementString("name", ((UserAccount)record).Name);
-                writer.WriteElementString("password", ((UserAccount)record).Password);
-                writer.WriteElementString("date_created", ((DbRecord)record).Encode(((UserAccount)record).DateCreated));
-                writer.WriteElementString("last_online", ((DbRecord)record).Encode(((UserAccount)record).DateLastOnline));
-                writer.WriteElementString("is_admin", ((UserAccount)record).IsAdmin.ToString());
-                writer.WriteElementString("is_anonymous", ((UserAccount)record).IsAnonymous.ToString());
-                writer.WriteElementString("nickname", ((UserAccount)record).Nickname);
-                writer.WriteElementString("ipaddress", ((UserAccount)record).IpAddress);
-                writer.WriteElementString("server_id", ((UserAccount)record).ServerId.ToString());
-                writer.WriteElementString("ext_auth", ((UserAccount)record).ExtAuth.ToString());
-                writer.WriteElementString("active", ((UserAccount)record).Active.ToString());
-                writer.WriteElementString("expires", ((UserAccount)record).Expires.ToString());
-                writer.WriteElementString("date_expires", ((DbRecord)record).Encode(((UserAccount)record).DateExpires));
-                writer.WriteElementString("ext_source", ((UserAccount)record).ExtSource);
-                writer.WriteElementString("email", ((UserAccount)record).Email);
-                writer.WriteElementString("info", ((UserAccount)record).Info);
+                writer.WriteElementString("id", ((D)record).qm.ToString());
+                writer.WriteElementString("name", ((D)record).qn);
+                writer.WriteElementString("password", ((D)record).qo);
+                writer.WriteElementString("date_created", ((DbRecord)record).ke(((D)record).qp));
+                writer.WriteElementString("last_online", ((DbRecord)record).ke(((D)record).qq));
+                writer.WriteElementString("is_admin", ((D)record).qr.ToString());
+                writer.WriteElementString("is_anonymous", ((D)record).qs.ToString());
+                writer.WriteElementString("nickname", ((D)record).qt);
+                writer.WriteElementString("ipaddress", ((D)record).qu);
+                writer.WriteElementString("server_id", ((D)record).qv.ToString());
+                writer.WriteElementString("ext_auth", ((D)record).qw.ToString());
+                writer.WriteElementString("active", ((D)record).qx.ToString());
+                writer.WriteElementString("expires", ((D)record).qy.ToString());
+                writer.WriteElementString("date_expires", ((DbRecord)record).ke(((D)record).qz));
+                writer.WriteElementString("ext_source", ((D)record).ExtSource);
+                writer.WriteElementString("email", ((D)record).Email);
+                writer.WriteElementString("info", ((D)record).Info);
             }
         }
     }

@@ -7,12 +7,12 @@ using Quaravel.Database;
 using Quaravel.Server.Library;
 using Quaravel.Tools;
 
-namespace Data.Access {
+namespace ServerCore {
     // TABLE CLASS
-    public sealed class UserRole : DbRecord {
+    public sealed class RoleAssignmentStore : DbRecord {
         // CONSTRUCTORS
-        public UserRole(DbConn conn) : base("sv_user_role", conn) { }
-        public UserRole(DbConn conn, DbResult result) : base("sv_user_role", conn) {
+        public RoleAssignmentStore(DbConn conn) : base("sv_user_role", conn) { }
+        public RoleAssignmentStore(DbConn conn, DbResult result) : base("sv_user_role", conn) {
             this.ReadFields(result);
         }
         // FIELDS
@@ -22,59 +22,59 @@ namespace Data.Access {
         public void ReadFields(DbResult result) {
         }
 
-        override public void RebuildKeyState() {
+        override public void BuildXml() {
             UserRoleSerializer.ClearKeyState(this);
         }
 
-        public override void RebuildFullState() {
+        public override void BuildSql() {
             UserRoleSerializer.ClearFullState(this);
         }
 
-        public static List<Role> GetRolesForUserServer(DbConn conn, int userId, int serverId) {
+        public static List<Role> rt(DbConn conn, int userId, int serverId) {
             try {
                 List<Role> l = new List<Role>();
-                DbCommand cmd = conn.createCommand(SqlQueries.UserRoleGetRolesForUserServer());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserRoleSelectByServerAndUser());
                 conn.addParameter(cmd, "user_id", DbType.Int32, userId);
                 conn.addParameter(cmd, "server_id", DbType.Int32, serverId);
                 DbResult rs = conn.query(cmd);
                 while (!rs.eof()) {
                     Role r = new Role(conn, rs);
-                    r.ChannelId = rs.fieldInt("channel_id");
+                    r.os = rs.fieldInt("channel_id");
                     l.Add(r);
                     rs.nextRow();
                 }
                 return l;
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User_Role::getRolesForUserServer() : " + ex.Message);
             }
         }
-        public static List<Role> GetRolesForUser(DbConn conn, int userId) {
+        public static List<Role> ru(DbConn conn, int userId) {
             try {
                 List<Role> l = new List<Role>();
-                DbCommand cmd = conn.createCommand(SqlQueries.UserRoleGetRolesForUser());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserRoleSelectByUser());
                 conn.addParameter(cmd, "user_id", DbType.Int32, userId);
                 DbResult rs = conn.query(cmd);
                 while (!rs.eof()) {
                     Role r = new Role(conn, rs);
-                    r.ChannelId = rs.fieldInt("channel_id");
+                    r.os = rs.fieldInt("channel_id");
                     l.Add(r);
                     rs.nextRow();
                 }
                 return l;
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User_Role::getRolesForUser() : " + ex.Message);
             }
         }
 
-        public static List<int> GetUserIdsForRoleServer(DbConn conn, int roleId, int serverId) {
+        public static List<int> GetUserIds(DbConn conn, int roleId, int serverId) {
             try {
                 List<int> l = new List<int>();
 
-                DbCommand cmd = conn.createCommand(SqlQueries.UserRoleGetUsersForRoleServer());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserRoleSelectByRoleAndServer());
                 conn.addParameter(cmd, "role_id", DbType.Int32, roleId);
                 conn.addParameter(cmd, "server_id", DbType.Int32, serverId);
                 DbResult rs = conn.query(cmd);
@@ -86,22 +86,22 @@ namespace Data.Access {
                 return l;
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User_Role::getUsersForRoleServer() : " + ex.Message);
             }
         }
 
-        public static List<UserAccount> GetUsersForRoleServerWithChannels(DbConn conn, int roleId, int serverId) {
+        public static List<D> GetUsersForRoleServerWithChannels(DbConn conn, int roleId, int serverId) {
             try {
-                List<UserAccount> l = new List<UserAccount>();
+                List<D> l = new List<D>();
 
-                DbCommand cmd = conn.createCommand(SqlQueries.UserRoleGetUsersForRoleServerWithChannels());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserSelectByRoleAndServer());
                 conn.addParameter(cmd, "role_id", DbType.Int32, roleId);
                 conn.addParameter(cmd, "server_id", DbType.Int32, serverId);
                 DbResult rs = conn.query(cmd);
 
                 while (!rs.eof()) {
-                    UserAccount u = new UserAccount(conn, rs);
+                    D u = new D(conn, rs);
                     u.ChannelId = rs.fieldInt("channel_id");
                     l.Add(u);
                     rs.nextRow();
@@ -109,14 +109,14 @@ namespace Data.Access {
                 return l;
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User_Role::getUsersForRoleServerWithChannels() : " + ex.Message);
             }
         }
 
-        public static bool HasUserRole(DbConn conn, int userId, int roleId) {
+        public static bool rv(DbConn conn, int userId, int roleId) {
             try {
-                DbCommand cmd = conn.createCommand(SqlQueries.UserRoleHasUserRole());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserRoleCountByUserAndRole());
                 conn.addParameter(cmd, "user_id", DbType.Int32, userId);
                 conn.addParameter(cmd, "role_id", DbType.Int32, roleId);
 
@@ -124,49 +124,49 @@ namespace Data.Access {
                 return (i > 0);
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User_Role::hasUserRole() : " + ex.Message);
             }
         }
 
-        public static void DeleteForRole(DbConn conn, int roleId) {
+        public static void rw(DbConn conn, int roleId) {
             try {
-                DbCommand cmd = conn.createCommand(SqlQueries.UserRoleDeleteForRole());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserRoleDeleteByRole());
                 conn.addParameter(cmd, "role_id", DbType.Int32, roleId);
                 conn.execute(cmd);
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User_Role::deleteForRole() : " + ex.Message);
             }
         }
 
-        public static void DeleteForUser(DbConn conn, int userId) {
+        public static void rx(DbConn conn, int userId) {
             try {
-                DbCommand cmd = conn.createCommand(SqlQueries.UserRoleDeleteForUser());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserRoleDeleteByUser());
                 conn.addParameter(cmd, "user_id", DbType.Int32, userId);
                 conn.execute(cmd);
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User_Role::deleteForUser() : " + ex.Message);
             }
         }
 
-        public static void DeleteForUserServer(DbConn conn, int userId, int serv) {
+        public static void beb(DbConn conn, int userId, int serv) {
             try {
-                DbCommand cmd = conn.createCommand(SqlQueries.UserRoleDeleteForUserServer());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserRoleDeleteByUserAndServer());
                 conn.addParameter(cmd, "user_id", DbType.Int32, userId);
                 conn.addParameter(cmd, "server_id", DbType.Int32, serv);
                 conn.execute(cmd);
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User_Role::deleteForUserServer() : " + ex.Message);
             }
         }
 
-        public static void InsertUserRole(DbConn conn, int userId, int roleId, int channelId) {
+        public static void rt(DbConn conn, int userId, int roleId, int channelId) {
             try {
                 DbCommand cmd = conn.createCommand(SqlQueries.UserRoleInsert());
                 conn.addParameter(cmd, "user_id", DbType.Int32, userId);
@@ -175,38 +175,38 @@ namespace Data.Access {
                 conn.execute(cmd);
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User_Role::insert() : " + ex.Message);
             }
         }
 
-        public static void DeleteForChannel(DbConn conn, int userId, int roleId, int channelId) {
+        public static void ru(DbConn conn, int userId, int roleId, int channelId) {
             try {
-                DbCommand cmd = conn.createCommand(SqlQueries.UserRoleDeleteForChannel());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserRoleDeleteByUserRoleAndChannel());
                 conn.addParameter(cmd, "user_id", DbType.Int32, userId);
                 conn.addParameter(cmd, "role_id", DbType.Int32, roleId);
                 conn.addParameter(cmd, "channel_id", DbType.Int32, channelId);
                 conn.execute(cmd);
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User_Role::deleteForChannel() : " + ex.Message);
             }
         }
 
         public static void DeleteUserRole(DbConn conn, int userId, int roleId) {
             try {
-                DbCommand cmd = conn.createCommand(SqlQueries.UserRoleDelete());
+                DbCommand cmd = conn.createCommand(SqlQueries.UserRoleDeleteByUserAndRole());
                 conn.addParameter(cmd, "user_id", DbType.Int32, userId);
                 conn.addParameter(cmd, "role_id", DbType.Int32, roleId);
                 conn.execute(cmd);
             }
             catch (Exception ex) {
-                SvServer.LogError(ex);
+                SvServer.aox(ex);
                 throw new Exception("Data_User_Role::delete() : " + ex.Message);
             }
         }
-        public override void SetPair(string name, string value) {
+        public override void SetValue(string name, string value) {
             UserRoleSerializer.ApplyNameValue(this, name, value);
         }
 
@@ -222,8 +222,8 @@ namespace Data.Access {
             internal static void ApplyNameValue(object record, string name, string value) {
             }
             internal static void WriteXmlElements(object record, XmlWriter writer) {
-                writer.WriteElementString("user_id", ((UserRole)record).UserId.ToString());
-                writer.WriteElementString("role_id", ((UserRole)record).RoleId.ToString());
+                writer.WriteElementString("user_id", ((RoleAssignmentStore)record).UserId.ToString());
+                writer.WriteElementString("role_id", ((RoleAssignmentStore)record).RoleId.ToString());
             }
         }
     }

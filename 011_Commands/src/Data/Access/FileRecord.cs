@@ -1,4 +1,4 @@
-namespace Data.Access
+namespace ServerCore
 {
     using System;
     using System.Collections.Generic;
@@ -12,28 +12,37 @@ namespace Data.Access
 
     /// <summary>Quaravel Data Classes</summary>
     /// <remarks>A Server Upload</remarks>
-    public sealed partial class FileRecord : DbRecord
+    public sealed partial class PluginFile : DbRecord
     {
+        public int id;
+        public string nb;
+        public string nc;
+        public int nd;
+        public DateTime ne;
+        public DateTime nf;
+        public int ng;
+        public int nh;
+
         /// <summary>Class Constructor</summary>
         /// <param name="conn">Database Connection</param>
-        public FileRecord (DbConn conn) : base ("sv_file", conn)
+        public PluginFile (DbConn conn) : base ("sv_file", conn)
         {
             // Strings start empty and dates at DateTime.MinValue, so packing and XML output never
             // see a null.
-            plugin = "";
-            path = "";
-            created = DateTime.MinValue;
-            accessed = DateTime.MinValue;
+            nb = "";
+            nc = "";
+            ne = DateTime.MinValue;
+            nf = DateTime.MinValue;
         }
         /// <summary>Class Constructor</summary>
         /// <param name="conn">Database Connection</param>
         /// <param name="id">Unique ID of the server upload</param>
-        public FileRecord (DbConn conn, int id) : base ("sv_file", conn)
+        public PluginFile (DbConn conn, int id) : base ("sv_file", conn)
         {
-            plugin = "";
-            path = "";
-            created = DateTime.MinValue;
-            accessed = DateTime.MinValue;
+            nb = "";
+            nc = "";
+            ne = DateTime.MinValue;
+            nf = DateTime.MinValue;
             // The bool result of SelectById is thrown away, so a missing id leaves the defaults
             // set above without telling the caller.
             SelectById(id);
@@ -41,35 +50,35 @@ namespace Data.Access
         /// <summary>Class Constructor</summary>
         /// <param name="conn">Database Connection</param>
         /// <param name="rs">Result</param>
-        public FileRecord (DbConn conn, DbResult rs) : base ("sv_file", conn)
+        public PluginFile (DbConn conn, DbResult rs) : base ("sv_file", conn)
         {
-            plugin = "";
-            path = "";
-            created = DateTime.MinValue;
-            accessed = DateTime.MinValue;
+            nb = "";
+            nc = "";
+            ne = DateTime.MinValue;
+            nf = DateTime.MinValue;
             LoadFields (rs);
         }
         /// <summary>Store the field values as a packed string</summary>
-        public override void SerializeFields ()
+        public override void BuildSql ()
         {
             StringBuilder sb = new StringBuilder ();
             // The order here fixes the layout of the packed string, and a reader must follow it
             // exactly.
-            sb.Append (ConvertValue (id));
-            sb.Append (PackValue (plugin));
-            sb.Append (PackValue (path));
-            sb.Append (ConvertValue (user_id));
-            sb.Append (PackValue (created));
-            sb.Append (PackValue (accessed));
-            sb.Append (ConvertValue (filelen));
-            sb.Append (ConvertValue (server_id));
-            _xml = sb.ToString ();
-            _initialized = false;
+            sb.Append (ke (id));
+            sb.Append (kf (nb));
+            sb.Append (kf (nc));
+            sb.Append (ke (nd));
+            sb.Append (kf (ne));
+            sb.Append (kf (nf));
+            sb.Append (ke (ng));
+            sb.Append (ke (nh));
+            kb = sb.ToString ();
+            kc = false;
         }
         /// <summary>Reset the state flag</summary>
-        public override void ResetDirty ()
+        public override void BuildXml ()
         {
-            _initialized = false;
+            kc = false;
         }
         /// <summary>Read the data fields into class properties</summary>
         /// <param name="rs">Result</param>
@@ -78,19 +87,19 @@ namespace Data.Access
             try
             {
                 id = rs.fieldInt ("id");
-                plugin = rs.fieldString ("plugin");
-                path = rs.fieldString ("path");
-                user_id = rs.fieldInt ("user_id");
+                nb = rs.fieldString ("plugin");
+                nc = rs.fieldString ("path");
+                nd = rs.fieldInt ("user_id");
                 // created and accessed are stored as strings and must round-trip through DbTools.
-                created = DbTools.stringToDate (rs.fieldString ("created"));
-                accessed = DbTools.stringToDate (rs.fieldString ("accessed"));
-                filelen = rs.fieldInt ("filelen");
-                server_id = rs.fieldInt ("server_id");
-                _initialized = true;
+                ne = DbTools.stringToDate (rs.fieldString ("created"));
+                nf = DbTools.stringToDate (rs.fieldString ("accessed"));
+                ng = rs.fieldInt ("filelen");
+                nh = rs.fieldInt ("server_id");
+                kc = true;
             }
             catch (Exception e)
             {
-                SvServer.excpLog (e);
+                SvServer.aox (e);
                 throw new Exception ("Data_File::readFields() : " + e.Message);
             }
         }
@@ -99,15 +108,15 @@ namespace Data.Access
         /// <param name="plugin">Plugin that file is for</param>
         /// <param name="server_id">Server the file is to be uploaded to</param>
         /// <returns>True if the file exists</returns>
-        public bool FindFile(string path, string plugin, int server_id)
+        public bool ni(string path, string plugin, int server_id)
         {
             try
             {
-                DbCommand command = _conn.createCommand(SqlQueries.FileFind());
-                _conn.addParameter(command, "path", DbType.String, path);
-                _conn.addParameter(command, "plugin", DbType.String, plugin);
-                _conn.addParameter(command, "server_id", DbType.Int32, server_id);
-                DbResult rs = _conn.query(command);
+                DbCommand command = jz.createCommand(SqlQueries.FileSelectByPathPluginServer());
+                jz.addParameter(command, "path", DbType.String, path);
+                jz.addParameter(command, "plugin", DbType.String, plugin);
+                jz.addParameter(command, "server_id", DbType.Int32, server_id);
+                DbResult rs = jz.query(command);
                 // When no row matches this returns false, leaves the fields as they were, and does
                 // not throw.
                 if (rs.eof())
@@ -118,7 +127,7 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.excpLog(e);
+                SvServer.aox(e);
                 throw new Exception("Data_File::findFile() : " + e.Message);
             }
             // True is reached only after LoadFields has filled the fields from the first matching
@@ -132,9 +141,9 @@ namespace Data.Access
         {
             try
             {
-                DbCommand command = _conn.createCommand (SqlQueries.FileSelect ());
-                _conn.addParameter (command, "id", DbType.Int32, id);
-                DbResult rs = _conn.query (command);
+                DbCommand command = jz.createCommand (SqlQueries.FileSelectById ());
+                jz.addParameter (command, "id", DbType.Int32, id);
+                DbResult rs = jz.query (command);
                 // A missing id returns false with the fields left as they were, rather than
                 // throwing.
                 if (rs.eof ())
@@ -145,45 +154,45 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.excpLog (e);
+                SvServer.aox (e);
                 throw new Exception ("Data_File::select() : " + e.Message);
             }
             return true;
         }
         /// <summary>Insert a new row into the database table</summary>
         /// <returns>Unique ID of the new upload entry</returns>
-        public int InsertAndGetId ()
+        public int nk ()
         {
             try
             {
                 // id is not passed to the insert, so the new id is looked up afterwards.
-                DbCommand command = _conn.createCommand (SqlQueries.FileInsert ());
-                _conn.addParameter(command, "plugin", DbType.String, plugin);
-                _conn.addParameter(command, "path", DbType.String, path);
-                _conn.addParameter(command, "user_id", DbType.Int32, user_id);
-                _conn.addParameter(command, "created", DbType.String, DbTools.dateToString(created));
-                _conn.addParameter(command, "accessed", DbType.String, DbTools.dateToString(accessed));
-                _conn.addParameter(command, "filelen", DbType.Int32, filelen);
-                _conn.addParameter(command, "server_id", DbType.Int32, server_id);
-                _conn.execute (command);
+                DbCommand command = jz.createCommand (SqlQueries.FileInsert ());
+                jz.addParameter(command, "plugin", DbType.String, nb);
+                jz.addParameter(command, "path", DbType.String, nc);
+                jz.addParameter(command, "user_id", DbType.Int32, nd);
+                jz.addParameter(command, "created", DbType.String, DbTools.dateToString(ne));
+                jz.addParameter(command, "accessed", DbType.String, DbTools.dateToString(nf));
+                jz.addParameter(command, "filelen", DbType.Int32, ng);
+                jz.addParameter(command, "server_id", DbType.Int32, nh);
+                jz.execute (command);
                 // The flag is set before the id is read back, so it stays set even if that lookup
                 // then throws.
-                _initialized = true;
+                kc = true;
 
                 // The new row is found again by plugin, path and server_id, so the result depends
                 // on that combination being unique, and NameConflictExists checks the same three
                 // values.
-                command = _conn.createCommand(SqlQueries.FileGetId());
-                _conn.addParameter(command, "plugin", DbType.String, plugin);
-                _conn.addParameter(command, "path", DbType.String, path);
-                _conn.addParameter(command, "server_id", DbType.Int32, server_id);
+                command = jz.createCommand(SqlQueries.FileSelectMaxIdByPathPluginServer());
+                jz.addParameter(command, "plugin", DbType.String, nb);
+                jz.addParameter(command, "path", DbType.String, nc);
+                jz.addParameter(command, "server_id", DbType.Int32, nh);
                 // The id is only returned and not stored in the id field, so callers that need it
                 // on this record must assign it themselves.
-                return _conn.queryValueInt(command);
+                return jz.queryValueInt(command);
             }
             catch (Exception e)
             {
-                SvServer.excpLog (e);
+                SvServer.aox (e);
                 throw new Exception ("Data_File::insert() : " + e.Message);
             }
         }
@@ -195,33 +204,33 @@ namespace Data.Access
             {
                 // The statement here is FileInsert, the same one InsertAndGetId uses, and id is
                 // added as an extra parameter.
-                DbCommand command = _conn.createCommand(SqlQueries.FileInsert());
-                _conn.addParameter(command, "plugin", DbType.String, plugin);
-                _conn.addParameter(command, "path", DbType.String, path);
-                _conn.addParameter(command, "user_id", DbType.Int32, user_id);
-                _conn.addParameter(command, "created", DbType.String, DbTools.dateToString(created));
-                _conn.addParameter(command, "accessed", DbType.String, DbTools.dateToString(accessed));
-                _conn.addParameter(command, "filelen", DbType.Int32, filelen);
-                _conn.addParameter(command, "server_id", DbType.Int32, server_id);
-                _conn.addParameter(command, "id", DbType.Int32, id);
-                _conn.execute(command);
-                _initialized = true;
+                DbCommand command = jz.createCommand(SqlQueries.FileInsert());
+                jz.addParameter(command, "plugin", DbType.String, nb);
+                jz.addParameter(command, "path", DbType.String, nc);
+                jz.addParameter(command, "user_id", DbType.Int32, nd);
+                jz.addParameter(command, "created", DbType.String, DbTools.dateToString(ne));
+                jz.addParameter(command, "accessed", DbType.String, DbTools.dateToString(nf));
+                jz.addParameter(command, "filelen", DbType.Int32, ng);
+                jz.addParameter(command, "server_id", DbType.Int32, nh);
+                jz.addParameter(command, "id", DbType.Int32, id);
+                jz.execute(command);
+                kc = true;
             }
             catch (Exception e)
             {
-                SvServer.excpLog(e);
+                SvServer.aox(e);
                 throw new Exception("Data_File::update() : " + e.Message);
             }
         }
 
         /// <summary>Updated the accessed date for the current upload</summary>
-        public void TouchAccessed()
+        public void k()
         {
             // Update the accessed date to now
-            accessed = DateTime.Now;
+            nf = DateTime.Now;
             // The stored time comes from its own DateTime.Now call in SetAccessed, so it can
             // differ a little from the value set on the field.
-            SetAccessed(_conn, id);
+            SetAccessed(jz, id);
         }
 
         /// <summary>Updated the accessed date for an upload</summary>
@@ -229,7 +238,7 @@ namespace Data.Access
         {
             try
             {
-                DbCommand command = conn.createCommand(SqlQueries.FileSetAccessed());
+                DbCommand command = conn.createCommand(SqlQueries.FileUpdateAccessed());
                 // The access time is always the moment of the call, not a value the caller passes
                 // in.
                 conn.addParameter(command, "accessed", DbType.String,DbTools.dateToString(DateTime.Now));
@@ -238,17 +247,17 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.excpLog(e);
+                SvServer.aox(e);
                 throw new Exception("Data_File::accessed() : " + e.Message);
             }
         }
 
         /// <summary>Delete the current row from the database table</summary>
-        public void Delete ()
+        public void J ()
         {
             // The id currently held is used, so a record whose id was never loaded or set deletes
             // by the default id.
-            DeleteById (_conn, id);
+            DeleteById (jz, id);
         }
         /// <summary>Delete a row from the database table</summary>
         /// <param name="conn">Database Connection</param>
@@ -257,13 +266,13 @@ namespace Data.Access
         {
             try
             {
-                DbCommand command = conn.createCommand (SqlQueries.FileDelete ());
+                DbCommand command = conn.createCommand (SqlQueries.FileDeleteById ());
                 conn.addParameter (command, "id", DbType.Int32, id);
                 conn.execute (command);
             }
             catch (Exception e)
             {
-                SvServer.excpLog (e);
+                SvServer.aox (e);
                 throw new Exception ("Data_File::delete() : " + e.Message);
             }
         }
@@ -271,35 +280,35 @@ namespace Data.Access
         /// <param name="conn">Database Connection</param>
         /// <param name="user_id">Unique ID of the user that uploaded a file</param>
         /// <param name="server_id">Unique ID of the server the upload is for</param>
-        public static void DeleteForUserServer (DbConn conn, int user_id, int server_id)
+        public static void ni (DbConn conn, int user_id, int server_id)
         {
             try
             {
-                DbCommand command = conn.createCommand (SqlQueries.FileDeleteForUserServer ());
+                DbCommand command = conn.createCommand (SqlQueries.FileDeleteByUserAndServer ());
                 conn.addParameter (command, "user_id", DbType.Int32, user_id);
                 conn.addParameter (command, "server_id", DbType.Int32, server_id);
                 conn.execute (command);
             }
             catch (Exception e)
             {
-                SvServer.excpLog (e);
+                SvServer.aox (e);
                 throw new Exception ("Data_File::deleteForUserServer() : " + e.Message);
             }
         }
         /// <summary>Delete all uploads for a particular user</summary>
         /// <param name="conn">Database Connection</param>
         /// <param name="user_id">Unique ID of the user that uploaded a file</param>
-        public static void DeleteForUser (DbConn conn, int user_id)
+        public static void nn (DbConn conn, int user_id)
         {
             try
             {
-                DbCommand command = conn.createCommand (SqlQueries.FileDeleteForUser ());
+                DbCommand command = conn.createCommand (SqlQueries.FileDeleteByUser ());
                 conn.addParameter (command, "user_id", DbType.Int32, user_id);
                 conn.execute (command);
             }
             catch (Exception e)
             {
-                SvServer.excpLog (e);
+                SvServer.aox (e);
                 throw new Exception ("Data_File::deleteForUser() : " + e.Message);
             }
         }
@@ -309,11 +318,11 @@ namespace Data.Access
         /// <param name="plugin">Plugin that file is for</param>
         /// <param name="server_id">Unique ID of the server that will upload the file</param>
         /// <returns>True if the name conflicts</returns>
-        public static bool NameConflictExists (DbConn conn, string path, string plugin, int server_id)
+        public static bool ni (DbConn conn, string path, string plugin, int server_id)
         {
             try
             {
-                DbCommand command = conn.createCommand (SqlQueries.FileCountConflicts ());
+                DbCommand command = conn.createCommand (SqlQueries.FileCountByPathPluginServer ());
                 conn.addParameter (command, "path", DbType.String, path);
                 conn.addParameter (command, "plugin", DbType.String, plugin);
                 conn.addParameter (command, "server_id", DbType.Int32, server_id);
@@ -324,23 +333,23 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.excpLog (e);
+                SvServer.aox (e);
                 throw new Exception ("Data_File::checkNameConflict() : " + e.Message);
             }
         }
         /// <summary>Select all uploads</summary>
-        public static List<FileRecord> GetAll (DbConn conn)
+        public static List<PluginFile> GetAll (DbConn conn)
         {
             try
             {
                 // Unlike GetAllForUser, the list is built inside the try and returned from it, but
                 // the result is the same: an empty list on no rows and an exception on failure.
-                List<FileRecord> grp = new List<FileRecord>();
-                DbCommand command = conn.createCommand (SqlQueries.FileGetAll ());
+                List<PluginFile> grp = new List<PluginFile>();
+                DbCommand command = conn.createCommand (SqlQueries.FileSelectAllOrdered ());
                 DbResult rs = conn.query (command);
                 while (!rs.eof ())
                 {
-                    FileRecord file = new FileRecord (conn, rs);
+                    PluginFile file = new PluginFile (conn, rs);
                     grp.Add (file);
                     rs.nextRow ();
                 }
@@ -348,31 +357,31 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.excpLog (e);
+                SvServer.aox (e);
                 throw new Exception ("Data_File::getAll() : " + e.Message);
             }
         }
         /// <summary>Select all uploads for a user</summary>
         /// <param name="conn">Database Connection</param>
         /// <param name="user_id">Unique ID of the user that uploaded a file</param>
-        public static List<FileRecord> GetAllForUser (DbConn conn, int user_id)
+        public static List<PluginFile> ni (DbConn conn, int user_id)
         {
-            List<FileRecord> grp = new List<FileRecord> ();
+            List<PluginFile> grp = new List<PluginFile> ();
             try
             {
-                DbCommand command = conn.createCommand (SqlQueries.FileGetAllForUser ());
+                DbCommand command = conn.createCommand (SqlQueries.FileSelectByUser ());
                 conn.addParameter (command, "user_id", DbType.Int32, user_id);
                 DbResult rs = conn.query (command);
                 while (!rs.eof ())
                 {
-                    FileRecord file = new FileRecord (conn, rs);
+                    PluginFile file = new PluginFile (conn, rs);
                     grp.Add (file);
                     rs.nextRow ();
                 }
             }
             catch (Exception e)
             {
-                SvServer.excpLog (e);
+                SvServer.aox (e);
                 throw new Exception ("Data_File::getAllForUser() : " + e.Message);
             }
             return grp;
@@ -381,25 +390,25 @@ namespace Data.Access
         /// <param name="conn">Database Connection</param>
         /// <param name="user_id">Unique ID of the user that uploaded a file</param>
         /// <param name="server_id">Unique ID of the server the upload is for</param>
-        public static List<FileRecord> GetAllForUserServer (DbConn conn, int user_id, int server_id)
+        public static List<PluginFile> bdt (DbConn conn, int user_id, int server_id)
         {
-            List<FileRecord> grp = new List<FileRecord> ();
+            List<PluginFile> grp = new List<PluginFile> ();
             try
             {
-                DbCommand command = conn.createCommand (SqlQueries.FileGetAllForUserServer ());
+                DbCommand command = conn.createCommand (SqlQueries.FileSelectByUserAndServer ());
                 conn.addParameter (command, "user_id", DbType.Int32, user_id);
                 conn.addParameter (command, "server_id", DbType.Int32, server_id);
                 DbResult rs = conn.query (command);
                 while (!rs.eof ())
                 {
-                    FileRecord file = new FileRecord (conn, rs);
+                    PluginFile file = new PluginFile (conn, rs);
                     grp.Add (file);
                     rs.nextRow ();
                 }
             }
             catch (Exception e)
             {
-                SvServer.excpLog (e);
+                SvServer.aox (e);
                 // This message names getAllForUser although the method is GetAllForUserServer.
                 throw new Exception ("Data_File::getAllForUser() : " + e.Message);
             }
@@ -408,17 +417,17 @@ namespace Data.Access
         /// <summary>Select all uploads on a particular server</summary>
         /// <param name="conn">Database Connection</param>
         /// <param name="server_id">Unique ID of the server the upload is for</param>
-        public static List<FileRecord> GetAllForServer(DbConn conn, int server_id)
+        public static List<PluginFile> bds(DbConn conn, int server_id)
         {
             try
             {
-                List<FileRecord> grp = new List<FileRecord>();
-                DbCommand command = conn.createCommand(SqlQueries.FileGetAllForServer());
+                List<PluginFile> grp = new List<PluginFile>();
+                DbCommand command = conn.createCommand(SqlQueries.FileSelectByServer());
                 conn.addParameter(command, "server_id", DbType.Int32, server_id);
                 DbResult rs = conn.query(command);
                 while (!rs.eof())
                 {
-                    FileRecord file = new FileRecord(conn, rs);
+                    PluginFile file = new PluginFile(conn, rs);
                     grp.Add(file);
                     rs.nextRow();
                 }
@@ -426,7 +435,7 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.excpLog(e);
+                SvServer.aox(e);
                 throw new Exception("Data_File::getAllForServer() : " + e.Message);
             }
         }
@@ -434,12 +443,12 @@ namespace Data.Access
         /// <param name="conn">Database Connection</param>
         /// <param name="server_id">Unique ID of the server the upload is for</param>
         /// <param name="plugin">Name of the plugin the upload is for</param>
-        public static List<FileRecord> GetAllForServerAndPlugin(DbConn conn, int server_id, string plugin)
+        public static List<PluginFile> GetAllForServerAndPlugin(DbConn conn, int server_id, string plugin)
         {
             try
             {
-                List<FileRecord> grp = new List<FileRecord>();
-                DbCommand command = conn.createCommand(SqlQueries.FileGetAllForServerAndPlugin());
+                List<PluginFile> grp = new List<PluginFile>();
+                DbCommand command = conn.createCommand(SqlQueries.FileSelectByServerAndPlugin());
                 conn.addParameter(command, "server_id", DbType.Int32, server_id);
                 // plugin is passed as a string parameter, so the values compared are the ones
                 // stored, without the trimming SetField applies.
@@ -447,7 +456,7 @@ namespace Data.Access
                 DbResult rs = conn.query(command);
                 while (!rs.eof())
                 {
-                    FileRecord file = new FileRecord(conn, rs);
+                    PluginFile file = new PluginFile(conn, rs);
                     grp.Add(file);
                     rs.nextRow();
                 }
@@ -455,38 +464,38 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.excpLog(e);
+                SvServer.aox(e);
                 throw new Exception("Data_File::getAllForServerAndPlugin() : " + e.Message);
             }
         }
         /// <summary>Read data member variable values from a string</summary>
         /// <param name="name">Name of variable</param>
         /// <param name="value">Value of variable</param>
-        public override void SetField(string name, string value)
+        public override void SetValue(string name, string value)
         {
             switch (name)
             {
                 case "id":
-                    id = ParseInt(value); break;
+                    id = bdi(value); break;
                 case "plugin":
                     // plugin and path are trimmed when read from XML, and the database values are
                     // taken as they are, so an untrimmed stored path would not equal one loaded
                     // here.
-                    plugin = value.Trim(); break;
+                    nb = value.Trim(); break;
                 case "path":
-                    path = value.Trim(); break;
+                    nc = value.Trim(); break;
                 case "user_id":
-                    user_id = ParseInt(value); break;
+                    nd = bdi(value); break;
                 case "created":
-                    created = ConvertValue(value); break;
+                    ne = ke(value); break;
                 case "accessed":
-                    accessed = ConvertValue(value); break;
+                    nf = ke(value); break;
                 // In XML the element is file_len while the column and field are filelen, and this
                 // case must match what WriteXml writes.
                 case "file_len":
-                    filelen = ParseInt(value); break;
+                    ng = bdi(value); break;
                 case "server_id":
-                    server_id = ParseInt(value); break;
+                    nh = bdi(value); break;
             }
         }
         /// <summary>Write data member variable values to an XML stream</summary>
@@ -494,15 +503,15 @@ namespace Data.Access
         public override void WriteXml(XmlWriter writer)
         {
             writer.WriteElementString("id", id.ToString());
-            writer.WriteElementString("plugin", plugin);
-            writer.WriteElementString("path", path);
-            writer.WriteElementString("user_id", user_id.ToString());
+            writer.WriteElementString("plugin", nb);
+            writer.WriteElementString("path", nc);
+            writer.WriteElementString("user_id", nd.ToString());
             // Dates go through ConvertValue here and in SetField, so they round-trip through the
             // same format.
-            writer.WriteElementString("created", ConvertValue(created));
-            writer.WriteElementString("accessed", ConvertValue(accessed));
-            writer.WriteElementString("file_len", filelen.ToString());
-            writer.WriteElementString("server_id", server_id.ToString());
+            writer.WriteElementString("created", ke(ne));
+            writer.WriteElementString("accessed", ke(nf));
+            writer.WriteElementString("file_len", ng.ToString());
+            writer.WriteElementString("server_id", nh.ToString());
         }
     }
 }

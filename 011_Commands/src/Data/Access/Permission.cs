@@ -8,20 +8,47 @@ using System.Xml;
 using Quaravel.Database;
 using Quaravel.Server.Library;
 
-namespace Data.Access
+namespace ServerCore
 {
-    public sealed partial class Permission : DbRecord
+    public sealed partial class PermissionDefinition : DbRecord
     {
+        public enum PermissionScope
+        {
+            Global = 0,
+            Server = 1,
+            Channel = 2
+        }
+
+        public enum PermissionValueType
+        {
+            Boolean = 0,
+            Integer = 1
+        }
+
+        public int no;
+        public string np;
+        public string Description;
+        public PermissionScope nr;
+        public PermissionValueType DataType;
+        public string nt;
+        public int MinValue;
+        public int MaxValue;
+
+        public new void kb(DbConn connection)
+        {
+            jz = connection;
+        }
+
         /// <summary>
         /// Every constructor resets Name, Description and PluginName to empty and MaxValue to 1
         /// before anything else, so a record that is never loaded still writes non-null strings and
         /// a maximum of 1.
         /// </summary>
-        public Permission(DbConn connection) : base("sv_permission", connection)
+        public PermissionDefinition(DbConn connection) : base("sv_permissionlist", connection)
         {
-            Name = "";
+            np = "";
             Description = "";
-            PluginName = "";
+            nt = "";
             MaxValue = 1;
         }
 
@@ -29,11 +56,11 @@ namespace Data.Access
         /// Load returns false when no row has the given id, and this constructor discards that
         /// result, so a missing id leaves the defaults in place instead of throwing.
         /// </summary>
-        public Permission(DbConn connection, int id) : base("sv_permission", connection)
+        public PermissionDefinition(DbConn connection, int id) : base("sv_permissionlist", connection)
         {
-            Name = "";
+            np = "";
             Description = "";
-            PluginName = "";
+            nt = "";
             MaxValue = 1;
             Load(id);
         }
@@ -42,11 +69,11 @@ namespace Data.Access
         /// Reads the current row of an open result without advancing it; GetAll relies on this and
         /// moves the cursor itself.
         /// </summary>
-        public Permission(DbConn connection, DbResult result) : base("sv_permission", connection)
+        public PermissionDefinition(DbConn connection, DbResult result) : base("sv_permissionlist", connection)
         {
-            Name = "";
+            np = "";
             Description = "";
-            PluginName = "";
+            nt = "";
             MaxValue = 1;
             this.ReadFields(result);
         }
@@ -55,44 +82,44 @@ namespace Data.Access
         /// Passes a null connection, so this instance is only for describing a permission in
         /// memory; Load, Insert, Update, Delete and Exists all go through Connection.
         /// </summary>
-        public Permission(String name, String description, Permission.PermissionType type, Permission.PermissionDataType dataType) : base("sv_permission", null)
+        public PermissionDefinition(String name, String description, PermissionDefinition.PermissionScope type, PermissionDefinition.PermissionValueType dataType) : base("sv_permissionlist", null)
         {
-            Name = "";
+            np = "";
             Description = "";
-            PluginName = "";
+            nt = "";
             MaxValue = 1;
             // The defaults above are overwritten here, but PluginName stays empty and MinValue and
             // MaxValue stay at 0 and 1.
-            Name = name;
+            np = name;
             Description = description;
             DataType = dataType;
-            Type = type;
+            nr = type;
         }
 
         /// <summary>
         /// Same as the four-argument form, except that the caller's minValue and maxValue replace
         /// the default range.
         /// </summary>
-        public Permission(String name, String description, Permission.PermissionType type, Permission.PermissionDataType dataType, int minValue, int maxValue) : base("sv_permission", null)
+        public PermissionDefinition(String name, String description, PermissionDefinition.PermissionScope type, PermissionDefinition.PermissionValueType dataType, int minValue, int maxValue) : base("sv_permissionlist", null)
         {
-            Name = "";
+            np = "";
             Description = "";
-            PluginName = "";
+            nt = "";
             MaxValue = 1;
-            Name = name;
+            np = name;
             Description = description;
             DataType = dataType;
-            Type = type;
+            nr = type;
             MinValue = minValue;
             MaxValue = maxValue;
         }
 
-        public override void Serialize()
+        public override void BuildSql()
         {
             PermissionSerializer.Serialize(this);
         }
 
-        public override void ClearDirty()
+        public override void BuildXml()
         {
             PermissionSerializer.ClearDirty(this);
         }
@@ -105,21 +132,21 @@ namespace Data.Access
         {
             try
             {
-                Id = result.fieldInt("id");
-                Name = result.fieldString("name");
+                no = result.fieldInt("id");
+                np = result.fieldString("name");
                 Description = result.fieldString("description");
                 // The stored integers are cast to the enums without any check, so a value with no
                 // named member is still accepted.
-                Type = (Permission.PermissionType)result.fieldInt("type");
-                DataType = (Permission.PermissionDataType)result.fieldInt("datatype");
-                PluginName = result.fieldString("plugin");
+                nr = (PermissionDefinition.PermissionScope)result.fieldInt("type");
+                DataType = (PermissionDefinition.PermissionValueType)result.fieldInt("datatype");
+                nt = result.fieldString("plugin");
                 MinValue = result.fieldInt("min_value");
                 MaxValue = result.fieldInt("max_value");
-                IsDirty = true;
+                kc = true;
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 // Only the message is kept in the new exception, so callers lose the original type
                 // and stack trace; the full exception is logged just above.
@@ -131,9 +158,9 @@ namespace Data.Access
         {
             try
             {
-                DbCommand command = Connection.createCommand(SqlQueries.selectPermission());
-                Connection.addParameter(command, "id", DbType.Int32, id);
-                DbResult result = Connection.query(command);
+                DbCommand command = jz.createCommand(SqlQueries.PermissionSelectById());
+                jz.addParameter(command, "id", DbType.Int32, id);
+                DbResult result = jz.query(command);
                 // No matching row gives false, and every field stays as it was before the call.
                 if (result.eof())
                     return false;
@@ -142,7 +169,7 @@ namespace Data.Access
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Permission::select() : " + exception.Message);
             }
@@ -152,31 +179,31 @@ namespace Data.Access
         /// Returns the id by searching on Name after the insert, so the value is right only while
         /// names are unique; if two rows share a name, which id comes back depends on the query.
         /// </summary>
-        public int Insert()
+        public int ny()
         {
             DbCommand command;
             try
             {
-                command = Connection.createCommand(SqlQueries.insertPermission());
-                Connection.addParameter(command, "name", DbType.String, Name);
-                Connection.addParameter(command, "description", DbType.String, Description);
-                Connection.addParameter(command, "type", DbType.Int32, (int)Type);
-                Connection.addParameter(command, "datatype", DbType.Int32, (int)DataType);
-                Connection.addParameter(command, "plugin", DbType.String, PluginName);
-                Connection.addParameter(command, "min_value", DbType.Int32, MinValue);
-                Connection.addParameter(command, "max_value", DbType.Int32, MaxValue);
-                Connection.execute(command);
+                command = jz.createCommand(SqlQueries.PermissionInsert());
+                jz.addParameter(command, "name", DbType.String, np);
+                jz.addParameter(command, "description", DbType.String, Description);
+                jz.addParameter(command, "type", DbType.Int32, (int)nr);
+                jz.addParameter(command, "datatype", DbType.Int32, (int)DataType);
+                jz.addParameter(command, "plugin", DbType.String, nt);
+                jz.addParameter(command, "min_value", DbType.Int32, MinValue);
+                jz.addParameter(command, "max_value", DbType.Int32, MaxValue);
+                jz.execute(command);
 
                 // IsDirty is set to true even though the row has just been written.
-                IsDirty = true;
+                kc = true;
 
-                command = Connection.createCommand(SqlQueries.selectPermissionIDByName());
-                Connection.addParameter(command, "name", DbType.String, Name);
-                return Connection.queryValueInt(command);
+                command = jz.createCommand(SqlQueries.PermissionSelectIdByName());
+                jz.addParameter(command, "name", DbType.String, np);
+                return jz.queryValueInt(command);
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Permission::insert() : " + exception.Message);
             }
@@ -186,24 +213,24 @@ namespace Data.Access
         {
             try
             {
-                DbCommand command = Connection.createCommand(SqlQueries.updatePermission());
-                Connection.addParameter(command, "name", DbType.String, Name);
-                Connection.addParameter(command, "description", DbType.String, Description);
-                Connection.addParameter(command, "type", DbType.Int32, (int)Type);
-                Connection.addParameter(command, "datatype", DbType.Int32, (int)DataType);
-                Connection.addParameter(command, "plugin", DbType.String, PluginName);
-                Connection.addParameter(command, "min_value", DbType.Int32, MinValue);
-                Connection.addParameter(command, "max_value", DbType.Int32, MaxValue);
+                DbCommand command = jz.createCommand(SqlQueries.PermissionUpdate());
+                jz.addParameter(command, "name", DbType.String, np);
+                jz.addParameter(command, "description", DbType.String, Description);
+                jz.addParameter(command, "type", DbType.Int32, (int)nr);
+                jz.addParameter(command, "datatype", DbType.Int32, (int)DataType);
+                jz.addParameter(command, "plugin", DbType.String, nt);
+                jz.addParameter(command, "min_value", DbType.Int32, MinValue);
+                jz.addParameter(command, "max_value", DbType.Int32, MaxValue);
                 // The row is matched on Id, which is bound last; an Id that matches no row changes
                 // nothing and raises no error.
-                Connection.addParameter(command, "id", DbType.Int32, Id);
-                Connection.execute(command);
+                jz.addParameter(command, "id", DbType.Int32, no);
+                jz.execute(command);
 
-                IsDirty = true;
+                kc = true;
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Permission::update() : " + exception.Message);
             }
@@ -216,13 +243,13 @@ namespace Data.Access
         {
             try
             {
-                DbCommand command = Connection.createCommand(SqlQueries.deletePermission());
-                Connection.addParameter(command, "id", DbType.Int32, id);
-                Connection.execute(command);
+                DbCommand command = jz.createCommand(SqlQueries.PermissionDeleteById());
+                jz.addParameter(command, "id", DbType.Int32, id);
+                jz.execute(command);
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Permission::delete() : " + exception.Message);
             }
@@ -231,16 +258,16 @@ namespace Data.Access
         /// <summary>
         /// Checks by Name rather than Id, so it reports true when any other row has the same name.
         /// </summary>
-        public bool Exists()
+        public bool nz()
         {
-            return ExistsByName(Connection, Name);
+            return ExistsByName(jz, np);
         }
 
         public static bool ExistsByName(DbConn connection, String name)
         {
             try
             {
-                DbCommand command = connection.createCommand(SqlQueries.existsPermissionByName());
+                DbCommand command = connection.createCommand(SqlQueries.PermissionCountByName());
                 connection.addParameter(command, "name", DbType.String, name);
 
                 int count = connection.queryValueInt(command);
@@ -248,7 +275,7 @@ namespace Data.Access
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Permission::exists() : " + exception.Message);
             }
@@ -258,7 +285,7 @@ namespace Data.Access
         {
             try
             {
-                DbCommand command = connection.createCommand(SqlQueries.existsPermissionByID());
+                DbCommand command = connection.createCommand(SqlQueries.PermissionCountById());
                 connection.addParameter(command, "id", DbType.Int32, id);
 
                 int count = connection.queryValueInt(command);
@@ -266,29 +293,29 @@ namespace Data.Access
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Permission::exists() : " + exception.Message);
             }
         }
 
-        public static List<Permission> GetAll(DbConn connection)
+        public static List<PermissionDefinition> nw(DbConn connection)
         {
             DbCommand command;
             DbResult result;
-            List<Permission> permissions;
+            List<PermissionDefinition> permissions;
             try
             {
-                permissions = new List<Permission>();
+                permissions = new List<PermissionDefinition>();
 
-                command = connection.createCommand(SqlQueries.selectAllPermissions());
+                command = connection.createCommand(SqlQueries.PermissionSelectAllOrdered());
                 result = connection.query(command);
 
                 // Each row becomes its own Permission that shares this connection; an empty result
                 // gives an empty list, never null.
                 while (!result.eof())
                 {
-                    Permission permission = new Permission(connection, result);
+                    PermissionDefinition permission = new PermissionDefinition(connection, result);
                     permissions.Add(permission);
 
                     result.nextRow();
@@ -298,7 +325,7 @@ namespace Data.Access
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Permission::getAll() : " + exception.Message);
             }
@@ -326,59 +353,59 @@ namespace Data.Access
             /// </summary>
             internal static void Serialize(object target)
             {
-                Permission permission = (Permission)target;
+                PermissionDefinition permission = (PermissionDefinition)target;
                 StringBuilder state = new StringBuilder();
 
-                state.Append(permission.FormatInt(permission.Id));
-                state.Append(permission.FormatString(permission.Name));
-                state.Append(permission.FormatString(permission.Description));
-                state.Append(permission.FormatInt((int)permission.Type));
-                state.Append(permission.FormatInt((int)permission.DataType));
-                state.Append(permission.FormatString(permission.PluginName));
-                state.Append(permission.FormatInt(permission.MinValue));
-                state.Append(permission.FormatInt(permission.MaxValue));
+                state.Append(permission.ke(permission.no));
+                state.Append(permission.kf(permission.np));
+                state.Append(permission.kf(permission.Description));
+                state.Append(permission.ke((int)permission.nr));
+                state.Append(permission.ke((int)permission.DataType));
+                state.Append(permission.kf(permission.nt));
+                state.Append(permission.ke(permission.MinValue));
+                state.Append(permission.ke(permission.MaxValue));
 
-                permission.SerializedState = state.ToString();
+                ((DbRecord)permission).kb = state.ToString();
 
-                permission.IsDirty = false;
+                permission.kc = false;
             }
 
             internal static void ClearDirty(object target)
             {
-                ((Permission)target).IsDirty = false;
+                ((PermissionDefinition)target).kc = false;
             }
 
             internal static void SetField(object target, String key, String value)
             {
-                Permission permission = (Permission)target;
+                PermissionDefinition permission = (PermissionDefinition)target;
 
                 // Unknown keys are silently ignored.
                 switch (key)
                 {
                     case "id":
-                        permission.Id = permission.ParseInt(value);
+                        permission.no = permission.bdi(value);
                         break;
                     case "name":
                         // Name and Description are trimmed, but plugin is stored exactly as given.
-                        permission.Name = value.Trim();
+                        permission.np = value.Trim();
                         break;
                     case "description":
                         permission.Description = value.Trim();
                         break;
                     case "type":
-                        permission.Type = (Permission.PermissionType)permission.ParseInt(value);
+                        permission.nr = (PermissionDefinition.PermissionScope)permission.bdi(value);
                         break;
                     case "datatype":
-                        permission.DataType = (Permission.PermissionDataType)permission.ParseInt(value);
+                        permission.DataType = (PermissionDefinition.PermissionValueType)permission.bdi(value);
                         break;
                     case "plugin":
-                        permission.PluginName = value;
+                        permission.nt = value;
                         break;
                     case "min_value":
-                        permission.MinValue = permission.ParseInt(value);
+                        permission.MinValue = permission.bdi(value);
                         break;
                     case "max_value":
-                        permission.MaxValue = permission.ParseInt(value);
+                        permission.MaxValue = permission.bdi(value);
                         break;
                 }
             }
@@ -388,14 +415,14 @@ namespace Data.Access
             /// </summary>
             internal static void WriteFields(object target, XmlWriter writer)
             {
-                Permission permission = (Permission)target;
+                PermissionDefinition permission = (PermissionDefinition)target;
 
-                writer.WriteElementString("id", permission.Id.ToString());
-                writer.WriteElementString("name", permission.Name);
+                writer.WriteElementString("id", permission.no.ToString());
+                writer.WriteElementString("name", permission.np);
                 writer.WriteElementString("description", permission.Description);
-                writer.WriteElementString("type", ((int)permission.Type).ToString());
+                writer.WriteElementString("type", ((int)permission.nr).ToString());
                 writer.WriteElementString("datatype", ((int)permission.DataType).ToString());
-                writer.WriteElementString("plugin", permission.PluginName);
+                writer.WriteElementString("plugin", permission.nt);
                 writer.WriteElementString("min_value", permission.MinValue.ToString());
                 writer.WriteElementString("max_value", permission.MaxValue.ToString());
             }

@@ -8,40 +8,45 @@ using System.Xml;
 using Quaravel.Database;
 using Quaravel.Server.Library;
 
-namespace Data.Access
+namespace ServerCore
 {
-    public sealed partial class Plugin : DbRecord
+    public sealed partial class PluginEntry : DbRecord
     {
+        public string oh;
+        public int oi;
+        public int oj;
+        public int ok;
+
         /// <summary>
         /// Id is a string key here, and a record is identified by Id together with ServerId.
         /// </summary>
-        public Plugin(DbConn connection) : base("sv_plugin", connection)
+        public PluginEntry(DbConn connection) : base("sv_plugin", connection)
         {
-            Id = "";
+            oh = "";
         }
 
         /// <summary>
         /// Load returns false when no row matches, and that result is discarded, so a missing
         /// plugin leaves Id empty without any error.
         /// </summary>
-        public Plugin(DbConn connection, String id, int serverId) : base("sv_plugin", connection)
+        public PluginEntry(DbConn connection, String id, int serverId) : base("sv_plugin", connection)
         {
-            Id = "";
+            oh = "";
             this.Load(id, serverId);
         }
 
-        public Plugin(DbConn connection, DbResult result) : base("sv_plugin", connection)
+        public PluginEntry(DbConn connection, DbResult result) : base("sv_plugin", connection)
         {
-            Id = "";
+            oh = "";
             this.ReadFields(result);
         }
 
-        public override void Serialize()
+        public override void BuildSql()
         {
             PluginSerializer.Serialize(this);
         }
 
-        public override void ClearDirty()
+        public override void BuildXml()
         {
             PluginSerializer.ClearDirty(this);
         }
@@ -53,16 +58,16 @@ namespace Data.Access
         {
             try
             {
-                Id = result.fieldString("id");
-                ServerId = result.fieldInt("server_id");
-                FileQuota = result.fieldInt("filequota");
-                UsedQuota = result.fieldInt("usedquota");
+                oh = result.fieldString("id");
+                oi = result.fieldInt("server_id");
+                oj = result.fieldInt("filequota");
+                ok = result.fieldInt("usedquota");
 
-                IsDirty = true;
+                kc = true;
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Plugin::readFields() : " + exception.Message);
             }
@@ -72,10 +77,10 @@ namespace Data.Access
         {
             try
             {
-                DbCommand command = Connection.createCommand(SqlQueries.selectPlugin());
-                Connection.addParameter(command, "id", DbType.String, id);
-                Connection.addParameter(command, "server_id", DbType.Int32, serverId);
-                DbResult result = Connection.query(command);
+                DbCommand command = jz.createCommand(SqlQueries.PluginSelectByIdAndServer());
+                jz.addParameter(command, "id", DbType.String, id);
+                jz.addParameter(command, "server_id", DbType.Int32, serverId);
+                DbResult result = jz.query(command);
                 if (result.eof())
                     return false;
                 this.ReadFields(result);
@@ -83,7 +88,7 @@ namespace Data.Access
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Plugin::select() : " + exception.Message);
             }
@@ -93,23 +98,23 @@ namespace Data.Access
         /// Unlike Permission and Role, this returns nothing, because the caller already supplies
         /// the string key.
         /// </summary>
-        public void Insert()
+        public void I()
         {
             DbCommand insert;
             try
             {
-                insert = Connection.createCommand(SqlQueries.insertPlugin());
-                Connection.addParameter(insert, "id", DbType.String, Id);
-                Connection.addParameter(insert, "server_id", DbType.Int32, ServerId);
-                Connection.addParameter(insert, "filequota", DbType.Int32, FileQuota);
-                Connection.addParameter(insert, "usedquota", DbType.Int32, UsedQuota);
-                Connection.execute(insert);
+                insert = jz.createCommand(SqlQueries.PluginInsert());
+                jz.addParameter(insert, "id", DbType.String, oh);
+                jz.addParameter(insert, "server_id", DbType.Int32, oi);
+                jz.addParameter(insert, "filequota", DbType.Int32, oj);
+                jz.addParameter(insert, "usedquota", DbType.Int32, ok);
+                jz.execute(insert);
 
-                IsDirty = true;
+                kc = true;
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Plugin::insert() : " + exception.Message);
             }
@@ -119,22 +124,22 @@ namespace Data.Access
         /// Only Id is bound and ServerId is not, so the update cannot pick out a single server's
         /// row unless the query does that some other way.
         /// </summary>
-        public void Update()
+        public void j()
         {
             DbCommand command;
             try
             {
-                command = Connection.createCommand(SqlQueries.updatePlugin());
-                Connection.addParameter(command, "id", DbType.String, Id);
-                Connection.addParameter(command, "filequota", DbType.Int32, FileQuota);
-                Connection.addParameter(command, "usedquota", DbType.Int32, UsedQuota);
-                Connection.execute(command);
+                command = jz.createCommand(SqlQueries.PluginUpdate());
+                jz.addParameter(command, "id", DbType.String, oh);
+                jz.addParameter(command, "filequota", DbType.Int32, oj);
+                jz.addParameter(command, "usedquota", DbType.Int32, ok);
+                jz.execute(command);
 
-                IsDirty = true;
+                kc = true;
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Plugin::update() : " + exception.Message);
             }
@@ -144,40 +149,40 @@ namespace Data.Access
         /// Static so a plugin can be deleted by key without loading it first; DeleteSelf passes
         /// this record's own key.
         /// </summary>
-        public static void Delete(DbConn connection, String id, int serverId)
+        public static void ol(DbConn connection, String id, int serverId)
         {
             DbCommand command;
             try
             {
-                command = connection.createCommand(SqlQueries.deletePlugin());
+                command = connection.createCommand(SqlQueries.PluginDeleteByIdAndServer());
                 connection.addParameter(command, "id", DbType.String, id);
                 connection.addParameter(command, "server_id", DbType.Int32, serverId);
                 connection.execute(command);
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Plugin::delete() : " + exception.Message);
             }
         }
 
-        public void DeleteSelf()
+        public void J()
         {
-            Plugin.Delete(Connection, Id, ServerId);
+            PluginEntry.ol(jz, oh, oi);
         }
 
         public bool Exists()
         {
-            return Plugin.ExistsForServer(Connection, Id, ServerId);
+            return PluginEntry.bdu(jz, oh, oi);
         }
 
-        public static bool ExistsForServer(DbConn connection, String id, int serverId)
+        public static bool bdu(DbConn connection, String id, int serverId)
         {
             DbCommand command;
             try
             {
-                command = connection.createCommand(SqlQueries.existsPlugin());
+                command = connection.createCommand(SqlQueries.PluginCountByIdAndServer());
                 connection.addParameter(command, "id", DbType.String, id);
                 connection.addParameter(command, "server_id", DbType.Int32, serverId);
 
@@ -186,7 +191,7 @@ namespace Data.Access
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Plugin::exists() : " + exception.Message);
             }
@@ -195,22 +200,22 @@ namespace Data.Access
         /// <summary>
         /// An empty result gives an empty list.
         /// </summary>
-        public static List<Plugin> GetAllForServer(DbConn connection, int serverId)
+        public static List<PluginEntry> ol(DbConn connection, int serverId)
         {
             DbCommand command;
             DbResult result;
-            List<Plugin> plugins;
+            List<PluginEntry> plugins;
             try
             {
-                plugins = new List<Plugin>();
+                plugins = new List<PluginEntry>();
 
-                command = connection.createCommand(SqlQueries.selectAllPluginsForServer());
+                command = connection.createCommand(SqlQueries.PluginSelectByServer());
                 connection.addParameter(command, "server_id", DbType.Int32, serverId);
                 result = connection.query(command);
 
                 while (!result.eof())
                 {
-                    Plugin plugin = new Plugin(connection, result);
+                    PluginEntry plugin = new PluginEntry(connection, result);
                     plugins.Add(plugin);
 
                     result.nextRow();
@@ -220,7 +225,7 @@ namespace Data.Access
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Plugin::getAllForServer() : " + exception.Message);
             }
@@ -240,27 +245,27 @@ namespace Data.Access
         {
             internal static void Serialize(object target)
             {
-                Plugin plugin = (Plugin)target;
+                PluginEntry plugin = (PluginEntry)target;
                 StringBuilder state = new StringBuilder();
 
-                state.Append(plugin.FormatString(plugin.Id));
-                state.Append(plugin.FormatInt(plugin.ServerId));
-                state.Append(plugin.FormatInt(plugin.FileQuota));
-                state.Append(plugin.FormatInt(plugin.UsedQuota));
+                state.Append(plugin.kf(plugin.oh));
+                state.Append(plugin.ke(plugin.oi));
+                state.Append(plugin.ke(plugin.oj));
+                state.Append(plugin.ke(plugin.ok));
 
-                plugin.SerializedState = state.ToString();
+                plugin.kb = state.ToString();
 
-                plugin.IsDirty = false;
+                plugin.kc = false;
             }
 
             internal static void ClearDirty(object target)
             {
-                ((Plugin)target).IsDirty = false;
+                ((PluginEntry)target).kc = false;
             }
 
             internal static void SetField(object target, String key, String value)
             {
-                Plugin plugin = (Plugin)target;
+                PluginEntry plugin = (PluginEntry)target;
 
                 // The keys file_quota and used_quota differ from the column names filequota and
                 // usedquota, but they match the XML element names below, so XML output can be fed
@@ -269,28 +274,28 @@ namespace Data.Access
                 {
                     case "id":
                         // The id is trimmed, but the other keys go through ParseInt unchanged.
-                        plugin.Id = value.Trim();
+                        plugin.oh = value.Trim();
                         break;
                     case "server_id":
-                        plugin.ServerId = plugin.ParseInt(value);
+                        plugin.oi = plugin.bdi(value);
                         break;
                     case "file_quota":
-                        plugin.FileQuota = plugin.ParseInt(value);
+                        plugin.oj = plugin.bdi(value);
                         break;
                     case "used_quota":
-                        plugin.UsedQuota = plugin.ParseInt(value);
+                        plugin.ok = plugin.bdi(value);
                         break;
                 }
             }
 
             internal static void WriteFields(object target, XmlWriter writer)
             {
-                Plugin plugin = (Plugin)target;
+                PluginEntry plugin = (PluginEntry)target;
 
-                writer.WriteElementString("id", plugin.Id);
-                writer.WriteElementString("server_id", plugin.ServerId.ToString());
-                writer.WriteElementString("file_quota", plugin.FileQuota.ToString());
-                writer.WriteElementString("used_quota", plugin.UsedQuota.ToString());
+                writer.WriteElementString("id", plugin.oh);
+                writer.WriteElementString("server_id", plugin.oi.ToString());
+                writer.WriteElementString("file_quota", plugin.oj.ToString());
+                writer.WriteElementString("used_quota", plugin.ok.ToString());
             }
         }
     }

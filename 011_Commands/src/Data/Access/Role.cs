@@ -8,16 +8,21 @@ using System.Xml;
 using Quaravel.Database;
 using Quaravel.Server.Library;
 
-namespace Data.Access
+namespace ServerCore
 {
     public sealed partial class Role : DbRecord
     {
+        public int oo;
+        public string op;
+        public int oq;
+        public int os;
+
         /// <summary>
         /// Name starts empty, so an unloaded role writes an empty string rather than null.
         /// </summary>
         public Role(DbConn connection) : base("sv_role", connection)
         {
-            Name = "";
+            op = "";
         }
 
         /// <summary>
@@ -26,22 +31,22 @@ namespace Data.Access
         /// </summary>
         public Role(DbConn connection, int id) : base("sv_role", connection)
         {
-            Name = "";
+            op = "";
             Load(id);
         }
 
         public Role(DbConn connection, DbResult result) : base("sv_role", connection)
         {
-            Name = "";
+            op = "";
             this.ReadFields(result);
         }
 
-        public override void Serialize()
+        public override void BuildSql()
         {
             RoleSerializer.Serialize(this);
         }
 
-        public override void ClearDirty()
+        public override void BuildXml()
         {
             RoleSerializer.ClearDirty(this);
         }
@@ -54,15 +59,15 @@ namespace Data.Access
         {
             try
             {
-                Id = result.fieldInt("id");
-                Name = result.fieldString("name");
-                ServerId = result.fieldInt("server_id");
+                oo = result.fieldInt("id");
+                op = result.fieldString("name");
+                oq = result.fieldInt("server_id");
 
-                IsDirty = true;
+                kc = true;
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Role::readFields() : " + exception.Message);
             }
@@ -72,9 +77,9 @@ namespace Data.Access
         {
             try
             {
-                DbCommand command = Connection.createCommand(SqlQueries.selectRole());
-                Connection.addParameter(command, "id", DbType.Int32, id);
-                DbResult result = Connection.query(command);
+                DbCommand command = jz.createCommand(SqlQueries.RoleSelectById());
+                jz.addParameter(command, "id", DbType.Int32, id);
+                DbResult result = jz.query(command);
                 if (result.eof())
                     return false;
                 this.ReadFields(result);
@@ -82,7 +87,7 @@ namespace Data.Access
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Role::select() : " + exception.Message);
             }
@@ -92,25 +97,25 @@ namespace Data.Access
         /// The new id is looked up by Name alone, even though roles belong to a server, so two
         /// servers with roles of the same name can return the wrong id.
         /// </summary>
-        public int Insert()
+        public int ov()
         {
             DbCommand command;
             try
             {
-                command = Connection.createCommand(SqlQueries.insertRole());
-                Connection.addParameter(command, "name", DbType.String, Name);
-                Connection.addParameter(command, "server_id", DbType.Int32, ServerId);
-                Connection.execute(command);
+                command = jz.createCommand(SqlQueries.RoleInsert());
+                jz.addParameter(command, "name", DbType.String, op);
+                jz.addParameter(command, "server_id", DbType.Int32, oq);
+                jz.execute(command);
 
-                IsDirty = true;
+                kc = true;
 
-                command = Connection.createCommand(SqlQueries.selectRoleIDByName());
-                Connection.addParameter(command, "name", DbType.String, Name);
-                return Connection.queryValueInt(command);
+                command = jz.createCommand(SqlQueries.RoleSelectMaxIdByName());
+                jz.addParameter(command, "name", DbType.String, op);
+                return jz.queryValueInt(command);
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Role::insert() : " + exception.Message);
             }
@@ -120,18 +125,18 @@ namespace Data.Access
         {
             try
             {
-                DbCommand command = Connection.createCommand(SqlQueries.updateRole());
-                Connection.addParameter(command, "name", DbType.String, Name);
-                Connection.addParameter(command, "server_id", DbType.Int32, ServerId);
+                DbCommand command = jz.createCommand(SqlQueries.RoleUpdate());
+                jz.addParameter(command, "name", DbType.String, op);
+                jz.addParameter(command, "server_id", DbType.Int32, oq);
                 // Matched on Id, which is bound last; ServerId can be changed by this update.
-                Connection.addParameter(command, "id", DbType.Int32, Id);
-                Connection.execute(command);
+                jz.addParameter(command, "id", DbType.Int32, oo);
+                jz.execute(command);
 
-                IsDirty = true;
+                kc = true;
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Role::update() : " + exception.Message);
             }
@@ -141,22 +146,22 @@ namespace Data.Access
         /// Deletes only the role row itself; rows for that role in RolePermission are removed
         /// separately through DeleteForRole.
         /// </summary>
-        public void DeleteSelf()
+        public void J()
         {
-            Role.DeleteById(Connection, Id);
+            Role.DeleteById(jz, oo);
         }
 
         public static void DeleteById(DbConn connection, int id)
         {
             try
             {
-                DbCommand command = connection.createCommand(SqlQueries.deleteRole());
+                DbCommand command = connection.createCommand(SqlQueries.RoleDeleteById());
                 connection.addParameter(command, "id", DbType.Int32, id);
                 connection.execute(command);
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Role::delete() : " + exception.Message);
             }
@@ -164,7 +169,7 @@ namespace Data.Access
 
         public bool Exists()
         {
-            return Role.ExistsById(Connection, Id);
+            return Role.ExistsById(jz, oo);
         }
 
         /// <summary>
@@ -174,7 +179,7 @@ namespace Data.Access
         {
             try
             {
-                DbCommand command = connection.createCommand(SqlQueries.existsRoleByID());
+                DbCommand command = connection.createCommand(SqlQueries.RoleCountById());
                 connection.addParameter(command, "id", DbType.Int32, id);
 
                 int count = connection.queryValueInt(command);
@@ -182,7 +187,7 @@ namespace Data.Access
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Role::exists() : " + exception.Message);
             }
@@ -192,7 +197,7 @@ namespace Data.Access
         {
             try
             {
-                DbCommand command = connection.createCommand(SqlQueries.existsRoleByIDOnServer());
+                DbCommand command = connection.createCommand(SqlQueries.RoleCountByIdAndServer());
                 connection.addParameter(command, "id", DbType.Int32, id);
                 connection.addParameter(command, "server_id", DbType.Int32, serverId);
 
@@ -201,7 +206,7 @@ namespace Data.Access
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Role::existsOnServer() : " + exception.Message);
             }
@@ -219,7 +224,7 @@ namespace Data.Access
             {
                 roles = new List<Role>();
 
-                command = connection.createCommand(SqlQueries.selectAllRoles());
+                command = connection.createCommand(SqlQueries.RoleSelectAllOrdered());
                 result = connection.query(command);
 
                 while (!result.eof())
@@ -234,13 +239,13 @@ namespace Data.Access
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Role::getAll() : " + exception.Message);
             }
         }
 
-        public static List<Role> GetAllForServer(DbConn connection, int serverId)
+        public static List<Role> bdv(DbConn connection, int serverId)
         {
             DbCommand command;
             DbResult result;
@@ -249,7 +254,7 @@ namespace Data.Access
             {
                 roles = new List<Role>();
 
-                command = connection.createCommand(SqlQueries.selectAllRolesForServer());
+                command = connection.createCommand(SqlQueries.RoleSelectByServer());
                 connection.addParameter(command, "server_id", DbType.Int32, serverId);
                 result = connection.query(command);
 
@@ -265,7 +270,7 @@ namespace Data.Access
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_Role::getAllForServer() : " + exception.Message);
             }
@@ -288,18 +293,18 @@ namespace Data.Access
                 Role role = (Role)target;
                 StringBuilder state = new StringBuilder();
 
-                state.Append(role.FormatInt(role.Id));
-                state.Append(role.FormatString(role.Name));
-                state.Append(role.FormatInt(role.ServerId));
+                state.Append(role.ke(role.oo));
+                state.Append(role.kf(role.op));
+                state.Append(role.ke(role.oq));
 
-                role.SerializedState = state.ToString();
+                role.kb = state.ToString();
 
-                role.IsDirty = false;
+                role.kc = false;
             }
 
             internal static void ClearDirty(object target)
             {
-                ((Role)target).IsDirty = false;
+                ((Role)target).kc = false;
             }
 
             internal static void SetField(object target, String key, String value)
@@ -309,14 +314,14 @@ namespace Data.Access
                 switch (key)
                 {
                     case "id":
-                        role.Id = role.ParseInt(value);
+                        role.oo = role.bdi(value);
                         break;
                     case "name":
                         // The role name is stored without trimming, unlike Permission's name.
-                        role.Name = value;
+                        role.op = value;
                         break;
                     case "server_id":
-                        role.ServerId = role.ParseInt(value);
+                        role.oq = role.bdi(value);
                         break;
                 }
             }
@@ -325,9 +330,9 @@ namespace Data.Access
             {
                 Role role = (Role)target;
 
-                writer.WriteElementString("id", role.Id.ToString());
-                writer.WriteElementString("name", role.Name);
-                writer.WriteElementString("server_id", role.ServerId.ToString());
+                writer.WriteElementString("id", role.oo.ToString());
+                writer.WriteElementString("name", role.op);
+                writer.WriteElementString("server_id", role.oq.ToString());
             }
         }
     }

@@ -8,10 +8,15 @@ using System.Xml;
 using Quaravel.Database;
 using Quaravel.Server.Library;
 
-namespace Data.Access
+namespace ServerCore
 {
     public sealed partial class RolePermission : DbRecord
     {
+        public int oy;
+        public int oz;
+        public int pa;
+        public int pb;
+
         /// <summary>
         /// A RolePermission has no id of its own; it is identified by RoleId together with
         /// PermissionId.
@@ -34,12 +39,12 @@ namespace Data.Access
             ReadFields(result);
         }
 
-        public override void Serialize()
+        public override void BuildSql()
         {
             RolePermissionSerializer.Serialize(this);
         }
 
-        public override void ClearDirty()
+        public override void BuildXml()
         {
             RolePermissionSerializer.ClearDirty(this);
         }
@@ -48,19 +53,19 @@ namespace Data.Access
         {
             try
             {
-                RoleId = result.fieldInt("role_id");
-                PermissionId = result.fieldInt("permission_id");
+                oy = result.fieldInt("role_id");
+                oz = result.fieldInt("permission_id");
                 // MayExecute and MayAssign are stored and handled as plain integers; nothing here
                 // limits them to 0 or 1.
-                MayExecute = result.fieldInt("may_execute");
-                MayAssign = result.fieldInt("may_assign");
+                pa = result.fieldInt("may_execute");
+                pb = result.fieldInt("may_assign");
 
                 // Sets IsDirty to true after reading, as the other records do.
-                IsDirty = true;
+                kc = true;
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_RolePermission::readFields() : " + exception.Message);
             }
@@ -70,10 +75,10 @@ namespace Data.Access
         {
             try
             {
-                DbCommand command = Connection.createCommand(SqlQueries.selectRolePermission());
-                Connection.addParameter(command, "role_id", DbType.Int32, roleId);
-                Connection.addParameter(command, "permission_id", DbType.Int32, permissionId);
-                DbResult result = Connection.query(command);
+                DbCommand command = jz.createCommand(SqlQueries.RolePermissionSelectByRoleAndPermission());
+                jz.addParameter(command, "role_id", DbType.Int32, roleId);
+                jz.addParameter(command, "permission_id", DbType.Int32, permissionId);
+                DbResult result = jz.query(command);
                 if (result.eof())
                     return false;
 
@@ -82,29 +87,29 @@ namespace Data.Access
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_RolePermission::select() : " + exception.Message);
             }
         }
 
-        public void Insert()
+        public void I()
         {
             DbCommand command;
             try
             {
-                command = Connection.createCommand(SqlQueries.insertRolePermission());
-                Connection.addParameter(command, "role_id", DbType.Int32, RoleId);
-                Connection.addParameter(command, "permission_id", DbType.Int32, PermissionId);
-                Connection.addParameter(command, "may_execute", DbType.Int32, MayExecute);
-                Connection.addParameter(command, "may_assign", DbType.Int32, MayAssign);
-                Connection.execute(command);
+                command = jz.createCommand(SqlQueries.RolePermissionInsert());
+                jz.addParameter(command, "role_id", DbType.Int32, oy);
+                jz.addParameter(command, "permission_id", DbType.Int32, oz);
+                jz.addParameter(command, "may_execute", DbType.Int32, pa);
+                jz.addParameter(command, "may_assign", DbType.Int32, pb);
+                jz.execute(command);
 
-                IsDirty = true;
+                kc = true;
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_RolePermission::insert() : " + exception.Message);
             }
@@ -119,18 +124,18 @@ namespace Data.Access
             DbCommand command;
             try
             {
-                command = Connection.createCommand(SqlQueries.updateRolePermission());
-                Connection.addParameter(command, "role_id", DbType.Int32, RoleId);
-                Connection.addParameter(command, "permission_id", DbType.Int32, PermissionId);
-                Connection.addParameter(command, "may_execute", DbType.Int32, MayExecute);
-                Connection.addParameter(command, "may_assign", DbType.Int32, MayAssign);
-                Connection.execute(command);
+                command = jz.createCommand(SqlQueries.RolePermissionUpdate());
+                jz.addParameter(command, "role_id", DbType.Int32, oy);
+                jz.addParameter(command, "permission_id", DbType.Int32, oz);
+                jz.addParameter(command, "may_execute", DbType.Int32, pa);
+                jz.addParameter(command, "may_assign", DbType.Int32, pb);
+                jz.execute(command);
 
-                IsDirty = true;
+                kc = true;
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_RolePermission::update() : " + exception.Message);
             }
@@ -144,14 +149,14 @@ namespace Data.Access
             DbCommand command;
             try
             {
-                command = Connection.createCommand(SqlQueries.deleteRolePermission());
-                Connection.addParameter(command, "role_id", DbType.Int32, roleId);
-                Connection.addParameter(command, "permission_id", DbType.Int32, permissionId);
-                Connection.execute(command);
+                command = jz.createCommand(SqlQueries.RolePermissionDeleteByRoleAndPermission());
+                jz.addParameter(command, "role_id", DbType.Int32, roleId);
+                jz.addParameter(command, "permission_id", DbType.Int32, permissionId);
+                jz.execute(command);
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_RolePermission::delete() : " + exception.Message);
             }
@@ -160,18 +165,18 @@ namespace Data.Access
         /// <summary>
         /// Removes every permission row for the role; use it together with Role.DeleteById.
         /// </summary>
-        public static void DeleteForRole(DbConn connection, int roleId)
+        public static void pe(DbConn connection, int roleId)
         {
             DbCommand command;
             try
             {
-                command = connection.createCommand(SqlQueries.deleteRolePermissionsForRole());
+                command = connection.createCommand(SqlQueries.RolePermissionDeleteByRole());
                 connection.addParameter(command, "role_id", DbType.Int32, roleId);
                 connection.execute(command);
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_RolePermission::deleteForRole() : " + exception.Message);
             }
@@ -179,7 +184,7 @@ namespace Data.Access
 
         public bool Exists()
         {
-            return (RolePermission.HasPermission(Connection, RoleId, PermissionId));
+            return (RolePermission.HasPermission(jz, oy, oz));
         }
 
         /// <summary>
@@ -190,7 +195,7 @@ namespace Data.Access
         {
             try
             {
-                DbCommand command = connection.createCommand(SqlQueries.existsRolePermission());
+                DbCommand command = connection.createCommand(SqlQueries.RolePermissionCountByRoleAndPermission());
                 connection.addParameter(command, "role_id", DbType.Int32, roleId);
                 connection.addParameter(command, "permission_id", DbType.Int32, permissionId);
 
@@ -199,7 +204,7 @@ namespace Data.Access
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_RolePermission::exists() : " + exception.Message);
             }
@@ -208,7 +213,7 @@ namespace Data.Access
         /// <summary>
         /// An empty result gives an empty list.
         /// </summary>
-        public static List<RolePermission> GetAllForRole(DbConn connection, int roleId)
+        public static List<RolePermission> pc(DbConn connection, int roleId)
         {
             DbCommand command;
             DbResult result;
@@ -217,7 +222,7 @@ namespace Data.Access
             {
                 rolePermissions = new List<RolePermission>();
 
-                command = connection.createCommand(SqlQueries.selectAllPermissionsForRole());
+                command = connection.createCommand(SqlQueries.RolePermissionSelectByRole());
                 connection.addParameter(command, "role_id", DbType.Int32, roleId);
                 result = connection.query(command);
 
@@ -233,7 +238,7 @@ namespace Data.Access
             }
             catch (Exception exception)
             {
-                SvServer.addToLogFile(exception);
+                SvServer.aox(exception);
 
                 throw new Exception("Data_RolePermission::getAllPermissionsForRole() : " + exception.Message);
             }
@@ -264,19 +269,19 @@ namespace Data.Access
                 RolePermission rolePermission = (RolePermission)target;
                 StringBuilder state = new StringBuilder();
 
-                state.Append(rolePermission.FormatInt(rolePermission.RoleId));
-                state.Append(rolePermission.FormatInt(rolePermission.PermissionId));
-                state.Append(rolePermission.FormatInt(rolePermission.MayExecute));
-                state.Append(rolePermission.FormatInt(rolePermission.MayAssign));
+                state.Append(rolePermission.ke(rolePermission.oy));
+                state.Append(rolePermission.ke(rolePermission.oz));
+                state.Append(rolePermission.ke(rolePermission.pa));
+                state.Append(rolePermission.ke(rolePermission.pb));
 
-                rolePermission.SerializedState = state.ToString();
+                rolePermission.kb = state.ToString();
 
-                rolePermission.IsDirty = false;
+                rolePermission.kc = false;
             }
 
             internal static void ClearDirty(object target)
             {
-                ((RolePermission)target).IsDirty = false;
+                ((RolePermission)target).kc = false;
             }
 
             internal static void SetField(object target, String key, String value)
@@ -286,16 +291,16 @@ namespace Data.Access
                 switch (key)
                 {
                     case "role_id":
-                        rolePermission.RoleId = rolePermission.ParseInt(value);
+                        rolePermission.oy = rolePermission.bdi(value);
                         break;
                     case "permission_id":
-                        rolePermission.PermissionId = rolePermission.ParseInt(value);
+                        rolePermission.oz = rolePermission.bdi(value);
                         break;
                     case "may_execute":
-                        rolePermission.MayExecute = rolePermission.ParseInt(value);
+                        rolePermission.pa = rolePermission.bdi(value);
                         break;
                     case "may_assign":
-                        rolePermission.MayAssign = rolePermission.ParseInt(value);
+                        rolePermission.pb = rolePermission.bdi(value);
                         break;
                 }
             }
@@ -304,10 +309,10 @@ namespace Data.Access
             {
                 RolePermission rolePermission = (RolePermission)target;
 
-                writer.WriteElementString("role_id", rolePermission.RoleId.ToString());
-                writer.WriteElementString("permission_id", rolePermission.PermissionId.ToString());
-                writer.WriteElementString("may_execute", rolePermission.MayExecute.ToString());
-                writer.WriteElementString("may_assign", rolePermission.MayAssign.ToString());
+                writer.WriteElementString("role_id", rolePermission.oy.ToString());
+                writer.WriteElementString("permission_id", rolePermission.oz.ToString());
+                writer.WriteElementString("may_execute", rolePermission.pa.ToString());
+                writer.WriteElementString("may_assign", rolePermission.pb.ToString());
             }
         }
     }

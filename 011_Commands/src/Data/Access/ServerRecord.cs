@@ -3,45 +3,45 @@ using System.Collections.Generic;
 using System.Data.Common;
 using Quaravel.Database;
 
-namespace Data.Access
+namespace ServerCore
 {
     /// <summary>
     /// One row of the sv_server table. kb holds the full state, ka holds the key state, and kc is
     /// cleared when either is rebuilt and set after a load or save.
     /// </summary>
-    public sealed class ServerRecord : DbRecord
+    public sealed class LoginInfo : DbRecord
 	{
-		public int Id;
-		public int MaxUsers;
-		public string Name = "";
-		public string Description = "";
-		public string Password = "";
-		public DateTime DateCreated = default(DateTime);
-		public int Port;
-		public bool Active;
-		public bool NoAnonymous;
-		public string HomepageUrl = "";
-		public bool Register;
-		public bool ListOnSvNetwork;
-		public int AnonRole;
-		public int RegRole;
+		public int pg;
+		public int ph;
+		public string pi = "";
+		public string pj = "";
+		public string pk = "";
+		public DateTime pl = default(DateTime);
+		public int pm;
+		public bool pn;
+		public bool po;
+		public string pp = "";
+		public bool pq;
+		public bool pr;
+		public int ps;
+		public int pt;
 		/// <summary>
 		/// These defaults apply only to records that are built empty and never read from the
 		/// database. ReadFields overwrites them.
 		/// </summary>
-		public int DefaultQuality = 8;
-		public string DefaultCodec = "SPEX";
-		public bool MaintenanceMode;
-		public string MaintenanceMessage = "";
-		public string MaintenanceAltServer = "";
-		public string Redirect = "";
-		public bool RedirectActive;
-		public string BannerUrl = "";
-		public string BannerLinkUrl = "";
-		public bool BannerActive;
+		public int pu = 8;
+		public string pv = "SPEX";
+		public bool pw;
+		public string px = "";
+		public string py = "";
+		public string pz = "";
+		public bool qa;
+		public string qb = "";
+		public string qc = "";
+		public bool qd;
 		public int DefaultChannelId;
 
-		public ServerRecord(DbConn c) : base("sv_server", c)
+		public LoginInfo(DbConn c) : base("sv_server", c)
 		{
 		}
 
@@ -49,33 +49,33 @@ namespace Data.Access
 		/// Loads the row at once. Any failure is thrown out of the constructor, so no half-built
 		/// record is returned.
 		/// </summary>
-		public ServerRecord(DbConn parent_conn, int serverid) : base("sv_server", parent_conn)
+		public LoginInfo(DbConn parent_conn, int serverid) : base("sv_server", parent_conn)
 		{
-			SelectById(serverid);
+			qg(serverid);
 		}
 
 		/// <summary>
 		/// Reads the current row of r without moving the cursor. Advancing is left to the caller,
 		/// as LoadAll does.
 		/// </summary>
-		public ServerRecord(DbConn parent_conn, DbResult r) : base("sv_server", parent_conn)
+		public LoginInfo(DbConn parent_conn, DbResult r) : base("sv_server", parent_conn)
 		{
 			ReadFields(r);
 		}
 
-		public override void BuildFullState()
+		public override void BuildSql()
 		{
 			// Password and DefaultChannelId are not part of this state, so a change to only those
 			// fields leaves kb as it was.
-			kb = (((((((((((((((((((((ke(Id) + kf(Name)) + kf(Description)) + ke(MaxUsers)) + kf(DateCreated)) + ke(Port)) + ke(Active)) + ke(NoAnonymous)) + kf(HomepageUrl)) + ke(Register)) + ke(ListOnSvNetwork)) + ke(AnonRole)) + ke(RegRole)) + ke(DefaultQuality)) + ke(MaintenanceMode)) + kf(MaintenanceMessage)) + kf(MaintenanceAltServer)) + kf(Redirect)) + ke(RedirectActive)) + kf(DefaultCodec)) + kf(BannerUrl)) + kf(BannerLinkUrl)) + ke(BannerActive);
+			kb = (((((((((((((((((((((ke(pg) + kf(pi)) + kf(pj)) + ke(ph)) + kf(pl)) + ke(pm)) + ke(pn)) + ke(po)) + kf(pp)) + ke(pq)) + ke(pr)) + ke(ps)) + ke(pt)) + ke(pu)) + ke(pw)) + kf(px)) + kf(py)) + kf(pz)) + ke(qa)) + kf(pv)) + kf(qb)) + kf(qc)) + ke(qd);
 			kc = false;
 		}
 
-		public override void BuildKeyState()
+		public override void BuildXml()
 		{
 			// The key state is Id plus Name only. Two records with the same id and name give the
 			// same key state whatever their other fields hold.
-			ka = ke(Id) + kf(Name);
+			ka = ke(pg) + kf(pi);
 			kc = false;
 		}
 
@@ -83,36 +83,36 @@ namespace Data.Access
 		{
 			try
 			{
-				Id = r.fieldInt("id");
-				MaxUsers = r.fieldInt("max_users");
-				Name = r.fieldString("name");
-				Description = r.fieldString("description");
-				Password = r.fieldString("password");
-				DateCreated = DbTools.stringToDate(r.fieldString("date_created"));
-				Port = r.fieldInt("port");
-				Active = r.fieldBool("active");
-				NoAnonymous = r.fieldBool("no_anonymous");
-				HomepageUrl = r.fieldString("homepage_url");
-				Register = r.fieldBool("register");
-				ListOnSvNetwork = r.fieldBool("list_on_svnetwork");
-				AnonRole = r.fieldInt("anon_role");
-				RegRole = r.fieldInt("reg_role");
-				DefaultQuality = r.fieldInt("default_quality");
-				DefaultCodec = r.fieldString("default_codec");
-				MaintenanceMode = r.fieldBool("maintenance_mode");
-				MaintenanceMessage = r.fieldString("maintenance_message");
-				MaintenanceAltServer = r.fieldString("maintenance_alt_server");
-				Redirect = r.fieldString("redirect");
-				RedirectActive = r.fieldBool("redirect_active");
-				BannerUrl = r.fieldString("banner_url");
-				BannerLinkUrl = r.fieldString("banner_link_url");
-				BannerActive = r.fieldBool("banner_active");
+				pg = r.fieldInt("id");
+				ph = r.fieldInt("max_users");
+				pi = r.fieldString("name");
+				pj = r.fieldString("description");
+				pk = r.fieldString("password");
+				pl = DbTools.stringToDate(r.fieldString("date_created"));
+				pm = r.fieldInt("port");
+				pn = r.fieldBool("active");
+				po = r.fieldBool("no_anonymous");
+				pp = r.fieldString("homepage_url");
+				pq = r.fieldBool("register");
+				pr = r.fieldBool("list_on_svnetwork");
+				ps = r.fieldInt("anon_role");
+				pt = r.fieldInt("reg_role");
+				pu = r.fieldInt("default_quality");
+				pv = r.fieldString("default_codec");
+				pw = r.fieldBool("maintenance_mode");
+				px = r.fieldString("maintenance_message");
+				py = r.fieldString("maintenance_alt_server");
+				pz = r.fieldString("redirect");
+				qa = r.fieldBool("redirect_active");
+				qb = r.fieldString("banner_url");
+				qc = r.fieldString("banner_link_url");
+				qd = r.fieldBool("banner_active");
 				DefaultChannelId = r.fieldInt("default_channel_id");
 				// A stored limit of 0 or less is read as 1, so a loaded record always allows at
 				// least one user. The clamp runs only here, not in SetField, Insert or Update.
-				if (MaxUsers < 1)
+				if (ph < 1)
 				{
-					MaxUsers = 1;
+					ph = 1;
 				}
 				// Marks the record as matching the database, and is reached only when every field
 				// was read.
@@ -120,60 +120,60 @@ namespace Data.Access
 			}
 			catch (Exception err)
 			{
-				Quaravel.Server.Library.SvServer.LogError(err);
+				Quaravel.Server.Library.SvServer.aox(err);
 				// Wrapping keeps only the message, so callers see a plain Exception and lose the
 				// original type. The same pattern repeats in every method below.
 				throw new Exception("Data_Server::readFields() : " + err.Message);
 			}
 		}
 
-		public void SelectById(int db_id)
+		public void qg(int db_id)
 		{
 			try
 			{
 				// The id is sent as a parameter rather than pasted into the SQL text.
-				DbCommand cmd = jz.createCommand(SqlQueries.selectById());
+				DbCommand cmd = jz.createCommand(SqlQueries.ServerSelectById());
 				jz.addParameter(cmd, "id", System.Data.DbType.Int32, db_id);
 				DbResult r = jz.query(cmd);
 				ReadFields(r);
 			}
 			catch (Exception err)
 			{
-				Quaravel.Server.Library.SvServer.LogError(err);
+				Quaravel.Server.Library.SvServer.aox(err);
 				throw new Exception("Data_Server::select() : " + err.Message);
 			}
 		}
 
-		public int Insert()
+		public int qh()
 		{
 			try
 			{
-				DbCommand cmd = jz.createCommand(SqlQueries.insertSql());
-				jz.addParameter(cmd, "max_users", System.Data.DbType.Int32, MaxUsers);
-				jz.addParameter(cmd, "name", System.Data.DbType.String, Name);
-				jz.addParameter(cmd, "description", System.Data.DbType.String, Description);
-				jz.addParameter(cmd, "password", System.Data.DbType.String, Password);
-				jz.addParameter(cmd, "date_created", System.Data.DbType.String, DbTools.dateToString(DateCreated));
-				jz.addParameter(cmd, "port", System.Data.DbType.Int32, Port);
+				DbCommand cmd = jz.createCommand(SqlQueries.ServerInsert());
+				jz.addParameter(cmd, "max_users", System.Data.DbType.Int32, ph);
+				jz.addParameter(cmd, "name", System.Data.DbType.String, pi);
+				jz.addParameter(cmd, "description", System.Data.DbType.String, pj);
+				jz.addParameter(cmd, "password", System.Data.DbType.String, pk);
+				jz.addParameter(cmd, "date_created", System.Data.DbType.String, DbTools.dateToString(pl));
+				jz.addParameter(cmd, "port", System.Data.DbType.Int32, pm);
 				// bool2s output is bound as Int32, which matches how ReadFields reads these
 				// columns back with fieldBool.
-				jz.addParameter(cmd, "active", System.Data.DbType.Int32, DbTools.bool2s(Active));
-				jz.addParameter(cmd, "no_anonymous", System.Data.DbType.Int32, DbTools.bool2s(NoAnonymous));
-				jz.addParameter(cmd, "homepage_url", System.Data.DbType.String, HomepageUrl);
-				jz.addParameter(cmd, "register", System.Data.DbType.Int32, DbTools.bool2s(Register));
-				jz.addParameter(cmd, "list_on_svnetwork", System.Data.DbType.Int32, DbTools.bool2s(ListOnSvNetwork));
-				jz.addParameter(cmd, "anon_role", System.Data.DbType.Int32, AnonRole);
-				jz.addParameter(cmd, "reg_role", System.Data.DbType.Int32, RegRole);
-				jz.addParameter(cmd, "default_quality", System.Data.DbType.Int32, DefaultQuality);
-				jz.addParameter(cmd, "default_codec", System.Data.DbType.String, DefaultCodec);
-				jz.addParameter(cmd, "maintenance_mode", System.Data.DbType.Int32, DbTools.bool2s(MaintenanceMode));
-				jz.addParameter(cmd, "maintenance_message", System.Data.DbType.String, MaintenanceMessage);
-				jz.addParameter(cmd, "maintenance_alt_server", System.Data.DbType.String, MaintenanceAltServer);
-				jz.addParameter(cmd, "redirect", System.Data.DbType.String, Redirect);
-				jz.addParameter(cmd, "redirect_active", System.Data.DbType.Int32, DbTools.bool2s(RedirectActive));
-				jz.addParameter(cmd, "banner_url", System.Data.DbType.String, BannerUrl);
-				jz.addParameter(cmd, "banner_link_url", System.Data.DbType.String, BannerLinkUrl);
-				jz.addParameter(cmd, "banner_active", System.Data.DbType.Int32, DbTools.bool2s(BannerActive));
+				jz.addParameter(cmd, "active", System.Data.DbType.Int32, DbTools.bool2s(pn));
+				jz.addParameter(cmd, "no_anonymous", System.Data.DbType.Int32, DbTools.bool2s(po));
+				jz.addParameter(cmd, "homepage_url", System.Data.DbType.String, pp);
+				jz.addParameter(cmd, "register", System.Data.DbType.Int32, DbTools.bool2s(pq));
+				jz.addParameter(cmd, "list_on_svnetwork", System.Data.DbType.Int32, DbTools.bool2s(pr));
+				jz.addParameter(cmd, "anon_role", System.Data.DbType.Int32, ps);
+				jz.addParameter(cmd, "reg_role", System.Data.DbType.Int32, pt);
+				jz.addParameter(cmd, "default_quality", System.Data.DbType.Int32, pu);
+				jz.addParameter(cmd, "default_codec", System.Data.DbType.String, pv);
+				jz.addParameter(cmd, "maintenance_mode", System.Data.DbType.Int32, DbTools.bool2s(pw));
+				jz.addParameter(cmd, "maintenance_message", System.Data.DbType.String, px);
+				jz.addParameter(cmd, "maintenance_alt_server", System.Data.DbType.String, py);
+				jz.addParameter(cmd, "redirect", System.Data.DbType.String, pz);
+				jz.addParameter(cmd, "redirect_active", System.Data.DbType.Int32, DbTools.bool2s(qa));
+				jz.addParameter(cmd, "banner_url", System.Data.DbType.String, qb);
+				jz.addParameter(cmd, "banner_link_url", System.Data.DbType.String, qc);
+				jz.addParameter(cmd, "banner_active", System.Data.DbType.Int32, DbTools.bool2s(qd));
 				jz.addParameter(cmd, "default_channel_id", System.Data.DbType.Int32, DefaultChannelId);
 				jz.execute(cmd);
 				kc = true;
@@ -181,56 +181,56 @@ namespace Data.Access
 				// The new id is looked up by name and port after the insert. The Id field itself
 				// is not set here, so the caller must store the returned value before calling
 				// Update.
-				cmd = jz.createCommand(SqlQueries.selectIdSql());
-				jz.addParameter(cmd, "name", System.Data.DbType.String, Name);
-				jz.addParameter(cmd, "port", System.Data.DbType.Int32, Port);
+				cmd = jz.createCommand(SqlQueries.ServerSelectIdByNameAndPort());
+				jz.addParameter(cmd, "name", System.Data.DbType.String, pi);
+				jz.addParameter(cmd, "port", System.Data.DbType.Int32, pm);
 				return jz.queryValueInt(cmd);
 			}
 			catch (Exception err)
 			{
-				Quaravel.Server.Library.SvServer.LogError(err);
+				Quaravel.Server.Library.SvServer.aox(err);
 				throw new Exception("Data_Server::insert() : " + err.Message);
 			}
 		}
 
-		public void Update()
+		public void j()
 		{
 			try
 			{
-				DbCommand cmd = jz.createCommand(SqlQueries.updateSql());
+				DbCommand cmd = jz.createCommand(SqlQueries.ServerUpdate());
 				// Update is keyed by Id, so the record must hold a loaded or assigned id. With Id
 				// still 0, the outcome depends on the update query.
-				jz.addParameter(cmd, "id", System.Data.DbType.Int32, Id);
-				jz.addParameter(cmd, "max_users", System.Data.DbType.Int32, MaxUsers);
-				jz.addParameter(cmd, "name", System.Data.DbType.String, Name);
-				jz.addParameter(cmd, "description", System.Data.DbType.String, Description);
-				jz.addParameter(cmd, "password", System.Data.DbType.String, Password);
-				jz.addParameter(cmd, "date_created", System.Data.DbType.String, DbTools.dateToString(DateCreated));
-				jz.addParameter(cmd, "port", System.Data.DbType.Int32, Port);
-				jz.addParameter(cmd, "active", System.Data.DbType.Int32, DbTools.bool2s(Active));
-				jz.addParameter(cmd, "no_anonymous", System.Data.DbType.Int32, DbTools.bool2s(NoAnonymous));
-				jz.addParameter(cmd, "homepage_url", System.Data.DbType.String, HomepageUrl);
-				jz.addParameter(cmd, "register", System.Data.DbType.Int32, DbTools.bool2s(Register));
-				jz.addParameter(cmd, "list_on_svnetwork", System.Data.DbType.Int32, DbTools.bool2s(ListOnSvNetwork));
-				jz.addParameter(cmd, "anon_role", System.Data.DbType.Int32, AnonRole);
-				jz.addParameter(cmd, "reg_role", System.Data.DbType.Int32, RegRole);
-				jz.addParameter(cmd, "default_quality", System.Data.DbType.Int32, DefaultQuality);
-				jz.addParameter(cmd, "default_codec", System.Data.DbType.String, DefaultCodec);
-				jz.addParameter(cmd, "maintenance_mode", System.Data.DbType.Int32, DbTools.bool2s(MaintenanceMode));
-				jz.addParameter(cmd, "maintenance_message", System.Data.DbType.String, MaintenanceMessage);
-				jz.addParameter(cmd, "maintenance_alt_server", System.Data.DbType.String, MaintenanceAltServer);
-				jz.addParameter(cmd, "redirect", System.Data.DbType.String, Redirect);
-				jz.addParameter(cmd, "redirect_active", System.Data.DbType.Int32, DbTools.bool2s(RedirectActive));
-				jz.addParameter(cmd, "banner_url", System.Data.DbType.String, BannerUrl);
-				jz.addParameter(cmd, "banner_link_url", System.Data.DbType.String, BannerLinkUrl);
-				jz.addParameter(cmd, "banner_active", System.Data.DbType.Int32, DbTools.bool2s(BannerActive));
+				jz.addParameter(cmd, "id", System.Data.DbType.Int32, pg);
+				jz.addParameter(cmd, "max_users", System.Data.DbType.Int32, ph);
+				jz.addParameter(cmd, "name", System.Data.DbType.String, pi);
+				jz.addParameter(cmd, "description", System.Data.DbType.String, pj);
+				jz.addParameter(cmd, "password", System.Data.DbType.String, pk);
+				jz.addParameter(cmd, "date_created", System.Data.DbType.String, DbTools.dateToString(pl));
+				jz.addParameter(cmd, "port", System.Data.DbType.Int32, pm);
+				jz.addParameter(cmd, "active", System.Data.DbType.Int32, DbTools.bool2s(pn));
+				jz.addParameter(cmd, "no_anonymous", System.Data.DbType.Int32, DbTools.bool2s(po));
+				jz.addParameter(cmd, "homepage_url", System.Data.DbType.String, pp);
+				jz.addParameter(cmd, "register", System.Data.DbType.Int32, DbTools.bool2s(pq));
+				jz.addParameter(cmd, "list_on_svnetwork", System.Data.DbType.Int32, DbTools.bool2s(pr));
+				jz.addParameter(cmd, "anon_role", System.Data.DbType.Int32, ps);
+				jz.addParameter(cmd, "reg_role", System.Data.DbType.Int32, pt);
+				jz.addParameter(cmd, "default_quality", System.Data.DbType.Int32, pu);
+				jz.addParameter(cmd, "default_codec", System.Data.DbType.String, pv);
+				jz.addParameter(cmd, "maintenance_mode", System.Data.DbType.Int32, DbTools.bool2s(pw));
+				jz.addParameter(cmd, "maintenance_message", System.Data.DbType.String, px);
+				jz.addParameter(cmd, "maintenance_alt_server", System.Data.DbType.String, py);
+				jz.addParameter(cmd, "redirect", System.Data.DbType.String, pz);
+				jz.addParameter(cmd, "redirect_active", System.Data.DbType.Int32, DbTools.bool2s(qa));
+				jz.addParameter(cmd, "banner_url", System.Data.DbType.String, qb);
+				jz.addParameter(cmd, "banner_link_url", System.Data.DbType.String, qc);
+				jz.addParameter(cmd, "banner_active", System.Data.DbType.Int32, DbTools.bool2s(qd));
 				jz.addParameter(cmd, "default_channel_id", System.Data.DbType.Int32, DefaultChannelId);
 				jz.execute(cmd);
 				kc = true;
 			}
 			catch (Exception err)
 			{
-				Quaravel.Server.Library.SvServer.LogError(err);
+				Quaravel.Server.Library.SvServer.aox(err);
 				throw new Exception("Data_Server::update() : " + err.Message);
 			}
 		}
@@ -239,22 +239,22 @@ namespace Data.Access
 		/// This deletes by the id given, not by this record's Id, and leaves the fields and kc
 		/// untouched.
 		/// </summary>
-		public void DeleteById(int db_id)
+		public void qh(int db_id)
 		{
 			try
 			{
-				DbCommand cmd = jz.createCommand(SqlQueries.deleteById());
+				DbCommand cmd = jz.createCommand(SqlQueries.ServerDeleteById());
 				jz.addParameter(cmd, "id", System.Data.DbType.Int32, db_id);
 				jz.execute(cmd);
 			}
 			catch (Exception err)
 			{
-				Quaravel.Server.Library.SvServer.LogError(err);
+				Quaravel.Server.Library.SvServer.aox(err);
 				throw new Exception("Data_Server::delete() : " + err.Message);
 			}
 		}
 
-		public bool ExistsByPort(int port)
+		public bool qi(int port)
 		{
 			// The instance overloads just pass on this record's own connection.
 			return ExistsByPort(jz, port);
@@ -264,7 +264,7 @@ namespace Data.Access
 		{
 			try
 			{
-				DbCommand cmd = parent_conn.createCommand(SqlQueries.selectExistsByPort());
+				DbCommand cmd = parent_conn.createCommand(SqlQueries.ServerCountByPort());
 				parent_conn.addParameter(cmd, "port", System.Data.DbType.Int32, port);
 				int res = parent_conn.queryValueInt(cmd);
 				// Any positive count from the query counts as existing, so duplicate rows still
@@ -273,21 +273,21 @@ namespace Data.Access
 			}
 			catch (Exception err)
 			{
-				Quaravel.Server.Library.SvServer.LogError(err);
+				Quaravel.Server.Library.SvServer.aox(err);
 				throw new Exception("Data_Server::exists() : " + err.Message);
 			}
 		}
 
 		public bool ExistsByPortAndId(int port,int db_id)
 		{
-			return ExistsByPortAndId(jz, port, db_id);
+			return qk(jz, port, db_id);
 		}
 
-		public static bool ExistsByPortAndId(DbConn parent_conn, int port, int db_id)
+		public static bool qk(DbConn parent_conn, int port, int db_id)
 		{
 			try
 			{
-				DbCommand cmd = parent_conn.createCommand(SqlQueries.selectExistsByPortAndId());
+				DbCommand cmd = parent_conn.createCommand(SqlQueries.ServerCountByOtherIdAndPort());
 				parent_conn.addParameter(cmd, "port", System.Data.DbType.Int32, port);
 				parent_conn.addParameter(cmd, "id", System.Data.DbType.Int32, db_id);
 				int res = parent_conn.queryValueInt(cmd);
@@ -295,28 +295,28 @@ namespace Data.Access
 			}
 			catch (Exception err)
 			{
-				Quaravel.Server.Library.SvServer.LogError(err);
+				Quaravel.Server.Library.SvServer.aox(err);
 				throw new Exception("Data_Server::existsPort() : " + err.Message);
 			}
 		}
 
-		public bool ExistsById(int db_id)
+		public bool ql(int db_id)
 		{
-			return ExistsById(jz, db_id);
+			return qf(jz, db_id);
 		}
 
-		public static bool ExistsById(DbConn parent_conn, int db_id)
+		public static bool qf(DbConn parent_conn, int db_id)
 		{
 			try
 			{
-				DbCommand cmd = parent_conn.createCommand(SqlQueries.selectExistsById());
+				DbCommand cmd = parent_conn.createCommand(SqlQueries.ServerCountById());
 				parent_conn.addParameter(cmd, "id", System.Data.DbType.Int32, db_id);
 				int res = parent_conn.queryValueInt(cmd);
 				return (res > 0);
 			}
 			catch (Exception err)
 			{
-				Quaravel.Server.Library.SvServer.LogError(err);
+				Quaravel.Server.Library.SvServer.aox(err);
 				throw new Exception("Data_Server::exists() : " + err.Message);
 			}
 		}
@@ -325,39 +325,39 @@ namespace Data.Access
 		/// Runs one statement over the whole table for every server and saves nothing on this
 		/// record.
 		/// </summary>
-		public static void FixCodecs(DbConn parent_conn)
+		public static void CheckIntegrity(DbConn parent_conn)
 		{
 			try
 			{
-				DbCommand cmd = parent_conn.createCommand(SqlQueries.fixCodecsSql());
+				DbCommand cmd = parent_conn.createCommand(SqlQueries.ServerResetEmptyCodec());
 				parent_conn.execute(cmd);
 			}
 			catch (Exception err)
 			{
-				Quaravel.Server.Library.SvServer.LogError(err);
+				Quaravel.Server.Library.SvServer.aox(err);
 				throw new Exception("Data_Server::fixCodecs() : " + err.Message);
 			}
 		}
 
-		public static List<ServerRecord> LoadAll(DbConn parent_conn)
+		public static List<LoginInfo> bdx(DbConn parent_conn)
 		{
 			// On failure the exception is rethrown, so a partly filled list is never returned.
-			List<ServerRecord> list = new List<ServerRecord>();
+			List<LoginInfo> list = new List<LoginInfo>();
 			try
 			{
-				DbCommand cmd = parent_conn.createCommand(SqlQueries.selectAll());
+				DbCommand cmd = parent_conn.createCommand(SqlQueries.ServerSelectAllOrdered());
 				DbResult r = parent_conn.query(cmd);
 				// Each row goes through ReadFields, so one unreadable row aborts the whole load.
 				while (!r.eof())
 				{
-					ServerRecord item = new ServerRecord(parent_conn, r);
+					LoginInfo item = new LoginInfo(parent_conn, r);
 					list.Add(item);
 					r.nextRow();
 				}
 			}
 			catch (Exception err)
 			{
-				Quaravel.Server.Library.SvServer.LogError(err);
+				Quaravel.Server.Library.SvServer.aox(err);
 				throw new Exception("Data_Server::getAll() : " + err.Message);
 			}
 			return list;
@@ -367,86 +367,86 @@ namespace Data.Access
 		/// Keys follow the XML element names written by WriteXml, not the database columns.
 		/// ListOnSvNetwork arrives as "list_on_svn", and unknown names are ignored without error.
 		/// </summary>
-		public override void SetField(string n, string v)
+		public override void SetValue(string n, string v)
 		{
 			string text = n;
 			switch (text)
 			{
 			case "id":
-				Id = bdi(v);
+				pg = bdi(v);
 				break;
 			case "max_users":
-				MaxUsers = bdi(v);
+				ph = bdi(v);
 				break;
 			case "name":
-				Name = v;
+				pi = v;
 				break;
 			case "description":
-				Description = v;
+				pj = v;
 				break;
 			case "password":
 				// Password, URLs, codec and server names are trimmed. Name, Description and
 				// MaintenanceMessage keep their whitespace as given.
-				Password = v.Trim();
+				pk = v.Trim();
 				break;
 			case "date_created":
 				// This reads the date text that WriteXml produces with ke(DateCreated), so the two
 				// must stay in the same format.
-				DateCreated = ke(v);
+				pl = ke(v);
 				break;
 			case "port":
-				Port = bdi(v);
+				pm = bdi(v);
 				break;
 			case "active":
-				Active = bdj(v);
+				pn = bdj(v);
 				break;
 			case "no_anonymous":
-				NoAnonymous = bdj(v);
+				po = bdj(v);
 				break;
 			case "homepage_url":
-				HomepageUrl = v.Trim();
+				pp = v.Trim();
 				break;
 			case "register":
-				Register = bdj(v);
+				pq = bdj(v);
 				break;
 			case "list_on_svn":
-				ListOnSvNetwork = bdj(v);
+				pr = bdj(v);
 				break;
 			case "anon_role":
-				AnonRole = bdi(v);
+				ps = bdi(v);
 				break;
 			case "reg_role":
-				RegRole = bdi(v);
+				pt = bdi(v);
 				break;
 			case "default_quality":
-				DefaultQuality = bdi(v);
+				pu = bdi(v);
 				break;
 			case "default_codec":
-				DefaultCodec = v.Trim();
+				pv = v.Trim();
 				break;
 			case "maintenance_mode":
-				MaintenanceMode = bdj(v);
+				pw = bdj(v);
 				break;
 			case "maintenance_message":
-				MaintenanceMessage = v;
+				px = v;
 				break;
 			case "maintenance_alt_server":
-				MaintenanceAltServer = v.Trim();
+				py = v.Trim();
 				break;
 			case "redirect":
-				Redirect = v.Trim();
+				pz = v.Trim();
 				break;
 			case "redirect_active":
-				RedirectActive = bdj(v);
+				qa = bdj(v);
 				break;
 			case "banner_url":
-				BannerUrl = v.Trim();
+				qb = v.Trim();
 				break;
 			case "banner_link_url":
-				BannerLinkUrl = v.Trim();
+				qc = v.Trim();
 				break;
 			case "banner_active":
-				BannerActive = bdj(v);
+				qd = bdj(v);
 				break;
 			case "default_channel_id":
 				DefaultChannelId = bdi(v);
@@ -456,35 +456,35 @@ namespace Data.Access
 
 		public override void WriteXml(System.Xml.XmlWriter writer)
 		{
-			writer.WriteElementString("id", Id.ToString());
-			writer.WriteElementString("max_users", MaxUsers.ToString());
-			writer.WriteElementString("name", Name);
-			writer.WriteElementString("description", Description);
-			writer.WriteElementString("password", Password);
+			writer.WriteElementString("id", pg.ToString());
+			writer.WriteElementString("max_users", ph.ToString());
+			writer.WriteElementString("name", pi);
+			writer.WriteElementString("description", pj);
+			writer.WriteElementString("password", pk);
 			// Elements are written in the same order as the columns in ReadFields. SetField
 			// matches by name, so the order does not matter for reading back.
-			writer.WriteElementString("date_created", ke(DateCreated));
-			writer.WriteElementString("port", Port.ToString());
+			writer.WriteElementString("date_created", ke(pl));
+			writer.WriteElementString("port", pm.ToString());
 			// bool.ToString writes "True" or "False", and SetField parses these back through bdj.
-			writer.WriteElementString("active", Active.ToString());
-			writer.WriteElementString("no_anonymous", NoAnonymous.ToString());
-			writer.WriteElementString("homepage_url", HomepageUrl);
-			writer.WriteElementString("register", Register.ToString());
+			writer.WriteElementString("active", pn.ToString());
+			writer.WriteElementString("no_anonymous", po.ToString());
+			writer.WriteElementString("homepage_url", pp);
+			writer.WriteElementString("register", pq.ToString());
 			// The element name is "list_on_svn" to match SetField, which is not the same as the
 			// "list_on_svnetwork" column.
-			writer.WriteElementString("list_on_svn", ListOnSvNetwork.ToString());
-			writer.WriteElementString("anon_role", AnonRole.ToString());
-			writer.WriteElementString("reg_role", RegRole.ToString());
-			writer.WriteElementString("default_quality", DefaultQuality.ToString());
-			writer.WriteElementString("default_codec", DefaultCodec);
-			writer.WriteElementString("maintenance_mode", MaintenanceMode.ToString());
-			writer.WriteElementString("maintenance_message", MaintenanceMessage);
-			writer.WriteElementString("maintenance_alt_server", MaintenanceAltServer);
-			writer.WriteElementString("redirect", Redirect);
-			writer.WriteElementString("redirect_active", RedirectActive.ToString());
-			writer.WriteElementString("banner_url", BannerUrl);
-			writer.WriteElementString("banner_link_url", BannerLinkUrl);
-			writer.WriteElementString("banner_active", BannerActive.ToString());
+			writer.WriteElementString("list_on_svn", pr.ToString());
+			writer.WriteElementString("anon_role", ps.ToString());
+			writer.WriteElementString("reg_role", pt.ToString());
+			writer.WriteElementString("default_quality", pu.ToString());
+			writer.WriteElementString("default_codec", pv);
+			writer.WriteElementString("maintenance_mode", pw.ToString());
+			writer.WriteElementString("maintenance_message", px);
+			writer.WriteElementString("maintenance_alt_server", py);
+			writer.WriteElementString("redirect", pz);
+			writer.WriteElementString("redirect_active", qa.ToString());
+			writer.WriteElementString("banner_url", qb);
+			writer.WriteElementString("banner_link_url", qc);
+			writer.WriteElementString("banner_active", qd.ToString());
 			writer.WriteElementString("default_channel_id", DefaultChannelId.ToString());
 		}
 	}

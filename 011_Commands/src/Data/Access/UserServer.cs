@@ -6,20 +6,20 @@ using System.Collections.Generic;
 using Quaravel.Database;
 using Quaravel.Server.Library;
 
-namespace Data.Access
+namespace ServerCore
 {
 	/// <summary>
 	/// One row of the user/server link table; the static methods carry the work, the instance
 	/// fields are only written out as XML.
 	/// </summary>
-	public sealed class UserServer : DbRecord
+	public sealed class Authenticator : DbRecord
 	{
 		// ------------------------------------------------------------------------
-		public UserServer(DbConn conn) : base("sv_user_server",conn)
+		public Authenticator(DbConn conn) : base("sv_user_server",conn)
 		{
 		}
 		// ------------------------------------------------------------------------
-		public UserServer(DbConn conn, DbResult result) : base("sv_user_server",conn)
+		public Authenticator(DbConn conn, DbResult result) : base("sv_user_server",conn)
 		{
 			// ReadFields is empty, so a record built from a result row keeps user_id and server_id
 			// at zero.
@@ -37,12 +37,12 @@ namespace Data.Access
 		#endregion
 		// ------------------------------------------------------------------------
 
-		public override void PackFields()
+		public override void BuildSql()
 		{
 			
 		}
 		// ------------------------------------------------------------------------
-		public override void ClearDirty()
+		public override void BuildXml()
 		{
 			
 		}
@@ -51,20 +51,20 @@ namespace Data.Access
         /// Returns an empty list when the server has no linked users; any failure is reported and
         /// rethrown with the method name prefixed.
         /// </summary>
-        public static List<UserAccount> GetUsersForServer(DbConn conn, int serverId)
+        public static List<D> sb(DbConn conn, int serverId)
         {
             try
             {
-                List<UserAccount> vec = new List<UserAccount>();
+                List<D> vec = new List<D>();
 
-                DbCommand dbcom = conn.createCommand(SqlQueries.Sel_Users_For_Server());
+                DbCommand dbcom = conn.createCommand(SqlQueries.UserServerSelectUsersByServer());
                 conn.addParameter(dbcom, "server_id", DbType.Int32, serverId);
                 DbResult dbr = conn.query(dbcom);
                 // Each row is handed to the UserAccount constructor before advancing, so the row
                 // must carry the columns that constructor reads.
                 while (!dbr.eof())
                 {
-                    UserAccount serv = new UserAccount(conn, dbr);
+                    D serv = new D(conn, dbr);
                     vec.Add(serv);
 
                     dbr.nextRow();
@@ -74,7 +74,7 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 // The rethrow keeps only the message, so the original exception type and stack
                 // trace do not reach the caller.
                 throw new Exception("Data_User_Server::getUsersForServer() : " + e.Message);
@@ -84,18 +84,18 @@ namespace Data.Access
         /// <summary>
         /// Mirror of GetUsersForServer: returns an empty list when the user is linked to no server.
         /// </summary>
-        public static List<ServerRecord> GetServersForUser(DbConn conn, int userId)
+        public static List<LoginInfo> sa(DbConn conn, int userId)
         {
             try
             {
-                List<ServerRecord> vec = new List<ServerRecord>();
+                List<LoginInfo> vec = new List<LoginInfo>();
 
-                DbCommand dbcom = conn.createCommand(SqlQueries.Sel_Servers_For_User());
+                DbCommand dbcom = conn.createCommand(SqlQueries.UserServerSelectServersByUser());
                 conn.addParameter(dbcom, "user_id", DbType.Int32, userId);
                 DbResult dbr = conn.query(dbcom);
                 while (!dbr.eof())
                 {
-                    ServerRecord serv = new ServerRecord(conn, dbr);
+                    LoginInfo serv = new LoginInfo(conn, dbr);
                     vec.Add(serv);
 
                     dbr.nextRow();
@@ -105,7 +105,7 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_User_Server::getServersForUser() : " + e.Message);
             }
         }
@@ -113,34 +113,34 @@ namespace Data.Access
 		/// <summary>
 		/// Removes every link for the server in one statement; zero matching rows is not an error.
 		/// </summary>
-		public static void DeleteForServer(DbConn conn, int server_id)
+		public static void bec(DbConn conn, int server_id)
 		{
             try
             {
-                DbCommand dbcom = conn.createCommand(SqlQueries.Del_Users_For_Server());
+                DbCommand dbcom = conn.createCommand(SqlQueries.UserServerDeleteByServer());
                 conn.addParameter(dbcom, "server_id", DbType.Int32, server_id);
                 conn.execute(dbcom);
 
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_User_Server::deleteForServer() : " + e.Message);
             }			
 		}
 
-        public static void DeleteForUser(DbConn conn, int user_id)
+        public static void sc(DbConn conn, int user_id)
         {
             try
             {
-                DbCommand dbcom = conn.createCommand(SqlQueries.Del_Servers_For_User());
+                DbCommand dbcom = conn.createCommand(SqlQueries.UserServerDeleteByUser());
                 conn.addParameter(dbcom, "user_id", DbType.Int32, user_id);
                 conn.execute(dbcom);
 
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_User_Server::deleteForUser() : " + e.Message);
             }
         }
@@ -148,11 +148,11 @@ namespace Data.Access
         /// <summary>
         /// Any nonzero count counts as linked, so duplicate link rows still report true.
         /// </summary>
-        public static bool Exists(DbConn conn, int user_id, int server_id)
+        public static bool sa(DbConn conn, int user_id, int server_id)
         {
             try
             {
-                DbCommand dbcom = conn.createCommand(SqlQueries.Sel_User_Server_Exists());
+                DbCommand dbcom = conn.createCommand(SqlQueries.UserServerCountByUserAndServer());
                 conn.addParameter(dbcom, "user_id", DbType.Int32, user_id);
                 conn.addParameter(dbcom, "server_id", DbType.Int32, server_id);
                 int cnt = conn.queryValueInt(dbcom);
@@ -161,7 +161,7 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_User_Server::exists() : " + e.Message);
             }
         }
@@ -174,7 +174,7 @@ namespace Data.Access
         {
             try
             {
-                DbCommand dbcom = conn.createCommand(SqlQueries.Ins_User_Server());
+                DbCommand dbcom = conn.createCommand(SqlQueries.UserServerInsert());
                 conn.addParameter(dbcom, "user_id", DbType.Int32, user_id);
                 conn.addParameter(dbcom, "server_id", DbType.Int32, server_id);
                 conn.execute(dbcom);
@@ -182,7 +182,7 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_User_Server::insert() : " + e.Message);
             }
         }
@@ -191,24 +191,24 @@ namespace Data.Access
         /// <summary>
         /// Removes the pair's link; no error when the pair was never linked.
         /// </summary>
-        public static void Delete(DbConn conn, int user_id, int server_id)
+        public static void sd(DbConn conn, int user_id, int server_id)
         {
             try
             {
-                DbCommand dbcom = conn.createCommand(SqlQueries.Del_User_Server());
+                DbCommand dbcom = conn.createCommand(SqlQueries.UserServerDeleteByUserAndServer());
                 conn.addParameter(dbcom, "user_id", DbType.Int32, user_id);
                 conn.addParameter(dbcom, "server_id", DbType.Int32, server_id);
                 conn.execute(dbcom);
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_User_Server::delete() : " + e.Message);
             }
         }
 		
 		// ------------------------------------------------------------------------
-		public override void SetAttribute(string name, string value)
+		public override void SetValue(string name, string value)
 		{
 		}
 		// ------------------------------------------------------------------------

@@ -7,15 +7,15 @@ using System.Collections.Generic;
 using Quaravel.Database;
 using Quaravel.Server.Library;
 
-namespace Data.Access
+namespace ServerCore
 {
 	/// <summary>
 	/// A virtual channel row owned by a user on a server; shortcuts is kept as one string.
 	/// </summary>
-	public sealed class VChannel : DbRecord
+	public sealed class VirtualChannel : DbRecord
 	{
 		// ------------------------------------------------------------------------
-		public VChannel(DbConn conn) : base("sv_vchannel",conn)
+		public VirtualChannel(DbConn conn) : base("sv_vchannel",conn)
 		{
             // Strings start empty so PackFields and WriteXml never see null before a row is read.
             name = "";
@@ -23,7 +23,7 @@ namespace Data.Access
 
 		}
 		// ------------------------------------------------------------------------
-		public VChannel(DbConn conn, int id) : base("sv_vchannel",conn)
+		public VirtualChannel(DbConn conn, int id) : base("sv_vchannel",conn)
 		{
             name = "";
             shortcuts = "";
@@ -32,37 +32,37 @@ namespace Data.Access
 			Select(id);
 		}
 		// ------------------------------------------------------------------------
-		public VChannel(DbConn conn, DbResult result) : base("sv_vchannel",conn)
+		public VirtualChannel(DbConn conn, DbResult result) : base("sv_vchannel",conn)
 		{
             name = "";
             shortcuts = "";
 			ReadFields(result);
 		}
 		// ------------------------------------------------------------------------
-		public override void PackFields()
+		public override void BuildSql()
 		{
 			// Field order here fixes the layout of dataString; reorder only together with whatever
 			// reads it.
 			StringBuilder s = new StringBuilder();
-			s.Append(v(id));
-			s.Append(v(name));
-			s.Append(v(owner_id));
-			s.Append(v(server_id));
-			s.Append(v(shortcuts));
+			s.Append(ke(se));
+			s.Append(kf(name));
+			s.Append(ke(owner_id));
+			s.Append(ke(server_id));
+			s.Append(kf(shortcuts));
 
-			dataString = s.ToString();
+			kb = s.ToString();
 		    // Packing marks the record clean; ReadFields, Insert and Update mark it dirty so the
 		    // next pack rebuilds dataString.
-		    isDirty = false;
+		    kc = false;
 		}
 		// ------------------------------------------------------------------------
-		public override void ClearDirty()
+		public override void BuildXml()
 		{
-			isDirty = false;
+			kc = false;
 		}
 		// ------------------------------------------------------------------------
 		#region data
-		public int id;
+		public int se;
 		public string name;
 		public int owner_id;
 		public int server_id;
@@ -73,18 +73,18 @@ namespace Data.Access
 		{
 			try
 			{
-				id = result.fieldInt("id");
+				se = result.fieldInt("id");
 				name = result.fieldString("name");
 				owner_id = result.fieldInt("owner_id");
 				server_id = result.fieldInt("server_id");
 				shortcuts = result.fieldString("shortcuts");
 
 				// A freshly read row is dirty until PackFields runs.
-				isDirty = true;
+				kc = true;
 			}
 			catch(Exception e)
 			{
-                SvServer.onException(e);
+                SvServer.aox(e);
 				throw new Exception("Data_VChannel::readFields() : " + e.Message );
 			}
 		}
@@ -93,9 +93,9 @@ namespace Data.Access
 		{
 			try
 			{
-				DbCommand dbcom = dbconn.createCommand(SqlQueries.Sel_VC_By_ID());
-				dbconn.addParameter(dbcom,"id",DbType.Int32,_id);
-				DbResult dbr = dbconn.query(dbcom);
+				DbCommand dbcom = jz.createCommand(SqlQueries.VChannelSelectById());
+				jz.addParameter(dbcom,"id",DbType.Int32,_id);
+				DbResult dbr = jz.query(dbcom);
 				// Only the first row of the result is read; an id that matches nothing returns
 				// false and leaves the fields unchanged.
 				if(dbr.eof())
@@ -110,7 +110,7 @@ namespace Data.Access
 			}
 			catch(Exception e)
 			{
-                SvServer.onException(e);
+                SvServer.aox(e);
 				throw new Exception("Data_VChannel::select() : " + e.Message );
 			}
 		}
@@ -119,24 +119,24 @@ namespace Data.Access
 		{
 			try
 			{
-				DbCommand dbcom = dbconn.createCommand(SqlQueries.Ins_VC());
-				dbconn.addParameter(dbcom,"name",DbType.String,name);
-				dbconn.addParameter(dbcom,"owner_id",DbType.Int32,owner_id);
-				dbconn.addParameter(dbcom,"server_id",DbType.Int32,server_id);
-				dbconn.addParameter(dbcom,"shortcuts",DbType.String,shortcuts);
-				dbconn.execute(dbcom);
-				isDirty = true;
+				DbCommand dbcom = jz.createCommand(SqlQueries.VChannelInsert());
+				jz.addParameter(dbcom,"name",DbType.String,name);
+				jz.addParameter(dbcom,"owner_id",DbType.Int32,owner_id);
+				jz.addParameter(dbcom,"server_id",DbType.Int32,server_id);
+				jz.addParameter(dbcom,"shortcuts",DbType.String,shortcuts);
+				jz.execute(dbcom);
+				kc = true;
 
 				// The id lookup uses name and owner only, so two channels with the same name and
 				// owner on different servers can be told apart only by whatever the query does.
-				dbcom = dbconn.createCommand(SqlQueries.Sel_VC_Last_Id_By_Name_Owner());
-				dbconn.addParameter(dbcom,"name",DbType.String,name);
-				dbconn.addParameter(dbcom,"owner_id",DbType.Int32,owner_id);
-				return dbconn.queryValueInt(dbcom);
+				dbcom = jz.createCommand(SqlQueries.VChannelSelectIdByNameAndOwner());
+				jz.addParameter(dbcom,"name",DbType.String,name);
+				jz.addParameter(dbcom,"owner_id",DbType.Int32,owner_id);
+				return jz.queryValueInt(dbcom);
 			}
 			catch(Exception e)
 			{
-                SvServer.onException(e);
+                SvServer.aox(e);
 				throw new Exception("Data_VChannel::insert() : " + e.Message );
 			}
 		}
@@ -145,20 +145,20 @@ namespace Data.Access
 		{
 			try
 			{
-				DbCommand dbcom = dbconn.createCommand(SqlQueries.Upd_VC());
-				dbconn.addParameter(dbcom,"name",DbType.String,name);
-				dbconn.addParameter(dbcom,"owner_id",DbType.Int32,owner_id);
-				dbconn.addParameter(dbcom,"server_id",DbType.Int32,server_id);
-				dbconn.addParameter(dbcom,"shortcuts",DbType.String,shortcuts);
+				DbCommand dbcom = jz.createCommand(SqlQueries.VChannelUpdate());
+				jz.addParameter(dbcom,"name",DbType.String,name);
+				jz.addParameter(dbcom,"owner_id",DbType.Int32,owner_id);
+				jz.addParameter(dbcom,"server_id",DbType.Int32,server_id);
+				jz.addParameter(dbcom,"shortcuts",DbType.String,shortcuts);
 				// The row is picked by id, so id must already hold the stored value, for example
 				// from Select or ReadFields.
-				dbconn.addParameter(dbcom,"id",DbType.Int32,id);
-				dbconn.execute(dbcom);
-				isDirty = true;
+				jz.addParameter(dbcom,"id",DbType.Int32,se);
+				jz.execute(dbcom);
+				kc = true;
 			}
 			catch(Exception e)
 			{
-                SvServer.onException(e);
+                SvServer.aox(e);
 				throw new Exception("Data_VChannel::update() : " + e.Message );
 			}
 		}
@@ -166,27 +166,27 @@ namespace Data.Access
 		public void Delete()
 		{
 			// Deletes by this record's id only; member rows are not touched here.
-			VChannel.DeleteById(dbconn, this.id);
+			VirtualChannel.DeleteById(jz, this.se);
 		}
 		// ------------------------------------------------------------------------
 		public static void DeleteById(DbConn conn, int id)
 		{
 			try
 			{
-				DbCommand dbcom = conn.createCommand(SqlQueries.Del_VC_By_ID());
+				DbCommand dbcom = conn.createCommand(SqlQueries.VChannelDeleteById());
 				conn.addParameter(dbcom,"id",DbType.Int32,id);
 				conn.execute(dbcom);
 			}
 			catch(Exception e)
 			{
-                SvServer.onException(e);
+                SvServer.aox(e);
 				throw new Exception("Data_VChannel::delete() : " + e.Message );
 			}
 		}
 		// ------------------------------------------------------------------------
 		public bool Exists(int category_id, int id, string code)
 		{
-			return Exists(dbconn, category_id, id, code);
+			return Exists(jz, category_id, id, code);
 		}
 		// ------------------------------------------------------------------------
 		public static bool Exists(DbConn conn, int category_id, int id, string name)
@@ -195,7 +195,7 @@ namespace Data.Access
 			{
 				// This runs the voice group name query with owner and server parameters, not a
 				// channel lookup by id.
-				DbCommand dbcom = conn.createCommand(SqlQueries.Sel_Voicegroup_Exists_Name());
+				DbCommand dbcom = conn.createCommand(SqlQueries.VChannelCountByNameOwnerServer());
                 conn.addParameter(dbcom, "name", DbType.String, name);
 				conn.addParameter(dbcom,"owner_id",DbType.Int32,category_id);
                 conn.addParameter(dbcom, "server_id", DbType.Int32, id);
@@ -205,7 +205,7 @@ namespace Data.Access
 			}
 			catch(Exception e)
 			{
-                SvServer.onException(e);
+                SvServer.aox(e);
 				throw new Exception("Data_VChannel::exists() : " + e.Message );
 			}
 		}
@@ -213,62 +213,62 @@ namespace Data.Access
 		// ------------------------------------------------------------------------
 		public bool Exists(int id)
 		{
-			return ExistsById(dbconn, id);
+			return ExistsById(jz, id);
 		}
 		// ------------------------------------------------------------------------
 		public static bool ExistsById(DbConn conn, int id)
 		{
 			try
 			{
-				DbCommand dbcom = conn.createCommand(SqlQueries.Sel_VC_Exists_By_Id());
+				DbCommand dbcom = conn.createCommand(SqlQueries.VChannelCountById());
 				conn.addParameter(dbcom,"id",DbType.Int32,id);
 				int cnt = conn.queryValueInt(dbcom);
 				return cnt>0;
 			}
 			catch(Exception e)
 			{
-                SvServer.onException(e);
+                SvServer.aox(e);
 				throw new Exception("Data_VChannel::exists() : " + e.Message );
 			}
 		}		
 		
 		// ------------------------------------------------------------------------
-		public static void DeleteForUser(DbConn conn, int owner_id)
+		public static void so(DbConn conn, int owner_id)
 		{
             try
             {
-                DbCommand dbcom = conn.createCommand(SqlQueries.Del_VC_For_User());
+                DbCommand dbcom = conn.createCommand(SqlQueries.VChannelDeleteByOwner());
                 conn.addParameter(dbcom, "owner_id", DbType.Int32, owner_id);
                 conn.execute(dbcom);
 
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VChannel::deleteForUser() : " + e.Message);
             }			
 		}
-		public static void DeleteForServer(DbConn conn, int server_id)
+		public static void bee(DbConn conn, int server_id)
 		{
             try
             {
-                DbCommand dbcom = conn.createCommand(SqlQueries.Del_VC_For_Server());
+                DbCommand dbcom = conn.createCommand(SqlQueries.VChannelDeleteByServer());
                 conn.addParameter(dbcom, "server_id", DbType.Int32, server_id);
                 conn.execute(dbcom);
 
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VChannel::deleteForServer() : " + e.Message);
             }			
 		}
 
-        public static void DeleteForUserServer(DbConn conn, int owner_id, int server_id)
+        public static void sj(DbConn conn, int owner_id, int server_id)
         {
             try
             {
-                DbCommand dbcom = conn.createCommand(SqlQueries.Del_VC_For_User_Server());
+                DbCommand dbcom = conn.createCommand(SqlQueries.VChannelDeleteByOwnerAndServer());
                 conn.addParameter(dbcom, "owner_id", DbType.Int32, owner_id);
                 conn.addParameter(dbcom, "server_id", DbType.Int32, server_id);
                 conn.execute(dbcom);
@@ -276,7 +276,7 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VChannel::deleteForUserServer() : " + e.Message);
             }
         }
@@ -288,30 +288,30 @@ namespace Data.Access
         {
             try
             {
-                DbCommand dbcom = conn.createCommand(SqlQueries.Sel_VC_Count_For_User());
+                DbCommand dbcom = conn.createCommand(SqlQueries.VChannelCountByOwner());
                 conn.addParameter(dbcom, "owner_id", DbType.Int32, owner_id);
                 return conn.queryValueInt(dbcom);
 
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VChannel::getCountForUser() : " + e.Message);
             }			
 		}
 
-        public static List<VChannel> GetAllForServer(DbConn conn, int server_id)
+        public static List<VirtualChannel> sk(DbConn conn, int server_id)
         {
             try
             {
-                List<VChannel> vec = new List<VChannel>();
+                List<VirtualChannel> vec = new List<VirtualChannel>();
 
-                DbCommand dbcom = conn.createCommand(SqlQueries.Sel_VC_For_Server());
+                DbCommand dbcom = conn.createCommand(SqlQueries.VChannelSelectByServer());
                 conn.addParameter(dbcom, "server_id", DbType.Int32, server_id);
                 DbResult dbr = conn.query(dbcom);
                 while (!dbr.eof())
                 {
-                    VChannel a = new VChannel(conn, dbr);
+                    VirtualChannel a = new VirtualChannel(conn, dbr);
                     vec.Add(a);
 
                     dbr.nextRow();
@@ -321,7 +321,7 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VChannel::getAll() : " + e.Message);
             }
         }
@@ -330,19 +330,19 @@ namespace Data.Access
         /// Parameters are server first then owner, the reverse of DeleteForUserServer; check the
         /// order at call sites.
         /// </summary>
-        public static List<VChannel> GetAllForUserServer(DbConn conn, int server_id, int owner_id)
+        public static List<VirtualChannel> beh(DbConn conn, int server_id, int owner_id)
         {
             try
             {                
-                List<VChannel> vec = new List<VChannel>();
+                List<VirtualChannel> vec = new List<VirtualChannel>();
 
-                DbCommand dbcom = conn.createCommand(SqlQueries.Sel_VC_For_User_Server());
+                DbCommand dbcom = conn.createCommand(SqlQueries.VChannelSelectByOwnerAndServer());
                 conn.addParameter(dbcom, "owner_id", DbType.Int32, owner_id);
                 conn.addParameter(dbcom, "server_id", DbType.Int32, server_id);
                 DbResult dbr = conn.query(dbcom);
                 while (!dbr.eof())
                 {
-                    VChannel a = new VChannel(conn, dbr);
+                    VirtualChannel a = new VirtualChannel(conn, dbr);
                     vec.Add(a);
 
                     dbr.nextRow();
@@ -352,23 +352,23 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VChannel::getAllForUser() : " + e.Message);
             }
         }
 
-        public static List<VChannel> GetAllForUser(DbConn conn, int id)
+        public static List<VirtualChannel> bed(DbConn conn, int id)
         {
             try
             {
-                List<VChannel> vec = new List<VChannel>();
+                List<VirtualChannel> vec = new List<VirtualChannel>();
 
-                DbCommand dbcom = conn.createCommand(SqlQueries.Sel_VC_For_User());
+                DbCommand dbcom = conn.createCommand(SqlQueries.VChannelSelectByOwner());
                 conn.addParameter(dbcom, "owner_id", DbType.Int32, id);
                 DbResult dbr = conn.query(dbcom);
                 while (!dbr.eof())
                 {
-                    VChannel a = new VChannel(conn, dbr);
+                    VirtualChannel a = new VirtualChannel(conn, dbr);
                     vec.Add(a);
 
                     dbr.nextRow();
@@ -378,7 +378,7 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VChannel::getAllForUser() : " + e.Message);
             }
         }
@@ -386,18 +386,18 @@ namespace Data.Access
         /// <summary>
         /// Same query and result as GetAllForServer; only the wrapped error text differs.
         /// </summary>
-        public static List<VChannel> ListForServer(DbConn conn, int id)
+        public static List<VirtualChannel> ListForServer(DbConn conn, int id)
         {
             try
             {
-                List<VChannel> vec = new List<VChannel>();
+                List<VirtualChannel> vec = new List<VirtualChannel>();
 
-                DbCommand dbcom = conn.createCommand(SqlQueries.Sel_VC_For_Server());
+                DbCommand dbcom = conn.createCommand(SqlQueries.VChannelSelectByServer());
                 conn.addParameter(dbcom, "server_id", DbType.Int32, id);
                 DbResult dbr = conn.query(dbcom);
                 while (!dbr.eof())
                 {
-                    VChannel a = new VChannel(conn, dbr);
+                    VirtualChannel a = new VirtualChannel(conn, dbr);
                     vec.Add(a);
 
                     dbr.nextRow();
@@ -407,13 +407,13 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VChannel::getAllForServer() : " + e.Message);
             }
 		}
 		
 		// ------------------------------------------------------------------------
-		public override void SetAttribute(string name, string value)
+		public override void SetValue(string name, string value)
 		{
 		}
 		// ------------------------------------------------------------------------
@@ -421,7 +421,7 @@ namespace Data.Access
 		{					
 			// name and shortcuts are written as stored; the initial empty strings keep these calls
 			// from receiving null.
-			writer.WriteElementString("id",this.id.ToString());
+			writer.WriteElementString("id",this.se.ToString());
 			writer.WriteElementString("name",this.name);
 			writer.WriteElementString("owner_id",this.owner_id.ToString());
 			writer.WriteElementString("server_id",this.server_id.ToString());			

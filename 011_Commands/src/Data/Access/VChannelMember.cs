@@ -6,21 +6,21 @@ using System.Collections.Generic;
 using Quaravel.Database;
 using Quaravel.Server.Library;
 
-namespace Data.Access
+namespace ServerCore
 {
 	/// <summary>
 	/// A link row between a virtual channel and a member identified by type and id; the work is in
 	/// the static methods.
 	/// </summary>
-	public sealed class VChannelMember : DbRecord
+	public sealed class FileStore : DbRecord
 	{
         
 		// ------------------------------------------------------------------------
-		public VChannelMember(DbConn conn) : base("sv_vchannel_member",conn)
+		public FileStore(DbConn conn) : base("sv_vchannel_member",conn)
 		{
 		}
 		// ------------------------------------------------------------------------
-		public VChannelMember(DbConn conn, DbResult result) : base("sv_vchannel_member",conn)
+		public FileStore(DbConn conn, DbResult result) : base("sv_vchannel_member",conn)
 		{
 			// ReadFields is empty, so the three fields stay zero on a record built from a result
 			// row.
@@ -32,11 +32,11 @@ namespace Data.Access
 			
 		}
 		// ------------------------------------------------------------------------
-		public override void PackFields()
+		public override void BuildSql()
 		{
 		}
 		// ------------------------------------------------------------------------
-		public override void ClearDirty()
+		public override void BuildXml()
 		{
 		}
 		// ------------------------------------------------------------------------
@@ -46,13 +46,13 @@ namespace Data.Access
 		public int member_id;
 		#endregion
 		// ------------------------------------------------------------------------ 
-        public static List<R.ChannelMember> GetMembersForVChannel(DbConn conn, int vchannel_id)
+        public static List<R.Subscription> GetMembersForVChannel(DbConn conn, int vchannel_id)
         {
             try
             {
-                List<R.ChannelMember> vec = new List<R.ChannelMember>();
+                List<R.Subscription> vec = new List<R.Subscription>();
 
-                DbCommand dbcom = conn.createCommand(SqlQueries.Sel_Members_For_VChannel_In_Server());
+                DbCommand dbcom = conn.createCommand(SqlQueries.VChannelMemberSelectByVChannel());
                 conn.addParameter(dbcom, "vchannel_id", DbType.Int32, vchannel_id);
                 DbResult dbr = conn.query(dbcom);
                 while (!dbr.eof())
@@ -60,9 +60,9 @@ namespace Data.Access
                     int type = dbr.fieldInt("member_type");
                     int member_id = dbr.fieldInt("member_id");
 
-                    // The stored integer is cast to R.MemberType with no range check, so an
+                    // The stored integer is cast to R.TargetKind with no range check, so an
                     // unknown value passes through as an undefined enum value.
-                    R.ChannelMember membmer = new R.ChannelMember((R.MemberType) type, member_id);
+                    R.Subscription membmer = new R.Subscription((R.TargetKind) type, member_id);
                     vec.Add(membmer);
 
                     dbr.nextRow();
@@ -72,7 +72,7 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VChannel_Member::getMembersForVChannel() : " + e.Message);
             }
         }
@@ -84,7 +84,7 @@ namespace Data.Access
         {
             try
             {
-                DbCommand dbcom = conn.createCommand(SqlQueries.Sel_VChannel_Member_Exists());
+                DbCommand dbcom = conn.createCommand(SqlQueries.VChannelMemberCountByKey());
                 conn.addParameter(dbcom, "vchannel_id", DbType.Int32, vchannel_id);
                 conn.addParameter(dbcom, "member_type", DbType.Int32, member_type);
                 conn.addParameter(dbcom, "member_id", DbType.Int32, member_id);
@@ -94,7 +94,7 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VChannel_Member::exists() : " + e.Message);
             }
         }
@@ -107,7 +107,7 @@ namespace Data.Access
         {
             try
             {
-                DbCommand dbcom = conn.createCommand(SqlQueries.Ins_VChannel_Member());
+                DbCommand dbcom = conn.createCommand(SqlQueries.VChannelMemberInsert());
                 conn.addParameter(dbcom, "vchannel_id", DbType.Int32, vchannel_id);
                 conn.addParameter(dbcom, "member_type", DbType.Int32, member_type);
                 conn.addParameter(dbcom, "member_id", DbType.Int32, member_id);
@@ -116,7 +116,7 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VChannel_Member::insert() : " + e.Message);
             }
         }
@@ -124,7 +124,7 @@ namespace Data.Access
         {
             try
             {
-                DbCommand dbcom = conn.createCommand(SqlQueries.Del_VChannel_Member());
+                DbCommand dbcom = conn.createCommand(SqlQueries.VChannelMemberDelete());
                 conn.addParameter(dbcom, "vchannel_id", DbType.Int32, vchannel_id);
                 conn.addParameter(dbcom, "member_type", DbType.Int32, member_type);
                 conn.addParameter(dbcom, "member_id", DbType.Int32, member_id);
@@ -132,7 +132,7 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VChannel_Member::delete() : " + e.Message);
             }
         }
@@ -142,24 +142,24 @@ namespace Data.Access
         /// Removes every member of the channel; used before or alongside deleting the channel
         /// itself, since VChannel.Delete leaves members in place.
         /// </summary>
-        public static void DeleteAllForVChannel(DbConn conn, int id) 
+        public static void su(DbConn conn, int id) 
         {
             try
             {
-                DbCommand dbcom = conn.createCommand(SqlQueries.Del_Members_For_VChannel());
+                DbCommand dbcom = conn.createCommand(SqlQueries.VChannelMemberDeleteByVChannel());
                 conn.addParameter(dbcom, "vchannel_id", DbType.Int32, id);
                 conn.execute(dbcom);
 
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VChannel_Member::deleteAllForVChannel() : " + e.Message);
             }			
 		}
 
 		// ------------------------------------------------------------------------
-        public override void SetAttribute(string name, string value)
+        public override void SetValue(string name, string value)
         {
 			
         }

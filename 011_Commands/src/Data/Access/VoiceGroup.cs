@@ -7,75 +7,75 @@ using System.Collections.Generic;
 using Quaravel.Database;
 using Quaravel.Server.Library;
 
-namespace Data.Access
+namespace ServerCore
 {
     /// <summary>
     /// A voice group inside a channel, with access flags and a password.
     /// </summary>
-    public sealed class VoiceGroup : DbRecord
+    public sealed class VoiceGroup2 : DbRecord
     {
 
         // ------------------------------------------------------------------------
-        public VoiceGroup(DbConn conn)
+        public VoiceGroup2(DbConn conn)
             : base("sv_voicegroup", conn)
         {
-            name = "";
-            password = "";
+            sx = "";
+            sy = "";
             // new DateTime() is DateTime.MinValue until a row is read or the caller sets a date.
             date_created = new DateTime();
         }
-        public VoiceGroup(DbConn conn, int id) : base("sv_voicegroup", conn)
+        public VoiceGroup2(DbConn conn, int id) : base("sv_voicegroup", conn)
         {
-            name = "";
-            password = "";
+            sx = "";
+            sy = "";
             date_created = new DateTime();
             // As with VChannel, an unmatched id leaves defaults in place and the Select result is
             // dropped.
             Select(id);
         }
         // ------------------------------------------------------------------------
-        public VoiceGroup(DbConn conn, DbResult result)
+        public VoiceGroup2(DbConn conn, DbResult result)
             : base("sv_voicegroup", conn)
         {
-            name = "";
-            password = "";
+            sx = "";
+            sy = "";
             date_created = new DateTime();
             ReadFields(result);
         }
         // ------------------------------------------------------------------------
-        public override void PackFields()
+        public override void BuildSql()
         {
             // The field order defines dataString's layout; keep it in step with whatever parses
             // it.
             StringBuilder s = new StringBuilder();
-            s.Append(v(id));
-            s.Append(v(channel_id));
-            s.Append(v(name));
+            s.Append(ke(sv));
+            s.Append(ke(sw));
+            s.Append(kf(sx));
             // Only whether a password is set goes into the packed string, never its text.
-            s.Append(v(password.Length > 0));
-            s.Append(v(role_id));
-            s.Append(v(created_by));
-            s.Append(v(date_created));
-            s.Append(v(moderated));
-            s.Append(v(hidden));
-            s.Append(v(no_anonymous));
-            s.Append(v(admin_only));
+            s.Append(ke(sy.Length > 0));
+            s.Append(ke(sz));
+            s.Append(ke(created_by));
+            s.Append(kf(date_created));
+            s.Append(ke(moderated));
+            s.Append(ke(hidden));
+            s.Append(ke(no_anonymous));
+            s.Append(ke(admin_only));
 
-            dataString = s.ToString();
-            isDirty = false;
+            kb = s.ToString();
+            kc = false;
         }
         // ------------------------------------------------------------------------
-        public override void ClearDirty()
+        public override void BuildXml()
         {
-            isDirty = false;
+            kc = false;
         }
         // ------------------------------------------------------------------------
         #region data
-        public int id;
-        public int channel_id;
-        public string name;
-        public string password;
-        public int role_id;
+        public int sv;
+        public int sw;
+        public string sx;
+        public string sy;
+        public int sz;
         public int created_by;
         public DateTime date_created;
         public bool moderated;
@@ -88,11 +88,11 @@ namespace Data.Access
         {
             try
             {
-                id = result.fieldInt("id");
-                channel_id = result.fieldInt("channel_id");
-                name = result.fieldString("name");
-                password = result.fieldString("password");
-                role_id = result.fieldInt("role_id");
+                sv = result.fieldInt("id");
+                sw = result.fieldInt("channel_id");
+                sx = result.fieldString("name");
+                sy = result.fieldString("password");
+                sz = result.fieldInt("role_id");
                 created_by = result.fieldInt("created_by");
                 // The date is stored as a string and parsed back with DbTools, so both directions
                 // must use the matching DbTools pair.
@@ -103,11 +103,11 @@ namespace Data.Access
                 no_anonymous = result.fieldInt("no_anonymous") != 0;
                 admin_only = result.fieldInt("admin_only") != 0;
 
-                isDirty = true;
+                kc = true;
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VoiceGroup::readFields() : " + e.Message);
             }
         }
@@ -116,9 +116,9 @@ namespace Data.Access
         {
             try
             {
-                DbCommand dbcom = dbconn.createCommand(SqlQueries.Sel_VG_By_ID());
-                dbconn.addParameter(dbcom, "id", DbType.Int32, _id);
-                DbResult dbr = dbconn.query(dbcom);
+                DbCommand dbcom = jz.createCommand(SqlQueries.VoiceGroupSelectById());
+                jz.addParameter(dbcom, "id", DbType.Int32, _id);
+                DbResult dbr = jz.query(dbcom);
                 if (dbr.eof())
                 {
                     return false;
@@ -131,7 +131,7 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VoiceGroup::select() : " + e.Message);
             }
         }
@@ -140,30 +140,30 @@ namespace Data.Access
         {
             try
             {
-                DbCommand dbcom = dbconn.createCommand(SqlQueries.Ins_VG());
-                dbconn.addParameter(dbcom, "channel_id", DbType.Int32, channel_id);
-                dbconn.addParameter(dbcom, "name", DbType.String, name);
-                dbconn.addParameter(dbcom, "password", DbType.String, password);
-                dbconn.addParameter(dbcom, "role_id", DbType.Int32, role_id);
-                dbconn.addParameter(dbcom, "created_by", DbType.Int32, created_by);
-                dbconn.addParameter(dbcom, "date_created", DbType.String, DbTools.dateToString(date_created));
+                DbCommand dbcom = jz.createCommand(SqlQueries.VoiceGroupInsert());
+                jz.addParameter(dbcom, "channel_id", DbType.Int32, sw);
+                jz.addParameter(dbcom, "name", DbType.String, sx);
+                jz.addParameter(dbcom, "password", DbType.String, sy);
+                jz.addParameter(dbcom, "role_id", DbType.Int32, sz);
+                jz.addParameter(dbcom, "created_by", DbType.Int32, created_by);
+                jz.addParameter(dbcom, "date_created", DbType.String, DbTools.dateToString(date_created));
                 // Booleans go out through DbTools.bool2s and are bound as Int32, matching the
                 // nonzero test in ReadFields.
-                dbconn.addParameter(dbcom, "moderated", DbType.Int32, DbTools.bool2s(moderated));
-                dbconn.addParameter(dbcom, "hidden", DbType.Int32, DbTools.bool2s(hidden));
-                dbconn.addParameter(dbcom, "no_anonymous", DbType.Int32, DbTools.bool2s(no_anonymous));
-                dbconn.addParameter(dbcom, "admin_only", DbType.Int32, DbTools.bool2s(admin_only));
-                dbconn.execute(dbcom);
-                isDirty = true;
+                jz.addParameter(dbcom, "moderated", DbType.Int32, DbTools.bool2s(moderated));
+                jz.addParameter(dbcom, "hidden", DbType.Int32, DbTools.bool2s(hidden));
+                jz.addParameter(dbcom, "no_anonymous", DbType.Int32, DbTools.bool2s(no_anonymous));
+                jz.addParameter(dbcom, "admin_only", DbType.Int32, DbTools.bool2s(admin_only));
+                jz.execute(dbcom);
+                kc = true;
 
-                dbcom = dbconn.createCommand(SqlQueries.Sel_VG_Last_Id_By_Channel_Name());
-                dbconn.addParameter(dbcom, "channel_id", DbType.Int32, channel_id);
-                dbconn.addParameter(dbcom, "name", DbType.String, name);
-                return dbconn.queryValueInt(dbcom);
+                dbcom = jz.createCommand(SqlQueries.VoiceGroupSelectIdByNameAndChannel());
+                jz.addParameter(dbcom, "channel_id", DbType.Int32, sw);
+                jz.addParameter(dbcom, "name", DbType.String, sx);
+                return jz.queryValueInt(dbcom);
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VoiceGroup::insert() : " + e.Message);
             }
         }
@@ -172,26 +172,26 @@ namespace Data.Access
         {
             try
             {
-                DbCommand dbcom = dbconn.createCommand(SqlQueries.Upd_VG());
+                DbCommand dbcom = jz.createCommand(SqlQueries.VoiceGroupUpdate());
                 // The row to change is chosen by id; every other column is overwritten with this
                 // object's current values.
-                dbconn.addParameter(dbcom, "id", DbType.Int32, id);
-                dbconn.addParameter(dbcom, "channel_id", DbType.Int32, channel_id);
-                dbconn.addParameter(dbcom, "name", DbType.String, name);
-                dbconn.addParameter(dbcom, "password", DbType.String, password);
-                dbconn.addParameter(dbcom, "role_id", DbType.Int32, role_id);
-                dbconn.addParameter(dbcom, "created_by", DbType.Int32, created_by);
-                dbconn.addParameter(dbcom, "date_created", DbType.String, DbTools.dateToString(date_created));
-                dbconn.addParameter(dbcom, "moderated", DbType.Int32, DbTools.bool2s(moderated));
-                dbconn.addParameter(dbcom, "hidden", DbType.Int32, DbTools.bool2s(hidden));
-                dbconn.addParameter(dbcom, "no_anonymous", DbType.Int32, DbTools.bool2s(no_anonymous));
-                dbconn.addParameter(dbcom, "admin_only", DbType.Int32, DbTools.bool2s(admin_only));
-                dbconn.execute(dbcom);
-                isDirty = true;
+                jz.addParameter(dbcom, "id", DbType.Int32, sv);
+                jz.addParameter(dbcom, "channel_id", DbType.Int32, sw);
+                jz.addParameter(dbcom, "name", DbType.String, sx);
+                jz.addParameter(dbcom, "password", DbType.String, sy);
+                jz.addParameter(dbcom, "role_id", DbType.Int32, sz);
+                jz.addParameter(dbcom, "created_by", DbType.Int32, created_by);
+                jz.addParameter(dbcom, "date_created", DbType.String, DbTools.dateToString(date_created));
+                jz.addParameter(dbcom, "moderated", DbType.Int32, DbTools.bool2s(moderated));
+                jz.addParameter(dbcom, "hidden", DbType.Int32, DbTools.bool2s(hidden));
+                jz.addParameter(dbcom, "no_anonymous", DbType.Int32, DbTools.bool2s(no_anonymous));
+                jz.addParameter(dbcom, "admin_only", DbType.Int32, DbTools.bool2s(admin_only));
+                jz.execute(dbcom);
+                kc = true;
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VoiceGroup::update() : " + e.Message);
             }
         }
@@ -199,20 +199,20 @@ namespace Data.Access
         public void Delete()
         {
             // Deletes only the group row by id.
-            VoiceGroup.DeleteById(dbconn, this.id);
+            VoiceGroup2.Delete(jz, this.sv);
         }
         // ------------------------------------------------------------------------
-        public static void DeleteById(DbConn conn, int id)
+        public static void Delete(DbConn conn, int id)
         {
             try
             {
-                DbCommand dbcom = conn.createCommand(SqlQueries.Del_VG_By_ID());
+                DbCommand dbcom = conn.createCommand(SqlQueries.VoiceGroupDeleteById());
                 conn.addParameter(dbcom, "id", DbType.Int32, id);
                 conn.execute(dbcom);
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VoiceGroup::delete() : " + e.Message);
             }
         }
@@ -221,36 +221,36 @@ namespace Data.Access
         {
             try
             {
-                DbCommand dbcom = conn.createCommand(SqlQueries.Del_VG_For_Channel());
+                DbCommand dbcom = conn.createCommand(SqlQueries.VoiceGroupDeleteByChannel());
                 conn.addParameter(dbcom, "channel_id", DbType.Int32, channel_id);
                 conn.execute(dbcom);
 
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VoiceGroup::deleteForChannel() : " + e.Message);
             }
         }
 
-        public static void DeleteForServer(DbConn conn, int server_id)
+        public static void tg(DbConn conn, int server_id)
         {
             try
             {
-                DbCommand dbcom = conn.createCommand(SqlQueries.Del_VG_For_Server());
+                DbCommand dbcom = conn.createCommand(SqlQueries.VoiceGroupDeleteByServer());
                 conn.addParameter(dbcom, "server_id", DbType.Int32, server_id);
                 conn.execute(dbcom);
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VoiceGroup::deleteForServer() : " + e.Message);
             }
         }
         // ------------------------------------------------------------------------
         public bool Exists(int channel_id, string name)
         {
-            return Exists(dbconn, channel_id, name);
+            return Exists(jz, channel_id, name);
         }
         // ------------------------------------------------------------------------
         public static bool Exists(DbConn conn, int channel_id, string name)
@@ -258,7 +258,7 @@ namespace Data.Access
             // A positive count for the name within the channel means it is taken.
             try
             {
-                DbCommand dbcom = conn.createCommand(SqlQueries.Sel_Voicegroup_Exists());
+                DbCommand dbcom = conn.createCommand(SqlQueries.VoiceGroupCountByNameAndChannel());
                 conn.addParameter(dbcom, "name", DbType.String, name);
                 conn.addParameter(dbcom, "channel_id", DbType.Int32, channel_id);
                 int cnt = conn.queryValueInt(dbcom);
@@ -266,24 +266,24 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VoiceGroup::exists() : " + e.Message);
             }
         }
 		
 		// ------------------------------------------------------------------------
-        public static List<VoiceGroup> GetAll(DbConn conn)
+        public static List<VoiceGroup2> GetAll(DbConn conn)
         {
             // The list is created before the try, so rows are only returned when the whole read
             // succeeds; a failure throws rather than returning a partial list.
-            List<VoiceGroup> vec = new List<VoiceGroup>();
+            List<VoiceGroup2> vec = new List<VoiceGroup2>();
             try
             {
-                DbCommand dbcom = conn.createCommand(SqlQueries.Sel_VG_All());
+                DbCommand dbcom = conn.createCommand(SqlQueries.VoiceGroupSelectAllOrdered());
                 DbResult dbr = conn.query(dbcom);
                 while (!dbr.eof())
                 {
-                    VoiceGroup a = new VoiceGroup(conn, dbr);
+                    VoiceGroup2 a = new VoiceGroup2(conn, dbr);
                     vec.Add(a);
 
                     dbr.nextRow();
@@ -291,23 +291,23 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VoiceGroup::getAll() : " + e.Message);
             }
             return vec;
         }
 
-        public static List<VoiceGroup> GetAllForServer(DbConn conn, int server_id)
+        public static List<VoiceGroup2> bek(DbConn conn, int server_id)
         {
-            List<VoiceGroup> vec = new List<VoiceGroup>();
+            List<VoiceGroup2> vec = new List<VoiceGroup2>();
             try
             {
-                DbCommand dbcom = conn.createCommand(SqlQueries.Sel_VG_All_For_Server());
+                DbCommand dbcom = conn.createCommand(SqlQueries.VoiceGroupSelectByServer());
                 conn.addParameter(dbcom, "server_id", DbType.Int32, server_id);
                 DbResult dbr = conn.query(dbcom);
                 while (!dbr.eof())
                 {
-                    VoiceGroup a = new VoiceGroup(conn, dbr);
+                    VoiceGroup2 a = new VoiceGroup2(conn, dbr);
                     vec.Add(a);
 
                     dbr.nextRow();
@@ -315,23 +315,23 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VoiceGroup::getAllForServer() : " + e.Message);
             }
             return vec;
         }
 
-        public static List<VoiceGroup> GetAllForChannel(DbConn conn, int channel_id)
+        public static List<VoiceGroup2> GetAllForChannel(DbConn conn, int channel_id)
         {
-            List<VoiceGroup> vec = new List<VoiceGroup>();
+            List<VoiceGroup2> vec = new List<VoiceGroup2>();
             try
             {
-                DbCommand dbcom = conn.createCommand(SqlQueries.Sel_VG_All_For_Channel());
+                DbCommand dbcom = conn.createCommand(SqlQueries.VoiceGroupSelectByChannel());
                 conn.addParameter(dbcom, "channel_id", DbType.Int32, channel_id);
                 DbResult dbr = conn.query(dbcom);
                 while (!dbr.eof())
                 {
-                    VoiceGroup a = new VoiceGroup(conn, dbr);
+                    VoiceGroup2 a = new VoiceGroup2(conn, dbr);
                     vec.Add(a);
 
                     dbr.nextRow();
@@ -339,14 +339,14 @@ namespace Data.Access
             }
             catch (Exception e)
             {
-                SvServer.onException(e);
+                SvServer.aox(e);
                 throw new Exception("Data_VoiceGroup::getAllForChannel() : " + e.Message);
             }
             return vec;
         }
 
         // ------------------------------------------------------------------------
-        public override void SetAttribute(string name, string value)
+        public override void SetValue(string name, string value)
         {
         }
         // ------------------------------------------------------------------------
@@ -354,16 +354,16 @@ namespace Data.Access
         {
 
 
-            writer.WriteElementString("id", this.id.ToString());
-            writer.WriteElementString("channel_id", this.channel_id.ToString());
-            writer.WriteElementString("name", this.name);
+            writer.WriteElementString("id", this.sv.ToString());
+            writer.WriteElementString("channel_id", this.sw.ToString());
+            writer.WriteElementString("name", this.sx);
             // Unlike PackFields, this writes the password text itself into the XML.
-            writer.WriteElementString("password", this.password);
-            writer.WriteElementString("role_id", this.role_id.ToString());
+            writer.WriteElementString("password", this.sy);
+            writer.WriteElementString("role_id", this.sz.ToString());
             writer.WriteElementString("created_by", this.created_by.ToString());
-            // calcDate2 formats the date for output and may differ from the DbTools string form
+            // ke formats the date for output and may differ from the DbTools string form
             // used in storage.
-            writer.WriteElementString("date_created", this.calcDate2(this.date_created));
+            writer.WriteElementString("date_created", this.ke(this.date_created));
             // Flags are written with bool.ToString, giving True or False rather than the 1 or 0
             // stored in the database.
             writer.WriteElementString("moderated", this.moderated.ToString());

@@ -9,40 +9,44 @@ using Quaravel.API;
 
 using Quaravel.Server.Library;
 
-namespace Data.Access
+namespace ServerCore
 {
-    public sealed partial class VoiceGroupKeys : DbRecord
+    public sealed partial class Subscription : DbRecord
     {
-        public VoiceGroupKeys(DbConn conn)
-            : base("sv_voicegroupkeys", conn)
+        public int tl;
+        public int tm;
+        public string tn;
+
+        public Subscription(DbConn conn)
+            : base("sv_voicegroupkey", conn)
         {
-            tq = "";
+            tn = "";
         }
 
-        public VoiceGroupKeys(DbConn conn, int userId, int voiceGroupId)
-            : base("sv_voicegroupkeys", conn)
+        public Subscription(DbConn conn, int userId, int voiceGroupId)
+            : base("sv_voicegroupkey", conn)
         {
-            tq = "";
+            tn = "";
 
             this.SelectByKey(userId, voiceGroupId);
         }
 
-        public VoiceGroupKeys(DbConn conn, DbResult result)
-            : base("sv_voicegroupkeys", conn)
+        public Subscription(DbConn conn, DbResult result)
+            : base("sv_voicegroupkey", conn)
         {
-            tq = "";
+            tn = "";
 
             this.ReadFields(result);
         }
 
 
-        public override void SaveFields()
+        public override void BuildSql()
         {
             StringBuilder builder = new StringBuilder();
 
-            builder.Append(this.ke(this.to));
-            builder.Append(this.ke(this.tp));
-            builder.Append(this.kf(this.tq));
+            builder.Append(this.ke(this.tl));
+            builder.Append(this.ke(this.tm));
+            builder.Append(this.kf(this.tn));
 
 
             this.kb = builder.ToString();
@@ -51,7 +55,7 @@ namespace Data.Access
 
         }
 
-        public override void ClearDirtyFlag()
+        public override void BuildXml()
         {
             this.kc = false; // all set to old
 
@@ -61,9 +65,9 @@ namespace Data.Access
         {
             try
             {
-                this.to = result.fieldInt("user_id");
-                this.tp = result.fieldInt("voicegroup_id");
-                this.tq = result.fieldString("shortcuts");
+                this.tl = result.fieldInt("user_id");
+                this.tm = result.fieldInt("voicegroup_id");
+                this.tn = result.fieldString("shortcuts");
                 this.kc = true;
             }
             catch (Exception ex)
@@ -123,9 +127,9 @@ namespace Data.Access
             try
             {
                 System.Data.Common.DbCommand command = this.jz.createCommand(SqlQueries.avl());
-                this.jz.addParameter(command, "user_id", DbType.Int32, this.to);
-                this.jz.addParameter(command, "voicegroup_id", DbType.Int32, this.tp);
-                this.jz.addParameter(command, "shortcuts", DbType.String, this.tq);
+                this.jz.addParameter(command, "user_id", DbType.Int32, this.tl);
+                this.jz.addParameter(command, "voicegroup_id", DbType.Int32, this.tm);
+                this.jz.addParameter(command, "shortcuts", DbType.String, this.tn);
                 this.jz.execute(command);
                 this.kc = true;
             }
@@ -142,9 +146,9 @@ namespace Data.Access
             try
             {
                 System.Data.Common.DbCommand command = this.jz.createCommand(SqlQueries.avm());
-                this.jz.addParameter(command, "user_id", DbType.Int32, this.to);
-                this.jz.addParameter(command, "voicegroup_id", DbType.Int32, this.tp);
-                this.jz.addParameter(command, "shortcuts", DbType.String, this.tq);
+                this.jz.addParameter(command, "user_id", DbType.Int32, this.tl);
+                this.jz.addParameter(command, "voicegroup_id", DbType.Int32, this.tm);
+                this.jz.addParameter(command, "shortcuts", DbType.String, this.tn);
                 this.jz.execute(command);
                 this.kc = true;
             }
@@ -173,7 +177,7 @@ namespace Data.Access
             }
         }
 
-        public static void DeleteForVoiceGroup(DbConn conn, int voiceGroupId)
+        public static void tp(DbConn conn, int voiceGroupId)
         {
             try
             {
@@ -188,7 +192,7 @@ namespace Data.Access
             }
         }
 
-        public static void DeleteAllForUser(DbConn conn, int userId)
+        public static void a(DbConn conn, int userId)
         {
             try
             {
@@ -203,7 +207,7 @@ namespace Data.Access
             }
         }
 
-        public static void DeleteAllForUserServer(DbConn conn, int userId, int serverId)
+        public static void tq(DbConn conn, int userId, int serverId)
         {
             try
             {
@@ -220,11 +224,11 @@ namespace Data.Access
 
         }
 
-        public static List<VoiceGroupKeys> GetAllForUser(DbConn conn, int serverId, int userId)
+        public static List<Subscription> bel(DbConn conn, int serverId, int userId)
         {
             try
             {
-                List<VoiceGroupKeys> list = new List<VoiceGroupKeys>();
+                List<Subscription> list = new List<Subscription>();
 
                 System.Data.Common.DbCommand command = conn.createCommand(SqlQueries.avj());
                 conn.addParameter(command, "user_id", DbType.Int32, userId);
@@ -233,7 +237,7 @@ namespace Data.Access
 
                 while (!result.eof())
                 {
-                    VoiceGroupKeys keys = new VoiceGroupKeys(conn, result);
+                    Subscription keys = new Subscription(conn, result);
                     list.Add(keys);
 
                     result.nextRow();
@@ -249,18 +253,18 @@ namespace Data.Access
 
         #region other stuff
 
-        public override void SetValues(string name, string value)
+        public override void SetValue(string name, string value)
         {
 
         }
 
         public override void WriteXml(System.Xml.XmlWriter writer)
         {
-            writer.WriteElementString("user_id", this.to.ToString());
-            writer.WriteElementString("voicegroup_id", this.tp.ToString());
+            writer.WriteElementString("user_id", this.tl.ToString());
+            writer.WriteElementString("voicegroup_id", this.tm.ToString());
 
 
-            writer.WriteElementString("shortcuts", this.tq);
+            writer.WriteElementString("shortcuts", this.tn);
 
         }
 

@@ -4,25 +4,27 @@ using Quaravel.Database;
 using Quaravel.Tools;
 using Quaravel.Server.Library;
 
-namespace Data.Access
+namespace ServerCore
 {
-    public partial class VoiceGroupSink : Sink
+    public partial class ClientState : AudioRelay
     {
-        public VoiceGroupSink(VoiceGroup voiceGroup, Client client, SvServer server)
+        private VoiceGroup2 voiceGroupData;
+
+        public ClientState(VoiceGroup2 voiceGroup, ClientServer client, SvServer server)
             : base(client, server)
         {
             this.voiceGroupData = voiceGroup; 
         }
 
 
-        public VoiceGroup GetVoiceGroupData()
+        public VoiceGroup2 aqs()
         {
             return this.voiceGroupData;
         }
 
         #region Service Methods
         // Service-specific methods go down here.
-        public override void HandleUserEvent(UserSession session)
+        public override void DisconnectSink(ClientConnection2 session)
         {
 
             this.app(session);
@@ -36,7 +38,7 @@ namespace Data.Access
             try
             {
                 DbConn conn = api.aox();
-                this.voiceGroupData = new VoiceGroup(conn, voiceGroupId);
+                this.voiceGroupData = new VoiceGroup2(conn, voiceGroupId);
  
             }
             catch (Exception ex)

@@ -77,7 +77,7 @@ namespace Quaravel.Server.Library
 		///<param name="g">The packet to send to the client before it is disconnected, or null.</param>
 		public void BroadcastPacketToPort( int c, int e, int f, ServerCore.CommandBuilder g ) {
         	foreach( ServerCore.ServerBase h in servers ) {
-				if( h.IsPassive() == false &&  h.GetData().Id == f ) {
+				if( h.IsPassive() == false &&  h.GetData().pg == f ) {
 					this.SendPacketToServer( c, e, (ServerCore.ClientServer)h, g );
 				}
 			}
@@ -101,6 +101,14 @@ namespace Quaravel.Server.Library
 				f.Broadcast( ServerCore.CommandBuilder.CreateCommand( c, e ) );
 				f.DisconnectClient( h );
 			}
+		}
+
+		public DbConn aox() {
+			return database;
+		}
+
+		public ServerCore.Logger bfa() {
+			return log;
 		}
 
 		public DbConn GetDatabase() {
@@ -142,7 +150,7 @@ namespace Quaravel.Server.Library
 				c = 0;
 
 				foreach( ServerCore.ServerBase e in servers ) {
-					c += e.GetData().MaxUsers;
+					c += e.GetData().ph;
 				}
 			}
 
@@ -253,7 +261,7 @@ namespace Quaravel.Server.Library
 			}
 
 			switch( g.getPluginType() ) {
-				case Types.PluginType.SERVER: {
+				case Types.PluginType.SERVERSIDE_PLUGIN: {
 					if( e.isPassiveQuery() && (g as ServerPlugin).runsInPassiveMode() == false ) {
 						return null;
 					} 
@@ -261,7 +269,7 @@ namespace Quaravel.Server.Library
 						return (g as ServerPlugin).init( f, e, config.GetPluginConfig( c ) );
 					}
 				}
-				case Types.PluginType.AUTHENTICATION: {
+				case Types.PluginType.AUTHENTICATION_PLUGIN: {
 					if( e.isPassiveQuery() ) {
 						return null; 
 					}
@@ -318,7 +326,7 @@ namespace Quaravel.Server.Library
 		///</summary>
 		///<param name="c">The plugin whose permissions to install.</param>
 		public void InstallPluginPermissions(Plugin c) {
-        	if( c.getPluginType() != Types.PluginType.SERVER ) {
+        	if( c.getPluginType() != Types.PluginType.SERVERSIDE_PLUGIN ) {
 				return;
 			}
 
@@ -332,22 +340,22 @@ namespace Quaravel.Server.Library
 
 			foreach( Types.Permission g in f ) {
 				ServerCore.PermissionDefinition h = new ServerCore.PermissionDefinition(database);
-				h.DataType = g.datatype;
-				h.Type = g.type;
+				h.DataType = (ServerCore.PermissionDefinition.PermissionValueType)g.datatype;
+				h.nr = (ServerCore.PermissionDefinition.PermissionScope)g.type;
             	h.Description = g.description;
-            	h.Name = g.name;
+            	h.np = g.name;
             	h.MinValue = g.minvalue;
             	h.MaxValue = g.maxvalue;
-            	h.PluginId = c.getID();
+            	h.nt = c.getID();
             	
             	try {
-					if( h.Exists() == false ) {
-						h.Insert();
+					if( h.nz() == false ) {
+						h.ny();
 					}
             	}
             	catch( Exception i ) {
 					LogException( i );
-					log.LogException( 0, "Quaravel.installPluginPermissions() : Error while installing '" + h.Name + "' : " + i.Message );
+					log.LogException( 0, "Quaravel.installPluginPermissions() : Error while installing '" + h.np + "' : " + i.Message );
             	}
 			}
 		}
@@ -357,7 +365,7 @@ namespace Quaravel.Server.Library
 		///</summary>
 		///<param name="c">The plugin whose tables to install.</param>
 		public void InstallPluginTables(Plugin c) {
-        	if( c.getPluginType() != Types.PluginType.SERVER ) {
+        	if( c.getPluginType() != Types.PluginType.SERVERSIDE_PLUGIN ) {
 				return;
 			}
 
@@ -387,7 +395,7 @@ namespace Quaravel.Server.Library
 		///</summary>
 		///<param name="c">The plugin whose tables to remove.</param>
 		public void RemovePluginTables( Plugin c ) {
-        	if( c.getPluginType() != Types.PluginType.SERVER ) {
+        	if( c.getPluginType() != Types.PluginType.SERVERSIDE_PLUGIN ) {
 				return;
 			}
 
@@ -432,7 +440,7 @@ namespace Quaravel.Server.Library
 		        		if( DateTime.Now.Ticks - h > 10000000L * c ) {
 							h = DateTime.Now.Ticks;
 							
-		        			ServerCore.AccessControl.RemoveExpiredAnonymous( database, e );
+		        			ServerCore.D.RemoveExpiredAnonymous( database, e );
 							log.ApplyRetention();
 						}
 					} 
@@ -622,7 +630,7 @@ namespace Quaravel.Server.Library
 		public ServerCore.ServerBase FindServerByPort( int c ) {
 			lock( servers ) {
 				foreach( ServerCore.ServerBase e in servers ) {
-					if( e.GetData().Id == c ) {
+					if( e.GetData().pg == c ) {
 						return e;
 					}
 				}
@@ -685,30 +693,30 @@ namespace Quaravel.Server.Library
         	//check limits
 			int e = limits.GetInstances();
 			if( e >= 0 && this.CountServers() >= e ) {
-				log.Log( 0, "  - Cannot start server '" + c.Name + "'! Instancelimit reached." );
+				log.Log( 0, "  - Cannot start server '" + c.pi + "'! Instancelimit reached." );
 				return;
 			}
 
-			int f = limits.GetSlots();
-			if( f >= 0 && CountUsersOnline() + c.MaxUsers > f ) {
-				log.Log( 0, "  - Cannot start server '" + c.Name + "'! Slotlimit reached." );
+			int f = limits.A();
+			if( f >= 0 && CountUsersOnline() + c.ph > f ) {
+				log.Log( 0, "  - Cannot start server '" + c.pi + "'! Slotlimit reached." );
 				return;
 			}
 
 			//check if server is to be set to active
-			if( c.IsActive == false ) {
+			if( c.pn == false ) {
 				try {
-					c.IsActive = true;
-					c.Save();
+					c.pn = true;
+					c.j();
 				}
 				catch( Exception g ) {
 					LogException( g );
-					log.Log( 0, "  - Cannot set server '" + c.Name + "' on port " + c.Port + " to active! : " + g.Message );
+					log.Log( 0, "  - Cannot set server '" + c.pi + "' on port " + c.pm + " to active! : " + g.Message );
 				}
 			}
 
 			//start server thread
-			log.Log( 0, "  - Starting '" + c.Name + "' on port " + c.Port + " with " + c.MaxUsers + " max users..." );
+			log.Log( 0, "  - Starting '" + c.pi + "' on port " + c.pm + " with " + c.ph + " max users..." );
 			ServerCore.PassiveServer h = new ServerCore.PassiveServer( this, c );
 			h.Start();
 
@@ -756,7 +764,7 @@ namespace Quaravel.Server.Library
 		///<param name="c">The server to stop.</param>
 		///<param name="e">Stop forcefully if the value is true.</param>
 		public void StopServer( ServerCore.ServerBase c, bool e ) {
-        	log.Log( 0, "Stopping '" + c.GetData().Name + "'..." );
+        	log.Log( 0, "Stopping '" + c.GetData().pi + "'..." );
 			c.Shutdown();
 
 			lock( servers ) {
@@ -790,7 +798,7 @@ namespace Quaravel.Server.Library
 		private void Initialize() {
 			//options
 			try {
-				config = new ServerCore.ServerConfig( ServerCore.ServerConfig.GetConfigDirectory() + "/config.xml" );
+				config = new ServerCore.ServerConfig( ServerCore.ServerConfig.jc() + "/config.xml" );
 			}
 			catch( Exception c ) {
 				LogException( c );
@@ -929,7 +937,7 @@ namespace Quaravel.Server.Library
 			log.Log( 0, "Reading server list..." );
 			
 			try {
-				r = ServerCore.LoginInfo.LoadAll( database );
+				r = ServerCore.LoginInfo.bdx( database );
 			}
 			catch( Exception s ) { 
 				LogException( s );
@@ -944,7 +952,7 @@ namespace Quaravel.Server.Library
 			log.Log( 0, "Starting up servers..." );
 			
 			foreach( ServerCore.LoginInfo t in r ) {
-				if( t.IsActive ) {
+				if( t.pn ) {
 					this.StartServer( t );
 				}
 			}
@@ -1134,6 +1142,10 @@ namespace Quaravel.Server.Library
 				System.Console.Error.Write( e );
 			}
 			catch {}
+		}
+
+		public static void aox( Exception c ) {
+			LogException( c );
 		}
 
 		///<summary>

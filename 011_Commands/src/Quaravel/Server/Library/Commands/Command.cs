@@ -9,7 +9,7 @@ namespace Quaravel.Server.Library.Commands
     {
         public SvServer Server;
 
-        public abstract string GetCommand();
-        public abstract void DoCommand(ConnectionLog packet, ClientConnection2 client, ClientServer server);
+        public abstract string __n5feceb66ffc86f38d952786c();
+        public abstract void __n5feceb66ffc86f38d952786c(ConnectionLog packet, ClientConnection2 client, ClientServer server);
     }
 }
