@@ -9,12 +9,12 @@ namespace Commands
     public class AnonLoginCommand : Command
     {
 
-        public override string GetCommand()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "anonlogin";
         }
 
-        public override void DoCommand(ConnectionLog packet, ClientConnection2 client, ClientServer server)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog packet, ClientConnection2 client, ClientServer server)
         {
             string password = packet.GetText(0);
             string nick = packet.GetText(1).Trim();
@@ -25,7 +25,7 @@ namespace Commands
             {
                 Server.GetLog().Log(server.GetId(), "Login attempt: 'anonymous' nick:'" + nick + "' version:'" + version + "' encrypt:'" + encrypt + "'");
 
-                switch (Server.GetConfig().EncryptLogin)
+                switch (Server.GetConfig().ih)
                 {
                     case 1:
                         encrypt = true;
@@ -46,28 +46,28 @@ namespace Commands
                     server.DisconnectClient(client);
                     return;
                 }
-                if (server.GetData().ConnectionLimit < server.GetServerType())
+                if (server.GetData().ph < server.GetServerType())
                 {
-                    client.SendNow(CommandBuilder.LoginRejectConnectLimit());
+                    client.SendNow(CommandBuilder.X());
                     server.DisconnectClient(client);
                     return;
                 }
                 if (2900 > version)
                 {
-                    client.SendNow(CommandBuilder.LoginRejectVersion());
+                    client.SendNow(CommandBuilder.agw());
                     server.DisconnectClient(client);
                     return;
                 }
                 client.SetFlags(version);
 
-                if (server.GetData().NoAnonymous)
+                if (server.GetData().po)
                 {
                     client.SendNow(CommandBuilder.LoginRejectAnonymous());
                     server.DisconnectClient(client);
                     return;
                 }
 
-                string md5_pass = server.GetData().Password;
+                string md5_pass = server.GetData().pk;
                 string pass = server.GetTemporaryPassword();
 
                 if (md5_pass.Length > 0)
@@ -76,28 +76,28 @@ namespace Commands
 
                     if ((md5_pass.CompareTo(md5_password) != 0) && (pass.CompareTo(password) != 0))
                     {
-                        client.SendNow(CommandBuilder.LoginRejectPassword());
+                        client.SendNow(CommandBuilder.v());
                         server.DisconnectClient(client);
                         return;
                     }
                 }
                 if (server.IsNameTaken(nick))
                 {
-                    client.SendNow(CommandBuilder.LoginRejectBanned());
-                    client.SendNow(CommandBuilder.LoginRejectPassword());
+                    client.SendNow(CommandBuilder.ahc());
+                    client.SendNow(CommandBuilder.v());
                     server.DisconnectClient(client);
                     return;
                 }
 
-                int config = AccessControl.GetLoginOptions(Server.GetDatabase(), client.GetRemoteIp(), nick, server.GetData().Name);
-                LoginCommand.CompleteLogin(config, Server, server, client);
+                int config = D.CreateAnonymous(Server.GetDatabase(), client.GetRemoteIp(), nick, server.GetData().pg);
+                LoginCommand.SendLoginResponse(config, Server, server, client);
                 return;
             }
             catch (Exception err)
             {
                 SvServer.LogException(err);
                 Server.GetLog().LogException(server.GetId(), "Parser::anonlogin() : " + err.Message);
-                client.SendNow(CommandBuilder.ServerError());
+                client.SendNow(CommandBuilder.V());
                 server.DisconnectClient(client);
                 return;
             }

@@ -9,12 +9,12 @@ namespace Commands
     public class ChannelListCommand : Command
     {
 
-        public override string GetCommand()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "channel_list";
         }
 
-        public override void DoCommand(ConnectionLog packet, ClientConnection2 client, ClientServer server)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog packet, ClientConnection2 client, ClientServer server)
         {
             try
             {
@@ -23,18 +23,18 @@ namespace Commands
                 try
                 {
                     client.BeginBatch();
-                    client.Send(CommandBuilder.ChannelListBegin());
+                    client.Send(CommandBuilder.afx());
                     lock (cache.Channels)
                     {
                         foreach (Channel2 channelinfo in cache.Channels)
                         {
-                            if (!channelinfo.Hidden || permissions.GetValue("SHC"))
+                            if (!channelinfo.mc || permissions.GetValue("SHC"))
                             {
-                                client.Send(CommandBuilder.ChannelListEntry(channelinfo));
+                                client.Send(CommandBuilder.afw(channelinfo));
                             }
                         }
                     }
-                    client.Send(CommandBuilder.ChannelListEnd());
+                    client.Send(CommandBuilder.afy());
                 }
                 finally
                 {
@@ -45,7 +45,7 @@ namespace Commands
             catch (Exception err)
             {
                 SvServer.LogException(err);
-                client.SendNow(CommandBuilder.ServerError());
+                client.SendNow(CommandBuilder.V());
                 Server.GetLog().LogComponentException(client, "Parser::channel_list() : " + err.Message);
                 return;
             }

@@ -13,7 +13,7 @@ namespace Commands
 
         public override void DoCommand(ConnectionLog packet, ClientConnection2 client, ClientServer server)
         {
-            client.InitPendingTransfers();
+            client.gu();
         }
 
     }

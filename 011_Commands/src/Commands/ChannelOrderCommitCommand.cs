@@ -57,7 +57,7 @@ namespace Commands
                     server.Broadcast(CommandBuilder.ChannelOrderUpdate(ci.Key));
                 }
 
-                client.InitPendingTransfers();
+                client.gu();
 
                 server.GetContext().ReloadChannels();
             }

@@ -7,11 +7,11 @@ namespace Commands
 {
 	public class LoginCommand : Command
 	{
-		public override string getName()
+		public override string __n5feceb66ffc86f38d952786c()
 		{
 			return "login";
 		}
-		public override void exec(ConnectionLog args, ClientConnection2 client, ClientServer clientServer)
+		public override void __n5feceb66ffc86f38d952786c(ConnectionLog args, ClientConnection2 client, ClientServer clientServer)
 		{
 			string login = args.GetText(0).Trim();
 			string password = args.GetText(1);
@@ -48,7 +48,7 @@ namespace Commands
 				}
 				client.SetFlags(version);
 				Authenticator2.Authenticate(this.Server, clientServer, login, password);
-				int userId = AccessControl.rk(this.Server.GetDatabase(), login, password, nick, client.GetRemoteIp(), clientServer.GetData().pg);
+				int userId = D.rk(this.Server.GetDatabase(), login, password, nick, client.GetRemoteIp(), clientServer.GetData().pg);
 				if (userId < 0)
 				{
 					this.Server.GetLog().LogException(clientServer.GetId(), "Parser::login() : " + "Failed login attempt.");
@@ -57,7 +57,7 @@ namespace Commands
 				}
 				else
 				{
-					if (!Authenticator.sa(this.Server.GetDatabase(), userId, clientServer.GetData().pg) && !AccessControl.rp(this.Server.GetDatabase(), userId) && !AccessControl.rq(this.Server.GetDatabase(), userId, clientServer.GetId()))
+					if (!Authenticator.sa(this.Server.GetDatabase(), userId, clientServer.GetData().pg) && !D.rp(this.Server.GetDatabase(), userId) && !D.rq(this.Server.GetDatabase(), userId, clientServer.GetId()))
 					{
 						client.SendNow(CommandBuilder.agl());
 						client.SendNow(CommandBuilder.v());

@@ -9,11 +9,11 @@ namespace Commands
 {
     public class SetChannelPositionCommand : Command
     {
-        public override string GetCommandName()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "channel_set_position";
         }
-        public override void Execute
+        public override void __n5feceb66ffc86f38d952786c
           (ConnectionLog x, ClientConnection2 session, ClientServer server)
         {
             int channelIndex = x.GetNumber(0);
@@ -55,11 +55,11 @@ namespace Commands
 
     public class SetChannelPasswordCommand : Command
     {
-        public override string GetCommandName()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "channel_set_password";
         }
-        public override void Execute
+        public override void __n5feceb66ffc86f38d952786c
           (ConnectionLog x, ClientConnection2 session, ClientServer server)
         {
             int index = x.GetNumber(0);
@@ -114,11 +114,11 @@ namespace Commands
 
     public class SwitchChannelCommand : Command
     {
-        public override string GetCommandName()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "channel_switch";
         }
-        public override void Execute
+        public override void __n5feceb66ffc86f38d952786c
           (ConnectionLog x, ClientConnection2 session, ClientServer server)
         {
             int channelIndex = x.GetNumber(0);
@@ -213,14 +213,14 @@ namespace Commands
                     }
                 }
                 if (parentChannel.apu().lo <=
-                    parentChannel.GetSinkCount())
+                    ((AudioRelay)parentChannel).A())
                 {
                     session.SendNow(CommandBuilder.agx());
                     return;
                 }
                 if (u.HasValue("SJP", newCh))
                 {
-                    if (!(oldChannel.SetCurrentChannel(parentChannel)))
+                    if (!(oldChannel.gu(parentChannel)))
                     {
                         session.SendNow(CommandBuilder.W());
                         return;
@@ -272,11 +272,11 @@ namespace Commands
 
     public class SwitchChannelByNameCommand : Command
     {
-        public override string GetCommandName()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "channel_switch_name";
         }
-        public override void Execute
+        public override void __n5feceb66ffc86f38d952786c
           (ConnectionLog x, ClientConnection2 session, ClientServer server)
         {
             String channelName = x.GetText(0);
@@ -305,11 +305,11 @@ namespace Commands
 
     public class TakeChannelVoiceCommand : Command
     {
-        public override string GetCommandName()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "channel_take_voice";
         }
-        public override void Execute
+        public override void __n5feceb66ffc86f38d952786c
           (ConnectionLog x, ClientConnection2 session, ClientServer server)
         {
             int chidx = x.GetNumber(0);
@@ -350,11 +350,11 @@ namespace Commands
 
     public class AddCodecCommand : Command
     {
-        public override string GetCommandName()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "codec_add";
         }
-        public override void Execute
+        public override void __n5feceb66ffc86f38d952786c
           (ConnectionLog x, ClientConnection2 session, ClientServer server)
         {
             string name = x.GetText(0);
@@ -387,11 +387,11 @@ namespace Commands
 
     public class ListCodecsCommand : Command
     {
-        public override string GetCommandName()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "codec_list";
         }
-        public override void Execute
+        public override void __n5feceb66ffc86f38d952786c
           (ConnectionLog x, ClientConnection2 session, ClientServer server)
         {
             try
@@ -428,11 +428,11 @@ namespace Commands
 
     public class ReplaceCodecCommand : Command
     {
-        public override string GetCommandName()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "codec_replace";
         }
-        public override void Execute
+        public override void __n5feceb66ffc86f38d952786c
           (ConnectionLog x, ClientConnection2 session, ClientServer server)
         {
             string name = x.GetText(0);
@@ -475,11 +475,11 @@ namespace Commands
 
     public class RemoveCodecCommand : Command
     {
-        public override string GetCommandName()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "codec_remove";
         }
-        public override void Execute
+        public override void __n5feceb66ffc86f38d952786c
           (ConnectionLog x, ClientConnection2 session, ClientServer server)
         {
             string name = x.GetText(0);
@@ -522,11 +522,11 @@ namespace Commands
 
     public class EncryptCommand : Command
     {
-        public override string GetCommandName()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "encrypt";
         }
-        public override void Execute
+        public override void __n5feceb66ffc86f38d952786c
           (ConnectionLog x, ClientConnection2 session, ClientServer server)
         {
             bool auth = x.GetFlag(0);
@@ -553,11 +553,11 @@ namespace Commands
 
     public class ExtCallCommand : Command
     {
-        public override string GetCommandName()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "ext_call";
         }
-        public override void Execute
+        public override void __n5feceb66ffc86f38d952786c
           (ConnectionLog x, ClientConnection2 session, ClientServer server)
         {
         }
@@ -565,11 +565,11 @@ namespace Commands
 
     public class ExtExistsCommand : Command
     {
-        public override string GetCommandName()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "ext_exists";
         }
-        public override void Execute
+        public override void __n5feceb66ffc86f38d952786c
           (ConnectionLog x, ClientConnection2 session, ClientServer server)
         {
         }
@@ -577,11 +577,11 @@ namespace Commands
 
     public class ImpexpDataCommand : Command
     {
-        public override string GetCommandName()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "impexp_data";
         }
-        public override void Execute
+        public override void __n5feceb66ffc86f38d952786c
           (ConnectionLog x, ClientConnection2 session, ClientServer server)
         {
             try
@@ -601,11 +601,11 @@ namespace Commands
 
     public class ImpexpDataEndCommand : Command
     {
-        public override string GetCommandName()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "impexp_data_end";
         }
-        public override void Execute
+        public override void __n5feceb66ffc86f38d952786c
           (ConnectionLog x, ClientConnection2 session, ClientServer server)
         {
             try
@@ -624,11 +624,11 @@ namespace Commands
 
     public class ImpexpExportCommand : Command
     {
-        public override string GetCommandName()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "impexp_export";
         }
-        public override void Execute
+        public override void __n5feceb66ffc86f38d952786c
           (ConnectionLog x, ClientConnection2 session, ClientServer server)
         {
             try
@@ -658,11 +658,11 @@ namespace Commands
 
     public class ImpexpImportCommand : Command
     {
-        public override string GetCommandName()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "impexp_import";
         }
-        public override void Execute
+        public override void __n5feceb66ffc86f38d952786c
           (ConnectionLog x, ClientConnection2 session, ClientServer server)
         {
             try

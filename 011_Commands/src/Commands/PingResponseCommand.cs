@@ -4,11 +4,11 @@ namespace Commands
 {
 	public class PingResponseCommand : Command
 	{
-		public override string getName()
+		public override string __n5feceb66ffc86f38d952786c()
 		{
 			return "ping_response";
 		}
-		public override void exec(ConnectionLog args, ClientConnection2 client, ClientServer clientServer)
+		public override void __n5feceb66ffc86f38d952786c(ConnectionLog args, ClientConnection2 client, ClientServer clientServer)
 		{
 			this.Server.GetLog().LogNoOp(client.GetUserData().qm, "Ping Response!");
 		}

@@ -128,6 +128,7 @@ namespace ServerCore
     
     private int m_flags;
     private bool m_disconnectSent;
+    private int m_pendingSends;
 
     private D m_user_data;
     private ChannelLink m_channel;
@@ -239,7 +240,7 @@ namespace ServerCore
       }
     }
     
-    public void InitPendingTransfers()
+    public void gu()
     {
       m_pendingTransfers = new List<PendingTransfer>();
     }
@@ -383,6 +384,9 @@ namespace ServerCore
       {
         if (m_Socket != null)
         {
+          // Mono sends BeginSend's frames later: let the last ones (a refusal, the disconnect) go out first.
+          for (int i = 0; i < 100 && m_pendingSends > 0; i++)
+            Thread.Sleep(10);
           this.m_Socket.Shutdown(SocketShutdown.Receive);
           this.m_Socket.Close();
         }
@@ -449,6 +453,7 @@ namespace ServerCore
         m_rand.GetBytes(m_bytes);
       }
       m_challenge = BitConverter.ToInt32(m_bytes, 0) & Int32.MaxValue;
+      SendNow(CommandBuilder.SessionId(m_challenge));
       this.WaitForData();
     }
 
@@ -974,6 +979,7 @@ namespace ServerCore
             if (m_send_callback == null)
               m_send_callback = new AsyncCallback(OnDataSent);
             
+            Interlocked.Increment(ref m_pendingSends);
             // The frame array is handed along as state so that OnDataSent can resend any bytes not
             // yet sent.
             m_Socket.BeginSend(m_frame, 0, m_frame.Length, SocketFlags.None, m_send_callback, m_frame);
@@ -1011,6 +1017,7 @@ namespace ServerCore
             if (m_frame.Length > m_sent)
             {
               m_server.GetLog().LogComponentException(this, "send_callback() : Incomplete send " + m_sent + "/" + m_frame.Length);
+              Interlocked.Increment(ref m_pendingSends);
               m_Socket.BeginSend(m_frame, m_sent, m_frame.Length - m_sent, SocketFlags.None, new AsyncCallback(OnDataSent), m_frame);
             }
           }
@@ -1023,6 +1030,10 @@ namespace ServerCore
       }
       catch
       {
+      }
+      finally
+      {
+        Interlocked.Decrement(ref m_pendingSends);
       }
     }
 

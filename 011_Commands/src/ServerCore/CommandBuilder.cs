@@ -83,6 +83,7 @@ namespace ServerCore
         public static CommandBuilder VChannelCreated(int id) { return B(142, id); }
         public static CommandBuilder VChannelModified(int id) { return B(143, id); }
         public static CommandBuilder VChannelStats(int count) { return B(144, count); }
+        public static CommandBuilder SessionId(int sessionId) { return B(145, sessionId); } // your session id (send it over UDP)
 
         // ---- 2xx: errors of the session, the hoster interface and the core commands ----
         public static CommandBuilder V() { return B(200); }                                     // internal error

@@ -269,6 +269,12 @@ namespace ServerCore
 
       if (m_arguments == null)
         return false;
+
+      if (m_cNode.Definition.RequiresLogin && !m_sender.HasUserData())
+      {
+        m_sender.SendNow(CommandBuilder.U());
+        return true;
+      }
       
       // Arguments are checked before permissions, so a malformed call gets a parse error even when
       // it is not allowed. A refused call still returns true because it was handled.

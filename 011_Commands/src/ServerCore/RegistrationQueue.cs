@@ -146,7 +146,7 @@ namespace ServerCore
                 String query = "";
                 query += "name=" + Tools.urlencode(info.pi);
                 query += "&port=" + info.pm;
-                query += "&anon=" + (info.pq ? "0" : "1");
+                query += "&anon=" + (info.po ? "0" : "1");
                 // Only whether a password exists is sent, never the password itself.
                 query += "&password=" + (info.pk.Length > 0 ? "1" : "0");
                 query += "&slots=" + info.ph;
@@ -191,7 +191,7 @@ namespace ServerCore
                     }
                 }
                 //send
-                String response = RegistrationQueue.HttpGet(RegistrationConstants.RegisterPath, query).Trim().ToLower();
+                String response = RegistrationQueue.HttpGet(config, RegistrationConstants.RegisterPath, query).Trim().ToLower();
                 // Any body other than "ok", compared case-insensitively after trimming, counts as
                 // failure.
                 if (response != "ok")
@@ -228,7 +228,7 @@ namespace ServerCore
                 if (IPAddress.TryParse(config.iw, out address))
                     query += "&ip=" + address.ToString();
                 //send
-                String response = RegistrationQueue.HttpGet(RegistrationConstants.UnregisterPath, query).Trim().ToLower();
+                String response = RegistrationQueue.HttpGet(config, RegistrationConstants.UnregisterPath, query).Trim().ToLower();
                 if (response != "ok")
                     throw new Exception("Invalid response: " + response);
                 return true;
@@ -247,10 +247,11 @@ namespace ServerCore
         /// <param name="path"></param>
         /// <param name="args"></param>
         /// <returns></returns>
-        private static String HttpGet(string path, string args)
+        private static String HttpGet(ServerConfig config, string path, string args)
         {
-            string host = RegistrationConstants.ApiHost;
-            int port = 80;
+            string[] address = config.SvNetworkHost.Split(':');
+            string host = address[0];
+            int port = address.Length > 1 ? int.Parse(address[1]) : 80;
             // The whole query string is url-encoded once more here, after values were already
             // encoded in Register.
             string request = "GET " + path + Tools.urlencode(args) + " HTTP/1.1\r\n";

@@ -73,7 +73,7 @@ public sealed class ServerConfig {
     public bool WriteHtml;
     
     /// encryption packets sent to server : 0 - off, 1 - preffered, 2 - required
-    public int Encryption;
+    public int ih;
     
     /// Amount of days after which inactive users are removed
     public int AnonymousTtl = 7;
@@ -127,6 +127,9 @@ public sealed class ServerConfig {
     
     /// message of the day sent to each client on connect
     public string Motd = "";
+    
+    /// directory the listed servers register with: host, or host:port (port 80 otherwise)
+    public string SvNetworkHost = RegistrationConstants.ApiHost;
     
     public System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, string>> PluginConfigs;
     
@@ -208,12 +211,12 @@ public sealed class ServerConfig {
                                             }
                                             else {
                                                 if ((element.CompareTo("encryption") == 0)) {
-                                                    this.Encryption = this.ParseInt(reader.Value);
-                                                    if ((this.Encryption < 0)) {
-                                                        this.Encryption = 0;
+                                                    this.ih = this.ParseInt(reader.Value);
+                                                    if ((this.ih < 0)) {
+                                                        this.ih = 0;
                                                     }
-                                                    if ((this.Encryption > 2)) {
-                                                        this.Encryption = 2;
+                                                    if ((this.ih > 2)) {
+                                                        this.ih = 2;
                                                     }
                                                 }
                                                 else {
@@ -309,6 +312,9 @@ public sealed class ServerConfig {
                                                                                                                                         }
                                                                                                                                         else if ((element.CompareTo("motd") == 0)) {
                                                                                                                                             this.Motd = reader.Value;
+                                                                                                                                        }
+                                                                                                                                        else if ((element.CompareTo("svnetworkhost") == 0)) {
+                                                                                                                                            this.SvNetworkHost = reader.Value;
                                                                                                                                         }
                                                                                                                                         else {
                                                                                                                                             throw new System.Exception(("Unknown element \'" 

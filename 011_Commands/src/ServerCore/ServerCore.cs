@@ -294,7 +294,6 @@ namespace ServerCore
                 server.pp = sMotd;
                 server.pq = bMotdPopup;
                 server.pr = bLogging;
-                server.pn = true;
                 server.ps = 0;
 
                 Int32 nServerID = 0;
@@ -1076,18 +1075,18 @@ namespace ServerCore
             return dict;
         }
 
-        public void ParseDiscard(string s)
+        public void uw(string s)
         {
             ParseSettings(s);
         }
 
-        public string ParseEmpty(string s)
+        public string ux(string s)
         {
             ParseSettings(s);
             return "";
         }
 
-        public void Append(string s)
+        public void uy(string s)
         {
             if (!logInitialized)
             {
@@ -1097,7 +1096,7 @@ namespace ServerCore
             this.log.Append(s);
         }
 
-        public void EndBuffering()
+        public void m()
         {
             logInitialized = false;
         }

@@ -40,6 +40,10 @@ namespace ServerCore
 		public string qc = "";
 		public bool qd;
 		public int DefaultChannelId;
+		// the per-address connection limit anonlogin reads has no column: it stays off
+		public bool ConnectionLimitPerIp;
+		public string LimitedIp = "";
+		public int MaximumConnectionsPerIp;
 
 		public LoginInfo(DbConn c) : base("sv_server", c)
 		{

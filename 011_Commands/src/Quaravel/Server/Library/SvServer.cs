@@ -813,7 +813,7 @@ namespace Quaravel.Server.Library
 			log.Log( 0, "Version 0.9.5 - Build " + 2918 );
 			log.Log( 0, "Running on Architecture '" + Environment.OSVersion.ToString() + "'" );
 
-			switch( config.Encryption ) {
+			switch( config.ih ) {
 				case 0: {
 					log.Log( 0, "Encryption mode: Allow choice." );
 				} break;
