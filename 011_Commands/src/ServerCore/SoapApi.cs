@@ -811,7 +811,7 @@ namespace ServerCore
                 server.pl = DateTime.Now;
                 server.pm = port;
                 server.po = no_anonymous;
-                server.pn = true;
+                server.pn = active;
                 server.pp = homepage;
                 server.pq = register;
                 server.pr = list_on_svn;
@@ -1292,14 +1292,14 @@ namespace ServerCore
                 {
                     Subscription.tp(srv.GetDatabase(), vg.sv);
                 }
-                VoiceGroup2.Delete(srv.GetDatabase(), server_id);
+                VoiceGroup2.tg(srv.GetDatabase(), server_id);
                 message += "Deleting channels...\r\n";
                 List<Channel2> chanlist = Channel2.bdo(srv.GetDatabase(), server_id);
                 foreach (Channel2 chan in chanlist)
                 {
                     ChannelBan.mr(srv.GetDatabase(), chan.ll);
                 }
-                Channel2.Delete(srv.GetDatabase(), server_id);
+                Channel2.mg(srv.GetDatabase(), server_id);
                 message += "Deleting bans...\r\n";
                 Bans.bdl(srv.GetDatabase(), server_id);
                 message += "Deleting codecs...\r\n";
