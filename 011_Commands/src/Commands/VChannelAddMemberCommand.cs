@@ -18,45 +18,45 @@ namespace Commands
 			
 			try
 			{
-				if (!VirtualChannel.Exists(base.Server.GetDatabase(), vcid))
+				if (!VirtualChannel.ExistsById(base.Server.GetDatabase(), vcid))
 				{
 					userstate.SendNow(CommandBuilder.VChannelNotFound());
 				}
 				else
 				{
 					VirtualChannel vchannel = new VirtualChannel(base.Server.GetDatabase(), vcid);
-					if (vchannel.OwnerId != userstate.GetUserData().UserId)
+					if (vchannel.owner_id != userstate.GetUserData().qm)
 					{
 						userstate.SendNow(CommandBuilder.AccessDenied());
 					}
 					else
 					{
-						RelaySubscriber.TargetKind vt = (RelaySubscriber.TargetKind)vchanneltype;
-						int domain = daemonstate.GetData().DomainId;
-						RelaySubscriber member;
+						R.TargetKind vt = (R.TargetKind)vchanneltype;
+						int domain = daemonstate.GetData().pg;
+						R member;
 						switch (vt)
 						{
-							case RelaySubscriber.TargetKind.SHAREDUSER:
+							case R.TargetKind.Room:
 								{
-									if (!Channel2.Exists(base.Server.GetDatabase(), domain, uid))
+									if (!Channel2.mg(base.Server.GetDatabase(), domain, uid))
 									{
 										userstate.SendNow(CommandBuilder.MemberTargetNotFound());
 										return;
 									}
 									break;
 								}
-							case RelaySubscriber.TargetKind.USERGROUP:
+							case R.TargetKind.Multiple:
 								{
-									if (!ServerCore.Role.Exists(base.Server.GetDatabase(), uid, domain))
+									if (!ServerCore.Role.ExistsOnServer(base.Server.GetDatabase(), uid, domain))
 									{
 										userstate.SendNow(CommandBuilder.MemberTargetNotFound());
 										return;
 									}
 									break;
 								}
-							case RelaySubscriber.TargetKind.USER:
+							case R.TargetKind.Single:
 								{
-									if (!AccessControl.Exists(base.Server.GetDatabase(), uid, domain))
+									if (!D.rp(base.Server.GetDatabase(), uid, domain))
 									{
 										userstate.SendNow(CommandBuilder.MemberTargetNotFound());
 										return;
@@ -64,13 +64,13 @@ namespace Commands
 									break;
 								}
 						}
-						if (FileStore.HasMember(base.Server.GetDatabase(), vcid, vchanneltype, uid))
+						if (FileStore.Exists(base.Server.GetDatabase(), vcid, vchanneltype, uid))
 						{
 							userstate.SendNow(CommandBuilder.MemberAlreadyAdded());
 						}
 						else
 						{
-							FileStore.AddMember(base.Server.GetDatabase(), vcid, vchanneltype, uid);
+							FileStore.Insert(base.Server.GetDatabase(), vcid, vchanneltype, uid);
 							member = userstate.GetChannelById(vcid);
 							member.AddSubscription(vt, uid);
 							userstate.SendNow(CommandBuilder.Ok());
@@ -82,7 +82,7 @@ namespace Commands
 			{
 				Quaravel.Server.Library.SvServer.LogException(ex);
 				userstate.SendNow(CommandBuilder.InternalError());
-				base.Server.GetLog().Write(userstate, "Parser::vchannel_add_member() : " + ex.Message);
+				base.Server.GetLog().wt(userstate, "Parser::vchannel_add_member() : " + ex.Message);
 			}
 		}
 	}

@@ -18,7 +18,7 @@ namespace Commands
 			try
 			{
 				PermissionCache vcstats = userstate.GetChannelAccess();
-				int vcounter = VirtualChannel.CountByOwner(base.Server.GetDatabase(), userstate.GetUserData().UserId);
+				int vcounter = VirtualChannel.GetCountForUser(base.Server.GetDatabase(), userstate.GetUserData().qm);
 				if (!vcstats.IsUnrestricted())
 				{
 					if (vcstats.GetValue("UVC", 0) <= vcounter)
@@ -27,19 +27,19 @@ namespace Commands
 						return;
 					}
 				}
-				int creator = userstate.GetUserData().UserId;
-				int domain = daemonstate.GetData().DomainId;
-				if (VirtualChannel.NameExists(base.Server.GetDatabase(), creator, domain, name))
+				int creator = userstate.GetUserData().qm;
+				int domain = daemonstate.GetData().pg;
+				if (VirtualChannel.Exists(base.Server.GetDatabase(), creator, domain, name))
 				{
 					userstate.SendNow(CommandBuilder.VChannelNameInUse());
 				}
 				else
 				{
 					VirtualChannel vchannel = new VirtualChannel(base.Server.GetDatabase());
-					vchannel.OwnerId = userstate.GetUserData().UserId;
-					vchannel.Name = name;
-					vchannel.Password = password;
-					vchannel.DomainId = daemonstate.GetData().DomainId;
+					vchannel.owner_id = userstate.GetUserData().qm;
+					vchannel.name = name;
+					vchannel.shortcuts = password;
+					vchannel.server_id = daemonstate.GetData().pg;
 					int vcid = vchannel.Insert();
 					userstate.AddChannel(vcid, name);
 					userstate.SendNow(CommandBuilder.VChannelCreated(vcid));
@@ -49,7 +49,7 @@ namespace Commands
 			{
 				Quaravel.Server.Library.SvServer.LogException(ex);
 				userstate.SendNow(CommandBuilder.InternalError());
-				base.Server.GetLog().Write(userstate, "Parser::vchannel_create() : " + ex.Message);
+				base.Server.GetLog().wt(userstate, "Parser::vchannel_create() : " + ex.Message);
 			}
 		}
 	}

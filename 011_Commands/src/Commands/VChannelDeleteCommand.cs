@@ -15,20 +15,20 @@ namespace Commands
 			try
 			{
 				int vcid = xmlreader.GetNumber(0); //numeric
-				if (!VirtualChannel.Exists(base.Server.GetDatabase(), vcid))
+				if (!VirtualChannel.ExistsById(base.Server.GetDatabase(), vcid))
 				{
 					userstate.SendNow(CommandBuilder.VChannelNotFound());
 				}
 				else
 				{
 					VirtualChannel vchannel = new VirtualChannel(base.Server.GetDatabase(), vcid);
-					if (vchannel.OwnerId != userstate.GetUserData().UserId)
+					if (vchannel.owner_id != userstate.GetUserData().qm)
 					{
 						userstate.SendNow(CommandBuilder.AccessDenied());
 					}
 					else
 					{
-						FileStore.RemoveAllMembers(base.Server.GetDatabase(), vcid);
+						FileStore.su(base.Server.GetDatabase(), vcid);
 						vchannel.Delete();
 						userstate.RemoveChannel(vcid);
 						userstate.SendNow(CommandBuilder.Ok());
@@ -39,7 +39,7 @@ namespace Commands
 			{
 				Quaravel.Server.Library.SvServer.LogException(ex);
 				userstate.SendNow(CommandBuilder.InternalError());
-				base.Server.GetLog().Write(userstate, "Parser::vchannel_delete() : " + ex.Message);
+				base.Server.GetLog().wt(userstate, "Parser::vchannel_delete() : " + ex.Message);
 			}
 		}
 	}

@@ -16,26 +16,26 @@ namespace Commands
 			try
 			{
 				int vcid = xmlreader.GetNumber(0); //numeric
-				if (!VirtualChannel.Exists(base.Server.GetDatabase(), vcid))
+				if (!VirtualChannel.ExistsById(base.Server.GetDatabase(), vcid))
 				{
 					userstate.SendNow(CommandBuilder.VChannelNotFound());
 				}
 				else
 				{
 					VirtualChannel vchannel = new VirtualChannel(base.Server.GetDatabase(), vcid);
-					if (vchannel.OwnerId != userstate.GetUserData().UserId)
+					if (vchannel.owner_id != userstate.GetUserData().qm)
 					{
 						userstate.SendNow(CommandBuilder.AccessDenied());
 					}
 					else
 					{
 						userstate.SendNow(CommandBuilder.VChannelInfo(vchannel));
-						List<RelaySubscriber.Subscription> members = FileStore.GetMembers(base.Server.GetDatabase(), vcid);
+						List<R.Subscription> members = FileStore.GetMembersForVChannel(base.Server.GetDatabase(), vcid);
 						try
 						{
 							userstate.BeginBatch();
 							userstate.Send(CommandBuilder.VChannelMembersBegin());
-							foreach (RelaySubscriber.Subscription member in members)
+							foreach (R.Subscription member in members)
 							{
 								userstate.Send(CommandBuilder.VChannelMember(vcid, (int)member.Kind, member.TargetId));
 							}
@@ -52,7 +52,7 @@ namespace Commands
 			{
 				Quaravel.Server.Library.SvServer.LogException(ex);
 				userstate.SendNow(CommandBuilder.InternalError());
-				base.Server.GetLog().Write(userstate, "Parser::vchannel_info() : " + ex.Message);
+				base.Server.GetLog().wt(userstate, "Parser::vchannel_info() : " + ex.Message);
 			}
 		}
 	}

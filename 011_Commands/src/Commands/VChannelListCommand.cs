@@ -15,9 +15,9 @@ namespace Commands
 		{
 			try
 			{
-				int uid = userstate.GetUserData().UserId;
-				int domain = daemonstate.GetData().DomainId;
-				List<VirtualChannel> vchannels = VirtualChannel.GetList(base.Server.GetDatabase(), domain, uid);
+				int uid = userstate.GetUserData().qm;
+				int domain = daemonstate.GetData().pg;
+				List<VirtualChannel> vchannels = VirtualChannel.beh(base.Server.GetDatabase(), domain, uid);
 				try
 				{
 					userstate.BeginBatch();
@@ -37,7 +37,7 @@ namespace Commands
 			{
 				Quaravel.Server.Library.SvServer.LogException(ex);
 				userstate.SendNow(CommandBuilder.InternalError());
-				base.Server.GetLog().Write(userstate, "Parser::vchannel_list() : " + ex.Message);
+				base.Server.GetLog().wt(userstate, "Parser::vchannel_list() : " + ex.Message);
 			}
 		}
 	}

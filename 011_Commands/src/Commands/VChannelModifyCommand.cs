@@ -18,21 +18,21 @@ namespace Commands
 			
 			try
 			{
-				if (!VirtualChannel.Exists(base.Server.GetDatabase(), vcid))
+				if (!VirtualChannel.ExistsById(base.Server.GetDatabase(), vcid))
 				{
 					userstate.SendNow(CommandBuilder.VChannelNotFound());
 				}
 				else
 				{
 					VirtualChannel vchannel = new VirtualChannel(base.Server.GetDatabase(), vcid);
-					if (vchannel.OwnerId != userstate.GetUserData().UserId)
+					if (vchannel.owner_id != userstate.GetUserData().qm)
 					{
 						userstate.SendNow(CommandBuilder.AccessDenied());
 					}
 					else
 					{
-						vchannel.Name = name;
-						vchannel.Password = password;
+						vchannel.name = name;
+						vchannel.shortcuts = password;
 						vchannel.Update();
 						userstate.RenameChannel(vcid, name);
 						userstate.SendNow(CommandBuilder.VChannelModified(vcid));
@@ -43,7 +43,7 @@ namespace Commands
 			{
 				Quaravel.Server.Library.SvServer.LogException(ex);
 				userstate.SendNow(CommandBuilder.InternalError());
-				base.Server.GetLog().Write(userstate, "Parser::vchannel_modify() : " + ex.Message);
+				base.Server.GetLog().wt(userstate, "Parser::vchannel_modify() : " + ex.Message);
 			}
 		}
 	}

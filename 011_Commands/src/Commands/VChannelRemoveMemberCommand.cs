@@ -18,28 +18,28 @@ namespace Commands
 			
 			try
 			{
-				if (!VirtualChannel.Exists(base.Server.GetDatabase(), vcid))
+				if (!VirtualChannel.ExistsById(base.Server.GetDatabase(), vcid))
 				{
 					userstate.SendNow(CommandBuilder.VChannelNotFound());
 				}
 				else
 				{
 					VirtualChannel vchannel = new VirtualChannel(base.Server.GetDatabase(), vcid);
-					if (vchannel.OwnerId != userstate.GetUserData().UserId)
+					if (vchannel.owner_id != userstate.GetUserData().qm)
 					{
 						userstate.SendNow(CommandBuilder.AccessDenied());
 					}
 					else
 					{
-						if (!FileStore.HasMember(base.Server.GetDatabase(), vcid, vchanneltype, uid))
+						if (!FileStore.Exists(base.Server.GetDatabase(), vcid, vchanneltype, uid))
 						{
 							userstate.SendNow(CommandBuilder.MemberNotFound());
 						}
 						else
 						{
-							FileStore.RemoveMember(base.Server.GetDatabase(), vcid, vchanneltype, uid);
-							RelaySubscriber.TargetKind vt = (RelaySubscriber.TargetKind)vchanneltype;
-							RelaySubscriber member = userstate.GetChannelById(vcid);
+							FileStore.Delete(base.Server.GetDatabase(), vcid, vchanneltype, uid);
+							R.TargetKind vt = (R.TargetKind)vchanneltype;
+							R member = userstate.GetChannelById(vcid);
 							member.RemoveSubscription(vt, uid);
 							userstate.SendNow(CommandBuilder.Ok());
 						}
@@ -50,7 +50,7 @@ namespace Commands
 			{
 				Quaravel.Server.Library.SvServer.LogException(ex);
 				userstate.SendNow(CommandBuilder.InternalError());
-				base.Server.GetLog().Write(userstate, "Parser::vchannel_remove_member() : " + ex.Message);
+				base.Server.GetLog().wt(userstate, "Parser::vchannel_remove_member() : " + ex.Message);
 			}
 		}
 	}

@@ -23,7 +23,7 @@ namespace Commands
 			{
 				Quaravel.Server.Library.SvServer.LogException(ex);
 				userstate.SendNow(CommandBuilder.InternalError());
-				base.Server.GetLog().Write(userstate, "Parser::vchannel_stats() : " + ex.Message);
+				base.Server.GetLog().wt(userstate, "Parser::vchannel_stats() : " + ex.Message);
 			}
 		}
 	}

@@ -29,7 +29,7 @@ namespace Commands
 					userstate.SendNow(CommandBuilder.AccessDenied());
 					return;
 				}
-				if (!Channel2.Exists(base.Server.GetDatabase(), daemonstate.GetId(), domain))
+				if (!Channel2.mg(base.Server.GetDatabase(), daemonstate.GetId(), domain))
 				{
 					userstate.SendNow(CommandBuilder.DomainNotFound());
 					return;
@@ -37,33 +37,33 @@ namespace Commands
 				Channel2 shvoicedomain = new Channel2(base.Server.GetDatabase(), domain);
 				if (vchannel > 0)
 				{
-					if (!Role.Exists(base.Server.GetDatabase(), vchannel, daemonstate.GetId()))
+					if (!Role.ExistsOnServer(base.Server.GetDatabase(), vchannel, daemonstate.GetId()))
 					{
 						userstate.SendNow(CommandBuilder.RoleNotFound());
 						return;
 					}
 				}
 				VoiceGroup2 vc = new VoiceGroup2(base.Server.GetDatabase());
-				if (vc.NameExists(domain, name)) //verify domain_ptr, childptr are unique
+				if (vc.Exists(domain, name)) //verify domain_ptr, childptr are unique
 				{
 					userstate.SendNow(CommandBuilder.VoiceGroupNameInUse());
 					return;
 				}
 				
-				vc.Created = System.DateTime.Now;
-				vc.DomainId = domain;
-				vc.CreatorId = userstate.GetUserData().UserId;
-				vc.RoleId = vchannel;
-				vc.Name = name;
-				vc.Password = description;
-				vc.Id = vc.Insert();
+				vc.date_created = System.DateTime.Now;
+				vc.sw = domain;
+				vc.created_by = userstate.GetUserData().qm;
+				vc.sz = vchannel;
+				vc.sx = name;
+				vc.sy = description;
+				vc.sv = vc.Insert();
 
 				daemonstate.GetContext().InvalidateRoom(vc);
 				
 				ClientState vclc = new ClientState(vc, daemonstate, base.Server);
 				daemonstate.AddVoiceGroup(vclc);
 
-				if (shvoicedomain.IsHub) { daemonstate.BroadcastFiltered(CommandBuilder.VoiceGroupCreated(vc), "SHC"); }
+				if (shvoicedomain.mc) { daemonstate.BroadcastFiltered(CommandBuilder.VoiceGroupCreated(vc), "SHC"); }
 				else { daemonstate.Broadcast(CommandBuilder.VoiceGroupCreated(vc)); }
 				
 			}
@@ -71,7 +71,7 @@ namespace Commands
 			{
 				Quaravel.Server.Library.SvServer.LogException(ex);
 				userstate.SendNow(CommandBuilder.InternalError());
-				base.Server.GetLog().Write(userstate, "Parser::voicegroup_create() : " + ex.Message);
+				base.Server.GetLog().wt(userstate, "Parser::voicegroup_create() : " + ex.Message);
 			}
 		}
 	}

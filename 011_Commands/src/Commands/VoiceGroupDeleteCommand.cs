@@ -17,20 +17,20 @@ namespace Commands
 			try
 			{
 				VoiceGroup2 vcsettings = new VoiceGroup2(base.Server.GetDatabase(), vc);
-				if (vcsettings == null)
+				if (vcsettings.sv != vc)
 				{
 					userstate.SendNow(CommandBuilder.VoiceGroupNotFound());
 					return;
 				}
 				
 				PermissionCache vcstats = userstate.GetChannelAccess();
-				if (!vcstats.HasValue("CV", vcsettings.DomainId))
+				if (!vcstats.HasValue("CV", vcsettings.sw))
 				{
 					userstate.SendNow(CommandBuilder.AccessDenied());
 					return;
 				}
 					
-				ServerCore.Subscription.DeleteByVoiceGroup(base.Server.GetDatabase(), vc);
+				ServerCore.Subscription.tp(base.Server.GetDatabase(), vc);
 				vcsettings.Delete();
 				
 				daemonstate.GetContext().InvalidateRoom(vc);
@@ -38,12 +38,12 @@ namespace Commands
 				ClientState vclc = daemonstate.GetVoiceGroupById(vc);
 				if (vclc != null)
 				{
-					vclc.DisconnectAllSinks();
+					vclc.z();
 					daemonstate.RemoveVoiceGroup(vclc);
 				}
 				
-				Channel2 shvoicedomain = new Channel2(base.Server.GetDatabase(), vcsettings.DomainId);
-				if (shvoicedomain.IsHub) { daemonstate.BroadcastFiltered(CommandBuilder.VoiceGroupDeleted(vc), "SHC"); }
+				Channel2 shvoicedomain = new Channel2(base.Server.GetDatabase(), vcsettings.sw);
+				if (shvoicedomain.mc) { daemonstate.BroadcastFiltered(CommandBuilder.VoiceGroupDeleted(vc), "SHC"); }
 				else { daemonstate.Broadcast(CommandBuilder.VoiceGroupDeleted(vc)); }
 
 			}
@@ -51,7 +51,7 @@ namespace Commands
 			{
 				Quaravel.Server.Library.SvServer.LogException(ex);
 				userstate.SendNow(CommandBuilder.InternalError());
-				base.Server.GetLog().Write(userstate, "Parser::voicegroup_delete() : " + ex.Message);
+				base.Server.GetLog().wt(userstate, "Parser::voicegroup_delete() : " + ex.Message);
 			}
 		}
 	}

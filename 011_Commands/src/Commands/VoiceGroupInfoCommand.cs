@@ -17,17 +17,17 @@ namespace Commands
 			try
 			{
 				VoiceGroup2 vcsettings = new VoiceGroup2(base.Server.GetDatabase(), vc);
-				if (vcsettings == null)
+				if (vcsettings.sv != vc)
 				{
 					userstate.SendNow(CommandBuilder.VoiceGroupNotFound());
 					return;
 				}
 				
-				Channel2 shvoicedomain = new Channel2(base.Server.GetDatabase(), vcsettings.DomainId);
-				if (shvoicedomain.IsHub)
+				Channel2 shvoicedomain = new Channel2(base.Server.GetDatabase(), vcsettings.sw);
+				if (shvoicedomain.mc)
 				{
 					PermissionCache vcstats = userstate.GetChannelAccess();
-					if (!vcstats.HasValue("SHC", vcsettings.DomainId))
+					if (!vcstats.HasValue("SHC", vcsettings.sw))
 					{
 						userstate.SendNow(CommandBuilder.VoiceGroupNotFound());
 						return;
@@ -40,7 +40,7 @@ namespace Commands
 			{
 				Quaravel.Server.Library.SvServer.LogException(ex);
 				userstate.SendNow(CommandBuilder.InternalError());
-				base.Server.GetLog().Write(userstate, "Parser::voicegroup_info() : " + ex.Message);
+				base.Server.GetLog().wt(userstate, "Parser::voicegroup_info() : " + ex.Message);
 			}
 		}
 	}

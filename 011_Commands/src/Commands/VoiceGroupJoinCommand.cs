@@ -19,7 +19,7 @@ namespace Commands
 			{
 				ClientState clc = daemonstate.GetVoiceGroupById(vc);
 				if (clc == null) { userstate.SendNow(CommandBuilder.VoiceGroupNotFound()); return; }
-				VoiceGroup2 vcsettings = clc.GetVoiceGroup();
+				VoiceGroup2 vcsettings = clc.aqs();
 				
 				if (clc.ContainsSink(userstate)) //already in voice group
 				{
@@ -28,37 +28,37 @@ namespace Commands
 				}
 				
 				PermissionCache vcstats = userstate.GetChannelAccess();
-				if (vcsettings.Password.Length > 0)
+				if (vcsettings.sy.Length > 0)
 				{
-					if (!vcstats.HasValue("SJV", vcsettings.DomainId)) { if (vcsettings.Password != Quaravel.Tools.Crypt.md5(password)) { userstate.SendNow(CommandBuilder.WrongVoiceGroupPassword(vc)); return; } }
+					if (!vcstats.HasValue("SJV", vcsettings.sw)) { if (vcsettings.sy != Quaravel.Tools.Crypt.md5(password)) { userstate.SendNow(CommandBuilder.WrongVoiceGroupPassword(vc)); return; } }
 				}
 				else
 				{
 					userstate.SendNow(CommandBuilder.VoiceGroupNoPassword(vc));
 				}
 					
-				if (vcsettings.RoleId > 0) //vchannel assigned
+				if (vcsettings.sz > 0) //vchannel assigned
 				{
-					if (!vcstats.HasValue("SJV", vcsettings.DomainId))
+					if (!vcstats.HasValue("SJV", vcsettings.sw))
 					{
-						if (!ServerCore.RoleAssignmentStore.IsAssigned(base.Server.GetDatabase(), userstate.GetUserData().UserId, vcsettings.RoleId))
+						if (!ServerCore.RoleAssignmentStore.rv(base.Server.GetDatabase(), userstate.GetUserData().qm, vcsettings.sz))
 						{
 							bool privchange = true;
-							if (userstate.GetUserData().IsRegistered && daemonstate.GetData().RegisteredRoleId == vcsettings.RoleId) { privchange = false; }
-							if (!userstate.GetUserData().IsRegistered && daemonstate.GetData().GuestRoleId == vcsettings.RoleId) { privchange = false; }
+							if (!userstate.GetUserData().qs && daemonstate.GetData().pt == vcsettings.sz) { privchange = false; }
+							if (userstate.GetUserData().qs && daemonstate.GetData().ps == vcsettings.sz) { privchange = false; }
 							if (privchange) { userstate.SendNow(CommandBuilder.AccessDenied()); return; }
 						}
 					}
 				}
 				
 				userstate.AddSubscription(clc);
-				daemonstate.Broadcast(CommandBuilder.VoiceGroupJoined(vc, userstate.GetUserData().UserId));
+				daemonstate.Broadcast(CommandBuilder.VoiceGroupJoined(vc, userstate.GetUserData().qm));
 			}
 			catch (System.Exception ex)
 			{
 				Quaravel.Server.Library.SvServer.LogException(ex);
 				userstate.SendNow(CommandBuilder.InternalError());
-				base.Server.GetLog().Write(userstate, "Parser::voicegroup_join() : " + ex.Message);
+				base.Server.GetLog().wt(userstate, "Parser::voicegroup_join() : " + ex.Message);
 			}
 		}
 	}

@@ -17,18 +17,18 @@ namespace Commands
 			
 			try
 			{
-				if (ServerCore.Subscription.Exists(base.Server.GetDatabase(), userstate.GetUserData().UserId, uid))
+				if (ServerCore.Subscription.Exists(base.Server.GetDatabase(), userstate.GetUserData().qm, uid))
 				{
-					ServerCore.Subscription userkeyexisting = new ServerCore.Subscription(base.Server.GetDatabase(), userstate.GetUserData().UserId, uid);
-					userkeyexisting.Key = keystr;
+					ServerCore.Subscription userkeyexisting = new ServerCore.Subscription(base.Server.GetDatabase(), userstate.GetUserData().qm, uid);
+					userkeyexisting.tn = keystr;
 					userkeyexisting.Update();
 				}
 				else
 				{
 					ServerCore.Subscription userkey = new ServerCore.Subscription(base.Server.GetDatabase());
-					userkey.OwnerId = userstate.GetUserData().UserId;
-					userkey.UserId = uid;
-					userkey.Key = keystr;
+					userkey.tl = userstate.GetUserData().qm;
+					userkey.tm = uid;
+					userkey.tn = keystr;
 					userkey.Insert();
 				}
 				
@@ -38,7 +38,7 @@ namespace Commands
 			{
 				Quaravel.Server.Library.SvServer.LogException(ex);
 				userstate.SendNow(CommandBuilder.InternalError());
-				base.Server.GetLog().Write(userstate, "Parser::voicegroupkey_create() : " + ex.Message);
+				base.Server.GetLog().wt(userstate, "Parser::voicegroupkey_create() : " + ex.Message);
 			}
 		}
 	}

@@ -16,13 +16,13 @@ namespace Commands
 			
 			try
 			{
-				if (!ServerCore.Subscription.Exists(base.Server.GetDatabase(), userstate.GetUserData().UserId, uid))
+				if (!ServerCore.Subscription.Exists(base.Server.GetDatabase(), userstate.GetUserData().qm, uid))
 				{
 					userstate.SendNow(CommandBuilder.VoiceGroupKeyNotFound());
 				}
 				else
 				{
-					ServerCore.Subscription.Delete(base.Server.GetDatabase(), uid, userstate.GetUserData().UserId);
+					ServerCore.Subscription.Delete(base.Server.GetDatabase(), userstate.GetUserData().qm, uid);
 					userstate.SendNow(CommandBuilder.Ok());
 				}
 			}
@@ -30,7 +30,7 @@ namespace Commands
 			{
 				Quaravel.Server.Library.SvServer.LogException(ex);
 				userstate.SendNow(CommandBuilder.InternalError());
-				base.Server.GetLog().Write(userstate, "Parser::voicegroupkey_delete() : " + ex.Message);
+				base.Server.GetLog().wt(userstate, "Parser::voicegroupkey_delete() : " + ex.Message);
 			}
 		}
 	}

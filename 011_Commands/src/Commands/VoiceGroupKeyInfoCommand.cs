@@ -16,19 +16,19 @@ namespace Commands
 			
 			try
 			{
-				if (!ServerCore.Subscription.Exists(base.Server.GetDatabase(), userstate.GetUserData().UserId, uid))
+				if (!ServerCore.Subscription.Exists(base.Server.GetDatabase(), userstate.GetUserData().qm, uid))
 				{
 					userstate.SendNow(CommandBuilder.VoiceGroupKeyNotFound());
 					return;
 				}
-				ServerCore.Subscription userkey = new ServerCore.Subscription(base.Server.GetDatabase(), userstate.GetUserData().UserId, uid);
+				ServerCore.Subscription userkey = new ServerCore.Subscription(base.Server.GetDatabase(), userstate.GetUserData().qm, uid);
 				userstate.SendNow(CommandBuilder.VoiceGroupKeyInfo(userkey));
 			}
 			catch (System.Exception ex)
 			{
 				Quaravel.Server.Library.SvServer.LogException(ex);
 				userstate.SendNow(CommandBuilder.InternalError());
-				base.Server.GetLog().Write(userstate, "Parser::voicegroupkey_info() : " + ex.Message);
+				base.Server.GetLog().wt(userstate, "Parser::voicegroupkey_info() : " + ex.Message);
 			}
 		}
 	}

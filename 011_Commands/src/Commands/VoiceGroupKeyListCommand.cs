@@ -15,7 +15,7 @@ namespace Commands
 		{
 			try
 			{
-				List<ServerCore.Subscription> userkeys = ServerCore.Subscription.GetList(base.Server.GetDatabase(), daemonstate.GetId(), userstate.GetUserData().UserId);
+				List<ServerCore.Subscription> userkeys = ServerCore.Subscription.bel(base.Server.GetDatabase(), daemonstate.GetId(), userstate.GetUserData().qm);
 				try
 				{
 					userstate.BeginBatch();
@@ -35,7 +35,7 @@ namespace Commands
 			{
 				Quaravel.Server.Library.SvServer.LogException(ex);
 				userstate.SendNow(CommandBuilder.InternalError());
-				base.Server.GetLog().Write(userstate, "Parser::voicegroupkey_list() : " + ex.Message);
+				base.Server.GetLog().wt(userstate, "Parser::voicegroupkey_list() : " + ex.Message);
 			}
 		}
 	}

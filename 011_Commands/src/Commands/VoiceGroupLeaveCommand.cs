@@ -27,14 +27,14 @@ namespace Commands
 				else
 				{
 					userstate.RemoveSubscription(clc);
-					daemonstate.Broadcast(CommandBuilder.VoiceGroupLeft(vc, userstate.GetUserData().UserId));
+					daemonstate.Broadcast(CommandBuilder.VoiceGroupLeft(vc, userstate.GetUserData().qm));
 				}
 			}
 			catch (System.Exception ex)
 			{
 				Quaravel.Server.Library.SvServer.LogException(ex);
 				userstate.SendNow(CommandBuilder.InternalError());
-				base.Server.GetLog().Write(userstate, "Parser::voicegroup_leave() : " + ex.Message);
+				base.Server.GetLog().wt(userstate, "Parser::voicegroup_leave() : " + ex.Message);
 			}
 		}
 	}

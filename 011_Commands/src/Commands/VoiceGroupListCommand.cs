@@ -26,12 +26,12 @@ namespace Commands
 					{
 						foreach (VoiceGroup2 shvcgroup in voicegroups.Rooms)
 						{
-							ChannelLink shvcstate = daemonstate.GetChannelById(shvcgroup.DomainId);
+							ChannelLink shvcstate = daemonstate.GetChannelById(shvcgroup.sw);
 							if (shvcstate != null)
 							{
-								if (shvcstate.GetChannel().IsHub) //voicegroup from shoutcast's dj hub
+								if (shvcstate.apu().mc) //voicegroup from shoutcast's dj hub
 								{
-									if (vcStatistics.HasValue("SHC", shvcgroup.DomainId)) //definately list since we can view them all
+									if (vcStatistics.HasValue("SHC", shvcgroup.sw)) //definately list since we can view them all
 									{
 										userstate.Send(CommandBuilder.VoiceGroupListItem(shvcgroup));
 									}
@@ -54,7 +54,7 @@ namespace Commands
 			{
 				Quaravel.Server.Library.SvServer.LogException(ex);
 				userstate.SendNow(CommandBuilder.InternalError());
-				base.Server.GetLog().Write(userstate, "Parser::voicegroup_list() : " + ex.Message);
+				base.Server.GetLog().wt(userstate, "Parser::voicegroup_list() : " + ex.Message);
 			}
 		}
 	}

@@ -11,11 +11,11 @@ namespace Commands
     //
     public class VoiceGroupModifyCommand : global::Quaravel.Server.Library.Commands.Command
     {
-        public override string GetProtocolIdentifier()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "voicegroup_modify";
         }
-        public override void Invoke(ConnectionLog req, ClientConnection2 resp, ClientServer client)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog req, ClientConnection2 resp, ClientServer client)
         {
             int voicegroupid = req.GetNumber(0);
             int seevoicegroupid = req.GetNumber(1);
@@ -30,7 +30,7 @@ namespace Commands
             try
             {
                 VoiceGroup2 voicegroup = new VoiceGroup2(Server.GetDatabase(), voicegroupid);
-                if (voicegroup == null)
+                if (voicegroup.sv != voicegroupid)
                 {
                     resp.SendNow(CommandBuilder.InvalidVoiceGroup());
                     return;
@@ -38,7 +38,7 @@ namespace Commands
                 PermissionCache permissions = resp.GetChannelAccess();
                 // CV is required on both the target and the current visibility channel, so a group
                 // cannot be moved into or out of a channel where the caller lacks it.
-                if (false == permissions.HasValue("CV", seevoicegroupid) || false == permissions.HasValue("CV", voicegroup.seevoicegroupid))
+                if (false == permissions.HasValue("CV", seevoicegroupid) || false == permissions.HasValue("CV", voicegroup.sw))
                 {
                     resp.SendNow(CommandBuilder.MissingPermission());
                     return;
@@ -46,7 +46,7 @@ namespace Commands
 
                 // Availability is only checked when the visibility channel changes; keeping the
                 // same one skips this lookup.
-                if (voicegroup.seevoicegroupid != seevoicegroupid && false == Channel2.IsAvailableForUser(Server.GetDatabase(), client.GetId(), seevoicegroupid))
+                if (voicegroup.sw != seevoicegroupid && false == Channel2.mg(Server.GetDatabase(), client.GetId(), seevoicegroupid))
                 {
                     resp.SendNow(CommandBuilder.InvalidChannel());
                     return;
@@ -55,7 +55,7 @@ namespace Commands
                 Channel2 visibilityVoicegroup = new Channel2(Server.GetDatabase(), seevoicegroupid);
 
                 // A codec of 0 or below skips the role check entirely.
-                if (codec > 0 && false == Role.HasPermission(Server.GetDatabase(), codec, client.GetId()))
+                if (codec > 0 && false == Role.ExistsOnServer(Server.GetDatabase(), codec, client.GetId()))
                 {
                     resp.SendNow(CommandBuilder.InvalidCodec());
                     return;
@@ -63,9 +63,9 @@ namespace Commands
 
                 // The duplicate check runs only when the name or the channel changes, so re-saving
                 // an unchanged group cannot clash with itself.
-                if (name != voicegroup.name || seevoicegroupid != voicegroup.seevoicegroupid)
+                if (name != voicegroup.sx || seevoicegroupid != voicegroup.sw)
                 {
-                    if (voicegroup.contains(seevoicegroupid, name))
+                    if (voicegroup.Exists(seevoicegroupid, name))
                     {
                         resp.SendNow(CommandBuilder.InvalidName());
                         return;
@@ -74,21 +74,21 @@ namespace Commands
 
                 // Fields are assigned only after every check has passed, so any rejection leaves
                 // the stored group untouched.
-                voicegroup.seevoicegroupid = seevoicegroupid;
-                voicegroup.codec = codec;
-                voicegroup.name = name;
-                voicegroup.save();
-                client.GetContext().SendUserPermissionsChanged(voicegroup);
+                voicegroup.sw = seevoicegroupid;
+                voicegroup.sz = codec;
+                voicegroup.sx = name;
+                voicegroup.Update();
+                client.GetContext().InvalidateRoom2(voicegroup);
 
                 // Only a voice group the client currently holds is refreshed. If there is none,
                 // the change is still saved and broadcast.
                 ClientState foundGroup = client.GetVoiceGroupById(voicegroupid);
                 if (foundGroup != null)
-                    foundGroup.Refresh(voicegroupid);
+                    foundGroup.FetchVoiceGroupData(voicegroupid);
 
                 // In a moderated channel the notice goes only to recipients passing the SHC
                 // filter; otherwise everyone receives it.
-                if (visibilityVoicegroup.isModerated)
+                if (visibilityVoicegroup.mb)
                     client.BroadcastFiltered(CommandBuilder.VoiceGroupModified(voicegroup), "SHC");
                 else
                     client.Broadcast(CommandBuilder.VoiceGroupModified(voicegroup));
@@ -99,7 +99,7 @@ namespace Commands
                 // already saved are not rolled back.
                 SvServer.LogException(ex);
                 resp.SendNow(CommandBuilder.InternalServerError());
-                Server.GetLog().reportException(resp, "Parser::voicegroup_modify() : " + ex.Message);
+                Server.GetLog().wt(resp, "Parser::voicegroup_modify() : " + ex.Message);
             }
         }
     }
