@@ -143,12 +143,13 @@ namespace Quaravel.Tests
             udp.Send(id, id.Length, "127.0.0.1", port);
         }
 
-        public void SendAudio(byte[] data)
+        public void SendAudio(byte[] data, AudioPackage.DestType destType = AudioPackage.DestType.CHANNEL, uint dest = 0)
         {
             ulong p = outgoing.allocPackage(0);
             NPackage.package_setType(p, (uint)Package.Type.BINARY);
             NPackage.package_setAudioDestCount(p, 1);
-            NPackage.package_setAudioDestType(p, 0, (uint)AudioPackage.DestType.CHANNEL);
+            NPackage.package_setAudioDestType(p, 0, (uint)destType);
+            NPackage.package_setAudioDest(p, 0, dest);
             NPackage.package_setAudioData(p, data, (uint)data.Length);
             byte[] frame = Frame(p);
             outgoing.freePackage(p);
@@ -186,7 +187,7 @@ namespace Quaravel.Tests
     {
         const int Version = 3000;
 
-        static void RemoveTestServers(DbConn db)
+        internal static void RemoveTestServers(DbConn db)
         {
             foreach (LoginInfo s in LoginInfo.bdx(db).Where(s => s.pi.StartsWith("voice test")))
             {
@@ -196,26 +197,26 @@ namespace Quaravel.Tests
             }
         }
 
-        static LoginInfo AddServer(DbConn db, string name, bool noAnonymous)
+        internal static LoginInfo AddServer(DbConn db, string name, bool noAnonymous)
         {
             LoginInfo s = new LoginInfo(db) { pi = "voice test " + name, pm = TestServer.FreePort(), ph = 10, pn = true, po = noAnonymous };
             s.pg = s.qh();
             return s;
         }
 
-        static int AddChannel(DbConn db, LoginInfo server, string name)
+        internal static int AddChannel(DbConn db, LoginInfo server, string name)
         {
             // type 1: a registered channel, which stays when empty
             return new Channel2(db) { ln = server.pg, lp = name, lo = 10, me = 1 }.mi();
         }
 
-        static int AddUser(DbConn db, LoginInfo server, string name, string password)
+        internal static int AddUser(DbConn db, LoginInfo server, string name, string password, bool admin = false)
         {
-            return new D(db) { qn = name, qo = Crypt.md5(password), qt = name, qv = server.pg, qx = true }.rn();
+            return new D(db) { qn = name, qo = Crypt.md5(password), qt = name, qv = server.pg, qx = true, qr = admin }.rn();
         }
 
         /// <summary>A client logged in as a registered user, or anonymously when password is null.</summary>
-        static VoiceClient LoggedIn(LoginInfo server, string name, string password)
+        internal static VoiceClient LoggedIn(LoginInfo server, string name, string password)
         {
             VoiceClient c = new VoiceClient(server.pm);
             if (password == null) c.Send("anonlogin", "", name, Version, false);
