@@ -9,12 +9,12 @@ namespace Commands
     public class ChannelAddBanCommand : Command
     {
 
-        public override string GetCommand()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "channel_add_ban";
         }
 
-        public override void DoCommand(ConnectionLog packet, ClientConnection2 client, ClientServer server)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog packet, ClientConnection2 client, ClientServer server)
         {
             int channelid = packet.GetNumber(0);
             int targetuserid = packet.GetNumber(1);
@@ -22,24 +22,24 @@ namespace Commands
             DateTime expires = packet.GetTimestamp(3);
             try
             {
-                if (false == Channel2.Exists(Server.GetDatabase(), channelid))
+                if (false == Channel2.bdn(Server.GetDatabase(), channelid))
                 {
-                    client.SendNow(CommandBuilder.ChannelNotExist());
+                    client.SendNow(CommandBuilder.w());
                     return;
                 }
                 PermissionCache permissions = client.GetChannelAccess();
                 if (false == permissions.HasValue("CB", channelid))
                 {
-                    client.SendNow(CommandBuilder.NoPermission());
+                    client.SendNow(CommandBuilder.u());
                     return;
                 }
-                if (false == AccessControl.UserExists(Server.GetDatabase(), targetuserid, server.GetData().Name))
+                if (false == D.rp(Server.GetDatabase(), targetuserid, server.GetData().pg))
                 {
-                    client.SendNow(CommandBuilder.UnknownUser());
+                    client.SendNow(CommandBuilder.y());
                     return;
                 }
-                ChannelAccess banusers = new ChannelAccess(Server.GetDatabase());
-                if (banusers.HasUserBan(channelid, targetuserid))
+                ChannelBan banusers = new ChannelBan(Server.GetDatabase());
+                if (banusers.Exists(channelid, targetuserid))
                 {
                     client.SendNow(CommandBuilder.BanExists());
                     return;
@@ -47,13 +47,13 @@ namespace Commands
                 //
                 // Add ban for user
                 //
-                banusers.ChannelBanID = channelid;
-                banusers.BannedUserID = targetuserid;
-                banusers.CreatorNick = client.GetUserData().Nick;
-                banusers.DateCreated = DateTime.Now;
-                banusers.Reason = reason;
-                banusers.Expires = expires;
-                banusers.Create();
+                banusers.channel_id = channelid;
+                banusers.user_id = targetuserid;
+                banusers.banned_by = client.GetUserData().qm;
+                banusers.date = DateTime.Now;
+                banusers.reason = reason;
+                banusers.endtime = expires;
+                banusers.Insert();
 
                 //
                 // Kick user from channel if currently in
@@ -62,19 +62,19 @@ namespace Commands
                 if (null != target_conn)
                 {
                     ChannelLink target_channel = target_conn.GetCurrentChannel();
-                    if (null != target_channel && target_channel.GetChannelInfo().ChannelID == channelid)
+                    if (null != target_channel && target_channel.apu().ll == channelid)
                     {
-                        target_channel.Leave(target_conn);
-                        server.Broadcast(CommandBuilder.KickUser(targetuserid, client.GetUserData().Nick));
-                        server.Broadcast(CommandBuilder.UserChannelUpdate(targetuserid, 0));
+                        target_channel.DisconnectSink(target_conn);
+                        server.Broadcast(CommandBuilder.KickUser(targetuserid, client.GetUserData().qt));
+                        server.Broadcast(CommandBuilder.aga(targetuserid, 0));
                     }
                 }
-                client.SendNow(CommandBuilder.CommitSuccess());
+                client.SendNow(CommandBuilder.aif());
             }
             catch (Exception err)
             {
                 SvServer.LogException(err);
-                client.SendNow(CommandBuilder.ServerError());
+                client.SendNow(CommandBuilder.V());
                 Server.GetLog().LogComponentException(client, "Parser::channel_add_ban() : " + err.Message);
                 return;
             }

@@ -10,12 +10,12 @@ namespace Commands
     public class ChannelBanListCommand : Command
     {
 
-        public override string GetCommand()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "channel_ban_list";
         }
 
-        public override void DoCommand(ConnectionLog packet, ClientConnection2 client, ClientServer server)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog packet, ClientConnection2 client, ClientServer server)
         {
             int channelid = packet.GetNumber(0);
             try
@@ -23,16 +23,16 @@ namespace Commands
                 PermissionCache permissions = client.GetChannelAccess();
                 if (false == permissions.HasValue("CB", channelid))
                 {
-                    client.SendNow(CommandBuilder.NoPermission());
+                    client.SendNow(CommandBuilder.u());
                     return;
                 }
 
-                List<ChannelAccess> channels = ChannelAccess.GetBans(Server.GetDatabase(), channelid);
+                List<ChannelBan> channels = ChannelBan.get(Server.GetDatabase(), channelid);
                 try
                 {
                     client.BeginBatch();
                     client.Send(CommandBuilder.BanListBegin());
-                    foreach (ChannelAccess channel in channels)
+                    foreach (ChannelBan channel in channels)
                     {
                         client.Send(CommandBuilder.BanListEntry(channel));
                     }
@@ -47,7 +47,7 @@ namespace Commands
             catch (Exception err)
             {
                 SvServer.LogException(err);
-                client.SendNow(CommandBuilder.ServerError());
+                client.SendNow(CommandBuilder.V());
                 Server.GetLog().LogComponentException(client, "Parser::channel_ban_list() : " + err.Message);
                 return;
             }

@@ -9,12 +9,12 @@ namespace Commands
     public class ChannelCreateCommand : Command
     {
 
-        public override string GetCommand()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "channel_create";
         }
 
-        public override void DoCommand(ConnectionLog packet, ClientConnection2 client, ClientServer server)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog packet, ClientConnection2 client, ClientServer server)
         {
             int parentid = packet.GetNumber(0);
             string name = packet.GetText(1);
@@ -42,23 +42,23 @@ namespace Commands
                     (1 == modtype && false == permissions.HasValue("CC", parentid) && false == permissions.HasValue("SC", parentid)) ||
                     (2 == modtype && false == permissions.HasValue("SC", parentid)))
                 {
-                    client.SendNow(CommandBuilder.CreateNoPermission());
+                    client.SendNow(CommandBuilder.u());
                     return;
                 }
                 if (0 != parentid)
                 {
                     Channel2 parentchan = new Channel2(Server.GetDatabase(), parentid);
-                    if (parentchan.NoSubChans && 0 == modtype)
+                    if (parentchan.ly && 0 == modtype)
                     {
                         client.SendNow(CommandBuilder.NoSubChannels());
                         return;
                     }
-                    if (parentchan.NoSubVoice && 1 == modtype)
+                    if (parentchan.lz && 1 == modtype)
                     {
                         client.SendNow(CommandBuilder.NoSubChannels());
                         return;
                     }
-                    if (parentchan.NoSubTemps && 2 == modtype)
+                    if (parentchan.ma && 2 == modtype)
                     {
                         client.SendNow(CommandBuilder.NoSubChannels());
                         return;
@@ -72,7 +72,7 @@ namespace Commands
                 {
                     foreach (ChannelToken sg in cache.Permissions)
                     {
-                        if (sg.Name == soundgroupname && sg.SoundGroupID == soundgroupid)
+                        if (sg.mt == soundgroupname && sg.mv == soundgroupid)
                         {
                             bSoundGroupValid = true;
                             break;
@@ -86,41 +86,41 @@ namespace Commands
                 }
 
                 Channel2 channel = new Channel2(Server.GetDatabase());
-                if (true == channel.IsInDB(server.GetData().Name, parentid, name))
+                if (true == channel.ExistsByName(server.GetData().pg, parentid, name))
                 {
                     client.SendNow(CommandBuilder.ChannelNameExists());
                     return;
                 }
-                channel.ParentID = parentid;
-                channel.ServerName = server.GetData().Name;
-                channel.Name = name;
-                channel.UserLimit = maxusers;
-                channel.Topic = topic;
-                channel.ModType = modtype;
-                channel.Password = password;
-                channel.Comment = comment;
-                channel.SoundGroup = soundgroupid;
-                channel.Order = order;
-                channel.Spoken = spoken;
-                channel.SoundGroupName = soundgroupname;
-                channel.TempTimeout = temptimeout;
-                channel.Hidden = bHidden;
-                channel.Owner = client.GetUserData().Nick;
-                channel.DateCreated = DateTime.Now;
-                channel.NoDescendants = nodescendents;
-                channel.NoSubChans = nosubchans;
-                channel.NoSubVoice = nosubvoice;
-                channel.NoSubTemps = nosubtemps;
-                channel.NoDelete = nodelete;
+                channel.lm = parentid;
+                channel.ln = server.GetData().pg;
+                channel.lp = name;
+                channel.lo = maxusers;
+                channel.lq = topic;
+                channel.me = modtype;
+                channel.ls = password;
+                channel.lr = comment;
+                channel.lv = soundgroupid;
+                channel.A = order;
+                channel.lw = spoken;
+                channel.lu = soundgroupname;
+                channel.a = temptimeout;
+                channel.mc = bHidden;
+                channel.md = client.GetUserData().qm;
+                channel.lt = DateTime.Now;
+                channel.lx = nodescendents;
+                channel.ly = nosubchans;
+                channel.lz = nosubvoice;
+                channel.ma = nosubtemps;
+                channel.mb = nodelete;
 
-                int newid = channel.Create();
-                channel.ChannelID = newid;
+                int newid = channel.mi();
+                channel.ll = newid;
                 server.GetContext().InvalidateChannel(channel);
 
                 ChannelLink cc = new ChannelLink(channel, server, Server);
 
                 server.AddChannel(cc);
-                if (channel.Hidden)
+                if (channel.mc)
                 {
                     server.BroadcastFiltered(CommandBuilder.ChannelCreated(channel), "SHC");
                 }
@@ -132,7 +132,7 @@ namespace Commands
             catch (Exception err)
             {
                 SvServer.LogException(err);
-                client.SendNow(CommandBuilder.ServerError());
+                client.SendNow(CommandBuilder.V());
                 Server.GetLog().LogComponentException(client, "Parser::channel_create() : " + err.Message);
                 return;
             }

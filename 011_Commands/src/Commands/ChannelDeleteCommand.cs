@@ -9,12 +9,12 @@ namespace Commands
     public class ChannelDeleteCommand : Command
     {
 
-        public override string GetCommand()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "channel_delete";
         }
 
-        public override void DoCommand(ConnectionLog packet, ClientConnection2 client, ClientServer server)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog packet, ClientConnection2 client, ClientServer server)
         {
             int channelid = packet.GetNumber(0);
             try
@@ -22,19 +22,19 @@ namespace Commands
                 ChannelLink cc = server.GetChannelById(channelid);
                 if (null == cc)
                 {
-                    client.SendNow(CommandBuilder.ChannelNotExist());
+                    client.SendNow(CommandBuilder.w());
                 }
                 else
                 {
-                    Channel2 channel = cc.GetChannelInfo();
-                    int parent_id = channel.ParentID;
+                    Channel2 channel = cc.apu();
+                    int parent_id = channel.lm;
 
                     PermissionCache permissions = client.GetChannelAccess();
-                    if ((0 == channel.ModType && false == permissions.HasValue("UC", parent_id) && false == permissions.HasValue("CC", parent_id) && false == permissions.HasValue("SC", parent_id)) ||
-                        (1 == channel.ModType && false == permissions.HasValue("CC", parent_id) && false == permissions.HasValue("SC", parent_id)) ||
-                        (2 == channel.ModType && false == permissions.HasValue("SC", parent_id)))
+                    if ((0 == channel.me && false == permissions.HasValue("UC", parent_id) && false == permissions.HasValue("CC", parent_id) && false == permissions.HasValue("SC", parent_id)) ||
+                        (1 == channel.me && false == permissions.HasValue("CC", parent_id) && false == permissions.HasValue("SC", parent_id)) ||
+                        (2 == channel.me && false == permissions.HasValue("SC", parent_id)))
                     {
-                        client.SendNow(CommandBuilder.NoPermission());
+                        client.SendNow(CommandBuilder.u());
                         return;
                     }
                     server.DeleteChannel(cc);
@@ -44,7 +44,7 @@ namespace Commands
             catch (Exception err)
             {
                 SvServer.LogException(err);
-                client.SendNow(CommandBuilder.ServerError());
+                client.SendNow(CommandBuilder.V());
                 Server.GetLog().LogComponentException(client, "Parser::channel_delete() : " + err.Message);
             }
         }

@@ -9,12 +9,12 @@ namespace Commands
     public class ChannelInfoCommand : Command
     {
 
-        public override string GetCommand()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "channel_info";
         }
 
-        public override void DoCommand(ConnectionLog packet, ClientConnection2 client, ClientServer server)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog packet, ClientConnection2 client, ClientServer server)
         {
             int channelid = packet.GetNumber(0);
             try
@@ -22,24 +22,24 @@ namespace Commands
                 ChannelLink cc = server.GetChannelById(channelid);
                 if (null == cc)
                 {
-                    client.SendNow(CommandBuilder.ChannelNotExist());
+                    client.SendNow(CommandBuilder.w());
                     return;
                 }
 
                 string CreatedBy = "<unknown>";
                 try
                 {
-                    AccessControl userdata = new AccessControl(Server.GetDatabase(), cc.GetChannelInfo().Owner);
-                    CreatedBy = userdata.Name + " (" + userdata.UserID + ")";
+                    D userdata = new D(Server.GetDatabase(), cc.apu().md);
+                    CreatedBy = userdata.qn + " (" + userdata.qm + ")";
                 }
                 catch { SvServer.LogException(null); }
 
-                client.SendNow(CommandBuilder.ChannelDetails(cc.GetChannelInfo(), CreatedBy));
+                client.SendNow(CommandBuilder.ChannelDetails(cc.apu(), CreatedBy));
             }
             catch (Exception err)
             {
                 SvServer.LogException(err);
-                client.SendNow(CommandBuilder.ServerError());
+                client.SendNow(CommandBuilder.V());
                 Server.GetLog().LogComponentException(client, "Parser::channel_info() : " + err.Message);
                 return;
             }

@@ -9,12 +9,12 @@ namespace Commands
     public class ChannelKickUserCommand : Command
     {
 
-        public override string GetCommand()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "channel_kickuser";
         }
 
-        public override void DoCommand(ConnectionLog packet, ClientConnection2 client, ClientServer server)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog packet, ClientConnection2 client, ClientServer server)
         {
             int userid = packet.GetNumber(0);
             try
@@ -22,49 +22,49 @@ namespace Commands
                 ClientConnection2 cc = server.GetClientById(userid);
                 if (null == cc)
                 {
-                    client.SendNow(CommandBuilder.UnknownUser());
+                    client.SendNow(CommandBuilder.y());
                     return;
                 }
                 ChannelLink channel = cc.GetCurrentChannel();
                 if (null == channel)
                 {
-                    client.SendNow(CommandBuilder.ChannelNotExist());
+                    client.SendNow(CommandBuilder.w());
                     return;
                 }
-                int channelid = channel.GetChannelInfo().ChannelID;
+                int channelid = channel.apu().ll;
                 PermissionCache permissions = client.GetChannelAccess();
                 if (false == permissions.HasValue("CK", channelid))
                 {
-                    client.SendNow(CommandBuilder.NoPermission());
+                    client.SendNow(CommandBuilder.u());
                     return;
                 }
 
                 // ban user from channel for 1 minute
                 //
-                ChannelAccess banusers = new ChannelAccess(Server.GetDatabase());
-                if (!banusers.HasUserBan(channelid, userid))
+                ChannelBan banusers = new ChannelBan(Server.GetDatabase());
+                if (!banusers.Exists(channelid, userid))
                 {
-                    banusers.ChannelBanID = channelid;
-                    banusers.BannedUserID = userid;
-                    banusers.CreatorNick = client.GetUserData().Nick;
-                    banusers.DateCreated = DateTime.Now;
-                    banusers.Reason = "Autoban created for kick";
-                    banusers.Expires = DateTime.Now.AddMinutes(1);
-                    banusers.Create();
+                    banusers.channel_id = channelid;
+                    banusers.user_id = userid;
+                    banusers.banned_by = client.GetUserData().qm;
+                    banusers.date = DateTime.Now;
+                    banusers.reason = "Autoban created for kick";
+                    banusers.endtime = DateTime.Now.AddMinutes(1);
+                    banusers.Insert();
                 }
 
                 // do kick
                 //
-                channel.Leave(cc);
-                server.Broadcast(CommandBuilder.KickUser(userid, client.GetUserData().Nick));
-                server.Broadcast(CommandBuilder.UserChannelUpdate(userid, 0));
+                channel.DisconnectSink(cc);
+                server.Broadcast(CommandBuilder.KickUser(userid, client.GetUserData().qt));
+                server.Broadcast(CommandBuilder.aga(userid, 0));
 
-                client.SendNow(CommandBuilder.CommitSuccess());
+                client.SendNow(CommandBuilder.aif());
             }
             catch (Exception err)
             {
                 SvServer.LogException(err);
-                client.SendNow(CommandBuilder.ServerError());
+                client.SendNow(CommandBuilder.V());
                 Server.GetLog().LogComponentException(client, "Parser::channel_kickuser() : " + err.Message);
                 return;
             }

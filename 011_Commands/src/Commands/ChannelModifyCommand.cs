@@ -8,12 +8,12 @@ namespace Commands
 {
     public class ChannelModifyCommand : Command
     {
-        public override string GetCommand()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "channel_modify";
         }
 
-        public override void DoCommand(ConnectionLog packet, ClientConnection2 client, ClientServer server)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog packet, ClientConnection2 client, ClientServer server)
         {
             int channelid = packet.GetNumber(0);
             int parentid = packet.GetNumber(1);
@@ -38,7 +38,7 @@ namespace Commands
                 ChannelLink cc = server.GetChannelById(channelid);
                 if (null == cc)
                 {
-                    client.SendNow(CommandBuilder.ChannelNotExist());
+                    client.SendNow(CommandBuilder.w());
                     return;
                 }
                 if (channelid == parentid)
@@ -47,48 +47,48 @@ namespace Commands
                     return;
                 }
 
-                Channel2 channel = cc.GetChannelInfo();
+                Channel2 channel = cc.apu();
                 PermissionCache permissions = client.GetChannelAccess();
-                if ((0 == channel.ModType && false == permissions.HasValue("UC", parentid) && false == permissions.HasValue("CC", parentid) && false == permissions.HasValue("SC", parentid)) ||
-                    (1 == channel.ModType && false == permissions.HasValue("CC", parentid) && false == permissions.HasValue("SC", parentid)) ||
-                    (2 == channel.ModType && false == permissions.HasValue("SC", parentid)))
+                if ((0 == channel.me && false == permissions.HasValue("UC", parentid) && false == permissions.HasValue("CC", parentid) && false == permissions.HasValue("SC", parentid)) ||
+                    (1 == channel.me && false == permissions.HasValue("CC", parentid) && false == permissions.HasValue("SC", parentid)) ||
+                    (2 == channel.me && false == permissions.HasValue("SC", parentid)))
                 {
-                    client.SendNow(CommandBuilder.NoPermission());
+                    client.SendNow(CommandBuilder.u());
                     return;
                 }
 
-                if (channel.ModType != modtype)
+                if (channel.me != modtype)
                 {
                     if ((0 == modtype && false == permissions.HasValue("UC", parentid) && false == permissions.HasValue("CC", parentid) && false == permissions.HasValue("SC", parentid)) ||
                         (1 == modtype && false == permissions.HasValue("CC", parentid) && false == permissions.HasValue("SC", parentid)) ||
                         (2 == modtype && false == permissions.HasValue("SC", parentid)))
                     {
-                        client.SendNow(CommandBuilder.NoPermission());
+                        client.SendNow(CommandBuilder.u());
                         return;
                     }
                 }
 
-                if (channel.ParentID != parentid && 0 != parentid)
+                if (channel.lm != parentid && 0 != parentid)
                 {
                     Channel2 parentchan = new Channel2(Server.GetDatabase(), parentid);
-                    if (parentchan.NoSubChans && 0 == modtype)
+                    if (parentchan.ly && 0 == modtype)
                     {
                         client.SendNow(CommandBuilder.NoSubChannels());
                         return;
                     }
-                    if (parentchan.NoSubVoice && 1 == modtype)
+                    if (parentchan.lz && 1 == modtype)
                     {
                         client.SendNow(CommandBuilder.NoSubChannels());
                         return;
                     }
-                    if (parentchan.NoSubTemps && 2 == modtype)
+                    if (parentchan.ma && 2 == modtype)
                     {
                         client.SendNow(CommandBuilder.NoSubChannels());
                         return;
                     }
                 }
-                if ((channel.ParentID != parentid && 0 != parentid) || channel.Name.CompareTo(name) != 0) {
-                    if (channel.IsInDB(server.GetData().Name, parentid, name))
+                if ((channel.lm != parentid && 0 != parentid) || channel.lp.CompareTo(name) != 0) {
+                    if (channel.ExistsByName(server.GetData().pg, parentid, name))
                     {
                         client.SendNow(CommandBuilder.ChannelNameExists());
                         return;
@@ -102,7 +102,7 @@ namespace Commands
                 {
                     foreach (ChannelToken sg in cache.Permissions)
                     {
-                        if (sg.Name == soundgroupname && sg.SoundGroupID == soundgroupid)
+                        if (sg.mt == soundgroupname && sg.mv == soundgroupid)
                         {
                             bSoundGroupValid = true;
                             break;
@@ -115,52 +115,52 @@ namespace Commands
                     return;
                 }
 
-                if (cc.HasDescendant(parentid))
+                if (cc.ContainsDescendant(parentid))
                 {
                     // Keep the current parent if moving a channel below its own child
-                    parentid = channel.ParentID;
+                    parentid = channel.lm;
                 }
 
                 // GENERAL
-                channel.ParentID = parentid;
-                channel.Name = name;
-                channel.UserLimit = maxusers;
-                channel.ModType = modtype;
-                channel.SoundGroup = soundgroupid;
-                channel.Order = order;
-                channel.Password = password;
-                channel.Comment = comment;
-                channel.SoundGroupName = soundgroupname;
-                channel.TempTimeout = temptimeout;
-                channel.Spoken = spoken;
-                channel.NoDescendants = nodescendents;
-                channel.NoSubChans = nosubchans;
-                channel.NoSubVoice = nosubvoice;
-                channel.NoSubTemps = nosubtemps;
-                channel.NoDelete = nodelete;
-                channel.Hidden = bHidden;
-                channel.Edit();
+                channel.lm = parentid;
+                channel.lp = name;
+                channel.lo = maxusers;
+                channel.me = modtype;
+                channel.lv = soundgroupid;
+                channel.A = order;
+                channel.ls = password;
+                channel.lr = comment;
+                channel.lu = soundgroupname;
+                channel.a = temptimeout;
+                channel.lw = spoken;
+                channel.lx = nodescendents;
+                channel.ly = nosubchans;
+                channel.lz = nosubvoice;
+                channel.ma = nosubtemps;
+                channel.mb = nodelete;
+                channel.mc = bHidden;
+                channel.j();
                 server.GetContext().InvalidateChannel2(channel);
 
                 ChannelLink tmpChannel = server.GetChannelById(channelid);
                 if (tmpChannel != null)
                 {
-                    tmpChannel.SetParentChannel(channelid);
+                    tmpChannel.FetchChannelData(channelid);
                 }
 
-                if (channel.Hidden)
+                if (channel.mc)
                 {
-                    server.BroadcastFiltered(CommandBuilder.ChannelUpdated(channel), "SHC");
+                    server.BroadcastFiltered(CommandBuilder.afx(channel), "SHC");
                 }
                 else
                 {
-                    server.Broadcast(CommandBuilder.ChannelUpdated(channel));
+                    server.Broadcast(CommandBuilder.afx(channel));
                 }
             }
             catch (Exception err)
             {
                 SvServer.LogException(err);
-                client.SendNow(CommandBuilder.ServerError());
+                client.SendNow(CommandBuilder.V());
                 Server.GetLog().LogComponentException(client, "Parser::channel_modify() : " + err.Message);
                 return;
             }

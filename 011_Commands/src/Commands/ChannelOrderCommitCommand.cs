@@ -10,12 +10,12 @@ namespace Commands
     public class ChannelOrderCommitCommand : Command
     {
 
-        public override string GetCommand()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "channel_order_commit";
         }
 
-        public override void DoCommand(ConnectionLog packet, ClientConnection2 client, ClientServer server)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog packet, ClientConnection2 client, ClientServer server)
         {
             try
             {
@@ -27,7 +27,7 @@ namespace Commands
                     ChannelLink cc = server.GetChannelById(chan.Id);
                     if (null != cc)
                     {
-                        Channel2 channel = cc.GetChannelInfo();
+                        Channel2 channel = cc.apu();
                         if (null != channel)
                         {
                             channelDict.Add(channel, chan);
@@ -38,17 +38,17 @@ namespace Commands
                 // Give them their proper parents
                 foreach (KeyValuePair<Channel2, ClientConnection2.PendingTransfer> c in channelDict)
                 {
-                    c.Key.ParentID = c.Value.Offset;
-                    c.Key.SetDatabase(Server.GetDatabase());
-                    c.Key.Edit();
+                    c.Key.lm = c.Value.Offset;
+                    c.Key.SetConnection(Server.GetDatabase());
+                    c.Key.j();
                 }
 
                 // Do orders last so they don't get confused
                 foreach (KeyValuePair<Channel2, ClientConnection2.PendingTransfer> c in channelDict)
                 {
-                    c.Key.SortOrder = c.Value.Size;
-                    c.Key.SetDatabase(Server.GetDatabase());
-                    c.Key.Edit();
+                    c.Key.A = c.Value.Size;
+                    c.Key.SetConnection(Server.GetDatabase());
+                    c.Key.j();
                 }
 
                 // Update everybody
@@ -64,7 +64,7 @@ namespace Commands
             catch (Exception err)
             {
                 SvServer.LogException(err);
-                client.SendNow(CommandBuilder.ServerError());
+                client.SendNow(CommandBuilder.V());
                 Server.GetLog().LogComponentException(client, "Parser::channel_order_commit() : " + err.Message);
                 return;
             }

@@ -58,12 +58,11 @@ namespace ServerCore
             List<ChannelBan> checkedList;
             try
             {
-                // Bans are fetched per voice group and matched by channel only. The user is used
-                // only in the error report.
+                // Bans are fetched for the channel and matched by the user.
                 checkedList = ChannelBan.get(parent.GetDatabase(), voicegroupid);
                 foreach (ChannelBan ban in checkedList)
                 {
-                    if (ban.channel_id == channelid)
+                    if (ban.user_id == channelid)
                     {
                         return true;
                     }
