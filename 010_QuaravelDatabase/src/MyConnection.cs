@@ -46,6 +46,8 @@ namespace Quaravel.Database
             {
                 conn = new MySqlConnection(constr);
                 conn.Open();
+                // The plugins' INSERTs leave NOT NULL columns out and expect MySQL's implicit defaults (no strict mode).
+                new MySqlCommand("SET SESSION sql_mode = ''", conn).ExecuteNonQuery();
             }
             catch (Exception ex)
             {

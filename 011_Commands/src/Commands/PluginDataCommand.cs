@@ -8,11 +8,11 @@ namespace Commands
 {
 	public class PluginDataCommand : Command
 	{
-		public override string getName()
+		public override string __n5feceb66ffc86f38d952786c()
 		{
 			return "plugin_data";
 		}
-		public override void exec(ConnectionLog args, ClientConnection2 client, ClientServer clientServer)
+		public override void __n5feceb66ffc86f38d952786c(ConnectionLog args, ClientConnection2 client, ClientServer clientServer)
 		{
 			string pluginName = args.GetText(0);
 			string data = args.GetText(1);
@@ -25,7 +25,7 @@ namespace Commands
 				}
 				else
 				{
-					if (plugin.getPluginType() != Quaravel.API.Types.PluginType.Server)
+					if (plugin.getPluginType() != Quaravel.API.Types.PluginType.SERVERSIDE_PLUGIN)
 					{
 						client.SendNow(CommandBuilder.ahi());
 					}

@@ -7,11 +7,11 @@ namespace Commands
 {
 	public class PluginExistsCommand : Command
 	{
-		public override string getName()
+		public override string __n5feceb66ffc86f38d952786c()
 		{
 			return "plugin_exists";
 		}
-		public override void exec(ConnectionLog args, ClientConnection2 client, ClientServer clientServer)
+		public override void __n5feceb66ffc86f38d952786c(ConnectionLog args, ClientConnection2 client, ClientServer clientServer)
 		{
 			string pluginName = args.GetText(0);
 			try

@@ -7,18 +7,18 @@ namespace Commands
 {
 	public class RoleAssignCommand : Command
 	{
-		public override string getName()
+		public override string __n5feceb66ffc86f38d952786c()
 		{
 			return "role_assign";
 		}
-		public override void exec(ConnectionLog args, ClientConnection2 client, ClientServer clientServer)
+		public override void __n5feceb66ffc86f38d952786c(ConnectionLog args, ClientConnection2 client, ClientServer clientServer)
 		{
 			int roleId = args.GetNumber(0);
 			int userId = args.GetNumber(1);
 			int channelId = args.GetNumber(2);
 			try
 			{
-				if (!AccessControl.rp(this.Server.GetDatabase(), userId, clientServer.GetData().pg))
+				if (!D.rp(this.Server.GetDatabase(), userId, clientServer.GetData().pg))
 				{
 					client.SendNow(CommandBuilder.agl());
 				}

@@ -10,20 +10,20 @@ namespace Commands
         /// <summary>
         /// Command string for this object type
         /// </summary>
-        public override string getCommandString()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "role_delete";
         }
         /// <summary>
         /// Parse a command received by a client
         /// </summary>
-        public override void parseCommand(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
         {
             try {
 				      int targetRoleId = receivedData.GetNumber(0);
 				      
 							//validate the role exists
-				      if(!Role.roleValid(Server.GetDatabase(), targetRoleId)) {
+				      if(!Role.ExistsById(Server.GetDatabase(), targetRoleId)) {
 					       client.SendNow(CommandBuilder.prRoleNotFound()); //role not found error
 					       return;
 				      }
@@ -32,18 +32,18 @@ namespace Commands
 				
 					/* only user with IRM access can delete 
 					 a role of another server */		
-					if ((tmpRole.roleServerId != channel.GetData().svr_id) 
-					  && (!client.GetChannelAccess().clientAccess("IRM"))) {
+					if ((tmpRole.oq != channel.GetData().pg) 
+					  && (!client.GetChannelAccess().GetValue("IRM"))) {
 								client.SendNow(CommandBuilder.prPermissionDenied());
 								return;
 					}
 			
-					  System.Collections.Generic.List<int> assignedUsersList = RoleAssignmentStore.getUsersByRole(Server.GetDatabase(), targetRoleId, channel.GetData().svr_id);
+					  System.Collections.Generic.List<int> assignedUsersList = RoleAssignmentStore.GetUserIds(Server.GetDatabase(), targetRoleId, channel.GetData().pg);
 					  foreach(int assignedServerUserId in assignedUsersList) {
 						     try {
 							         ClientConnection2 assignedClient = channel.GetClientById(assignedServerUserId);
 							             if(assignedClient != null) {
-								                  RoleAssignmentStore.deleteUserRole(Server.GetDatabase(), assignedServerUserId, targetRoleId);
+								                  RoleAssignmentStore.DeleteUserRole(Server.GetDatabase(), assignedServerUserId, targetRoleId);
 								                  assignedClient.UpdateChannelAccess(true);
 							    }
 				       } catch {
@@ -51,13 +51,13 @@ namespace Commands
 				       }
 				  }
 				
-				tmpRole.DeleteRecord();
+				tmpRole.J();
 				
 				client.SendNow(CommandBuilder.prSuccess());
 			} catch (System.Exception e) { 
 				 SvServer.LogException(e);
                  client.SendNow(CommandBuilder.prErrorIntDatabase());
-				Server.GetLog().LogEvent(client, "Parser::role_delete() : " + e.Message);
+				Server.GetLog().wt(client, "Parser::role_delete() : " + e.Message);
 			}
       return;
     }

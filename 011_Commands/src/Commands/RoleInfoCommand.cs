@@ -10,7 +10,7 @@ namespace Commands
         /// <summary>
         /// Command string for this object type
         /// </summary>
-        public override string getCommandString()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "role_info";
         }
@@ -18,21 +18,21 @@ namespace Commands
         /// <summary>
         /// Parse a command received by a client
         /// </summary>
-        public override void parseCommand(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
         {
             try {
 				int targetRoleId = receivedData.GetNumber(0);
 				
 				Role tmpRole = new Role(Server.GetDatabase(), targetRoleId);
-				if(tmpRole.roleServerId != channel.GetData().svr_id 
-					&& (!client.GetChannelAccess().clientAccess("IRM"))) {
+				if(tmpRole.oq != channel.GetData().pg 
+					&& (!client.GetChannelAccess().GetValue("IRM"))) {
 					client.SendNow(CommandBuilder.prPermissionDenied());
 					return;
 				}
 				
 				client.SendNow(CommandBuilder.roleInfo(tmpRole));
 				
-				System.Collections.Generic.List<RolePermission> permissions = RolePermission.getRolePermissions(Server.GetDatabase(), targetRoleId);
+				System.Collections.Generic.List<RolePermission> permissions = RolePermission.pc(Server.GetDatabase(), targetRoleId);
 				try {
                     client.BeginBatch();
 					
@@ -47,7 +47,7 @@ namespace Commands
 			} catch (System.Exception e) {
 			       SvServer.LogException(e);
                    client.SendNow(CommandBuilder.prErrorIntDatabase());
-					Server.GetLog().LogEvent(client, "Parser::role_info() : " + e.Message);
+					Server.GetLog().wt(client, "Parser::role_info() : " + e.Message);
 			}
             return;
         }

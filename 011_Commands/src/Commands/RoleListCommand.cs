@@ -10,7 +10,7 @@ namespace Commands
         /// <summary>
         /// Command string for this object type
         /// </summary>
-        public override string getCommandString()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "role_list";
         }
@@ -18,17 +18,17 @@ namespace Commands
         /// <summary>
         /// Parse a command received by a client
         /// </summary>
-        public override void parseCommand(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
         {
             try {
-				System.Collections.Generic.List<Role> roleList = Role.getServerRoleList(Server.GetDatabase(), channel.GetId());
-				bool irmClient = client.GetChannelAccess().clientAccess("IRM");
-				int serverUserId = channel.GetData().svr_id;
+				System.Collections.Generic.List<Role> roleList = Role.bdv(Server.GetDatabase(), channel.GetId());
+				bool irmClient = client.GetChannelAccess().GetValue("IRM");
+				int serverUserId = channel.GetData().pg;
 				try {
                     client.BeginBatch();
 					client.Send(CommandBuilder.prtList());
 					foreach(Role role in roleList) {
-						if ((role.roleServerId == serverUserId) || (irmClient)) {
+						if ((role.oq == serverUserId) || (irmClient)) {
 							client.Send(CommandBuilder.listItem(role));
 						}
 					}
@@ -39,7 +39,7 @@ namespace Commands
 			} catch (System.Exception e) {
 				SvServer.LogException(e);
       client.SendNow(CommandBuilder.prErrorIntDatabase());
-				Server.GetLog().LogEvent(client, "Parser::role_list() : " + e.Message);
+				Server.GetLog().wt(client, "Parser::role_list() : " + e.Message);
 			}
             return;
         }

@@ -10,14 +10,14 @@ namespace Commands
         /// <summary>
         /// Command string for this object type
         /// </summary>
-        public override string getCommandString()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "role_modify";
         }
         /// <summary>
         /// Parse a command received by a client
         /// </summary>
-        public override void parseCommand(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
         {
             int targetRoleId = receivedData.GetNumber(0);
             int targetServerId = receivedData.GetNumber(1);
@@ -25,20 +25,20 @@ namespace Commands
             try {
         		Role tmpRole = new Role(Server.GetDatabase(), targetRoleId);
         	
-      			if(tmpRole.roleServerId != channel.GetData().svr_id || 
-      				tmpRole.roleServerId != targetServerId) {
-			       if(!client.GetChannelAccess().clientAccess("IRM")) {
+      			if(tmpRole.oq != channel.GetData().pg || 
+      				tmpRole.oq != targetServerId) {
+			       if(!client.GetChannelAccess().GetValue("IRM")) {
 				       client.SendNow(CommandBuilder.prPermissionDenied());
 				       return;
 			       }
       			}
-      			tmpRole.roleName = targetName;
-			    tmpRole.updateRecord();
+      			tmpRole.op = targetName;
+			    tmpRole.Update();
 			    client.SendNow(CommandBuilder.prSuccess());
 			} catch (System.Exception e) { 
 				SvServer.LogException(e);
                 client.SendNow(CommandBuilder.prErrorIntDatabase());
-				Server.GetLog().LogEvent(client, "Parser::role_modify() : " + e.Message);
+				Server.GetLog().wt(client, "Parser::role_modify() : " + e.Message);
 			}
         	return;
         }

@@ -10,7 +10,7 @@ namespace Commands
         /// <summary>
         /// Command string for this object type
         /// </summary>
-        public override string getCommandString()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "role_permissionlist";
         }
@@ -18,10 +18,10 @@ namespace Commands
         /// <summary>
         /// Parse a command received by a client
         /// </summary>
-        public override void parseCommand(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
         {
             try {
-				      System.Collections.Generic.List<PermissionDefinition> refList = PermissionDefinition.getPermissionList(Server.GetDatabase());
+				      System.Collections.Generic.List<PermissionDefinition> refList = PermissionDefinition.nw(Server.GetDatabase());
           try {
                         client.BeginBatch();
 				client.Send(CommandBuilder.svPermList());
@@ -35,7 +35,7 @@ namespace Commands
 			} catch (System.Exception e) {
 				SvServer.LogException(e);
                 client.SendNow(CommandBuilder.prErrorIntDatabase());
-				Server.GetLog().LogEvent(client, "Parser::role_permissionlist() : " + e.Message);
+				Server.GetLog().wt(client, "Parser::role_permissionlist() : " + e.Message);
 			}
             return;
         }

@@ -10,7 +10,7 @@ namespace Commands
         /// <summary>
         /// Command string for this object type
         /// </summary>
-        public override string getCommandString()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "role_reevaluate";
         }
@@ -18,20 +18,20 @@ namespace Commands
         /// <summary>
         /// Parse a command received by a client
         /// </summary>
-        public override void parseCommand(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
         {
             try {
 	        		int targetRoleId = receivedData.GetNumber(0);
 
 					//validate the role exists
-					if(!Role.roleValid(Server.GetDatabase(), targetRoleId)) {
+					if(!Role.ExistsById(Server.GetDatabase(), targetRoleId)) {
 					    client.SendNow(CommandBuilder.prRoleNotFound()); //role not found error
 					    return;
 					}
 				
 					Role tmpRole = new Role(Server.GetDatabase(), targetRoleId);
-					if(tmpRole.roleServerId != channel.GetData().svr_id 
-						&& (!client.GetChannelAccess().clientAccess("IRM"))) {
+					if(tmpRole.oq != channel.GetData().pg 
+						&& (!client.GetChannelAccess().GetValue("IRM"))) {
 					    client.SendNow(CommandBuilder.prPermissionDenied()); //permission denied
 					    return;
 					}
@@ -39,11 +39,11 @@ namespace Commands
 					bool foundPublic = false;
 					bool foundDefaultRx = false;
 					//recheck all clients in case their default role has changed
-					if(channel.GetData().default_role == targetRoleId) {
+					if(channel.GetData().ps == targetRoleId) {
 						lock(channel.clients) {
 							foreach(ClientConnection2 tmpClient in channel.clients) {
 								try {
-									if (tmpClient.GetUserData().defaultTx) {
+									if (tmpClient.GetUserData().qs) {
 										tmpClient.UpdateChannelAccess(true);
 									}
 								} catch { /* some client error */
@@ -54,11 +54,11 @@ namespace Commands
 						foundPublic = true;
 					}
 				
-					if(channel.GetData().default_rxrole == targetRoleId) {
+					if(channel.GetData().pt == targetRoleId) {
 						lock(channel.clients) {
 							foreach(ClientConnection2 tmpClient in channel.clients) {
 								try {
-									if (!tmpClient.GetUserData().defaultTx) {
+									if (!tmpClient.GetUserData().qs) {
 										tmpClient.UpdateChannelAccess(true);
 									}
 								} catch { /* some client error */
@@ -68,16 +68,16 @@ namespace Commands
 						}
 						foundDefaultRx = true;
 					}
-					System.Collections.Generic.List<int> assignedUsersList = RoleAssignmentStore.getUsersByRole(Server.GetDatabase(), targetRoleId, channel.GetData().svr_id);
+					System.Collections.Generic.List<int> assignedUsersList = RoleAssignmentStore.GetUserIds(Server.GetDatabase(), targetRoleId, channel.GetData().pg);
 					ClientConnection2 tmpUser;
 					foreach(int assignedUserId in assignedUsersList) {
 						try {
 							tmpUser = channel.GetClientById(assignedUserId);
 							if(tmpUser != null) {
-								if(tmpUser.GetUserData().defaultTx == true && foundPublic == true) {
+								if(tmpUser.GetUserData().qs == true && foundPublic == true) {
 									continue;
 								}
-								if(tmpUser.GetUserData().defaultTx == false && foundDefaultRx == true) {
+								if(tmpUser.GetUserData().qs == false && foundDefaultRx == true) {
 									continue;
 								}
 								tmpUser.UpdateChannelAccess(true);
@@ -90,7 +90,7 @@ namespace Commands
 	      } catch (System.Exception e) { 
 	        SvServer.LogException(e);
           client.SendNow(CommandBuilder.prErrorIntDatabase());
-	        Server.GetLog().LogEvent(client, "Parser::role_reevaluate() : " + e.Message);
+	        Server.GetLog().wt(client, "Parser::role_reevaluate() : " + e.Message);
 	      }
 	      return;
     }

@@ -10,7 +10,7 @@ namespace Commands
         /// <summary>
         /// Command string for this object type
         /// </summary>
-        public override string getCommandString()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "role_revoke";
         }
@@ -18,13 +18,13 @@ namespace Commands
         /// <summary>
         /// Parse a command received by a client
         /// </summary>
-        public override void parseCommand(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
         {
             int targetRoleId = receivedData.GetNumber(0);
             int targetUserId = receivedData.GetNumber(1);
             int targetServerId = receivedData.GetNumber(2);
             try {
-        		if(!AccessControl.serverUserValid(Server.GetDatabase(), targetUserId, channel.GetData().svr_id)) {
+        		if(!D.rp(Server.GetDatabase(), targetUserId, channel.GetData().pg)) {
 					client.SendNow(CommandBuilder.prRoleSourcePermissionDenied());
 				return;
         		}
@@ -39,13 +39,13 @@ namespace Commands
         		}
 				
 				/*only user with IRA access can revoke role assignments of another server */		
-				if ((tmpRole.roleServerId != channel.GetData().svr_id) 
-				  && (!client.GetChannelAccess().clientAccess("IRA"))) {
+				if ((tmpRole.oq != channel.GetData().pg) 
+				  && (!client.GetChannelAccess().GetValue("IRA"))) {
 						client.SendNow(CommandBuilder.prRevokePermissionDenied());
 					return;
 				}
 				
-				RoleAssignmentStore.deleteUserRole(Server.GetDatabase(), targetUserId, targetRoleId, targetServerId);
+				RoleAssignmentStore.ru(Server.GetDatabase(), targetUserId, targetRoleId, targetServerId);
 				
 				ClientConnection2 targetClient = channel.GetClientById(targetUserId);
 				if(targetClient != null) {
@@ -56,7 +56,7 @@ namespace Commands
 			} catch (System.Exception e) { 
 				SvServer.LogException(e);
                 client.SendNow(CommandBuilder.prErrorIntDatabase());
-				Server.GetLog().LogEvent(client, "Parser::role_revoke() : " + e.Message);
+				Server.GetLog().wt(client, "Parser::role_revoke() : " + e.Message);
 			}
             return;
         }

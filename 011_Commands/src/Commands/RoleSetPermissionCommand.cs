@@ -10,7 +10,7 @@ namespace Commands
         /// <summary>
         /// Command string for this object type
         /// </summary>
-        public override string getCommandString()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "role_set_permission";
         }
@@ -18,7 +18,7 @@ namespace Commands
         /// <summary>
         /// Parse a command received by a client
         /// </summary>
-        public override void parseCommand(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
         {
             int targetRoleId = receivedData.GetNumber(0);
             int targetRefId = receivedData.GetNumber(1);
@@ -27,21 +27,21 @@ namespace Commands
             try {
 						Quaravel.Database.DbConn perm_edb = Server.GetDatabase();
 
-						if(!Role.roleValid(perm_edb, targetRoleId)) {
+						if(!Role.ExistsById(perm_edb, targetRoleId)) {
 							client.SendNow(CommandBuilder.prRoleNotFound());
 							return;
 						}
 			
-						if(!PermissionDefinition.permissionValid(perm_edb, targetRefId)) {
+						if(!PermissionDefinition.ExistsById(perm_edb, targetRefId)) {
 							client.SendNow(CommandBuilder.prPermissionTypeNotFound());
 							return;
 						}
             
-				if(!client.GetChannelAccess().clientAccessVirtual()) {
-					System.Collections.Generic.List<PermissionDefinition> refList = PermissionDefinition.getPermissionList(Server.GetDatabase());
+				if(!client.GetChannelAccess().IsUnrestricted()) {
+					System.Collections.Generic.List<PermissionDefinition> refList = PermissionDefinition.nw(Server.GetDatabase());
 					foreach(PermissionDefinition part in refList) {
-						if(targetRefId == part.refId) {
-							int setterPermVal = client.GetChannelAccess().clientAccess(part.refName, 0);
+						if(targetRefId == part.no) {
+							int setterPermVal = client.GetChannelAccess().GetLimit(part.np, 0);
 							if(setterPermVal < targetValue || setterPermVal < targetClass) {
 								return; //a) parameter miss-match or b) attempt to assign to higher class that is currently in place by an admin
 							}
@@ -49,23 +49,23 @@ namespace Commands
 					}
 				}
 
-				if(RolePermission.permissionExists(perm_edb, targetRoleId, targetRefId)) {
+				if(RolePermission.HasPermission(perm_edb, targetRoleId, targetRefId)) {
 						RolePermission permRef = new RolePermission(perm_edb, targetRoleId, targetRefId);
-						permRef.rpValue = targetValue;
-						permRef.rpClass = targetClass;
-						permRef.updateRecord();
+						permRef.pa = targetValue;
+						permRef.pb = targetClass;
+						permRef.Update();
 				} else {
 						RolePermission rolePerm = new RolePermission(perm_edb);
-						rolePerm.rpRoleId = targetRoleId;
-						rolePerm.rpSrcId = targetRefId;
-						rolePerm.rpValue = targetValue;
-						rolePerm.rpClass = targetClass;
-						rolePerm.createRecord();
+						rolePerm.oy = targetRoleId;
+						rolePerm.oz = targetRefId;
+						rolePerm.pa = targetValue;
+						rolePerm.pb = targetClass;
+						rolePerm.I();
 				}
 			} catch (System.Exception e) { 
                 SvServer.LogException(e);
                 client.SendNow(CommandBuilder.prErrorIntDatabase());
-				Server.GetLog().LogEvent(client, "Parser::role_set_permission() : " + e.Message);
+				Server.GetLog().wt(client, "Parser::role_set_permission() : " + e.Message);
 			}
         	return;
         }

@@ -10,7 +10,7 @@ namespace Commands
         /// <summary>
         /// Command string for this object type
         /// </summary>
-        public override string getCommandString()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "role_user_info";
         }
@@ -18,16 +18,16 @@ namespace Commands
         /// <summary>
         /// Parse a command received by a client
         /// </summary>
-        public override void parseCommand(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
         {
             try {
-	       	int targetServerId = receivedData.GetNumber(0);
-		System.Collections.Generic.List<AccessControl> userRoleList = RoleAssignmentStore.getAssignedRoles(Server.GetDatabase(), targetServerId, channel.GetId());
+	       	int targetUserId = receivedData.GetNumber(0);
+		System.Collections.Generic.List<Role> userRoleList = RoleAssignmentStore.rt(Server.GetDatabase(), targetUserId, channel.GetId());
 		try {
                 client.BeginBatch();
 		client.Send(CommandBuilder.prUserRoleList());
-		foreach(AccessControl userRole in userRoleList) {
-			client.Send(CommandBuilder.listItem(userRole.qUserId,targetServerId,userRole.roleId));
+		foreach(Role userRole in userRoleList) {
+			client.Send(CommandBuilder.listItem(targetUserId,userRole.oq,userRole.oo));
 		}
 		client.Send(CommandBuilder.prUserRoleList_end());
                 } finally {
@@ -36,7 +36,7 @@ namespace Commands
 		}catch (System.Exception e) { 
 		SvServer.LogException(e);
            client.SendNow(CommandBuilder.prUserIdNotFound());
-		Server.GetLog().LogEvent(client, "Parser::role_user_info() : " + e.Message);
+		Server.GetLog().wt(client, "Parser::role_user_info() : " + e.Message);
    	}
    	return;
     }

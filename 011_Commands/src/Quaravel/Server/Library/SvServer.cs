@@ -930,6 +930,7 @@ namespace Quaravel.Server.Library
 			}
 
 			log.Log( 0, " - " + pluginHandler.getPluginCount() + " plugins found." );
+			ServerCore.PermissionRegistry.Install( database, log );
 
 			//read registered servers
 			List<ServerCore.LoginInfo> r = null;
