@@ -125,7 +125,7 @@ namespace Commands
             string password = x.GetText(1);
             try
             {
-                switchChannel(session.GetUserData().qm, channelIndex,
+                __n5feceb66ffc86f38d952786c(session.GetUserData().qm, channelIndex,
                               password, Server, session, server);
             }
             catch (Exception e)
@@ -140,7 +140,7 @@ namespace Commands
         // this fn is static because of its use by the later
         // channel_switch_name command.
 
-        public static void switchChannel(int oldCh, int newCh,
+        public static void __n5feceb66ffc86f38d952786c(int oldCh, int newCh,
                                          string password,
                                          SvServer library,
                                          ClientConnection2 session, ClientServer server)
@@ -289,7 +289,7 @@ namespace Commands
                     session.SendNow(CommandBuilder.w());
                     return;
                 }
-                SwitchChannelCommand.switchChannel(session.GetUserData().qm,
+                SwitchChannelCommand.__n5feceb66ffc86f38d952786c(session.GetUserData().qm,
                                 parentChannel.apu().ll,
                                 password, Server, session, server);
             }

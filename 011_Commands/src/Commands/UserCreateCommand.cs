@@ -57,13 +57,13 @@ namespace Commands
                                 return;
                             }
                         }
-                        if ((name == "anonymous") || AccessControl.rk(((Command) self).Server.GetDatabase(), name, server.GetData().pg))
+                        if ((name == "anonymous") || D.rk(((Command) self).Server.GetDatabase(), name, server.GetData().pg))
                         {
                             client.SendNow(CommandBuilder.z());
                         }
                         else
                         {
-                            AccessControl user = new AccessControl(((Command) self).Server.GetDatabase()) {
+                            D user = new D(((Command) self).Server.GetDatabase()) {
                                 qn = name,
                                 qo = password,
                                 qp = DateTime.Now,

@@ -31,7 +31,7 @@ namespace Commands
                 int userId = packet.GetNumber(0);
                 try
                 {
-                    AccessControl user = new AccessControl(((Command) self).Server.GetDatabase(), userId);
+                    D user = new D(((Command) self).Server.GetDatabase(), userId);
                     if (client.GetUserData().qm != userId)
                     {
                         if ((user.qv == 0) || (user.qv != server.GetId()))
@@ -42,7 +42,7 @@ namespace Commands
                                 return;
                             }
                         }
-                        if (AccessControl.rp(((Command) self).Server.GetDatabase(), userId, server.GetId()))
+                        if (D.rp(((Command) self).Server.GetDatabase(), userId, server.GetId()))
                         {
                             if (!client.GetChannelAccess().HasValue("SU", 0))
                             {
@@ -69,7 +69,7 @@ namespace Commands
                         File.Delete("pluginfiles/" + file.nb + "/" + file.nc);
                     }
                     PluginFile.nn(((Command) self).Server.GetDatabase(), userId);
-                    ChannelAccess.ms(((Command) self).Server.GetDatabase(), userId);
+                    ChannelBan.ms(((Command) self).Server.GetDatabase(), userId);
                     Authenticator.sc(((Command) self).Server.GetDatabase(), userId);
                     List<VirtualChannel> channels = VirtualChannel.bed(((Command) self).Server.GetDatabase(), userId);
                     foreach (VirtualChannel channel in channels)

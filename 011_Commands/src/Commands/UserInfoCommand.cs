@@ -30,7 +30,7 @@ namespace Commands
                 int userId = packet.GetNumber(0);
                 try
                 {
-                    AccessControl user = new AccessControl(((Command) self).Server.GetDatabase(), userId);
+                    D user = new D(((Command) self).Server.GetDatabase(), userId);
                     PermissionCache permissions = client.GetChannelAccess();
                     if (!permissions.GetValue("SIP"))
                     {

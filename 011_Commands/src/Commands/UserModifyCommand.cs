@@ -45,7 +45,7 @@ namespace Commands
                                 return;
                             }
                         }
-                        if (AccessControl.rp(((Command) self).Server.GetDatabase(), userId, server.GetId()))
+                        if (D.rp(((Command) self).Server.GetDatabase(), userId, server.GetId()))
                         {
                             if (!client.GetChannelAccess().HasValue("SU,SUM", 0))
                             {
@@ -67,13 +67,13 @@ namespace Commands
                     {
                         client.SendNow(CommandBuilder.agh());
                     }
-                    else if ((name == "anonymous") || AccessControl.rk(((Command) self).Server.GetDatabase(), name, userId, server.GetData().pg))
+                    else if ((name == "anonymous") || D.rk(((Command) self).Server.GetDatabase(), name, userId, server.GetData().pg))
                     {
                         client.SendNow(CommandBuilder.z());
                     }
                     else
                     {
-                        AccessControl user = new AccessControl(((Command) self).Server.GetDatabase(), userId);
+                        D user = new D(((Command) self).Server.GetDatabase(), userId);
                         if (user.qr && !client.GetUserData().qr)
                         {
                             client.SendNow(CommandBuilder.u());

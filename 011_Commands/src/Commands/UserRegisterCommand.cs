@@ -35,13 +35,13 @@ namespace Commands
                     {
                         client.SendNow(CommandBuilder.u());
                     }
-                    else if (AccessControl.rk(((Command) self).Server.GetDatabase(), name, server.GetData().pg))
+                    else if (D.rk(((Command) self).Server.GetDatabase(), name, server.GetData().pg))
                     {
                         client.SendNow(CommandBuilder.ahl());
                     }
                     else
                     {
-                        AccessControl user = new AccessControl(((Command) self).Server.GetDatabase()) {
+                        D user = new D(((Command) self).Server.GetDatabase()) {
                             qn = name,
                             qo = Crypt.md5(password),
                             qp = DateTime.Now,

@@ -32,7 +32,7 @@ namespace Commands
                 {
                     if (client.GetUserData().qm != userId)
                     {
-                        if (AccessControl.rp(((Command) self).Server.GetDatabase(), userId, server.GetId()))
+                        if (D.rp(((Command) self).Server.GetDatabase(), userId, server.GetId()))
                         {
                             if (!client.GetChannelAccess().HasValue("SU,SUM", 0))
                             {
@@ -50,13 +50,13 @@ namespace Commands
                     {
                         client.SendNow(CommandBuilder.ahd());
                     }
-                    else if (!AccessControl.rp(((Command) self).Server.GetDatabase(), userId, server.GetId()))
+                    else if (!D.rp(((Command) self).Server.GetDatabase(), userId, server.GetId()))
                     {
                         client.SendNow(CommandBuilder.y());
                     }
                     else
                     {
-                        AccessControl user = new AccessControl(((Command) self).Server.GetDatabase(), userId) { qo = password, qs = false };
+                        D user = new D(((Command) self).Server.GetDatabase(), userId) { qo = password, qs = false };
                         try
                         {
                             user.j();

@@ -36,7 +36,7 @@ namespace Commands
                         client.Send(CommandBuilder.agd());
                         lock (cache.Users)
                         {
-                            foreach (AccessControl user in cache.Users)
+                            foreach (D user in cache.Users)
                             {
                                 client.Send(CommandBuilder.afw(user));
                             }

@@ -129,7 +129,7 @@ namespace ServerCore
 				for( int y = sinkSnapshot.Count, z = 0; z < y; z++ ) {
 					ClientConnection2 @as = sinkSnapshot[z];
 								
-					if( @as != w ) {
+					if( @as != w && !@as.HasPendingId(w.GetUserData().qm) ) {
 						try {
 							@as.SendPackage(v);
 						}

@@ -382,13 +382,15 @@ namespace ServerCore
       
       try
       {
-        if (m_Socket != null)
+        // The receive callback may run a second Shutdown meanwhile and clear m_Socket.
+        Socket socket = m_Socket;
+        if (socket != null)
         {
           // Mono sends BeginSend's frames later: let the last ones (a refusal, the disconnect) go out first.
           for (int i = 0; i < 100 && m_pendingSends > 0; i++)
             Thread.Sleep(10);
-          this.m_Socket.Shutdown(SocketShutdown.Receive);
-          this.m_Socket.Close();
+          socket.Shutdown(SocketShutdown.Receive);
+          socket.Close();
         }
       }
       catch (Exception e)
