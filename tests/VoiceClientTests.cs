@@ -185,7 +185,7 @@ namespace Quaravel.Tests
     [Collection("server")]
     public class VoiceClientTests
     {
-        const int Version = 3000;
+        internal const int Version = 3000;
 
         internal static void RemoveTestServers(DbConn db)
         {
