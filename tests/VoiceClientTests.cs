@@ -186,7 +186,7 @@ namespace Quaravel.Tests
     {
         const int Version = 3000;
 
-        static void RemoveTestServers(DbConn db)
+        internal static void RemoveTestServers(DbConn db)
         {
             foreach (LoginInfo s in LoginInfo.bdx(db).Where(s => s.pi.StartsWith("voice test")))
             {
@@ -196,26 +196,26 @@ namespace Quaravel.Tests
             }
         }
 
-        static LoginInfo AddServer(DbConn db, string name, bool noAnonymous)
+        internal static LoginInfo AddServer(DbConn db, string name, bool noAnonymous)
         {
             LoginInfo s = new LoginInfo(db) { pi = "voice test " + name, pm = TestServer.FreePort(), ph = 10, pn = true, po = noAnonymous };
             s.pg = s.qh();
             return s;
         }
 
-        static int AddChannel(DbConn db, LoginInfo server, string name)
+        internal static int AddChannel(DbConn db, LoginInfo server, string name)
         {
             // type 1: a registered channel, which stays when empty
             return new Channel2(db) { ln = server.pg, lp = name, lo = 10, me = 1 }.mi();
         }
 
-        static int AddUser(DbConn db, LoginInfo server, string name, string password)
+        internal static int AddUser(DbConn db, LoginInfo server, string name, string password)
         {
             return new D(db) { qn = name, qo = Crypt.md5(password), qt = name, qv = server.pg, qx = true }.rn();
         }
 
         /// <summary>A client logged in as a registered user, or anonymously when password is null.</summary>
-        static VoiceClient LoggedIn(LoginInfo server, string name, string password)
+        internal static VoiceClient LoggedIn(LoginInfo server, string name, string password)
         {
             VoiceClient c = new VoiceClient(server.pm);
             if (password == null) c.Send("anonlogin", "", name, Version, false);

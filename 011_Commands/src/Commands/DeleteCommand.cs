@@ -14,12 +14,12 @@ namespace Commands
 		public override void __n5feceb66ffc86f38d952786c(ConnectionLog args, ClientConnection2 client, ClientServer response)
 		{
 			int serverID = args.GetNumber(0);
-			List<AccessControl> polys = null;
+			List<D> polys = null;
 			try
 			{
 				response.C(serverID);
-				polys = AccessControl.rm(Server.GetDatabase(), serverID);
-				foreach (AccessControl poly in polys)
+				polys = D.rm(Server.GetDatabase(), serverID);
+				foreach (D poly in polys)
 				{
 					response.c(poly.qm);
 				}
@@ -60,7 +60,7 @@ namespace Commands
 					FileStore.su(Server.GetDatabase(), channel.se);
 				}
 				VirtualChannel.bee(Server.GetDatabase(), serverID);
-				AccessControl.rk(Server.GetDatabase(), serverID);
+				D.rk(Server.GetDatabase(), serverID);
 				List<VoiceGroup2> rooms = VoiceGroup2.bek(Server.GetDatabase(), serverID);
 				foreach (VoiceGroup2 room in rooms)
 				{
@@ -70,7 +70,7 @@ namespace Commands
 				List<Channel2> polls = Channel2.bdo(Server.GetDatabase(), serverID);
 				foreach (Channel2 poll in polls)
 				{
-					ChannelAccess.mr(Server.GetDatabase(), poll.ll);
+					ChannelBan.mr(Server.GetDatabase(), poll.ll);
 				}
 				Channel2.mg(Server.GetDatabase(), serverID);
 				Bans.bdl(Server.GetDatabase(), serverID);
@@ -528,7 +528,7 @@ namespace Commands
 					File.Delete("pluginfiles/" + plugin.nb + "/" + plugin.nc);
 				}
 				PluginFile.ni(Server.GetDatabase(), playerID, serverID);
-				ChannelAccess.mp(Server.GetDatabase(), playerID, serverID);
+				ChannelBan.mp(Server.GetDatabase(), playerID, serverID);
 				List<VirtualChannel> channels = VirtualChannel.beh(Server.GetDatabase(), serverID, playerID);
 				foreach (VirtualChannel channel in channels)
 				{
@@ -767,12 +767,12 @@ namespace Commands
 			int serverID = args.GetNumber(0);
 			try
 			{
-				List<AccessControl> users = Authenticator.sb(Server.GetDatabase(), serverID);
+				List<D> users = Authenticator.sb(Server.GetDatabase(), serverID);
 				try
 				{
 					client.BeginBatch();
 					client.Send(CommandBuilder.a());
-					foreach (AccessControl user in users)
+					foreach (D user in users)
 					{
 						client.Send(CommandBuilder.afv(user.qm, serverID));
 					}

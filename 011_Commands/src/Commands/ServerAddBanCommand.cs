@@ -10,7 +10,7 @@ namespace Commands
         /// <summary>
         /// Command string for this object type
         /// </summary>
-        public override string getCommandString()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "server_add_ban";
         }
@@ -18,7 +18,7 @@ namespace Commands
         /// <summary>
         /// Parse a command received by a client
         /// </summary>
-        public override void parseCommand(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
         {
             int targetServerId = receivedData.GetNumber(0);
             string targetAddress = receivedData.GetText(1);
@@ -31,32 +31,32 @@ namespace Commands
 	       	}
 			
 			LoginInfo tmpServer = new LoginInfo(Server.GetDatabase());
-			if(!tmpServer.svServerValid(targetServerId)) {
+			if(!tmpServer.ql(targetServerId)) {
 				client.SendNow(CommandBuilder.svrServerNotFound());
 				return;
 			}
 			
 			//check if address is already banned
 			Bans tmpBan = new Bans(Server.GetDatabase());
-			if(tmpBan.svAddrBanIsBanned(targetServerId, targetAddress)) {
+			if(tmpBan.le(targetServerId, targetAddress)) {
 				client.SendNow(CommandBuilder.prAddrAlreadyBanned());
 				return;
 			}
 			
 			
-			tmpBan.banDateTime = DateTime.Now;
-			tmpBan.banFromUser = client.GetUserData().qUserId;
-			tmpBan.banServerId = targetServerId;
-			tmpBan.banAddrLo = targetAddress;
-			tmpBan.banReason = targetDescription;
-			tmpBan.banExpires = targetExpire;
-			tmpBan.createRecord();
+			tmpBan.la = DateTime.Now;
+			tmpBan.lb = client.GetUserData().qm;
+			tmpBan.ky = targetServerId;
+			tmpBan.kz = targetAddress;
+			tmpBan.lc = targetDescription;
+			tmpBan.ld = targetExpire;
+			tmpBan.I();
 
 			client.SendNow(CommandBuilder.prSuccess());
 		} catch (System.Exception e) {
 			SvServer.LogException(e);
             client.SendNow(CommandBuilder.prErrorIntDatabase());
-			Server.GetLog().LogEvent(client, "Parser::server_add_ban() : " + e.Message);
+			Server.GetLog().wt(client, "Parser::server_add_ban() : " + e.Message);
 		}
 		return;
     }

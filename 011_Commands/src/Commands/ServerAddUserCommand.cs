@@ -10,7 +10,7 @@ namespace Commands
         /// <summary>
         /// Command string for this object type
         /// </summary>
-        public override string getCommandString()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "server_add_user";
         }
@@ -18,39 +18,39 @@ namespace Commands
         /// <summary>
         /// Parse a command received by a client
         /// </summary>
-        public override void parseCommand(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
         {
             int targetServerId = receivedData.GetNumber(0);
             int targetUserId = receivedData.GetNumber(1);
             try {
-				if(!AccessControl.userValid(Server.GetDatabase(), targetUserId)) {
+				if(!D.ExistsRegistered(Server.GetDatabase(), targetUserId)) {
 					client.SendNow(CommandBuilder.prUserIdNotFound());
 					return;
 				}
 				
-				if(Authenticator.isServerMember(Server.GetDatabase(), targetUserId, targetServerId)) {
+				if(Authenticator.sa(Server.GetDatabase(), targetUserId, targetServerId)) {
 					client.SendNow(CommandBuilder.prServerIdAlreadyMember());
 					return;
 				}
 				
-				AccessControl memSvUser = new AccessControl(Server.GetDatabase(), targetUserId);
+				D memSvUser = new D(Server.GetDatabase(), targetUserId);
 				
-				if(memSvUser.uServerId != 0) {
+				if(memSvUser.qv != 0) {
 					return;
 				}
 				
-				if(targetServerId != channel.GetId() && (!client.GetChannelAccess().clientAccess("IU"))) {
+				if(targetServerId != channel.GetId() && (!client.GetChannelAccess().akn("IU"))) {
 					client.SendNow(CommandBuilder.prServerIdOwnerPermDenied());
 					return;
 				}
 				
 				
-				Authenticator.addServerMember(Server.GetDatabase(), targetUserId, targetServerId);
+				Authenticator.Insert(Server.GetDatabase(), targetUserId, targetServerId);
 				client.SendNow(CommandBuilder.prSuccess());
 			} catch (System.Exception e) {
 				SvServer.LogException(e);
                 client.SendNow(CommandBuilder.prErrorIntDatabase());
-				Server.GetLog().LogEvent(client, "Parser::server_add_user() : " + e.Message);
+				Server.GetLog().wt(client, "Parser::server_add_user() : " + e.Message);
 			}
             return;
         }

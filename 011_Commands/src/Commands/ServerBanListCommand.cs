@@ -10,7 +10,7 @@ namespace Commands
         /// <summary>
         /// Command string for this object type
         /// </summary>
-        public override string getCommandString()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "server_ban_list";
         }
@@ -18,11 +18,11 @@ namespace Commands
         /// <summary>
         /// Parse a command received by a client
         /// </summary>
-        public override void parseCommand(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
         {
             int targetServerId = receivedData.GetNumber(0);
             try {
-				System.Collections.Generic.List<Bans> banList = Bans.svServerAddrBanList(Server.GetDatabase(), targetServerId);
+				System.Collections.Generic.List<Bans> banList = Bans.get(Server.GetDatabase(), targetServerId);
 				try {
                     client.BeginBatch();
 				client.Send(CommandBuilder.prBanList());
@@ -36,7 +36,7 @@ namespace Commands
 			} catch (System.Exception e) { 
                 SvServer.LogException(e);
                 client.SendNow(CommandBuilder.prErrorIntDatabase());
-				Server.GetLog().LogEvent(client, "Parser::server_ban_list() : " + e.Message);
+				Server.GetLog().wt(client, "Parser::server_ban_list() : " + e.Message);
 			}
             return;
         }

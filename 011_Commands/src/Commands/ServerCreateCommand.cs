@@ -10,7 +10,7 @@ namespace Commands
         /// <summary>
         /// Command string for this object type
         /// </summary>
-        public override string getCommandString()
+        public override string __n5feceb66ffc86f38d952786c()
         {
             return "server_create";
         }
@@ -18,7 +18,7 @@ namespace Commands
         /// <summary>
         /// Parse a command received by a client
         /// </summary>
-        public override void parseCommand(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
+        public override void __n5feceb66ffc86f38d952786c(ConnectionLog receivedData, ClientConnection2 client, ClientServer channel)
         {
             string sName = receivedData.GetText(0);
             string welcomeMessage = receivedData.GetText(1);
@@ -45,41 +45,41 @@ namespace Commands
 
             LoginInfo tmpDb = new LoginInfo(Server.GetDatabase());
 					
-			if (tmpDb.svServerExiste(podId)) {
+			if (tmpDb.qi(podId)) {
 				client.SendNow(CommandBuilder.prDuplicate());
 				return; // Already Exists
 		    }
-        	tmpDb.pod_type = podType;
-			tmpDb.svr_name = sName;
-            tmpDb.description = welcomeMessage;
-        	tmpDb.svr_password = srvPassword;
-        	tmpDb.svr_dateTime = DateTime.Now;
-        	tmpDb.pod_id = podId;
-        	tmpDb.auto_restart = isTempChannel;
-        	tmpDb.temp_channel = makeTempChannel;
-        	tmpDb.ssl_cert_file = ssl_cert_file;
-        	tmpDb.persistent = persistent;
-			tmpDb.subchannel = subchannel;
-			tmpDb.default_rxrole = defaultRxRoleId;
-			tmpDb.default_role = defaultRoleId;
-			tmpDb.plugin_file = channelPlugin;
-			tmpDb.plugin_mode = channelPluginMode;
-			tmpDb.log_chat = chatLog;
+        	tmpDb.ph = podType;
+			tmpDb.pi = sName;
+            tmpDb.pj = welcomeMessage;
+        	tmpDb.pk = srvPassword;
+        	tmpDb.pl = DateTime.Now;
+        	tmpDb.pm = podId;
+        	tmpDb.po = isTempChannel;
+        	tmpDb.pn = makeTempChannel;
+        	tmpDb.pp = ssl_cert_file;
+        	tmpDb.pq = persistent;
+			tmpDb.pr = subchannel;
+			tmpDb.pt = defaultRxRoleId;
+			tmpDb.ps = defaultRoleId;
+			tmpDb.pv = channelPlugin;
+			tmpDb.pu = channelPluginMode;
+			tmpDb.qd = chatLog;
 			/* chat bridge defaults */
-			tmpDb.chatlink = chatLink;
-			tmpDb.chatlink_host = chatLinkAddress;
-			tmpDb.chatlink_pass = chatLinkPassword;
-			tmpDb.url_external = externalURL;
+			tmpDb.pw = chatLink;
+			tmpDb.px = chatLinkAddress;
+			tmpDb.py = chatLinkPassword;
+			tmpDb.pz = externalURL;
 			/* blind link */
-			tmpDb.blindlink = blindLink;
-			tmpDb.blindlink_token = blindToken;
-			tmpDb.blindlink_host = blindServerAddress;
+			tmpDb.qa = blindLink;
+			tmpDb.qb = blindToken;
+			tmpDb.qc = blindServerAddress;
        	
             int intServerKeyId = 0;
             try {
-				intServerKeyId = tmpDb.svSQLAddServer();
+				intServerKeyId = tmpDb.qh();
 				
-                RuleApplier.ApplyRules(Server, intServerKeyId, client.GetUserData().qUserId, channelPlugin, channelPluginMode);
+                RuleApplier.ApplyRules(Server, intServerKeyId, client.GetUserData().qm, channelPlugin, channelPluginMode);
                 DefaultRoleInstaller.InstallDefaultRoles(Server, intServerKeyId);
 
                 client.SendNow(CommandBuilder.serverCreated(intServerKeyId));
@@ -87,7 +87,7 @@ namespace Commands
             } catch (System.Exception e) {
                 SvServer.LogException(e);
                 client.SendNow(CommandBuilder.prErrorIntDatabase());
-				Server.GetLog().LogEvent(client, "Parser::server_create() : " + e.Message);
+				Server.GetLog().wt(client, "Parser::server_create() : " + e.Message);
 				return;
             }
 			
@@ -99,7 +99,7 @@ namespace Commands
 				} catch (System.Exception x) {
 					SvServer.LogException(x);
 					client.SendNow(CommandBuilder.prServerIdErrNotCreated());
-					Server.GetLog().LogEvent(client, "Parser::server_create() : " + x.Message);
+					Server.GetLog().wt(client, "Parser::server_create() : " + x.Message);
 				}
             return;
     }

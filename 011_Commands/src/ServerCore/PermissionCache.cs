@@ -141,6 +141,11 @@ namespace ServerCore
 			return HasValue(names, serverId);
 		}
 
+		public bool akn(string names)
+		{
+			return GetValue(names);
+		}
+
 		public bool GetValue(string names)
 		{
 			return GetValue(names, 0) != 0;

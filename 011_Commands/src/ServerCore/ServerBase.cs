@@ -309,6 +309,10 @@ namespace ServerCore
 			}
 		}
 
+		public void C(int serverId) { NotifyServerDeleted(serverId); }
+
+		public void c(int userId) { NotifyUserDeleted(userId); }
+
 		/// <summary>
 		/// Returns a copy so callers can iterate without holding the lock.
 		/// </summary>
