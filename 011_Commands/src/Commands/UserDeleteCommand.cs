@@ -78,7 +78,7 @@ namespace Commands
                     }
                     VirtualChannel.so(((Command) self).Server.GetDatabase(), userId);
                     Subscription.a(((Command) self).Server.GetDatabase(), userId);
-                    server.NotifyUserDeleted(userId);
+                    server.c(userId);
                     user.rn(userId);
                     server.GetContext().InvalidateUser(userId);
                     client.SendNow(CommandBuilder.aif());

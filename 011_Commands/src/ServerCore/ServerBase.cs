@@ -253,7 +253,7 @@ namespace ServerCore
 			}
 		}
 
-		public void NotifyUserDeleted(int userId)
+		public void c(int userId)
 		{
 			// Plugins are called while the list lock is held, so a plugin that starts or stops
 			// plugins here would re-enter the lock on the same thread.
@@ -283,7 +283,7 @@ namespace ServerCore
 			}
 		}
 
-		public void NotifyServerDeleted(int serverId)
+		public void C(int serverId)
 		{
 			lock (Plugins)
 			{
@@ -308,10 +308,6 @@ namespace ServerCore
 				}
 			}
 		}
-
-		public void C(int serverId) { NotifyServerDeleted(serverId); }
-
-		public void c(int userId) { NotifyUserDeleted(userId); }
 
 		/// <summary>
 		/// Returns a copy so callers can iterate without holding the lock.

@@ -608,12 +608,12 @@ namespace ServerCore
                 }
 
                 this.svConnection.SendPacket(CommandBuilder.agd("Cleaning plugin data..."));
-                l.NotifyServerDeleted(nServerID);
+                l.C(nServerID);
 
                 List<D> users = D.rm(this.svServer.GetDatabase(), nServerID);
                 foreach (D user in users)
                 {
-                    l.NotifyUserDeleted(user.qm);
+                    l.c(user.qm);
                 }
 
                 this.svConnection.SendPacket(CommandBuilder.agd("Stopping server..."));

@@ -1230,11 +1230,11 @@ namespace ServerCore
                     }
                 }
                 message += "Cleaning plugin data...\r\n";
-                server.NotifyServerDeleted(server_id);
+                server.C(server_id);
                 List<D> users = D.rm(this.srv.GetDatabase(), server_id);
                 foreach (D obj in users)
                 {
-                    server.NotifyUserDeleted(obj.qm);
+                    server.c(obj.qm);
                 }
 
                 message += "Stopping server...\r\n";
