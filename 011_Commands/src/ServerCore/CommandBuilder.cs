@@ -75,7 +75,6 @@ namespace ServerCore
         public static CommandBuilder ail() { return B(134); }                                   // your account was deleted
         public static CommandBuilder VoiceGroupNoPassword(int groupId) { return B(135, groupId); }
         public static CommandBuilder Ok() { return B(136); }
-        public static CommandBuilder CommitSuccess() { return B(137); }
         public static CommandBuilder prSuccess() { return B(138); }
         public static CommandBuilder roleCreated(int roleId) { return B(139, roleId); }
         public static CommandBuilder serverCreated(int serverId) { return B(140, serverId); }
@@ -194,9 +193,6 @@ namespace ServerCore
         public static CommandBuilder afx(D u) { return B(356, u.qm, u.qn, u.qt, u.qp, u.qq, u.qr, u.qs, u.qu, u.qv, u.qw, u.qx, u.qy, u.qz); }
         public static CommandBuilder afx(LoginInfo s) { return B(357, s.pg, s.pi, s.pj, s.ph, s.pm, s.po, s.pn, s.pp, s.pq, s.pr, s.ps, s.pt, s.pv, s.pu, s.pw, s.px, s.py, s.pz, s.qa, s.qb, s.qc, s.qd); }
         public static CommandBuilder afz(Channel2 c) { return B(358, Ch(c)); }                  // channel you joined
-        public static CommandBuilder ChannelListBegin() { return B(360); }
-        public static CommandBuilder ChannelListEntry(Channel2 c) { return B(361, Ch(c)); }
-        public static CommandBuilder ChannelListEnd() { return B(362); }
         public static CommandBuilder ChannelDetails(Channel2 c, string createdBy) { return B(363, Ch(c), createdBy); }
         public static CommandBuilder BanListBegin() { return B(364); }
         public static CommandBuilder BanListEntry(ChannelBan b) { return B(365, b.channel_id, b.user_id, b.date, b.banned_by, b.reason, b.endtime); }
@@ -254,11 +250,8 @@ namespace ServerCore
         public static CommandBuilder CreateCommand(int userId, int byUserId) { return B(417, userId, byUserId); } // removed by an admin
         public static CommandBuilder ChannelDeleted(int channelId) { return B(418, channelId); }
         public static CommandBuilder ChannelCreated(Channel2 c) { return B(419, Ch(c)); }
-        public static CommandBuilder ChannelUpdated(Channel2 c) { return B(420, Ch(c)); }
         public static CommandBuilder ChannelOrderUpdate(Channel2 c) { return B(421, c.ll, c.lm, c.A); }
         public static CommandBuilder KickUser(int userId, string by) { return B(422, userId, by); }
-        public static CommandBuilder UserChannelUpdate(int userId, int channelId) { return B(423, userId, channelId); }
-        public static CommandBuilder UserRightsUpdate(int channelId, int userId) { return B(424, channelId, userId); }
         public static CommandBuilder VoiceGroupCreated(VoiceGroup2 g) { return B(425, Vg(g)); }
         public static CommandBuilder VoiceGroupDeleted(int groupId) { return B(426, groupId); }
         public static CommandBuilder VoiceGroupModified(VoiceGroup2 g) { return B(427, Vg(g)); }
@@ -266,27 +259,17 @@ namespace ServerCore
         public static CommandBuilder VoiceGroupLeft(int groupId, int userId) { return B(429, groupId, userId); }
 
         // ---- 5xx: errors of the channel, voice group, virtual channel, role and ban commands ----
-        public static CommandBuilder ServerError() { return B(500); }
         public static CommandBuilder InternalError() { return B(501); }
         public static CommandBuilder InternalServerError() { return B(502); }
-        public static CommandBuilder NoPermission() { return B(503); }
-        public static CommandBuilder CreateNoPermission() { return B(504); }
         public static CommandBuilder AccessDenied() { return B(505); }
         public static CommandBuilder MissingPermission() { return B(506); }
-        public static CommandBuilder ChannelNotExist() { return B(507); }
         public static CommandBuilder ChannelNameExists() { return B(508); }
         public static CommandBuilder ParentSelf() { return B(509); }
         public static CommandBuilder NoSubChannels() { return B(510); }
         public static CommandBuilder UnknownSoundGroup() { return B(511); }
-        public static CommandBuilder UnknownUser() { return B(512); }
-        public static CommandBuilder UnknownBan() { return B(513); }
         public static CommandBuilder BanExists() { return B(514); }
         public static CommandBuilder LoginRejectAnonymous() { return B(515); }
-        public static CommandBuilder LoginRejectBanned() { return B(516); }
-        public static CommandBuilder LoginRejectConnectLimit() { return B(517); }
         public static CommandBuilder LoginRejectIpLimit(string ip, int maxConnections) { return B(518, ip, maxConnections); }
-        public static CommandBuilder LoginRejectPassword() { return B(519); }
-        public static CommandBuilder LoginRejectVersion() { return B(520); }
         public static CommandBuilder VChannelNotFound() { return B(521); }
         public static CommandBuilder VChannelNameInUse() { return B(522); }
         public static CommandBuilder VChannelLimitReached() { return B(523); }
