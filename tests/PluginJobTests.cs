@@ -54,14 +54,6 @@ namespace Quaravel.Tests
 
         public PluginJobTests(PluginJobServer s) { this.s = s; }
 
-        VoiceClient User(string name)
-        {
-            VoiceClient c = LoggedIn(s.Main, name, "pw");
-            c.Send("channel_switch", s.Lobby);
-            c.Expect("100");
-            return c;
-        }
-
         static void Activate(VoiceClient admin, string plugin, int serverId)
         {
             admin.Send("plugin_activate", plugin, serverId);
@@ -78,7 +70,7 @@ namespace Quaravel.Tests
         [Fact]
         public void QueryPluginAnswersHttpWithTheServerAsXml()
         {
-            using (VoiceClient admin = User("admin"))
+            using (VoiceClient admin = LoggedIn(s.Main, "admin", "pw", s.Lobby))
             {
                 Activate(admin, "sv_query", s.Main.pg);
                 string xml = new WebClient().DownloadString("http://127.0.0.1:" + s.QueryPort + "/" + s.Main.pg);
@@ -91,7 +83,7 @@ namespace Quaravel.Tests
         [Fact]
         public void HlswPluginAnswersUdpQueriesWithDeflatedXml()
         {
-            using (VoiceClient admin = User("admin"))
+            using (VoiceClient admin = LoggedIn(s.Main, "admin", "pw", s.Lobby))
             using (UdpClient udp = new UdpClient(0, AddressFamily.InterNetwork) { Client = { ReceiveTimeout = 10000 } })
             {
                 Activate(admin, "sv_hlsw", s.Main.pg);
@@ -117,7 +109,7 @@ namespace Quaravel.Tests
         [Fact]
         public void WhiteboardSharesAPageAndItsDrawingWithAnInvitedUser()
         {
-            using (VoiceClient admin = User("admin"), bob = User("bob"))
+            using (VoiceClient admin = LoggedIn(s.Main, "admin", "pw", s.Lobby), bob = LoggedIn(s.Main, "bob", "pw", s.Lobby))
             {
                 Activate(admin, "sv_wboard", s.Main.pg);
                 admin.Send("plugin_data", "sv_wboard", "hi");

@@ -61,14 +61,6 @@ namespace Quaravel.Tests
 
         public RoleAndPluginCommandTests(RolePluginServer s) { this.s = s; }
 
-        VoiceClient User(string name)
-        {
-            VoiceClient c = LoggedIn(s.Main, name, "pw");
-            c.Send("channel_switch", s.Lobby);
-            c.Expect("100");
-            return c;
-        }
-
         static int PermissionId(VoiceClient c, string name)
         {
             c.Send("role_permissionlist");
@@ -96,7 +88,7 @@ namespace Quaravel.Tests
         [Fact]
         public void AdminManagesRolesAndPluginsAndUsersChatThroughTheChatPlugin()
         {
-            using (VoiceClient admin = User("admin"), alice = User("alice"), bob = User("bob"))
+            using (VoiceClient admin = LoggedIn(s.Main, "admin", "pw", s.Lobby), alice = LoggedIn(s.Main, "alice", "pw", s.Lobby), bob = LoggedIn(s.Main, "bob", "pw", s.Lobby))
             {
                 int chat = PermissionId(admin, "CHAT");
                 int role = CreateRole(admin, s.Main.pg, "chatters");
@@ -165,7 +157,7 @@ namespace Quaravel.Tests
         [Fact]
         public void RoleAndPluginCommandsRefuseWhatTheyCheck()
         {
-            using (VoiceClient admin = User("admin"), carol = User("carol"))
+            using (VoiceClient admin = LoggedIn(s.Main, "admin", "pw", s.Lobby), carol = LoggedIn(s.Main, "carol", "pw", s.Lobby))
             {
                 admin.Send("role_create", 999999, "nowhere");
                 admin.Expect("553");
@@ -226,7 +218,7 @@ namespace Quaravel.Tests
         [Fact]
         public void VoicemailTravelsThroughPluginDataWithinThePluginQuota()
         {
-            using (VoiceClient admin = User("admin"), alice = User("alice"))
+            using (VoiceClient admin = LoggedIn(s.Main, "admin", "pw", s.Lobby), alice = LoggedIn(s.Main, "alice", "pw", s.Lobby))
             {
                 int mailers = CreateRole(admin, s.Main.pg, "mailers");
                 admin.Send("role_set_permission", mailers, PermissionId(admin, "VMAIL"), 1, 0);

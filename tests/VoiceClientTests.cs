@@ -215,13 +215,15 @@ namespace Quaravel.Tests
             return new D(db) { qn = name, qo = Crypt.md5(password), qt = name, qv = server.pg, qx = true, qr = admin }.rn();
         }
 
-        /// <summary>A client logged in as a registered user, or anonymously when password is null.</summary>
-        internal static VoiceClient LoggedIn(LoginInfo server, string name, string password)
+        /// <summary>A client logged in as a registered user, or anonymously when password is null; moved into the
+        /// channel when one is given.</summary>
+        internal static VoiceClient LoggedIn(LoginInfo server, string name, string password, int channel = 0)
         {
             VoiceClient c = new VoiceClient(server.pm);
             if (password == null) c.Send("anonlogin", "", name, Version, false);
             else c.Send("login", name, password, name, Version, false);
             c.Expect("104");
+            if (channel > 0) { c.Send("channel_switch", channel); c.Expect("100"); }
             return c;
         }
 
