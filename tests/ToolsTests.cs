@@ -45,6 +45,14 @@ namespace Quaravel.Tests
             Assert.NotEqual(plain, enc.Take(plain.Length));
             Assert.Equal(plain, des2.decode(enc).Take(plain.Length));
 
+            // aes (libsvclient): the same key decodes, another one does not
+            Encryption aes = Encryption.create("aes"), aes2 = Encryption.create("aes"), other = Encryption.create("aes");
+            aes2.setKey(aes.getKey());
+            enc = aes.encode(plain);
+            Assert.Equal(16, enc.Length);
+            Assert.Equal(plain, aes2.decode(enc));
+            Assert.NotEqual(plain, other.decode(enc));
+
             Assert.Null(Encryption.create("rot13"));
         }
 

@@ -502,6 +502,7 @@ namespace ServerCore
     {
       try
       {
+        m_user_data.recording = recording;
       }
       catch (Exception e)
       {
@@ -693,6 +694,8 @@ namespace ServerCore
       {
         DbConn sqlconn = m_server.GetDatabase();
         m_user_data = new D(sqlconn, clientId);
+        m_user_data.flags = m_flags.ToString();
+        m_user_data.encrypted = m_useAes;
         m_user_data.j();
         UpdateChannelAccess(false);
       }

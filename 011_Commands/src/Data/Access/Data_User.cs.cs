@@ -45,6 +45,9 @@ namespace ServerCore {
         public string ClientVersion = "";
         public bool IsMuted;
         public int ChannelId;
+        public string flags = "";
+        public bool encrypted;
+        public bool recording;
 
         public override void BuildXml() {
             UserAccountSerializer.WriteKeyState(this);
