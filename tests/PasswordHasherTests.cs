@@ -27,7 +27,8 @@ namespace Quaravel.Tests
                 Assert.Matches(@"^\$H\$9abcdefgh[./0-9A-Za-z]{22}$", made);
                 db.execute("CREATE TABLE phpbb_users (user_id INTEGER, group_id INTEGER, username TEXT, user_password TEXT)");
                 db.execute("CREATE TABLE phpbb_user_group (user_id INTEGER, group_id INTEGER)");
-                foreach (var u in new[] { Tuple.Create(1, "alice", made), Tuple.Create(2, "bob", "$H$9Qv7ZkLm2Uvz5dZv/7ungXaV.RfK6t1") })
+                foreach (var u in new[] { Tuple.Create(1, "alice", made), Tuple.Create(2, "bob", "$H$9Qv7ZkLm2Uvz5dZv/7ungXaV.RfK6t1"),
+                    Tuple.Create(3, "carol", "$H$9u1mX0pQrA2WnxYjwPObTyl1rOdrQA0") })   // phpass of "grüße", hashed as UTF-8
                 {
                     DbCommand cmd = db.createCommand("INSERT INTO phpbb_users (user_id, group_id, username, user_password) VALUES (@id, 5, @name, @pw)");
                     db.addParameter(cmd, "id", DbType.Int32, u.Item1);
@@ -49,6 +50,7 @@ namespace Quaravel.Tests
                 Assert.Equal(AuthResult.AUTHORIZED, auth.authenticate("alice", "secret", 1, ref roles, ref exact));
                 Assert.Equal(new Dictionary<int, int> { { 3, 2 } }, roles);
                 Assert.Equal(AuthResult.AUTHORIZED, auth.authenticate("bob", "forum pass", 1, ref roles, ref exact));
+                Assert.Equal(AuthResult.AUTHORIZED, auth.authenticate("carol", "gr\u00fc\u00dfe", 1, ref roles, ref exact));
                 Assert.Equal(AuthResult.UNAUTHORIZED, auth.authenticate("alice", "Secret", 1, ref roles, ref exact));
             }
             finally { File.Delete(file); }

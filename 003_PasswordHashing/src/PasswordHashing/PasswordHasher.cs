@@ -71,8 +71,8 @@ namespace PasswordHashing
 				return dont_care;
 			
 			System.Security.Cryptography.MD5 md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
-			byte[] un = System.Text.Encoding.ASCII.GetBytes(salt + password);
-			byte[] pw = System.Text.Encoding.ASCII.GetBytes(password);
+			byte[] un = System.Text.Encoding.UTF8.GetBytes(salt + password);
+			byte[] pw = System.Text.Encoding.UTF8.GetBytes(password);
 			
 			byte[] hash = md5.ComputeHash(un);
 			do
