@@ -231,7 +231,7 @@ namespace Quaravel.ServerPlugin.Authentication.Forum
 		/// </returns>
 		public static string md5(string data)
 		{
-			byte[] ascii_array = System.Text.Encoding.ASCII.GetBytes(data);
+			byte[] ascii_array = System.Text.Encoding.UTF8.GetBytes(data);
 			System.Security.Cryptography.MD5 md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
 			byte[] md5_calc = md5.ComputeHash( ascii_array );
 			
@@ -240,7 +240,7 @@ namespace Quaravel.ServerPlugin.Authentication.Forum
 		
 		private string sha1(string data)
 		{
-			byte[] ascii_array = System.Text.Encoding.ASCII.GetBytes(data);
+			byte[] ascii_array = System.Text.Encoding.UTF8.GetBytes(data);
 			System.Security.Cryptography.SHA1 sha = new System.Security.Cryptography.SHA1CryptoServiceProvider();
 			byte[] sha_calc = sha.ComputeHash( ascii_array );
 			
