@@ -28,9 +28,10 @@ namespace Quaravel.ServerPlugin.Query {
             this.module.AddQuery(q);
         }
         public void removeQuery(Query q) {
+            if(this.module == null) return;
             this.module.RemoveQuery(q);
             if(this.module.GetQueryCount() == 0) {
-                this.server.Stop();
+                if(this.server != null) this.server.Stop();
                 this.server = null;
                 this.started = false;
             }
