@@ -46,6 +46,7 @@ namespace Quaravel.ServerPlugin.Voicemail
 
         Mutex svs_mutex = new Mutex();
         Mutex pending_mutex = new Mutex();
+        private static readonly object mail_id_lock = new object();
         List<PendingMail> pending_mails = new List<PendingMail>();
 
         public Voicemail()
@@ -272,21 +273,27 @@ namespace Quaravel.ServerPlugin.Voicemail
 
                     int file_pos = 0;
                     lockSvs();
-                    while (file_pos < file.Length)
+                    try
                     {
-                        int packet_len = file[file_pos++] << 8;
-                        packet_len += file[file_pos++];
-
-                        byte[] buffer = new byte[packet_len];
-                        for (int i = 0; i < packet_len; i++)
+                        while (file_pos < file.Length)
                         {
-                            buffer[i] = file[file_pos++];
-                        }
+                            int packet_len = file[file_pos++] << 8;
+                            packet_len += file[file_pos++];
 
-                        sendData(Response.dataVoice(mail_id, buffer), c);
+                            byte[] buffer = new byte[packet_len];
+                            for (int i = 0; i < packet_len; i++)
+                            {
+                                buffer[i] = file[file_pos++];
+                            }
+
+                            sendData(Response.dataVoice(mail_id, buffer), c);
+                        }
+                        sendData(Response.dataVoiceEnd(mail_id), c);
                     }
-                    sendData(Response.dataVoiceEnd(mail_id), c);
-                    unlockSvs();
+                    finally
+                    {
+                        unlockSvs();
+                    }
                 }
                 else if (command.CompareTo("deletemail") == 0)
                 {
@@ -406,13 +413,17 @@ namespace Quaravel.ServerPlugin.Voicemail
 
                         try
                         {
-                            server_query.databaseExecute(query);
+                            int mail_id;
+                            lock (mail_id_lock)
+                            {
+                                server_query.databaseExecute(query);
 
-                            DataTable dt = server_query.databaseQuery(
-                                "SELECT MAX(mail_id) AS new_id FROM "
-                                + mails_table);
+                                DataTable dt = server_query.databaseQuery(
+                                    "SELECT MAX(mail_id) AS new_id FROM "
+                                    + mails_table);
 
-                            int mail_id = getIntValue(dt.Rows[0], "new_id");
+                                mail_id = getIntValue(dt.Rows[0], "new_id");
+                            }
 
                             new_mail.mail_ids.Add(mail_id);
                         }
@@ -571,7 +582,8 @@ namespace Quaravel.ServerPlugin.Voicemail
             pending_mutex.WaitOne();
             foreach (PendingMail pm in pending_mails)
             {
-                if (pm.owner_id == owner_id && pm.mail_ids[0] == first_mail_id)
+                if (pm.owner_id == owner_id && pm.mail_ids.Count > 0
+                    && pm.mail_ids[0] == first_mail_id)
                 {
                     pending_mutex.ReleaseMutex();
                     return pm;
