@@ -51,8 +51,11 @@ namespace Quaravel.ServerPlugin.Whiteboard
         public Page findPage(int page_id)
         {
             Page p = null;
-            // Reads without the lock, so this can run alongside addPage and removePage.
-            if (pages.TryGetValue(page_id, out p)) return p;
+            // Reads under the lock, so it cannot overlap addPage and removePage.
+            lock (pages)
+            {
+                if (pages.TryGetValue(page_id, out p)) return p;
+            }
             return null;
         }
 
