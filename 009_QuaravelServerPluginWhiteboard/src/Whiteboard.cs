@@ -718,14 +718,14 @@ namespace Quaravel.ServerPlugin.Whiteboard
 
         public System.Threading.Mutex getUserMutex(int client_id)
         {
-            try
+            lock (sendMutexes)
             {
-                return sendMutexes[client_id];
-            }
-            catch (Exception e)
-            {
-                System.Threading.Mutex m = new System.Threading.Mutex();
-                sendMutexes.Add(client_id, m);
+                System.Threading.Mutex m;
+                if (!sendMutexes.TryGetValue(client_id, out m))
+                {
+                    m = new System.Threading.Mutex();
+                    sendMutexes.Add(client_id, m);
+                }
                 return m;
             }
         }
