@@ -194,6 +194,7 @@ namespace Quaravel.Database
         {
             string query = "";
             bool foundpk = false;
+            bool inlinepk = false;
             string tblname = prefix + table.name;
 
             if (existsTable(tblname)) return;
@@ -238,9 +239,10 @@ namespace Quaravel.Database
 
                                 case eDBType.DB_SQLITE:
                                     // SQLite declares the key on the column itself, which is why
-                                    // the table-level primary key clause is skipped for this
-                                    // engine below.
+                                    // the table-level primary key clause is skipped below when
+                                    // such a column exists.
                                     query += "integer not null primary key autoincrement ";
+                                    inlinepk = true;
                                     break;
                             }
                         }
@@ -258,9 +260,10 @@ namespace Quaravel.Database
                 query += ",";
             }
 
-            // With no key field, or on SQLite, only the trailing comma is stripped. An empty field
-            // list strips the opening parenthesis instead, giving broken SQL.
-            if (!foundpk || TYPE == eDBType.DB_SQLITE) query = query.Substring(0, query.Length-1); // remove last ','
+            // With no key field, or with a key already declared on a SQLite column, only the
+            // trailing comma is stripped. An empty field list strips the opening parenthesis
+            // instead, giving broken SQL.
+            if (!foundpk || inlinepk) query = query.Substring(0, query.Length-1); // remove last ','
             else
             {
                 query += "primary key(";
