@@ -123,6 +123,10 @@ namespace Quaravel.Tests
             {
                 joe.Send("channel_create", Args("CELT", false, 0, "mine", ""));
                 joe.Expect("202");
+                object[] unknownType = Args("CELT", false, 0, "mine", "");
+                unknownType[5] = 3; // no such channel type: it takes the right of the highest one
+                joe.Send("channel_create", unknownType);
+                joe.Expect("202");
                 boss.Send("channel_info", 999999);
                 boss.Expect("231");
                 boss.Send("channel_give_voice", s.Lobby, 999999);

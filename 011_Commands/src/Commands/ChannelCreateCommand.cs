@@ -40,7 +40,8 @@ namespace Commands
                 PermissionCache permissions = client.GetChannelAccess();
                 if ((0 == modtype && false == permissions.HasValue("UC", parentid) && false == permissions.HasValue("CC", parentid) && false == permissions.HasValue("SC", parentid)) ||
                     (1 == modtype && false == permissions.HasValue("CC", parentid) && false == permissions.HasValue("SC", parentid)) ||
-                    (2 == modtype && false == permissions.HasValue("SC", parentid)))
+                    (2 == modtype && false == permissions.HasValue("SC", parentid)) ||
+                    ((modtype < 0 || modtype > 2) && false == permissions.HasValue("SC", parentid)))
                 {
                     client.SendNow(CommandBuilder.u());
                     return;
