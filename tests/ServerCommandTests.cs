@@ -170,8 +170,11 @@ namespace Quaravel.Tests
                 root.Expect("219");
                 root.Send("server_add_user", f.A.pg, 999999);
                 root.Expect("545");
+                root.Send("role_create", f.A.pg, "srvcmd dave");
+                int role = int.Parse(root.Expect("139 ").Substring(4));
+                RoleAssignmentStore.rt(f.Db, f.Dave, role, 0);
                 root.Send("server_remove_user", f.A.pg, f.Dave);
-                root.Expect("214");
+                root.Expect("214");                         // no member: what he holds on the server stays
                 root.Send("server_add_userban", f.B.pg, f.Bob, "", "20991231235959");
                 root.Expect("546");                         // server not running
                 root.Send("server_add_ban", f.A.pg, "no address", "", "20991231235959");
@@ -182,6 +185,9 @@ namespace Quaravel.Tests
                 root.Expect("221");                         // already running
                 root.Send("server_stop", f.B.pg);
                 root.Expect("223");
+                Assert.Equal(1, f.Db.queryValueInt("SELECT COUNT(*) FROM sv_user_role WHERE user_id = " + f.Dave));
+                RoleAssignmentStore.rw(f.Db, role);
+                new Role(f.Db, role).J();
             }
         }
     }

@@ -510,6 +510,7 @@ namespace Commands
 				if (!Authenticator.sa(Server.GetDatabase(), playerID, serverID))
 				{
 					client.SendNow(CommandBuilder.agl());
+					return;
 				}
 				else
 				{
