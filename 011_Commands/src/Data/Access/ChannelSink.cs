@@ -144,6 +144,7 @@ namespace ServerCore
             if (parentId == 0)
             {
                 z();
+                return;
 
             }
 
@@ -151,6 +152,7 @@ namespace ServerCore
             if (parent == null)
             {
                 z();
+                return;
 
             }
 
