@@ -215,6 +215,14 @@ namespace Quaravel.Server.Library
 			catch( SocketException g ) 
 			{ 
 				log.LogException( 0, "SvServer::onHifClientConnect() : " + g.Message );
+
+				try {
+					hosterListener.BeginAccept(new AsyncCallback( OnHosterClientConnect ), null);
+				}
+				catch( ObjectDisposedException )
+				{
+					log.LogException( 0, "SvServer::onHifClientConnect() : Socket has been closed!" );
+				}
 			}
 		}
 
