@@ -38,7 +38,7 @@ public class Authenticator2 {
                             if ((userId > 0)) {
                                 AddRoles(server, clientServer, userId, roles, resetRoles);
                             }
-                            return true;
+                            return (userId > 0);
                     }
                 }
             }
