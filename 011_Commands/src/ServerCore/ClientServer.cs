@@ -934,6 +934,7 @@ namespace ServerCore
             {
                 Quaravel.Server.Library.SvServer.LogException(exception2);
                 this.Server.GetLog().LogException(this.GetId(), "Server::onDataReceived() : Socket Exception (" + exception2.ErrorCode + ") : " + exception2.Message);
+                this.BeginReceive();
             }
             catch (Exception exception3)
             {
@@ -1128,6 +1129,7 @@ namespace ServerCore
                     }
                     finally
                     {
+                        this.accepting = false;
                         Monitor.Exit(listenSocket);
                     }
                     this.Server.GetLog().Log(this.GetId(), "Accepting done");
