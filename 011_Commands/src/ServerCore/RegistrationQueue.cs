@@ -37,12 +37,13 @@ namespace ServerCore
         static Queue<RegistrationQueue.QueueItem> unregistrations = new Queue<RegistrationQueue.QueueItem>();
         /// <summary>
         /// The worker starts on first use of the class and runs until stopRequested is set; it is a
-        /// foreground thread, so it keeps the process alive while running.
+        /// background thread, so it does not keep the process alive.
         /// </summary>
         static RegistrationQueue()
         {
             //start background thread
             workerThread = new Thread(WorkerLoop);
+            workerThread.IsBackground = true;
             workerThread.Start();
         }
 
