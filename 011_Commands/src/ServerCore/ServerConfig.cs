@@ -179,7 +179,7 @@ public sealed class ServerConfig {
                                 this.ReadGroup(reader, group);
                             }
                             else {
-                                if ((element.CompareTo("defaultchannels") == 0)) {
+                                if ((element.CompareTo("defaultchannels") == 0) && !reader.IsEmptyElement) {
                                     this.ReadChannels(reader, this.DefaultChannels);
                                 }
                             }
@@ -368,6 +368,11 @@ public sealed class ServerConfig {
     private void ReadPlugin(System.Xml.XmlTextReader reader, string pluginName) {
         System.Collections.Generic.Dictionary<string, string> settings = new System.Collections.Generic.Dictionary<string, string>();
         string key = "";
+        reader.MoveToElement();
+        if (reader.IsEmptyElement) {
+            this.PluginConfigs.Add(pluginName, settings);
+            return;
+        }
         while (reader.Read()) {
             switch (reader.NodeType) {
                 case System.Xml.XmlNodeType.Element:
@@ -391,6 +396,10 @@ public sealed class ServerConfig {
     
     private void ReadGroup(System.Xml.XmlTextReader reader, ServerConfig.GroupConfig group) {
         string element = "";
+        reader.MoveToElement();
+        if (reader.IsEmptyElement) {
+            return;
+        }
         while (reader.Read()) {
             switch (reader.NodeType) {
                 case System.Xml.XmlNodeType.Element:
