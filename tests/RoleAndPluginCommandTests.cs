@@ -117,8 +117,10 @@ namespace Quaravel.Tests
                 alice.Expect("410 \"sv_chat\"");
                 admin.Send("plugin_exists", "sv_chat");
                 admin.Expect("126 \"sv_chat\"");
+                new PluginEntry(s.Db) { oh = "sv_chat", oi = s.Other.pg, oj = 7 }.I();
                 admin.Send("plugin_set_quota", "sv_chat", s.Main.pg, 1000);
                 admin.Expect("100");
+                Assert.Equal(7, new PluginEntry(s.Db, "sv_chat", s.Other.pg).oj);   // the other server's quota stays
                 admin.Send("plugin_list_server", s.Main.pg);
                 Assert.Equal(new[] { "316 \"sv_chat\" " + s.Main.pg + " 1000 0" }, admin.List("315", "317"));
 

@@ -723,7 +723,7 @@ namespace ServerCore
 			text += "UPDATE sv_plugin SET ";
 			text += "filequota = @filequota, ";
 			text += "usedquota = @usedquota ";
-			text += "WHERE id = @id";
+			text += "WHERE id = @id AND server_id = @server_id";
 			return text;
 		}
 

@@ -120,10 +120,6 @@ namespace ServerCore
             }
         }
 
-        /// <summary>
-        /// Only Id is bound and ServerId is not, so the update cannot pick out a single server's
-        /// row unless the query does that some other way.
-        /// </summary>
         public void j()
         {
             DbCommand command;
@@ -131,6 +127,7 @@ namespace ServerCore
             {
                 command = jz.createCommand(SqlQueries.PluginUpdate());
                 jz.addParameter(command, "id", DbType.String, oh);
+                jz.addParameter(command, "server_id", DbType.Int32, oi);
                 jz.addParameter(command, "filequota", DbType.Int32, oj);
                 jz.addParameter(command, "usedquota", DbType.Int32, ok);
                 jz.execute(command);
