@@ -54,7 +54,7 @@ namespace Quaravel.Soap
                     authstring = Encoding.UTF8.GetString(System.Convert.FromBase64String(authstring));
 
                     // Split the authentication string into username and password
-                    string[] tempstring = authstring.Split(':');
+                    string[] tempstring = authstring.Split(new char[] { ':' }, 2);
                     username = tempstring[0];
                     password = tempstring[1];
                 }
