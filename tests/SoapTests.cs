@@ -38,6 +38,7 @@ namespace Quaravel.Tests
                     ns.AddNamespace("soap12", "http://schemas.xmlsoap.org/wsdl/soap12/");
                     Assert.Equal(new[] { "tns:Greeter", "tns:Greeter12" },
                         wsdl.SelectNodes("//wsdl:service/wsdl:port/@binding", ns).Cast<XmlNode>().Select(a => a.Value));
+                    Assert.Equal(url, wsdl.SelectSingleNode("//wsdl:service/wsdl:port/soap12:address/@location", ns).Value);
                     Assert.Equal("http://tempuri.org/greet", wsdl.SelectSingleNode(
                         "//wsdl:binding[@name='Greeter' and @type='tns:Greeter']/wsdl:operation[@name='greet']/soap:operation/@soapAction", ns).Value);
                     Assert.Equal("literal", wsdl.SelectSingleNode(

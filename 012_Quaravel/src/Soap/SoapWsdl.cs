@@ -11,6 +11,7 @@ namespace Quaravel.Soap
         private List<SoapPortType> m_Ports = new List<SoapPortType>();
         private List<SoapBinding> m_Bindings = new List<SoapBinding>();
         private String m_Name;
+        private String m_Url;
 
         /// <summary>
         /// 
@@ -28,6 +29,7 @@ namespace Quaravel.Soap
 
             // Set the name
             this.m_Name = t.Name;
+            this.m_Url = url;
 
             // create the port type for the service
             SoapPortType sPortType = new SoapPortType(t, this);
@@ -73,8 +75,9 @@ namespace Quaravel.Soap
         /// 
         /// </summary>
         /// <param name="writer">An xml writer to write the data to</param>
+        /// <param name="requestUri">The address the WSDL was asked for</param>
         
-        public void getWsdl(XmlTextWriter writer)
+        public void getWsdl(XmlTextWriter writer, Uri requestUri)
         {
             // First create the WSDL
             writer.WriteStartElement("wsdl:definitions");
@@ -133,7 +136,7 @@ namespace Quaravel.Soap
             writer.WriteAttributeString("binding", "tns:" + this.m_Name);
 
             writer.WriteStartElement("soap:address");
-            writer.WriteAttributeString("location", "http://localhost:8080");
+            writer.WriteAttributeString("location", new Uri(requestUri, this.m_Url).ToString());
             writer.WriteEndElement();
 
             writer.WriteEndElement();
@@ -143,7 +146,7 @@ namespace Quaravel.Soap
             writer.WriteAttributeString("binding", "tns:" + this.m_Name + "12");
 
             writer.WriteStartElement("soap12:address");
-            writer.WriteAttributeString("location", "http://localhost:8080");
+            writer.WriteAttributeString("location", new Uri(requestUri, this.m_Url).ToString());
             writer.WriteEndElement();
 
             writer.WriteEndElement();

@@ -73,7 +73,7 @@ namespace Quaravel.SoapHttp
                     writer.Indentation = 4;
                     writer.Namespaces = false;
 
-                    m_Wsdl.getWsdl(writer);
+                    m_Wsdl.getWsdl(writer, request.Uri);
                     writer.Flush();
                 }
                 else
