@@ -54,6 +54,13 @@ namespace Quaravel.Tests
                     ns.AddNamespace("tns", "http://tempuri.org/");
                     Assert.Equal(new[] { "hi bob;hi bob;" },
                         resp.SelectNodes("//tns:greetSoapOut/tns:greetResult", ns).Cast<XmlNode>().Select(n => n.InnerText));
+
+                    // a SOAP 1.2 envelope under another prefix is read and answered as 1.2
+                    web.Headers["SOAPAction"] = "\"http://tempuri.org/greet\"";
+                    resp.LoadXml(web.UploadString(url, "<env:Envelope xmlns:env=\"http://www.w3.org/2003/05/soap-envelope\"><env:Body>"
+                        + "<greetSoapIn xmlns=\"http://tempuri.org/\"><name>ann</name><times>1</times></greetSoapIn></env:Body></env:Envelope>"));
+                    Assert.Equal("http://www.w3.org/2003/05/soap-envelope", resp.DocumentElement.NamespaceURI);
+                    Assert.Equal("hi ann;", resp.SelectSingleNode("//tns:greetResult", ns).InnerText);
                 }
             }
             finally

@@ -43,12 +43,12 @@ namespace Quaravel.SoapHttp
                 if (reader.NodeType == XmlNodeType.Element)
                 {
                     // Check if the body element has been found
-                    if (reader.Name.ToLower() == "soap:body" || reader.Name.ToLower() == "soap-env:body")
+                    if (!foundSoapBody && reader.LocalName.ToLower() == "body" && reader.NamespaceURI != "http://www.w3.org/2003/05/soap-envelope")
                     {
                         m_Version = "1.0";
                         foundSoapBody = true;
                     }
-                    else if (reader.Name.ToLower() == "soap12:body")
+                    else if (!foundSoapBody && reader.LocalName.ToLower() == "body")
                     {
                         m_Version = "1.2";
                         foundSoapBody = true;
@@ -106,7 +106,7 @@ namespace Quaravel.SoapHttp
 
                     // TEXT DATA
                     case XmlNodeType.Text:
-                        m_RequestParams.Add(lastElement, reader.Value);
+                        m_RequestParams[lastElement] = reader.Value;
                         break;
 
                     // END OF ELEMENT
