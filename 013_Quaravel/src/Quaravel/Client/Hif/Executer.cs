@@ -55,7 +55,8 @@ namespace Quaravel.Client.Hif
 			}
 			catch ( FormatException )
 			{
-				addr = Dns.GetHostEntry(host).AddressList[0];
+				foreach (IPAddress a in Dns.GetHostEntry(host).AddressList)
+					if (a.AddressFamily == AddressFamily.InterNetwork) { addr = a; break; }
 			}
 			// --------------------------------------------
 			IPEndPoint endPoint = new IPEndPoint(addr,port);
@@ -197,6 +198,7 @@ namespace Quaravel.Client.Hif
 					} catch (Exception e)
 					{
 						Console.WriteLine(e.Message);
+						message = null;
 					}
 					
 					if (message!=null) 
