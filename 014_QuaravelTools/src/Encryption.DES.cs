@@ -89,7 +89,9 @@ namespace Quaravel.Tools
             }
             byte[] k = new byte[data.Length];
             CryptoStream res = new CryptoStream(m, m_Decryptor, CryptoStreamMode.Read);
-            res.Read(k, 0, data.Length);
+            int total = 0, n;
+            while (total < k.Length && (n = res.Read(k, total, k.Length - total)) > 0) total += n;
+            System.Array.Resize(ref k, total);
             res.Close();
             m.Close();
             if (m_Decryptor.CanReuseTransform == false)
