@@ -59,6 +59,8 @@ namespace Quaravel.Tools
         {
             // Cleared before the new thread starts, so an earlier stop request does not end it at
             // once.
+            if (m_blnJoinRequest && m_Thread != null && m_Thread.IsAlive && m_Thread != Thread.CurrentThread)
+                m_Thread.Join();
             m_blnJoinRequest = false;
             m_Thread = new Thread(new ThreadStart(thread_start));
             m_Thread.Name = m_strThreadname;
