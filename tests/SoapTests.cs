@@ -38,6 +38,7 @@ namespace Quaravel.Tests
                     ns.AddNamespace("soap12", "http://schemas.xmlsoap.org/wsdl/soap12/");
                     Assert.Equal(new[] { "tns:Greeter", "tns:Greeter12" },
                         wsdl.SelectNodes("//wsdl:service/wsdl:port/@binding", ns).Cast<XmlNode>().Select(a => a.Value));
+                    Assert.Equal(url, wsdl.SelectSingleNode("//wsdl:service/wsdl:port/soap12:address/@location", ns).Value);
                     Assert.Equal("http://tempuri.org/greet", wsdl.SelectSingleNode(
                         "//wsdl:binding[@name='Greeter' and @type='tns:Greeter']/wsdl:operation[@name='greet']/soap:operation/@soapAction", ns).Value);
                     Assert.Equal("literal", wsdl.SelectSingleNode(
@@ -53,6 +54,13 @@ namespace Quaravel.Tests
                     ns.AddNamespace("tns", "http://tempuri.org/");
                     Assert.Equal(new[] { "hi bob;hi bob;" },
                         resp.SelectNodes("//tns:greetSoapOut/tns:greetResult", ns).Cast<XmlNode>().Select(n => n.InnerText));
+
+                    // a SOAP 1.2 envelope under another prefix is read and answered as 1.2
+                    web.Headers["SOAPAction"] = "\"http://tempuri.org/greet\"";
+                    resp.LoadXml(web.UploadString(url, "<env:Envelope xmlns:env=\"http://www.w3.org/2003/05/soap-envelope\"><env:Body>"
+                        + "<greetSoapIn xmlns=\"http://tempuri.org/\"><name>ann</name><times>1</times></greetSoapIn></env:Body></env:Envelope>"));
+                    Assert.Equal("http://www.w3.org/2003/05/soap-envelope", resp.DocumentElement.NamespaceURI);
+                    Assert.Equal("hi ann;", resp.SelectSingleNode("//tns:greetResult", ns).InnerText);
                 }
             }
             finally
