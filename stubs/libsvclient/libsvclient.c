@@ -1,6 +1,6 @@
 /*
  * Stands in for the product's native voice-client library libsvclient, which cannot be had.
- * It holds only what 014_QuaravelTools imports with [DllImport("libsvclient")]:
+ * It holds only what QuaravelTools imports with [DllImport("libsvclient")]:
  *  - Codec: denoise and echo cancellation handed on to SpeexDSP (its preprocessor and its echo
  *    canceller), and the level functions in plain C.
  *  - Filter: one second-order (biquad) low- or high-pass filter per handle.
