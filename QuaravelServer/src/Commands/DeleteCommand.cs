@@ -214,27 +214,27 @@ namespace Commands
 			string serverDesc = args.GetText(2);
 			int maxUsers = args.GetNumber(3);
 			int serverPort = args.GetNumber(4);
-			bool allowVoice = args.GetFlag(5);
+			bool noAnonymous = args.GetFlag(5);
 			bool runState = args.GetFlag(6);
-			string welcomeMessage = args.GetText(7);
-			bool allowChanceCommand = args.GetFlag(8);
-			bool allowConversations = args.GetFlag(9);
-			int defaultChannelID = args.GetNumber(10);
-			int pipeTTL = args.GetNumber(11);
-			string pipeList = args.GetText(12);
-			int autoMessageInterval = args.GetNumber(13);
-			bool pipeRadios = args.GetFlag(14);
-			string webAddress = args.GetText(15);
-			string serverWan = args.GetText(16);
-			string serverLan = args.GetText(17);
-			bool requestReflector = args.GetFlag(18);
-			string mapLatitude = args.GetText(19);
-			string mapLongitude = args.GetText(20);
-			bool showOnMap = args.GetFlag(21);
+			string homepageUrl = args.GetText(7);
+			bool register = args.GetFlag(8);
+			bool listOnSvNetwork = args.GetFlag(9);
+			int anonRole = args.GetNumber(10);
+			int regRole = args.GetNumber(11);
+			string defaultCodec = args.GetText(12);
+			int defaultQuality = args.GetNumber(13);
+			bool maintenanceMode = args.GetFlag(14);
+			string maintenanceMessage = args.GetText(15);
+			string maintenanceAltServer = args.GetText(16);
+			string redirect = args.GetText(17);
+			bool redirectActive = args.GetFlag(18);
+			string bannerUrl = args.GetText(19);
+			string bannerLinkUrl = args.GetText(20);
+			bool bannerActive = args.GetFlag(21);
 			LoginInfo serverdb = null;
 			bool portModified = false;
 			bool runStateModified = false;
-			bool mapModified = false;
+			bool bannerModified = false;
 			try
 			{
 				if (LoginInfo.qk(Server.GetDatabase(), serverPort, serverID))
@@ -262,31 +262,31 @@ namespace Commands
 					{
 						runStateModified = true;
 					}
-					if (mapLatitude != serverdb.qb || mapLongitude != serverdb.qc || showOnMap != serverdb.qd)
+					if (bannerUrl != serverdb.qb || bannerLinkUrl != serverdb.qc || bannerActive != serverdb.qd)
 					{
-						mapModified = true;
+						bannerModified = true;
 					}
 					serverdb.ph = maxUsers;
 					serverdb.pi = serverName;
 					serverdb.pj = serverDesc;
 					serverdb.pm = serverPort;
-					serverdb.po = allowVoice;
+					serverdb.po = noAnonymous;
 					serverdb.pn = runState;
-					serverdb.pq = allowChanceCommand;
-					serverdb.pr = allowConversations;
-					serverdb.ps = defaultChannelID;
-					serverdb.pt = pipeTTL;
-					serverdb.pv = pipeList;
-					serverdb.pu = autoMessageInterval;
-					serverdb.pw = pipeRadios;
-					serverdb.pp = welcomeMessage;
-					serverdb.px = webAddress;
-					serverdb.py = serverWan;
-					serverdb.pz = serverLan;
-					serverdb.qa = requestReflector;
-					serverdb.qb = mapLatitude;
-					serverdb.qc = mapLongitude;
-					serverdb.qd = showOnMap;
+					serverdb.pq = register;
+					serverdb.pr = listOnSvNetwork;
+					serverdb.ps = anonRole;
+					serverdb.pt = regRole;
+					serverdb.pv = defaultCodec;
+					serverdb.pu = defaultQuality;
+					serverdb.pw = maintenanceMode;
+					serverdb.pp = homepageUrl;
+					serverdb.px = maintenanceMessage;
+					serverdb.py = maintenanceAltServer;
+					serverdb.pz = redirect;
+					serverdb.qa = redirectActive;
+					serverdb.qb = bannerUrl;
+					serverdb.qc = bannerLinkUrl;
+					serverdb.qd = bannerActive;
 					try
 					{
 						serverdb.j();
@@ -371,7 +371,7 @@ namespace Commands
 							throw;
 						}
 					}
-					if (mapModified)
+					if (bannerModified)
 					{
 						if (serverdb.qd)
 						{
@@ -404,24 +404,24 @@ namespace Commands
 			int serverID = args.GetNumber(0);
 			string serverName = args.GetText(1);
 			string serverDesc = args.GetText(2);
-			bool allowVoice = args.GetFlag(3);
-			string welcomeMessage = args.GetText(4);
-			int autoMessageInterval = args.GetNumber(5);
-			int defaultChannelID = args.GetNumber(6);
-			string webAddress = args.GetText(7);
-			int logiLCDActive = args.GetNumber(8);
+			bool noAnonymous = args.GetFlag(3);
+			string homepageUrl = args.GetText(4);
+			int anonRole = args.GetNumber(5);
+			int regRole = args.GetNumber(6);
+			string defaultCodec = args.GetText(7);
+			int defaultQuality = args.GetNumber(8);
 			LoginInfo serverdb = null;
 			try
 			{
 				serverdb = new LoginInfo(Server.GetDatabase(), serverID);
 				serverdb.pi = serverName;
 				serverdb.pj = serverDesc;
-				serverdb.po = allowVoice;
-				serverdb.pp = welcomeMessage;
-				serverdb.ps = autoMessageInterval;
-				serverdb.pt = defaultChannelID;
-				serverdb.pv = webAddress;
-				serverdb.pu = logiLCDActive;
+				serverdb.po = noAnonymous;
+				serverdb.pp = homepageUrl;
+				serverdb.ps = anonRole;
+				serverdb.pt = regRole;
+				serverdb.pv = defaultCodec;
+				serverdb.pu = defaultQuality;
 				try
 				{
 					serverdb.j();
