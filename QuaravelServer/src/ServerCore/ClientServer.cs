@@ -225,7 +225,6 @@ namespace ServerCore
 
         public ChannelLink GetChannelById(int e)
         {
-            ChannelLink local;
             List<ChannelLink> channels;
             Monitor.Enter(channels = this.ann);
             try
@@ -235,8 +234,7 @@ namespace ServerCore
                     ChannelLink r = this.ann[i];
                     if (e == r.apu().ll)
                     {
-                        local = r;
-                        return local;
+                        return r;
                     }
                 }
             }
@@ -272,7 +270,6 @@ namespace ServerCore
 
         public ChannelLink GetChannelByName(string e)
         {
-            ChannelLink local;
             List<ChannelLink> channels;
             Monitor.Enter(channels = this.ann);
             try
@@ -282,8 +279,7 @@ namespace ServerCore
                     ChannelLink r = this.ann[i];
                     if (r.apu().lp == e)
                     {
-                        local = r;
-                        return local;
+                        return r;
                     }
                 }
             }
@@ -424,12 +420,12 @@ namespace ServerCore
 
         public override int GetServerType()
         {
-            return ClientServer.Ops.CountClients((object) this);
+            return ClientServer.Ops.CountClients(this);
         }
 
         public int PendingCount()
         {
-            int local4;
+            int pending;
             List<ClientConnection2> clients;
             Monitor.Enter(clients = this.clients);
             try
@@ -442,18 +438,17 @@ namespace ServerCore
                         num++;
                     }
                 }
-                local4 = num;
+                pending = num;
             }
             finally
             {
                 Monitor.Exit(clients);
             }
-            return local4;
+            return pending;
         }
 
         public ClientConnection2 GetClientById(int e)
         {
-            ClientConnection2 local;
             List<ClientConnection2> clients;
             Monitor.Enter(clients = this.clients);
             try
@@ -463,8 +458,7 @@ namespace ServerCore
                     ClientConnection2 client = this.clients[i];
                     if (client.HasUserData() && (e == client.GetUserData().qm))
                     {
-                        local = client;
-                        return local;
+                        return client;
                     }
                 }
             }
@@ -477,15 +471,14 @@ namespace ServerCore
 
         public ClientConnection2 GetClientByEndpoint(IPEndPoint e)
         {
-            long local2 = IpTools.endpointToLong(e);
+            long key = IpTools.endpointToLong(e);
             Dictionary<long, ClientConnection2> clientsByEndpoint;
             Monitor.Enter(clientsByEndpoint = this.clientsByEndpoint);
             try
             {
-                if (this.clientsByEndpoint.ContainsKey(local2))
+                if (this.clientsByEndpoint.ContainsKey(key))
                 {
-                    var local1 = this.clientsByEndpoint[local2];
-                    return local1;
+                    return this.clientsByEndpoint[key];
                 }
             }
             finally
@@ -497,7 +490,6 @@ namespace ServerCore
 
         public ClientConnection2 GetClientBySlot(int e)
         {
-            ClientConnection2 local;
             List<ClientConnection2> clients;
             Monitor.Enter(clients = this.clients);
             try
@@ -507,8 +499,7 @@ namespace ServerCore
                     ClientConnection2 client = this.clients[i];
                     if (client.HasUserData() && (client.getChallenge() == e))
                     {
-                        local = client;
-                        return local;
+                        return client;
                     }
                 }
             }
@@ -521,7 +512,6 @@ namespace ServerCore
 
         public ClientConnection2 GetClientByName(string e)
         {
-            ClientConnection2 local;
             List<ClientConnection2> clients;
             Monitor.Enter(clients = this.clients);
             try
@@ -533,8 +523,7 @@ namespace ServerCore
                         ClientConnection2 client = this.clients[i];
                         if (client.HasUserData() && (client.GetUserData().qn.CompareTo(e) == 0))
                         {
-                            local = client;
-                            return local;
+                            return client;
                         }
                         continue;
                     }
@@ -555,7 +544,6 @@ namespace ServerCore
         public bool IsNameTaken(string e)
         {
             if (e.Length == 0) return true;
-            bool local;
             List<ClientConnection2> clients;
             Monitor.Enter(clients = this.clients);
             try
@@ -568,8 +556,7 @@ namespace ServerCore
                         D d = client.GetUserData();
                         if ((d != null) && (d.qt == e))
                         {
-                            local = true;
-                            return local;
+                            return true;
                         }
                         continue;
                     }
@@ -742,17 +729,17 @@ namespace ServerCore
 
         public override void Start()
         {
-            ClientServer.Ops.StartServer((object) this);
+            ClientServer.Ops.StartServer(this);
         }
 
         public override void Shutdown()
         {
-            ClientServer.Ops.StopServer((object) this);
+            ClientServer.Ops.StopServer(this);
         }
 
         public override void ProcessSecond()
         {
-            ClientServer.Ops.ProcessSecond((object) this);
+            ClientServer.Ops.ProcessSecond(this);
         }
 
         public void CheckEmptyShutdown()
@@ -772,14 +759,14 @@ namespace ServerCore
             {
                 this.CloseListener();
                 this.replaced = true;
-                PassiveServer local1 = new PassiveServer(this.Server, this.GetData(), this.Context);
-                this.Server.RestoreServer(local1, this);
+                PassiveServer passiveServer = new PassiveServer(this.Server, this.GetData(), this.Context);
+                this.Server.RestoreServer(passiveServer, this);
             }
         }
 
         public override void ProcessMinute()
         {
-            ClientServer.Ops.RunBaseTick((object) this);
+            ClientServer.Ops.RunBaseTick(this);
         }
 
         public void CloseListener()
@@ -1160,9 +1147,7 @@ namespace ServerCore
             Monitor.Enter(voiceGroups = this.voiceGroups);
             try
             {
-                List<ClientState> list = new List<ClientState>(this.voiceGroups);
-                var local1 = list;
-                return local1;
+                return new List<ClientState>(this.voiceGroups);
             }
             finally
             {
@@ -1172,7 +1157,6 @@ namespace ServerCore
 
         public ClientState GetVoiceGroupById(int e)
         {
-            ClientState local;
             List<ClientState> voiceGroups;
             Monitor.Enter(voiceGroups = this.voiceGroups);
             try
@@ -1182,8 +1166,7 @@ namespace ServerCore
                     ClientState s = this.voiceGroups[i];
                     if (e == s.aqs().sv)
                     {
-                        local = s;
-                        return local;
+                        return s;
                     }
                 }
             }
