@@ -231,18 +231,18 @@ namespace Quaravel.ServerPlugin.Authentication.Forum
 		/// </returns>
 		public static string md5(string data)
 		{
-			byte[] ascii_array = System.Text.Encoding.UTF8.GetBytes(data);
+			byte[] utf8_array = System.Text.Encoding.UTF8.GetBytes(data);
 			System.Security.Cryptography.MD5 md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
-			byte[] md5_calc = md5.ComputeHash( ascii_array );
+			byte[] md5_calc = md5.ComputeHash( utf8_array );
 			
 			return toHex(md5_calc);
 		}
 		
 		private string sha1(string data)
 		{
-			byte[] ascii_array = System.Text.Encoding.UTF8.GetBytes(data);
+			byte[] utf8_array = System.Text.Encoding.UTF8.GetBytes(data);
 			System.Security.Cryptography.SHA1 sha = new System.Security.Cryptography.SHA1CryptoServiceProvider();
-			byte[] sha_calc = sha.ComputeHash( ascii_array );
+			byte[] sha_calc = sha.ComputeHash( utf8_array );
 			
 			return toHex(sha_calc);
 		}
