@@ -23,7 +23,7 @@ namespace Quaravel.Tests
         {
             public string[] Describe()
             {
-                // The Database library lands in the server folder with the server (011); until then from here
+                // The Database library lands in the server folder with the server (QuaravelServer); until then from here
                 AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
                 {
                     string f = Path.Combine(TestDir, new AssemblyName(e.Name).Name + ".dll");

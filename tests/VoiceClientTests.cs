@@ -16,7 +16,7 @@ using Xunit;
 namespace Quaravel.Tests
 {
     /// <summary>
-    /// A voice client for the tests: lines over TCP and audio over UDP, framed by 014's PackageProcessor/NPackage
+    /// A voice client for the tests: lines over TCP and audio over UDP, framed by QuaravelTools' PackageProcessor/NPackage
     /// over the libsvserver stand-in, AES through NativeAES once it has sent "encrypt".
     /// </summary>
     public sealed class VoiceClient : IDisposable

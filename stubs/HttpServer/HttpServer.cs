@@ -1,6 +1,6 @@
 // Stands in for the "C# WebServer" library (HttpServer.dll, namespaces HttpServer, HttpServer.HttpModules,
 // HttpServer.Sessions), which is not available here: a small replacement on System.Net.HttpListener
-// with only the members the Query plugin (007) and the SOAP library (012) call.
+// with only the members the Query plugin and the SOAP library (QuaravelSoap) call.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

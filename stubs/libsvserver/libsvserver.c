@@ -1,7 +1,7 @@
 /*
  * Stands in for the product's native server library libsvserver, which cannot be had.
  * It holds only what QuaravelTools imports with [DllImport("libsvserver")]:
- *  - package_*: a package as 014's managed Package / AudioPackage lay it out. The frame is
+ *  - package_*: a package as QuaravelTools' managed Package / AudioPackage lay it out. The frame is
  *    1 byte type, Int16 little-endian payload length, payload; the audio payload is run number
  *    (Int32 at 0), source (Int32 at 4), codec (4 bytes at 8), quality (byte at 12), destination
  *    count (byte at 13), per destination an Int32 id and a type byte (5 bytes from 14), then the
