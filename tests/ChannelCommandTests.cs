@@ -68,9 +68,16 @@ namespace Quaravel.Tests
                 boss.Send("channel_modify", Args("CELT", false, id, s.Lobby, "renamed"));
                 joe.Expect("415 " + id + " " + s.Lobby + " \"renamed\"");
 
+                object[] hidden = Args("CELT", false, 0, "hidden", "");
+                hidden[15] = true;
+                boss.Send("channel_create", hidden);
+                int hid = int.Parse(boss.Expect("419 ").Split(' ')[1]);
                 boss.Send("channel_order_begin");
+                boss.Send("channel_set_position", hid, 0, 6);
                 boss.Send("channel_set_position", id, 0, 7);
                 boss.Send("channel_order_commit");
+                // the hidden channel's new place goes only to who may see hidden channels
+                Assert.DoesNotContain(joe.Until("421 " + id + " "), l => l.StartsWith("421 " + hid + " "));
                 joe.Expect("421 " + id + " 0 7");
                 Assert.Equal(7, s.Db.queryValueInt("SELECT position FROM sv_channel WHERE id = " + id + " AND parent_id = 0"));
 

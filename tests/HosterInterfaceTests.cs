@@ -169,14 +169,14 @@ namespace Quaravel.Tests
         public void UserCloneCanLogInWithTheCopiedRoles()
         {
             int id = Insert("hif from"), to = Insert("hif to");
-            Svctl("user_create", "hif source", "pw", 0, id);
+            Svctl("user_create", "hif source", "pw", 1, id);
             int uid = Value("SELECT id FROM sv_user WHERE name = 'hif source'");
             run.Db.execute("INSERT INTO sv_role (name, server_id) VALUES ('hif role', " + id + ")");
             int role = Value("SELECT MAX(id) FROM sv_role WHERE name = 'hif role'");
             run.Db.execute("INSERT INTO sv_user_role (user_id, role_id, channel_id) VALUES (" + uid + ", " + role + ", 0)");
 
             Reply(Svctl("user_clone", uid, to, "hif copy", "pw3"), "100");
-            int copy = Value("SELECT id FROM sv_user WHERE name = 'hif copy' AND server_id = " + to);
+            int copy = Value("SELECT id FROM sv_user WHERE name = 'hif copy' AND server_id = " + to + " AND is_admin = 1");   // the source's settings are copied
             Assert.Equal(1, Value("SELECT COUNT(*) FROM sv_user_role ur JOIN sv_role r ON r.id = ur.role_id WHERE ur.user_id = " + copy + " AND r.name = 'hif role' AND r.server_id = " + to));
             Reply(run.Server.Svctl("hif copy", "pw3", "server_stats"), "309");
         }

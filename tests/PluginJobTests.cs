@@ -70,7 +70,7 @@ namespace Quaravel.Tests
         [Fact]
         public void QueryPluginAnswersHttpWithTheServerAsXml()
         {
-            using (VoiceClient admin = LoggedIn(s.Main, "admin", "pw", s.Lobby))
+            using (VoiceClient admin = LoggedIn(s.Main, "admin", "pw", s.Lobby), stranger = new VoiceClient(s.Main.pm))   // not logged in
             {
                 Activate(admin, "sv_query", s.Main.pg);
                 string xml = new WebClient().DownloadString("http://127.0.0.1:" + s.QueryPort + "/" + s.Main.pg);
@@ -125,6 +125,11 @@ namespace Quaravel.Tests
                 Board(admin, "100");
                 admin.Send("plugin_data", "sv_wboard", "pen 1 2 3 4 255");
                 Assert.StartsWith("300 " + page + " " + s.Admin + " 1", Board(bob, "300"));
+                using (new VoiceClient(s.Main.pm))   // a connection not logged in is left out of the user list
+                {
+                    admin.Send("plugin_data", "sv_wboard", "userlist");
+                    Board(admin, "401");
+                }
             }
         }
     }

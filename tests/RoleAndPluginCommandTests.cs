@@ -93,6 +93,7 @@ namespace Quaravel.Tests
                 int chat = PermissionId(admin, "CHAT");
                 int role = CreateRole(admin, s.Main.pg, "chatters");
                 admin.Send("role_set_permission", role, chat, 1, 1);
+                admin.Expect("138");
                 admin.Send("role_modify", role, s.Main.pg, "talkers");
                 admin.Expect("138");
                 admin.Send("role_info", role);
@@ -137,6 +138,7 @@ namespace Quaravel.Tests
                 Chat(bob, "gmsg", "still here?");
                 PluginReply(bob, "203");
                 admin.Send("role_set_permission", role, PermissionId(admin, "UC"), 1, 0);
+                admin.Expect("138");
                 admin.Send("role_reevaluate", role);
                 admin.Expect("138");
                 alice.Expect("352 \"uc\" 1 0 0 0");
@@ -149,8 +151,11 @@ namespace Quaravel.Tests
                 admin.Send("plugin_rescan");
                 admin.Expect("100");
 
+                admin.Send("role_assign", role, s.Carol, 0);   // carol is not connected
+                admin.Expect("100");
                 admin.Send("role_delete", role);
                 admin.Expect("138");
+                Assert.Equal(0, s.Db.queryValueInt("SELECT COUNT(*) FROM sv_user_role WHERE role_id = " + role));
                 admin.Send("role_list");
                 Assert.DoesNotContain(admin.List("382", "384"), l => l.StartsWith("383 " + role + " "));
             }
@@ -202,6 +207,8 @@ namespace Quaravel.Tests
                 carol.Expect("540");
                 carol.Send("role_assign", foreign, s.Carol, 0);
                 carol.Expect("238");
+                carol.Send("role_set_permission", foreign, PermissionId(carol, "SM"), 0, 0);
+                carol.Expect("540");
                 carol.Send("role_assign", rich, s.Carol, 0);
                 carol.Expect("202");
                 carol.Send("plugin_activate", "sv_chat", s.Other.pg);
@@ -241,6 +248,11 @@ namespace Quaravel.Tests
                     alice.Send("plugin_data", "sv_vmail", "getmail " + mail);
                     Assert.Equal("304 " + mail + " \"" + Convert.ToBase64String(new byte[] { 7, 8, 9 }) + "\"", PluginReply(alice, "304", "sv_vmail"));
                     PluginReply(alice, "305", "sv_vmail");
+                    Assert.NotEqual(0, new PluginEntry(s.Db, "sv_vmail", s.Main.pg).ok);
+                    alice.Send("plugin_data", "sv_vmail", "deletemail " + mail);
+                    alice.Send("plugin_data", "sv_vmail", "getmail " + mail);
+                    PluginReply(alice, "202", "sv_vmail");
+                    Assert.Equal(0, new PluginEntry(s.Db, "sv_vmail", s.Main.pg).ok);   // the deleted mail's bytes are free again
                 }
                 finally
                 {

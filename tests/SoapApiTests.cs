@@ -227,7 +227,7 @@ namespace Quaravel.Tests
             new RolePermission(run.Db) { oy = role, oz = Value("SELECT id FROM sv_permissionlist WHERE name = 'SK'"), pa = 1 }.I();
             RoleAssignmentStore.rt(run.Db, user, role, 0);
             int clone = Id(Succeeds("userClone", "user_id", user, "server_id", other, "newname", "soap bob", "newpassword", ""), "newuser_id");
-            Assert.Equal(other, new D(run.Db, clone).qv);
+            Assert.Equal(new object[] { other, true }, new object[] { new D(run.Db, clone).qv, new D(run.Db, clone).qr });   // the source's settings are copied
             Assert.Equal(1, Value("SELECT COUNT(*) FROM sv_user_role u JOIN sv_role r ON r.id = u.role_id JOIN sv_rolepermission p ON p.role_id = r.id"
                 + " WHERE r.name = 'soap speakers' AND p.may_execute = 1 AND u.user_id = " + clone + " AND r.server_id = " + other));
 
@@ -246,6 +246,7 @@ namespace Quaravel.Tests
             Fails("Server not found", "userModify", "user_id", user, "password", "", "isadmin", false, "server_id", -1);
             Fails("must be either empty or a hexencoded MD5", "userClone", "user_id", user, "server_id", id, "newname", "soap erin", "newpassword", "pw");
             Fails("Server not found!", "userClone", "user_id", user, "server_id", -1, "newname", "soap erin", "newpassword", "");
+            Fails("User not found!", "userClone", "user_id", -1, "server_id", id, "newname", "soap erin", "newpassword", "");
         }
 
         [Fact]

@@ -84,7 +84,7 @@ namespace Quaravel.Tests
         }
 
         /// <summary>The lines before the first that starts with prefix (which stays unread).</summary>
-        List<string> Until(string prefix)
+        public List<string> Until(string prefix)
         {
             var before = new List<string>();
             string line;

@@ -54,7 +54,14 @@ namespace Commands
                 // Update everybody
                 foreach (KeyValuePair<Channel2, ClientConnection2.PendingTransfer> ci in channelDict)
                 {
-                    server.Broadcast(CommandBuilder.ChannelOrderUpdate(ci.Key));
+                    if (ci.Key.mc)
+                    {
+                        server.BroadcastFiltered(CommandBuilder.ChannelOrderUpdate(ci.Key), "SHC");
+                    }
+                    else
+                    {
+                        server.Broadcast(CommandBuilder.ChannelOrderUpdate(ci.Key));
+                    }
                 }
 
                 client.gu();

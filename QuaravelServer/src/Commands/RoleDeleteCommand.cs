@@ -50,6 +50,7 @@ namespace Commands
                         SvServer.LogException(null);
 				       }
 				  }
+				RoleAssignmentStore.rw(Server.GetDatabase(), targetRoleId);
 				
 				tmpRole.J();
 				

@@ -36,6 +36,11 @@ namespace Commands
 							client.SendNow(CommandBuilder.prPermissionTypeNotFound());
 							return;
 						}
+
+						if(new Role(perm_edb, targetRoleId).oq != channel.GetData().pg && !client.GetChannelAccess().GetValue("IRM")) {
+							client.SendNow(CommandBuilder.prPermissionDenied());
+							return;
+						}
             
 				if(!client.GetChannelAccess().IsUnrestricted()) {
 					System.Collections.Generic.List<PermissionDefinition> refList = PermissionDefinition.nw(Server.GetDatabase());
@@ -62,6 +67,7 @@ namespace Commands
 						rolePerm.pb = targetClass;
 						rolePerm.I();
 				}
+				client.SendNow(CommandBuilder.prSuccess());
 			} catch (System.Exception e) { 
                 SvServer.LogException(e);
                 client.SendNow(CommandBuilder.prErrorIntDatabase());

@@ -1022,8 +1022,10 @@ namespace ServerCore
             if (m_frame.Length > m_sent)
             {
               m_server.GetLog().LogComponentException(this, "send_callback() : Incomplete send " + m_sent + "/" + m_frame.Length);
+              byte[] m_rest = new byte[m_frame.Length - m_sent];
+              Buffer.BlockCopy(m_frame, m_sent, m_rest, 0, m_rest.Length);
               Interlocked.Increment(ref m_pendingSends);
-              m_Socket.BeginSend(m_frame, m_sent, m_frame.Length - m_sent, SocketFlags.None, new AsyncCallback(OnDataSent), m_frame);
+              m_Socket.BeginSend(m_rest, 0, m_rest.Length, SocketFlags.None, new AsyncCallback(OnDataSent), m_rest);
             }
           }
         }

@@ -158,7 +158,7 @@ namespace ServerCore
 
 		public bool HasValue(string names)
 		{
-			return GetLimit(names, 0) != 0;
+			return GetValue(names, 0) != 0;
 		}
 
 		/// <summary>

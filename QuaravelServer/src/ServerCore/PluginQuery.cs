@@ -236,8 +236,8 @@ namespace ServerCore
 			else
 			{
 				List<ClientConnection2> list = null;
-				// Channel id 0 means "no channel": it collects clients whose current channel is
-				// null. An unknown channel returns null, not an empty list.
+				// Channel id 0 means "no channel": it collects logged-in clients whose current
+				// channel is null. An unknown channel returns null, not an empty list.
 				if (channel_id == 0)
 				{
 					list = new List<ClientConnection2>();
@@ -245,7 +245,7 @@ namespace ServerCore
 					{
 						foreach (ClientConnection2 current in this.clientServer.clients)
 						{
-							if (current.GetCurrentChannel() == null)
+							if (current.GetCurrentChannel() == null && current.HasUserData())
 							{
 								list.Add(current);
 							}
@@ -288,6 +288,10 @@ namespace ServerCore
 					foreach (ClientConnection2 current in this.clientServer.clients)
 					{
 						D user = current.GetUserData();
+						if (user == null)
+						{
+							continue;
+						}
 						Quaravel.API.Client client = new Quaravel.API.Client();
 						client.clientAccount = user.qn;
 						client.clientId = user.qm;
@@ -464,13 +468,16 @@ namespace ServerCore
 			{
 				string path = this.GetPluginFilePath(filename);
 				PluginFile file = new PluginFile(this.svServer.GetDatabase());
-				// Only files that have a database record are deleted. The quota counter ok is not
-				// reduced here.
+				// Only files that have a database record are deleted, and their length is given
+				// back to the quota counter ok.
 				if (!file.ni(filename, this.pluginId, this.clientServer.GetData().pg))
 				{
 					throw new FileNotFoundException("File '" + filename + "' not found");
 				}
 				file.J();
+				PluginEntry entry = new PluginEntry(this.svServer.GetDatabase(), this.pluginId, this.clientServer.GetData().pg);
+				entry.ok -= file.ng;
+				entry.j();
 				File.Delete(path);
 			}
 			catch (Exception ex)

@@ -987,7 +987,7 @@ namespace ServerCore
                     throw new Exception("Server not found!");
                 }
 
-                D user = new D( this.svServer.GetDatabase() );
+                D user = new D( this.svServer.GetDatabase(), nUserID );
 
                 this.svConnection.SendPacket(CommandBuilder.agd("Creating new user..."));
         

@@ -1495,7 +1495,7 @@ namespace ServerCore
                     return false;
                 }
                 D account = new D(this.srv.GetDatabase());
-                if (account == null)
+                if (!account.SelectById(user_id))
                 {
                     errors += "User not found!\r\n";
                     return false;

@@ -202,9 +202,7 @@ namespace ServerCore
         {
             try
             {
-                // The statement here is FileInsert, the same one InsertAndGetId uses, and id is
-                // added as an extra parameter.
-                DbCommand command = jz.createCommand(SqlQueries.FileInsert());
+                DbCommand command = jz.createCommand(SqlQueries.FileUpdate());
                 jz.addParameter(command, "plugin", DbType.String, nb);
                 jz.addParameter(command, "path", DbType.String, nc);
                 jz.addParameter(command, "user_id", DbType.Int32, nd);
