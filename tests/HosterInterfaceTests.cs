@@ -122,6 +122,11 @@ namespace Quaravel.Tests
 
             Reply(Svctl("server_modify", id, "hif modified2", "about", 20, port, 0, 0, "http://home", 1, 0), "131 " + id);
             Assert.False(TestServer.Listens(port));
+            // a stopped server that only moves its port stays stopped
+            int moved = TestServer.FreePort();
+            Assert.DoesNotMatch("(?m)^129 ", Svctl("server_modify", id, "hif modified2", "about", 20, moved, 0, 0, "http://home", 1, 0));
+            Assert.False(TestServer.Listens(moved));
+            Assert.Equal(0, Value("SELECT active FROM sv_server WHERE id = " + id));
         }
 
         [Fact]

@@ -174,6 +174,11 @@ namespace Quaravel.Tests
             Succeeds("serverStop", "server_id", id);
             Assert.False(new LoginInfo(run.Db, id).pn);
             Assert.False(Bound(port));
+            // a stopped server that only moves its port stays stopped
+            int moved = TestServer.FreePort();
+            Succeeds("serverModify", new object[] { "server_id", id }.Concat(ServerArgs("soap two", moved, false)).ToArray());
+            Assert.False(new LoginInfo(run.Db, id).pn);
+            Assert.False(Bound(moved));
 
             int clonePort = TestServer.FreePort();
             int clone = Id(Succeeds("serverClone", "server_id", id, "name", "soap two copy", "port", clonePort), "newserver_id");
@@ -267,8 +272,10 @@ namespace Quaravel.Tests
             Assert.True(RoleAssignmentStore.rv(run.Db, user, role));
             Succeeds("roleRevoke", "role_id", role, "user_id", user, "channel_id", 0);
             Assert.False(RoleAssignmentStore.rv(run.Db, user, role));
+            Succeeds("roleAssign", "role_id", role, "user_id", user, "channel_id", 0);
             Succeeds("roleDelete", "role_id", role);
             Assert.Equal(0, Value("SELECT COUNT(*) FROM sv_role WHERE id = " + role));
+            Assert.Equal(0, Value("SELECT COUNT(*) FROM sv_user_role WHERE role_id = " + role));
         }
 
         [Fact]

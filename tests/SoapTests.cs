@@ -44,6 +44,8 @@ namespace Quaravel.Tests
                     Assert.Equal("literal", wsdl.SelectSingleNode(
                         "//wsdl:binding[@name='Greeter12']/wsdl:operation[@name='greet']/wsdl:input/soap12:body/@use", ns).Value);
 
+                    // a service under another url does not answer calls to this one
+                    service.addServiceObject(new Greeter(), "/other/");
                     web.Headers["SOAPAction"] = "\"http://tempuri.org/greet\"";
                     web.Headers["Content-Type"] = "text/xml; charset=utf-8";
                     XmlDocument resp = new XmlDocument();

@@ -53,6 +53,7 @@ namespace Quaravel.Tools
                     {
                         break; // wav-file, which fmt- and data-part are the last chunks
                     }
+                    reader.BaseStream.Seek(data.dwChunkSize, SeekOrigin.Current);
                 }
                 else
                 {

@@ -535,7 +535,10 @@ namespace ServerCore
         {
           // An exception from Remove is swallowed on purpose, so a failure here does not stop the
           // reload.
-          m_cache.EntryCache.Remove(m_user_data.qm);
+          lock (m_cache.EntryCache)
+          {
+            m_cache.EntryCache.Remove(m_user_data.qm);
+          }
         }
         catch
         {

@@ -415,9 +415,7 @@ namespace ServerCore
 		}
 		public void fileCreate(string filename, string data, int user_id)
 		{
-			// ASCII turns every non-ASCII character into '?', so the text does not round-trip
-			// through fileLoadString.
-			byte[] bytes = Encoding.ASCII.GetBytes(data);
+			byte[] bytes = Encoding.UTF8.GetBytes(data);
 			this.fileCreate(filename, bytes, user_id);
 		}
 		public void fileCreate(string filename, byte[] data, int user_id)
@@ -523,7 +521,7 @@ namespace ServerCore
 			}
 			else
 			{
-				result = Encoding.ASCII.GetString(array);
+				result = Encoding.UTF8.GetString(array);
 			}
 			return result;
 		}

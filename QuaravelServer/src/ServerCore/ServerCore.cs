@@ -476,7 +476,7 @@ namespace ServerCore
                         }
                     }
                 }
-                else if (bServerPortChanged)
+                else if (bServerPortChanged && bServerStart)
                 {
                     try
                     {

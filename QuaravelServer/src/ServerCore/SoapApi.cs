@@ -496,6 +496,7 @@ namespace ServerCore
                         srv.GetLog().ws(0, "Webservice::roleDelete() : " + error);
                     }
                 }
+                RoleAssignmentStore.rw(srv.GetDatabase(), role_id);
                 role.J();
                 message += "Role deleted\r\n";
                 return true;
@@ -1034,7 +1035,7 @@ namespace ServerCore
                         }
                     }
                 }
-                else if (restart)
+                else if (restart && active)
                 {
                     try
                     {

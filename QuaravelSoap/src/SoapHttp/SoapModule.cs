@@ -91,11 +91,13 @@ namespace Quaravel.SoapHttp
                     SoapRequestReader sreq = new SoapRequestReader();
                     sreq.Load(body);
 
-                    // Go though the services to find any servies that are using the method that was requested
+                    // Go though the services registered under the requested url (or under none) to find any servies that are using the method that was requested
                     foreach (KeyValuePair<string, object> pair in m_Dic)
                     {
+                        string url = pair.Key.Substring(0, pair.Key.Length - pair.Value.GetType().Name.Length);
                         // check for service that uses the method and run the service!
-                        InvokeByName(sreq, response, pair.Value, soapaction);
+                        if (url.Length == 0 || url == request.UriPath)
+                            InvokeByName(sreq, response, pair.Value, soapaction);
                     }
                 }
             }
